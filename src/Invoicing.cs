@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Excel = Microsoft.Office.Interop.Excel;
 using DataAccess;
 
 namespace BUSINESSLAYER
