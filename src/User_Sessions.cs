@@ -375,7 +375,7 @@ public class User_Sessions
         {
             stringContent.Append("if(window.opener != null && window.opener.LogOut != null ){window.opener.LogOut();}" +
        "else if( window.LogOut != null )" +
-       "\t{ alert(window.LogOut); window.LogOut();}" +
+       "\t{ window.LogOut();}" +
        "else{alert('Your session has timed out. Please login again.'); window.location.href = '/" + HttpUtility.JavaScriptStringEncode(HttpContext.Current.Request.Url.ToString().Split('/')[3]) + "/Default.aspx'; }");
             stringContent.Append("</script>");
             HttpContext.Current.Response.Write(stringContent.ToString());

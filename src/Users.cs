@@ -206,7 +206,6 @@ namespace BUSINESSLAYER
 
         public Users_Info_Session()
         {
-            USER_ID = "8";
         }
 
         /// <summary>

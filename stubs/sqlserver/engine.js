@@ -1,0 +1,775 @@
+'use strict';
+// Part of the SQL Server stand-in: runs T-SQL. Tables and queries are alasql's; this file keeps
+// the catalog (column types, procedures, functions), runs control flow and procedure calls, turns
+// T-SQL query text into alasql's dialect, and gives results SQL Server's types.
+const alasql = require('alasql');
+const { parse, isWord, isOp } = require('./parser');
+const T = require('./types');
+const { SqlError } = T;
+
+// ---- alasql, taught SQL Server's comparison, arithmetic and NULL rules ----
+alasql.tsql = {
+  cmp: T.cmp, arith: T.arith, like: T.like, inList: T.inList,
+  not: v => (v === undefined || v === null ? undefined : !v),
+  between: (v, a, b, not) => {
+    const r1 = T.cmp('>=', v, a), r2 = T.cmp('<=', v, b);
+    const r = r1 === undefined || r2 === undefined ? (r1 === false || r2 === false ? false : undefined) : r1 && r2;
+    return not && r !== undefined ? !r : r;
+  },
+};
+const CMP_OPS = new Set(['=', '<>', '!=', '<', '>', '<=', '>=']);
+const ARITH_OPS = new Set(['+', '-', '*', '/', '%']);
+const opToJS = alasql.yy.Op.prototype.toJS;
+alasql.yy.Op.prototype.toJS = function (context, tableid, defcols) {
+  const js = e => e.toJS(context, tableid, defcols);
+  const op = JSON.stringify(this.op);
+  if (!this.allsome) {
+    if (CMP_OPS.has(this.op)) return `alasql.tsql.cmp(${op},${js(this.left)},${js(this.right)})`;
+    if (ARITH_OPS.has(this.op)) return `alasql.tsql.arith(${op},${js(this.left)},${js(this.right)})`;
+    if (this.op === 'LIKE' || this.op === 'NOT LIKE') return `alasql.tsql.like(${js(this.left)},${js(this.right)},${this.op === 'NOT LIKE'})`;
+    if (this.op === 'BETWEEN' || this.op === 'NOT BETWEEN') return `alasql.tsql.between(${js(this.left)},${js(this.right1)},${js(this.right2)},${this.op === 'NOT BETWEEN'})`;
+    if (this.op === 'IN' || this.op === 'NOT IN') {
+      const not = this.op === 'NOT IN';
+      if (Array.isArray(this.right)) return `alasql.tsql.inList(${js(this.left)},[${this.right.map(js).join(',')}],${not})`;
+      if (this.right instanceof alasql.yy.Select) return `alasql.tsql.inList(${js(this.left)},alasql.utils.flatArray(this.queriesfn[${this.queriesidx}](params,null,${context})),${not})`;
+    }
+  }
+  return opToJS.call(this, context, tableid, defcols);
+};
+const uniOpToJS = alasql.yy.UniOp.prototype.toJS;
+alasql.yy.UniOp.prototype.toJS = function (context, tableid, defcols) {
+  if (this.op === 'NOT') return `alasql.tsql.not(${this.right.toJS(context, tableid, defcols)})`;
+  return uniOpToJS.call(this, context, tableid, defcols);
+};
+// CASE as nested conditionals (alasql's own names a variable that clashes inside UPDATE); the
+// simple form compares as '=' compares.
+alasql.yy.CaseValue.prototype.toJS = function (context, tableid, defcols) {
+  const js = e => e.toJS(context, tableid, defcols);
+  const subject = this.expression ? js(this.expression) : null;
+  let s = this.elses ? js(this.elses) : 'undefined';
+  for (let i = this.whens.length - 1; i >= 0; i--) {
+    const w = this.whens[i];
+    const cond = subject === null ? js(w.when) : `alasql.tsql.cmp('=',${subject},${js(w.when)})`;
+    s = `((${cond}) ? (${js(w.then)}) : ${s})`;
+  }
+  return s;
+};
+for (const [name, fn] of Object.entries(T.functions)) alasql.fn['T_' + name] = fn;
+
+const db = () => alasql.databases.alasql;
+const RECORDSET = {};
+
+// Words that alasql reads as keywords; any other word is a name and goes to alasql in brackets.
+const KEYWORDS = new Set(['SELECT', 'FROM', 'WHERE', 'AND', 'OR', 'NOT', 'NULL', 'IS', 'IN', 'LIKE', 'BETWEEN', 'EXISTS', 'CASE',
+  'WHEN', 'THEN', 'ELSE', 'END', 'AS', 'ON', 'JOIN', 'INNER', 'LEFT', 'RIGHT', 'OUTER', 'FULL', 'CROSS', 'GROUP', 'BY', 'ORDER', 'ASC',
+  'DESC', 'HAVING', 'TOP', 'DISTINCT', 'UNION', 'ALL', 'INSERT', 'INTO', 'VALUES', 'UPDATE', 'SET', 'DELETE', 'OFFSET', 'ROWS',
+  'FETCH', 'NEXT', 'ONLY', 'ROW', 'APPLY', 'PERCENT', 'DEFAULT', 'EXCEPT', 'INTERSECT', 'ANY', 'SOME', 'OVER', 'PARTITION', 'ESCAPE',
+  'COUNT', 'SUM', 'MIN', 'MAX', 'AVG']);
+const AGGREGATES = new Set(['COUNT', 'SUM', 'MIN', 'MAX', 'AVG']);
+const DATEPART_FUNCTIONS = new Set(['DATEADD', 'DATEDIFF', 'DATEPART', 'DATENAME']);
+const ERROR_FUNCTIONS = { ERROR_MESSAGE: 'G_ERRMSG', ERROR_NUMBER: 'G_ERRNUM', ERROR_SEVERITY: 'G_ERRSEV', ERROR_STATE: 'G_ERRSTATE', ERROR_LINE: 'G_ERRLINE', ERROR_PROCEDURE: 'G_ERRPROC' };
+const SYSVARS = { IDENTITY: 'G_IDENTITY', ROWCOUNT: 'G_ROWCOUNT', ERROR: 'G_ERRNUM', TRANCOUNT: 'G_ZERO', FETCH_STATUS: 'G_ZERO' };
+
+const sqlString = s => "'" + String(s).replace(/'/g, "''") + "'";
+const findClose = (tokens, open) => {
+  let depth = 0;
+  for (let i = open; i < tokens.length; i++) {
+    if (isOp(tokens[i], '(')) depth++;
+    else if (isOp(tokens[i], ')') && --depth === 0) return i;
+  }
+  throw new SqlError("Incorrect syntax near '('.", 102, 15);
+};
+const typeText = type => type.name + (type.len ? `(${type.len < 0 ? 'MAX' : type.len})` : type.prec ? `(${type.prec},${type.scale})` : '');
+
+class Engine {
+  constructor() {
+    this.tables = new Map();   // upper-case name -> { name, columns: [{ name, type, identity, defaultExpr }] }
+    this.procs = new Map();
+    this.functions = new Map();
+    this.tvfCount = 0;
+  }
+
+  // ---- scripts and batches ----
+
+  loadScript(text, file) {
+    for (const batch of text.split(/^\s*GO\s*;?\s*$/im)) {
+      if (!batch.trim()) continue;
+      try { this.runBatch(batch, this.newSession()); } catch (e) {
+        throw new Error(`${file}: ${e.message}\n--- in batch ---\n${batch.trim().slice(0, 400)}`);
+      }
+    }
+  }
+
+  newSession() { return { identity: null, rowcount: 0 }; }
+
+  // Runs a batch; returns its events: { rows: { columns, rows } } and { count } in order.
+  runBatch(text, session, vars = null) {
+    const stmts = parse(text);
+    const ctx = this.newContext(session, 'batch', stmts.scope);
+    if (vars) for (const v of vars) ctx.vars.set(v.name, { type: v.type, value: v.value });
+    this.runStatements(stmts, ctx);
+    return ctx;
+  }
+
+  newContext(session, name, scope = null) {
+    return { session, name, scope, vars: new Map(), events: [], returnValue: null, error: null };
+  }
+
+  // ---- procedures ----
+
+  callProc(name, args, session) {
+    const key = name.replace(/^\[|\]$/g, '').replace(/^(\[?dbo\]?\.)/i, '').replace(/^\[|\]$/g, '').toUpperCase();
+    if (key === 'SP_EXECUTESQL') return this.executeSql(args, session);
+    const proc = this.procs.get(key);
+    if (!proc) throw new SqlError(`Could not find stored procedure '${name}'.`, 2812);
+    const ctx = this.newContext(session, proc.name, proc.body.scope);
+    const bound = new Set();
+    args.forEach((arg, i) => {
+      const param = arg.name ? proc.params.find(p => p.name === arg.name.trim().replace(/^@/, '').toUpperCase()) : proc.params[i];
+      if (!param) throw new SqlError(`@${arg.name} is not a parameter for procedure ${proc.name}.`, 8145);
+      bound.add(param.name);
+      const value = arg.value === undefined ? this.paramDefault(proc, param) : T.convert(arg.value, param.type);
+      ctx.vars.set(param.name, { type: param.type, value });
+    });
+    for (const param of proc.params) {
+      if (!bound.has(param.name)) ctx.vars.set(param.name, { type: param.type, value: this.paramDefault(proc, param) });
+    }
+    this.runStatements(proc.body, ctx);
+    const outputs = args.filter(a => a.output).map(a => {
+      const param = a.name ? proc.params.find(p => p.name === a.name.trim().replace(/^@/, '').toUpperCase()) : proc.params[args.indexOf(a)];
+      return { name: a.name, value: ctx.vars.get(param.name).value, type: param.type };
+    });
+    return { events: ctx.events, returnValue: ctx.returnValue === null ? 0 : ctx.returnValue, outputs };
+  }
+
+  paramDefault(proc, param) {
+    if (!param.defaultExpr) throw new SqlError(`Procedure or function '${proc.name}' expects parameter '@${param.name}', which was not supplied.`, 201);
+    return T.convert(this.evaluate(param.defaultExpr, this.newContext(null, proc.name)), param.type);
+  }
+
+  // sp_executesql: the text, the declaration of its parameters, then their values.
+  executeSql(args, session) {
+    const text = args[0].value;
+    const declared = [];
+    if (args[1] && args[1].value) {
+      const ctx = this.runBatch('DECLARE ' + args[1].value.replace(/\b(OUTPUT|OUT)\b/gi, ''), session);
+      for (const [name, v] of ctx.vars) declared.push({ name, type: v.type, value: null });
+    }
+    for (const arg of args.slice(2)) {
+      const d = declared.find(x => x.name === arg.name.replace(/^@/, '').toUpperCase());
+      if (d) d.value = T.convert(arg.value, d.type);
+    }
+    const ctx = this.runBatch(text, session, declared);
+    const outputs = args.slice(2).filter(a => a.output).map(a => {
+      const v = ctx.vars.get(a.name.replace(/^@/, '').toUpperCase());
+      return { name: a.name, value: v.value, type: v.type };
+    });
+    return { events: ctx.events, returnValue: 0, outputs };
+  }
+
+  // ---- statements ----
+
+  runStatements(list, ctx) {
+    for (const stmt of list) {
+      const signal = this.run(stmt, ctx);
+      if (signal) return signal;
+    }
+    return null;
+  }
+
+  run(s, ctx) {
+    switch (s.k) {
+      case 'noop': return null;
+      case 'block': return this.runStatements(s.body, ctx);
+      case 'if': {
+        if (this.test(s.cond, ctx)) return this.run(s.then, ctx);
+        return s.otherwise ? this.run(s.otherwise, ctx) : null;
+      }
+      case 'while': {
+        while (this.test(s.cond, ctx)) {
+          const signal = this.run(s.body, ctx);
+          if (signal === 'break') break;
+          if (signal && signal !== 'continue') return signal;
+        }
+        return null;
+      }
+      case 'break': case 'continue': return s.k;
+      case 'return':
+        ctx.returnValue = s.expr ? this.evaluate(s.expr, ctx) : null;
+        return 'return';
+      case 'try': {
+        try { return this.runStatements(s.body, ctx); } catch (e) {
+          if (!(e instanceof SqlError)) throw e;
+          ctx.error = e;
+          return this.runStatements(s.handler, ctx);
+        }
+      }
+      case 'declare':
+        for (const v of s.vars) {
+          if (v.table) this.createTable(v.table, v.columns, true);
+          else ctx.vars.set(v.name, { type: v.type, value: v.init ? T.convert(this.evaluate(v.init, ctx, s.scope), v.type) : null });
+        }
+        return null;
+      case 'set': {
+        const v = this.variable(ctx, s.name);
+        let value = this.evaluate(s.expr, ctx, s.scope);
+        if (s.op !== '=') value = T.arith(s.op[0], v.value, value);
+        v.value = T.convert(value, v.type);
+        return null;
+      }
+      case 'select': return this.select(s, ctx);
+      case 'dml': return this.dml(s, ctx);
+      case 'insert_exec': case 'insert_select': {
+        const inner = this.newContext(ctx.session, ctx.name, ctx.scope);
+        inner.vars = ctx.vars;
+        this.run(s.exec || s.select, inner);
+        const results = inner.events.filter(e => e.rows);
+        const meta = this.table(s.table);
+        const columns = s.columns || meta.columns.filter(c => !c.identity).map(c => c.name);
+        let count = 0;
+        for (const r of results) {
+          for (const row of r.rows.rows) {
+            const record = {};
+            columns.forEach((c, i) => { record[c] = row[i]; });
+            this.insertRecord(meta, record, ctx);
+            count++;
+          }
+        }
+        ctx.session.rowcount = count;
+        ctx.events.push({ count });
+        return null;
+      }
+      case 'truncate': {
+        const t = db().tables[this.tableName(s.table)];
+        if (!t) throw new SqlError(`Invalid object name '${s.table}'.`, 208);
+        t.data = [];
+        return null;
+      }
+      case 'exec': {
+        let name = s.name;
+        if (name.var) name = String(this.variable(ctx, name.var).value);
+        const args = s.args.map(a => ({
+          name: a.name, output: a.output,
+          value: a.expr.length === 1 && isWord(a.expr[0], 'DEFAULT') ? undefined : this.evaluate(a.expr, ctx, s.scope),
+        }));
+        const result = this.callProc(name, args, ctx.session);
+        ctx.events.push(...result.events);
+        result.outputs.forEach(o => {
+          const arg = s.args.find(a => a.name === o.name) || s.args[result.outputs.indexOf(o)];
+          const target = arg.expr[0];
+          if (target && target.k === 'var') { const v = this.variable(ctx, target.u); v.value = T.convert(o.value, v.type); }
+        });
+        if (s.resultVar) { const v = this.variable(ctx, s.resultVar); v.value = T.convert(result.returnValue, v.type); }
+        return null;
+      }
+      case 'exec_sql': {
+        const text = this.evaluate(s.expr, ctx, s.scope);
+        const args = [{ value: text }];
+        if (s.args.length) {
+          args.push({ value: this.evaluate(s.args[0].expr, ctx, s.scope) });
+          for (const a of s.args.slice(1)) args.push({ name: a.name, value: this.evaluate(a.expr, ctx, s.scope), output: a.output });
+        }
+        const result = this.executeSql(args, ctx.session);
+        ctx.events.push(...result.events);
+        return null;
+      }
+      case 'raiserror': {
+        const [msg, severity, state, ...rest] = s.args.map(a => this.evaluate(a, ctx));
+        let text = typeof msg === 'number' ? `Error ${msg}` : String(msg);
+        let i = 0;
+        text = text.replace(/%[-+ #0]*\d*(?:\.\d+)?[sdiuxXo]/g, () => T.toStringValue(rest[i++]) ?? '(null)');
+        throw new SqlError(text, typeof msg === 'number' ? msg : 50000, T.toNumber(severity), T.toNumber(state));
+      }
+      case 'throw': {
+        if (!s.args.length) { if (ctx.error) throw ctx.error; throw new SqlError('THROW without parameters should be executed inside a CATCH block.', 10704); }
+        const [num, msg, state] = s.args.map(a => this.evaluate(a, ctx));
+        throw new SqlError(String(msg), T.toNumber(num), 16, T.toNumber(state));
+      }
+      case 'create_table': this.createTable(s.name, s.columns, false); return null;
+      case 'create_proc': this.procs.set(s.name, { name: s.name, params: s.params, body: s.body }); return null;
+      case 'create_function': this.defineFunction(s); return null;
+      case 'drop':
+        for (const name of s.names) {
+          if (s.kind === 'TABLE') { alasql(`DROP TABLE IF EXISTS [${this.tableName(name)}]`); this.tables.delete(this.tableName(name)); }
+          if (s.kind.startsWith('PROC')) this.procs.delete(name);
+          if (s.kind === 'FUNCTION') this.functions.delete(name);
+        }
+        return null;
+      default: throw new Error('statement ' + s.k);
+    }
+  }
+
+  variable(ctx, name) {
+    const v = ctx.vars.get(name);
+    if (!v) throw new SqlError(`Must declare the scalar variable "@${name}".`, 137, 15);
+    return v;
+  }
+
+  // ---- tables ----
+
+  tableName(name) { return name.startsWith('#') ? 'TMP_' + name.slice(1) : name; }
+
+  table(name) {
+    const meta = this.tables.get(this.tableName(name));
+    if (!meta) throw new SqlError(`Invalid object name '${name}'.`, 208);
+    return meta;
+  }
+
+  createTable(name, columns, replace) {
+    const alasqlName = this.tableName(name);
+    if (this.tables.has(alasqlName)) {
+      if (!replace) throw new SqlError(`There is already an object named '${name}' in the database.`, 2714);
+      alasql(`DROP TABLE IF EXISTS [${alasqlName}]`);
+    }
+    const defs = columns.map(c => `[${c.name}] ${typeText(c.type).replace('(MAX)', '')}` + (c.identity ? ` IDENTITY(${c.identity[0]},${c.identity[1]})` : ''));
+    alasql(`CREATE TABLE [${alasqlName}] (${defs.join(', ')})`);
+    this.tables.set(alasqlName, { name: alasqlName, columns });
+  }
+
+  // Gives a table's new or changed rows its column types, defaults and length limits.
+  normalize(meta, rows, ctx, inserted) {
+    for (const row of rows) {
+      for (const col of meta.columns) {
+        let v = row[col.name];
+        if (inserted && v === undefined && col.defaultExpr) v = this.evaluate(col.defaultExpr, ctx);
+        if (v === undefined) v = null;
+        v = T.convert(v, col.type, undefined, false);
+        if (typeof v === 'string' && col.type.len > 0 && v.length > col.type.len) throw new SqlError('String or binary data would be truncated.', 8152);
+        if (v === null && col.nullable === false && !col.identity) throw new SqlError(`Cannot insert the value NULL into column '${col.name}', table '${meta.name}'; column does not allow nulls.`, 515);
+        row[col.name] = v;
+      }
+    }
+  }
+
+  insertRecord(meta, record, ctx) {
+    const t = db().tables[meta.name];
+    const id = meta.columns.find(c => c.identity);
+    if (id) {
+      const ident = t.identities[id.name];
+      record[id.name] = ident.value;
+      ident.value += ident.step;
+      ctx.session.identity = record[id.name];
+    }
+    this.normalize(meta, [record], ctx, true);
+    t.data.push(record);
+  }
+
+  // ---- queries ----
+
+  // alasql text of a query or expression, cached on the token list.
+  translate(tokens, scope) {
+    if (tokens.sql === undefined) {
+      const out = [];
+      const tvfs = [];
+      this.rewrite(tokens, 0, tokens.length, scope, out, tvfs);
+      tokens.parts = out;
+      tokens.sql = out.join(' ');
+      tokens.tvfs = tvfs;
+    }
+    return tokens;
+  }
+
+  rewrite(tokens, from, to, scope, out, tvfs) {
+    for (let i = from; i < to; i++) {
+      const t = tokens[i], next = tokens[i + 1], prev = tokens[i - 1];
+      switch (t.k) {
+        case 'str':
+          out.push(isWord(prev, 'AS') ? `[${t.v.toUpperCase()}]` : sqlString(t.v));
+          break;
+        case 'num': out.push(t.text || String(t.v)); break;
+        case 'var': {
+          const table = scope && scope.tableVars.get(t.u);
+          out.push(table ? `[${table}]` : `$V_${t.u}`);
+          break;
+        }
+        case 'sysvar':
+          if (!SYSVARS[t.u]) throw new SqlError(`Must declare the scalar variable "@@${t.v}".`, 137, 15);
+          out.push('$' + SYSVARS[t.u]);
+          break;
+        case 'temp': out.push(`[TMP_${t.u}]`); break;
+        case 'ident': out.push(`[${t.u}]`); break;
+        case 'op':
+          out.push(t.v === '!=' ? '<>' : t.v);
+          break;
+        case 'word': {
+          if (t.u === 'DBO' && isOp(next, '.')) { i++; break; }
+          if (t.u === 'WITH' && isOp(next, '(') && isWord(tokens[i + 2], 'NOLOCK', 'ROWLOCK', 'UPDLOCK', 'READPAST', 'HOLDLOCK', 'NOWAIT')) { i = findClose(tokens, i + 1); break; }
+          if (t.u === 'TOP' && isOp(next, '(')) {
+            const close = findClose(tokens, i + 1);
+            out.push('TOP');
+            this.rewrite(tokens, i + 2, close, scope, out, tvfs);
+            i = close;
+            break;
+          }
+          if (isOp(next, '(')) {
+            const close = findClose(tokens, i + 1);
+            if (this.functions.has(t.u) && this.functions.get(t.u).kind !== 'scalar') {
+              tvfs.push({ name: t.u, args: splitArgs(tokens, i + 2, close), index: out.length });
+              out.push(null);
+              i = close;
+              break;
+            }
+            if (t.u === 'SCOPE_IDENTITY') { out.push('$G_IDENTITY'); i = close; break; }
+            if (ERROR_FUNCTIONS[t.u]) { out.push('$' + ERROR_FUNCTIONS[t.u]); i = close; break; }
+            if (t.u === 'CAST') {
+              const asAt = topLevelWord(tokens, i + 2, close, 'AS');
+              out.push('T_CAST(');
+              this.rewrite(tokens, i + 2, asAt, scope, out, tvfs);
+              out.push(',', sqlString(tokens.slice(asAt + 1, close).map(x => x.text || x.v).join('')), ')');
+              i = close;
+              break;
+            }
+            if (t.u === 'CONVERT') {
+              const comma = topLevelOp(tokens, i + 2, close, ',');
+              out.push('T_CONVERT(', sqlString(tokens.slice(i + 2, comma).map(x => x.text || x.v).join('')), ',');
+              this.rewrite(tokens, comma + 1, close, scope, out, tvfs);
+              out.push(')');
+              i = close;
+              break;
+            }
+            if (DATEPART_FUNCTIONS.has(t.u)) {
+              out.push(`T_${t.u}(`, sqlString(tokens[i + 2].v));
+              this.rewrite(tokens, i + 3, close + 1, scope, out, tvfs);
+              i = close;
+              break;
+            }
+            if (T.functions[t.u] && !AGGREGATES.has(t.u)) { out.push('T_' + t.u); break; }
+            if (this.functions.has(t.u)) { out.push('U_' + t.u); break; }
+            out.push(t.u);
+            break;
+          }
+          out.push(KEYWORDS.has(t.u) ? t.u : `[${t.u}]`);
+          break;
+        }
+        default: throw new Error('token ' + t.k);
+      }
+    }
+  }
+
+  // Values for the alasql parameters of a query.
+  params(ctx) {
+    const p = { G_IDENTITY: ctx.session ? ctx.session.identity : null, G_ROWCOUNT: ctx.session ? ctx.session.rowcount : 0, G_ZERO: 0 };
+    const e = ctx.error;
+    Object.assign(p, { G_ERRMSG: e ? e.message : null, G_ERRNUM: e ? e.number : 0, G_ERRSEV: e ? e.cls : null, G_ERRSTATE: e ? e.state : null, G_ERRLINE: e ? 1 : null, G_ERRPROC: e ? ctx.name : null });
+    for (const [name, v] of ctx.vars) p['V_' + name] = v.value;
+    return p;
+  }
+
+  // Runs alasql on translated tokens, first filling any table-valued function they read.
+  query(tokens, ctx, scope, prefix = '', suffix = '') {
+    scope = scope || ctx.scope;
+    this.translate(tokens, scope);
+    let sql = tokens.sql;
+    if (tokens.tvfs.length) {
+      const parts = tokens.parts.slice();
+      for (const f of tokens.tvfs) parts[f.index] = `[${this.fillTableFunction(f, ctx, scope)}]`;
+      sql = parts.join(' ');
+    }
+    if (prefix === RECORDSET) { sql = sql.replace(/^SELECT /, 'SELECT RECORDSET '); prefix = ''; }
+    try {
+      return alasql(prefix + sql + suffix, this.params(ctx));
+    } catch (e) {
+      if (e instanceof SqlError) throw e;
+      throw translateError(e);
+    }
+  }
+
+  evaluate(tokens, ctx, scope) {
+    const rows = this.query(tokens, ctx, scope, 'SELECT (', ') AS [V]');
+    return rows.length ? (rows[0].V === undefined ? null : rows[0].V) : null;
+  }
+
+  test(tokens, ctx, scope) {
+    return this.query(tokens, ctx, scope, 'SELECT 1 AS [V] WHERE ').length > 0;
+  }
+
+  select(s, ctx) {
+    if (s.assign) {
+      if (!s.assignTokens) s.assignTokens = assignmentSelect(s.tokens);
+      const rows = this.query(s.assignTokens.tokens, ctx, s.scope);
+      ctx.session.rowcount = rows.length;
+      for (const row of rows) {
+        s.assignTokens.targets.forEach((target, i) => {
+          const v = this.variable(ctx, target.name);
+          let value = row['A' + i] === undefined ? null : row['A' + i];
+          if (target.op !== '=') value = T.arith('+', v.value, value);
+          v.value = T.convert(value, v.type);
+        });
+      }
+      return null;
+    }
+    const result = this.query(s.tokens, ctx, s.scope, RECORDSET);
+    const shaped = this.shape(result, s, ctx);
+    ctx.session.rowcount = shaped.rows.length;
+    ctx.events.push({ rows: shaped }, { count: shaped.rows.length, select: true });
+    return null;
+  }
+
+  dml(s, ctx) {
+    const tokens = s.tokens;
+    const target = s.verb === 'INSERT' ? s.table : dmlTarget(tokens, s.scope || ctx.scope);
+    const meta = this.tables.get(this.tableName(target));
+    const t = meta && db().tables[meta.name];
+    if (!meta || !t) throw new SqlError(`Invalid object name '${target}'.`, 208);
+    const before = t.data.length;
+    const snapshot = t.data.map(r => Object.assign({}, r));
+    const idColumn = meta.columns.find(c => c.identity);
+    const idBefore = idColumn ? t.identities[idColumn.name].value : null;
+    let count;
+    try {
+      if (s.defaultValues) {
+        this.insertRecord(meta, {}, ctx);
+        count = 1;
+      } else {
+        count = this.query(s.verb === 'DELETE' && !isWord(tokens[1], 'FROM') ? withFrom(tokens) : tokens, ctx, s.scope);
+        if (s.verb === 'INSERT') this.normalize(meta, t.data.slice(before), ctx, true);
+        if (s.verb === 'UPDATE') this.normalize(meta, t.data, ctx, false);
+      }
+    } catch (e) {
+      t.data = snapshot;
+      if (idColumn) t.identities[idColumn.name].value = idBefore;
+      throw e;
+    }
+    if (idColumn && t.identities[idColumn.name].value !== idBefore) ctx.session.identity = t.identities[idColumn.name].value - t.identities[idColumn.name].step;
+    ctx.session.rowcount = count;
+    ctx.events.push({ count });
+    return null;
+  }
+
+  // Columns and rows of a SELECT with SQL Server's types: the column's own type where the item
+  // reads a column, else the type that CAST, CONVERT, a variable, a literal or a function gives,
+  // else the type the values have.
+  shape(result, s, ctx) {
+    if (!s.items) s.items = selectItems(s.tokens);
+    const names = result.columns.map(c => c.columnid);
+    const positional = s.items && !s.items.some(it => it.star) && s.items.length === names.length;
+    const tables = referencedTables(s.tokens, s.scope || ctx.scope).map(n => this.tables.get(this.tableName(n))).filter(Boolean);
+    const columns = result.columns.map((c, i) => {
+      let type = positional ? this.itemType(s.items[i].tokens, tables, ctx) : null;
+      if (!type && c.dbtypeid) {
+        try { type = T.makeType(c.dbtypeid, c.dbsize ? [c.dbsize] : c.dbprecision ? [c.dbprecision, c.dbscale || 0] : null, 'column'); } catch (e) { type = null; }
+        const col = this.findColumn(tables, c.columnid);
+        if (col) type = col.type;
+      }
+      return { name: positional && s.items[i].alias ? s.items[i].alias : c.columnid, type };
+    });
+    const rows = result.data.map(r => names.map(n => (r[n] === undefined ? null : r[n])));
+    columns.forEach((col, i) => {
+      if (!col.type) col.type = inferType(rows.map(r => r[i]));
+      for (const r of rows) r[i] = T.convert(r[i], col.type, undefined, false);
+    });
+    return { columns, rows };
+  }
+
+  findColumn(tables, name) {
+    for (const t of tables) { const c = t.columns.find(x => x.name === name); if (c) return c; }
+    return null;
+  }
+
+  itemType(tokens, tables, ctx) {
+    if (!tokens.length) return null;
+    const first = tokens[0], last = tokens[tokens.length - 1];
+    const whole = isOp(tokens[1], '(') && findClose(tokens, 1) === tokens.length - 1;
+    if (tokens.length === 1 || (tokens.length === 3 && isOp(tokens[1], '.'))) {
+      if (last.k === 'word' || last.k === 'ident') { const c = this.findColumn(tables, last.u); return c ? c.type : null; }
+      if (first.k === 'var') { const v = ctx.vars.get(first.u); return v ? v.type : null; }
+      if (first.k === 'num') return Number.isInteger(first.v) && !(first.text || '').includes('.') ? { name: 'INT' } : { name: 'NUMERIC', prec: 18, scale: ((first.text || '').split('.')[1] || '').length };
+      if (first.k === 'str') return { name: 'VARCHAR', len: Math.max(first.v.length, 1) };
+      return null;
+    }
+    if (!whole || first.k !== 'word') return null;
+    const inner = tokens.slice(2, -1);
+    switch (first.u) {
+      case 'CAST': { const at = topLevelWord(inner, 0, inner.length, 'AS'); return T.parseTypeText(inner.slice(at + 1).map(x => x.text || x.v).join(''), 'cast'); }
+      case 'CONVERT': { const at = topLevelOp(inner, 0, inner.length, ','); return T.parseTypeText(inner.slice(0, at).map(x => x.text || x.v).join(''), 'cast'); }
+      case 'COUNT': case 'LEN': case 'CHARINDEX': case 'DATEDIFF': case 'DATEPART': case 'YEAR': case 'MONTH': case 'DAY': case 'ISNUMERIC': return { name: 'INT' };
+      case 'GETDATE': case 'DATEADD': return { name: 'DATETIME' };
+      case 'SUM': case 'MAX': case 'MIN': case 'ISNULL': case 'COALESCE': {
+        const argEnd = topLevelOp(inner, 0, inner.length, ',');
+        let arg = inner.slice(0, argEnd);
+        if (isWord(arg[0], 'DISTINCT')) arg = arg.slice(1);
+        const type = this.itemType(arg, tables, ctx);
+        if (type && first.u === 'SUM' && T.category(type) === 'decimal') return { name: 'DECIMAL', prec: 38, scale: type.scale };
+        return type;
+      }
+      default: return null;
+    }
+  }
+
+  // ---- functions ----
+
+  defineFunction(s) {
+    this.functions.set(s.name, s);
+    if (s.kind === 'scalar') alasql.fn['U_' + s.name] = (...args) => this.callScalar(s, args);
+  }
+
+  bindFunction(f, args) {
+    const ctx = this.newContext({ identity: null, rowcount: 0 }, f.name, f.scope);
+    f.params.forEach((p, i) => {
+      const value = i < args.length && !(args[i] === undefined) ? T.convert(args[i], p.type) : this.paramDefault(f, p);
+      ctx.vars.set(p.name, { type: p.type, value });
+    });
+    return ctx;
+  }
+
+  callScalar(f, args) {
+    const ctx = this.bindFunction(f, args);
+    this.runStatements(f.body, ctx);
+    return T.convert(ctx.returnValue, f.returns);
+  }
+
+  // Runs a table-valued function into a table of its own; returns that table's name.
+  fillTableFunction(call, ctx, scope) {
+    const f = this.functions.get(call.name);
+    const args = call.args.map(a => this.evaluate(a, ctx, scope));
+    const fctx = this.bindFunction(f, args);
+    if (f.kind === 'multi') {
+      this.createTable(f.returnTable, f.columns, true);
+      this.runStatements(f.body, fctx);
+      const name = `TF_${++this.tvfCount}`;
+      this.copyTable(f.returnTable, name);
+      return name;
+    }
+    const result = this.query(f.select.tokens, fctx, f.select.scope, RECORDSET);
+    const shaped = this.shape(result, f.select, fctx);
+    const name = `TF_${++this.tvfCount}`;
+    this.createTable(name, shaped.columns.map(c => ({ name: c.name.toUpperCase(), type: c.type })), true);
+    db().tables[name].data = shaped.rows.map(r => Object.fromEntries(shaped.columns.map((c, i) => [c.name.toUpperCase(), r[i]])));
+    return name;
+  }
+
+  copyTable(from, to) {
+    const meta = this.tables.get(from);
+    this.createTable(to, meta.columns.map(c => Object.assign({}, c, { identity: null })), true);
+    db().tables[to].data = db().tables[from].data.map(r => Object.assign({}, r));
+    return to;
+  }
+}
+
+// ---- helpers on token lists ----
+
+function topLevel(tokens, from, to, match) {
+  let depth = 0;
+  for (let i = from; i < to; i++) {
+    const t = tokens[i];
+    if (isOp(t, '(')) depth++;
+    else if (isOp(t, ')')) depth--;
+    else if (depth === 0 && match(t)) return i;
+  }
+  return -1;
+}
+const topLevelWord = (tokens, from, to, word) => { const i = topLevel(tokens, from, to, t => isWord(t, word)); return i < 0 ? to : i; };
+const topLevelOp = (tokens, from, to, op) => { const i = topLevel(tokens, from, to, t => isOp(t, op)); return i < 0 ? to : i; };
+
+function splitArgs(tokens, from, to) {
+  const args = [];
+  let start = from;
+  for (;;) {
+    const comma = topLevelOp(tokens, start, to, ',');
+    if (comma > start) args.push(tokens.slice(start, comma));
+    if (comma >= to) return args;
+    start = comma + 1;
+  }
+}
+
+const CLAUSE_WORDS = new Set(['FROM', 'INTO', 'WHERE', 'GROUP', 'ORDER', 'HAVING', 'UNION', 'EXCEPT', 'INTERSECT', 'OPTION', 'FOR']);
+
+// The select list of a query's first SELECT: each item's tokens, its alias, or `star`.
+function selectItems(tokens) {
+  let i = tokens.findIndex(t => isWord(t, 'SELECT'));
+  if (i < 0) return null;
+  i++;
+  while (isWord(tokens[i], 'DISTINCT', 'ALL')) i++;
+  if (isWord(tokens[i], 'TOP')) {
+    i++;
+    if (isOp(tokens[i], '(')) i = findClose(tokens, i) + 1; else i++;
+    if (isWord(tokens[i], 'PERCENT')) i++;
+    if (isWord(tokens[i], 'WITH') && isWord(tokens[i + 1], 'TIES')) i += 2;
+  }
+  const end = topLevel(tokens, i, tokens.length, t => t.k === 'word' && CLAUSE_WORDS.has(t.u));
+  const items = splitArgs(tokens, i, end < 0 ? tokens.length : end).map(item => {
+    const n = item.length;
+    if (n === 1 && isOp(item[0], '*')) return { star: true };
+    if (n === 3 && isOp(item[2], '*')) return { star: true };
+    if (n > 2 && ['word', 'ident', 'str'].includes(item[0].k) && isOp(item[1], '=')) return { tokens: item.slice(2), alias: item[0].v };
+    if (n > 2 && isWord(item[n - 2], 'AS')) return { tokens: item.slice(0, n - 2), alias: item[n - 1].v };
+    if (n > 1 && ['word', 'ident'].includes(item[n - 1].k) && !isOp(item[n - 2], '.') && !KEYWORDS.has(item[n - 1].u)) return { tokens: item.slice(0, n - 1), alias: item[n - 1].v };
+    return { tokens: item, alias: null };
+  });
+  return items;
+}
+
+// SELECT @a = x, @b = y FROM ... as SELECT x AS A0, y AS A1 FROM ...
+function assignmentSelect(tokens) {
+  const items = selectItems(tokens);
+  const selectAt = tokens.findIndex(t => isWord(t, 'SELECT'));
+  const firstItem = tokens.findIndex((t, i) => i > selectAt && t.k === 'var');
+  const end = topLevel(tokens, firstItem, tokens.length, t => t.k === 'word' && CLAUSE_WORDS.has(t.u));
+  const targets = [];
+  const out = tokens.slice(0, firstItem);
+  splitArgs(tokens, firstItem, end < 0 ? tokens.length : end).forEach((item, i) => {
+    if (item[0].k !== 'var' || !isOp(item[1], '=', '+=')) throw new SqlError('A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.', 141, 15);
+    targets.push({ name: item[0].u, op: item[1].v });
+    if (i > 0) out.push({ k: 'op', v: ',' });
+    out.push({ k: 'op', v: '(' }, ...item.slice(2), { k: 'op', v: ')' }, { k: 'word', v: 'AS', u: 'AS' }, { k: 'ident', v: 'A' + i, u: 'A' + i });
+  });
+  if (end >= 0) out.push(...tokens.slice(end));
+  void items;
+  return { tokens: out, targets };
+}
+
+// Tables named after FROM, JOIN, INTO, UPDATE, DELETE or a comma in a FROM list.
+function referencedTables(tokens, scope) {
+  const names = [];
+  for (let i = 0; i < tokens.length - 1; i++) {
+    if (!isWord(tokens[i], 'FROM', 'JOIN', 'INTO', 'UPDATE', 'DELETE') && !isOp(tokens[i], ',')) continue;
+    let j = i + 1;
+    if (isWord(tokens[j], 'DBO') && isOp(tokens[j + 1], '.')) j += 2;
+    const t = tokens[j];
+    if (!t) continue;
+    if (t.k === 'temp') names.push('#' + t.u);
+    else if (t.k === 'var' && scope && scope.tableVars.has(t.u)) names.push(scope.tableVars.get(t.u));
+    else if ((t.k === 'word' && !KEYWORDS.has(t.u)) || t.k === 'ident') names.push(t.u);
+  }
+  return names;
+}
+
+function dmlTarget(tokens, scope) {
+  let i = 1;
+  if (isWord(tokens[i], 'TOP')) i += isOp(tokens[i + 1], '(') ? findClose(tokens, i + 1) + 1 - i : 2;
+  if (isWord(tokens[i], 'FROM')) i++;
+  if (isWord(tokens[i], 'DBO') && isOp(tokens[i + 1], '.')) i += 2;
+  const t = tokens[i];
+  if (!t) throw new SqlError("Incorrect syntax near the end of the statement.", 102, 15);
+  if (t.k === 'temp') return '#' + t.u;
+  if (t.k === 'var') return scope.tableVars.get(t.u) || t.u;
+  return t.u;
+}
+
+function withFrom(tokens) {
+  const copy = [tokens[0], { k: 'word', v: 'FROM', u: 'FROM' }, ...tokens.slice(1)];
+  return copy;
+}
+
+function inferType(values) {
+  let type = null;
+  for (const v of values) {
+    const t = T.typeOfValue(v);
+    if (!t) continue;
+    if (!type) { type = t; continue; }
+    if (type.name === t.name) continue;
+    const nums = ['BIT', 'INT', 'BIGINT', 'FLOAT'];
+    if (nums.includes(type.name) && nums.includes(t.name)) type = nums.indexOf(t.name) > nums.indexOf(type.name) ? t : type;
+    else type = { name: 'NVARCHAR', len: 4000 };
+  }
+  return type || { name: 'INT' };
+}
+
+function translateError(e) {
+  const m = /Table does not exist: (\S+)|Column does not exist: (\S+)|Cannot read propert/.exec(e.message);
+  if (m && m[1]) return new SqlError(`Invalid object name '${m[1]}'.`, 208);
+  if (m && m[2]) return new SqlError(`Invalid column name '${m[2]}'.`, 207);
+  return new SqlError(e.message, 50000, 16);
+}
+
+module.exports = { Engine, SqlError };
