@@ -221,12 +221,20 @@ class Parser {
     }
   }
 
+  // A variable or parameter name is declared once in a batch, procedure or function.
+  declareName(v) {
+    const names = this.scope.names || (this.scope.names = new Set());
+    if (names.has(v.u)) throw new SqlError(`The variable name '@${v.v}' has already been declared. Variable names must be unique within a query batch or stored procedure.`, 134, 15);
+    names.add(v.u);
+  }
+
   parseDeclare() {
     this.next();
     const vars = [];
     for (;;) {
       const v = this.next();
       if (!v || v.k !== 'var') throw this.fail(v);
+      this.declareName(v);
       this.acceptWord('AS');
       if (isWord(this.peek(), 'TABLE')) {
         this.next();
@@ -364,6 +372,7 @@ class Parser {
     const params = [];
     const paren = this.acceptOp('(');
     while (this.peek() && this.peek().k === 'var') {
+      this.declareName(this.peek());
       const name = this.next().u;
       this.acceptWord('AS');
       const type = this.parseType('declare');
