@@ -595,7 +595,7 @@ namespace BUSINESSLAYER
 		{
 			int intresult =0;
 			
-			objDBAccess.RunSP("teltatix_spContractorRules"
+			dReader = objDBAccess.RunSPReturnDR("teltatix_spContractorRules"
 				,new SqlParameter("@EditId",ID)
 				,new SqlParameter("@Name",objDataValidation.mySPTrim(strRules))				
 				,new SqlParameter("@UserId",strUserId)
@@ -722,7 +722,7 @@ namespace BUSINESSLAYER
 							{
 								i=objGenericGridView.CurrentPageIndex + 1;
 							}
-							if(dsCountry.Tables[0].Rows.Count < i * (objGenericGridView.PageSize))
+							if(dView.Count < i * (objGenericGridView.PageSize))
 							{
 								objGenericGridView.CurrentPageIndex = 0;
 							}
@@ -954,7 +954,7 @@ namespace BUSINESSLAYER
 							{
 								i=objGenericGridView.CurrentPageIndex + 1;
 							}
-							if(dsCurrency.Tables[0].Rows.Count < i * (objGenericGridView.PageSize))
+							if(dView.Count < i * (objGenericGridView.PageSize))
 							{
 								objGenericGridView.CurrentPageIndex = 0;
 							}
@@ -1103,7 +1103,7 @@ namespace BUSINESSLAYER
 							{
 								i=objGenericGridView.CurrentPageIndex + 1;
 							}
-							if(dsCountry.Tables[0].Rows.Count < i * (objGenericGridView.PageSize))
+							if(dView.Count < i * (objGenericGridView.PageSize))
 							{
 								objGenericGridView.CurrentPageIndex = 0;
 							}
@@ -1217,7 +1217,7 @@ namespace BUSINESSLAYER
 			DataSet dsVATRules = objDBAccess.RunSPReturnDataSet("teltatix_spNaration_Line"
 				, new SqlParameter("@CallType", 1), new SqlParameter("@Narrationline_id", strNarrationline));
 
-			if (dsVATRules.Tables.Count > 0)
+			if (dsVATRules.Tables.Count > 0 && dsVATRules.Tables[0].Rows.Count > 0)
 			{
 				if (dsVATRules.Tables[0].Rows.Count > 0)
 				{
@@ -1231,7 +1231,7 @@ namespace BUSINESSLAYER
 
 					if (dView.Count > 0)
 					{
-						if (dView.Count < objGenericGridView.CurrentPageIndex + objGenericGridView.PageSize)
+						if (dView.Count <= objGenericGridView.CurrentPageIndex * objGenericGridView.PageSize)
 						{
 							objGenericGridView.CurrentPageIndex = 0;
 						}
@@ -1302,7 +1302,7 @@ namespace BUSINESSLAYER
 			DataSet dsVATRules = objDBAccess.RunSPReturnDataSet("teltatix_spStarter_Pack"
 				, new SqlParameter("@CallType", 1), new SqlParameter("@StarterPack_id", strStarterPack));
 
-			if (dsVATRules.Tables.Count > 0)
+			if (dsVATRules.Tables.Count > 0 && dsVATRules.Tables[0].Rows.Count > 0)
 			{
 				if (dsVATRules.Tables[0].Rows.Count > 0)
 				{
@@ -1316,7 +1316,7 @@ namespace BUSINESSLAYER
 
 					if (dView.Count > 0)
 					{
-						if (dView.Count < objGenericGridView.CurrentPageIndex + objGenericGridView.PageSize)
+						if (dView.Count <= objGenericGridView.CurrentPageIndex * objGenericGridView.PageSize)
 						{
 							objGenericGridView.CurrentPageIndex = 0;
 						}
@@ -1784,7 +1784,7 @@ namespace BUSINESSLAYER
 						}
 						if (dView.Count > 0)
 						{
-							if (dView.Count < objGenericGridView.CurrentPageIndex + objGenericGridView.PageSize)
+							if (dView.Count <= objGenericGridView.CurrentPageIndex * objGenericGridView.PageSize)
 							{
 								objGenericGridView.CurrentPageIndex = 0;
 							}
