@@ -228,7 +228,7 @@ namespace BUSINESSLAYER
         public void Populate_Occupation(DropDownList genericDropDown)
         {
             DataTable dtOccupation = new DataTable();
-            dtOccupation = objDBAccess.RunSPReturnDataTable("icml_spOccupation", new SqlParameter("@CallType", "1"));
+            dtOccupation = objDBAccess.RunSPReturnDataTable("teltatix_spOccupation", new SqlParameter("@CallType", "1"));
             genericDropDown.DataValueField = "OCCUPATION_ID";
             genericDropDown.DataTextField = "NAME";
             genericDropDown.DataSource = dtOccupation;

@@ -599,7 +599,7 @@ namespace BUSINESSLAYER
 
         public DataTable Get_SubContDetail_PDF(int iSubCont_Id)
         {
-            return objDBAccess.RunSPReturnDataTable("[icml_spStarter_Pack]",
+            return objDBAccess.RunSPReturnDataTable("[teltatix_spStarter_Pack]",
                 new SqlParameter("@ID", iSubCont_Id),
                 new SqlParameter("@CallType", "7")
                 );
