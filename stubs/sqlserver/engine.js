@@ -24,6 +24,8 @@ alasql.yy.Op.prototype.toJS = function (context, tableid, defcols) {
   const js = e => e.toJS(context, tableid, defcols);
   const op = JSON.stringify(this.op);
   if (!this.allsome) {
+    // alasql reads IS NOT NULL as IS (NOT NULL); the NOT below would make that NULL.
+    if (this.op === 'IS' && this.right instanceof alasql.yy.UniOp && this.right.op === 'NOT') return `(${js(this.left)} != null)`;
     if (CMP_OPS.has(this.op)) return `alasql.tsql.cmp(${op},${js(this.left)},${js(this.right)})`;
     if (ARITH_OPS.has(this.op)) return `alasql.tsql.arith(${op},${js(this.left)},${js(this.right)})`;
     if (this.op === 'LIKE' || this.op === 'NOT LIKE') return `alasql.tsql.like(${js(this.left)},${js(this.right)},${this.op === 'NOT LIKE'})`;
