@@ -279,11 +279,11 @@ public class CompanyInformation
         sqlPrm[0] = new SqlParameter("@MASTER_ID", MASTER_ID);
         sqlPrm[1] = new SqlParameter("@FINANCIAL_INFO_ID", FINANCIAL_ID);
         sqlPrm[2] = new SqlParameter("@BANK_ID", BANK_ID);
-        sqlPrm[3] = new SqlParameter("@CHAPS", RECEVING);
-        sqlPrm[4] = new SqlParameter("@BACS", PAYING);
+        sqlPrm[3] = new SqlParameter("@RECEIVING", RECEVING);
+        sqlPrm[4] = new SqlParameter("@PAYING", PAYING);
         sqlPrm[5] = new SqlParameter("@CallType", CALLTYPE);
 
-        objDataTable = objDBAccess.RunSPReturnDataTable("[icml_spBankDetails]", sqlPrm);
+        objDataTable = objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", sqlPrm);
 
         // Returns 0 when no row comes back. A SUCCESS value that is not numeric, or that does not
         // fit Int16, throws.
@@ -372,8 +372,7 @@ public class CompanyInformation
     {
         DataTable objDataTable;
         SqlParameter[] sqlPrm = new SqlParameter[2];
-        // The char '3' is passed here, whereas the other calls pass the string "3".
-        sqlPrm[0] = new SqlParameter("@CallType", '3');
+        sqlPrm[0] = new SqlParameter("@CallType", "3");
         sqlPrm[1] = new SqlParameter("@InvCompID", id);
         objDataTable = objDBAccess.RunSPReturnDataTable("[icml_Invoicing_CompanyFormation]", sqlPrm);
         return objDataTable;

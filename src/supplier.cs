@@ -442,7 +442,7 @@ namespace BUSINESSLAYER
                 // then reversed in the loop below to restore the order.
                 for (i = Convert.ToInt32(integerPart.Length) - 1; i >= 0; i--)
                 {
-                    if (count % 3 == 0 && count > 0)
+                    if (count % 3 == 0 && count > 0 && integerPart.Substring(i, 1) != "-")
                     {
                         formattedPart = formattedPart + ",";
                         formattedPart = formattedPart + integerPart.Substring(i, 1);
