@@ -1,8 +1,21 @@
 -- Invoices, credit notes and debit notes.
 
+-- An invoice raised to a contractor (CONTRACTOR) by a company (MST_COMPANY) under an invoicing
+-- company (MST_INVOICING_COMPANY). RECEIPT_STATUS tells how far the contractor's receipts match it
+-- and PAYMENT_STATUS how far its sub-contractors are paid: 0 not at all, 1 partly, 2 fully.
 CREATE TABLE INVOICE (
     INVOICE_ID INT IDENTITY(1,1) PRIMARY KEY,
-    INVOICE_DATE DATETIME NULL
+    INVOICE_DATE DATETIME NULL,
+    INVOICE_NUMBER NVARCHAR(50) NULL,
+    CONTRACTOR_ID INT NULL,
+    COMPANY_ID INT NULL,
+    INV_COMPANY_ID INT NULL,
+    NET_AMOUNT DECIMAL(18,2) NULL,
+    VAT_AMOUNT DECIMAL(18,2) NULL,
+    GROSS_AMOUNT DECIMAL(18,2) NULL,
+    RECEIPT_STATUS INT NOT NULL DEFAULT 0,
+    PAYMENT_STATUS INT NOT NULL DEFAULT 0,
+    CANCELLED BIT NOT NULL DEFAULT 0
 )
 GO
 

@@ -1,0 +1,23 @@
+-- Sub-contractors and the agency templates that tie each to a contractor (agency).
+
+CREATE TABLE SUB_CONTRACTOR (
+    SUB_CONTRACTOR_ID INT IDENTITY(1,1) PRIMARY KEY,
+    FIRST_NAME NVARCHAR(100) NULL,
+    MIDDLE_NAME NVARCHAR(100) NULL,
+    LAST_NAME NVARCHAR(100) NULL
+)
+GO
+
+-- A sub-contractor's terms with one contractor: the code the contractor knows the sub-contractor
+-- by, the rate, and the management fee (MANAGEMENT_FEE_TYPE 1 a percentage, 0 an amount).
+CREATE TABLE SUB_CONTRACTOR_AGENCY_TEMPLATE (
+    AGENCY_TEMPLATE_ID INT IDENTITY(1,1) PRIMARY KEY,
+    SUB_CONTRACTOR_ID INT NOT NULL,
+    CONTRACTOR_ID INT NOT NULL,
+    SUB_CONTRACTOR_CODE NVARCHAR(50) NULL,
+    SUB_CONTRACTOR_RATE DECIMAL(18,2) NULL,
+    MANAGEMENT_FEE_TYPE BIT NULL,
+    MANAGEMENT_FEE_VALUE DECIMAL(18,2) NULL,
+    STATUS BIT NOT NULL DEFAULT 1
+)
+GO
