@@ -245,6 +245,7 @@ class Engine {
         const t = db().tables[this.tableName(s.table)];
         if (!t) throw new SqlError(`Invalid object name '${s.table}'.`, 208);
         t.data = [];
+        t.dirty = true;
         return null;
       }
       case 'exec': {
@@ -354,6 +355,7 @@ class Engine {
     }
     this.normalize(meta, [record], ctx, true);
     t.data.push(record);
+    t.dirty = true;
   }
 
   // ---- queries ----
@@ -515,6 +517,9 @@ class Engine {
     if (!meta || !t) throw new SqlError(`Invalid object name '${target}'.`, 208);
     const before = t.data.length;
     const snapshot = t.data.map(r => Object.assign({}, r));
+    // alasql keeps the join indexes it builds on a table until the table is marked dirty, which
+    // its own UPDATE does not do, nor do the rows the stand-in adds or puts back itself.
+    t.dirty = true;
     const idColumn = meta.columns.find(c => c.identity);
     const idBefore = idColumn ? t.identities[idColumn.name].value : null;
     let count;
@@ -545,9 +550,12 @@ class Engine {
     if (!s.items) s.items = selectItems(s.tokens);
     const names = result.columns.map(c => c.columnid);
     const positional = s.items && !s.items.some(it => it.star) && s.items.length === names.length;
-    const tables = referencedTables(s.tokens, s.scope || ctx.scope).map(n => this.tables.get(this.tableName(n))).filter(Boolean);
+    const refs = referencedTables(s.tokens, s.scope || ctx.scope);
+    const tables = refs.map(n => this.tables.get(this.tableName(n))).filter(Boolean);
+    const aliases = new Map();
+    for (const [alias, n] of refs.aliases) if (this.tables.has(this.tableName(n))) aliases.set(alias, this.tables.get(this.tableName(n)));
     const columns = result.columns.map((c, i) => {
-      let type = positional ? this.itemType(s.items[i].tokens, tables, ctx) : null;
+      let type = positional ? this.itemType(s.items[i].tokens, tables, ctx, aliases) : null;
       if (!type && c.dbtypeid) {
         try { type = T.makeType(c.dbtypeid, c.dbsize ? [c.dbsize] : c.dbprecision ? [c.dbprecision, c.dbscale || 0] : null, 'column'); } catch (e) { type = null; }
         const col = this.findColumn(tables, c.columnid);
@@ -568,18 +576,23 @@ class Engine {
     return null;
   }
 
-  itemType(tokens, tables, ctx) {
+  // A column qualified by a table's name or alias takes its type from that table.
+  itemType(tokens, tables, ctx, aliases = new Map()) {
     if (!tokens.length) return null;
     const first = tokens[0], last = tokens[tokens.length - 1];
     const whole = isOp(tokens[1], '(') && findClose(tokens, 1) === tokens.length - 1;
     if (tokens.length === 1 || (tokens.length === 3 && isOp(tokens[1], '.'))) {
-      if (last.k === 'word' || last.k === 'ident') { const c = this.findColumn(tables, last.u); return c ? c.type : null; }
+      const owner = tokens.length === 3 && aliases.get(first.u);
+      if (last.k === 'word' || last.k === 'ident') { const c = this.findColumn(owner ? [owner] : tables, last.u); return c ? c.type : null; }
       if (first.k === 'var') { const v = ctx.vars.get(first.u); return v ? v.type : null; }
       if (first.k === 'num') return Number.isInteger(first.v) && !(first.text || '').includes('.') ? { name: 'INT' } : { name: 'NUMERIC', prec: 18, scale: ((first.text || '').split('.')[1] || '').length };
       if (first.k === 'str') return { name: 'VARCHAR', len: Math.max(first.v.length, 1) };
       return null;
     }
+    if (isWord(first, 'DBO') && isOp(tokens[1], '.')) return this.itemType(tokens.slice(2), tables, ctx, aliases);
     if (!whole || first.k !== 'word') return null;
+    const fn = this.functions.get(first.u);
+    if (fn && fn.kind === 'scalar') return fn.returns;
     const inner = tokens.slice(2, -1);
     switch (first.u) {
       case 'CAST': { const at = topLevelWord(inner, 0, inner.length, 'AS'); return T.parseTypeText(inner.slice(at + 1).map(x => x.text || x.v).join(''), 'cast'); }
@@ -590,7 +603,7 @@ class Engine {
         const argEnd = topLevelOp(inner, 0, inner.length, ',');
         let arg = inner.slice(0, argEnd);
         if (isWord(arg[0], 'DISTINCT')) arg = arg.slice(1);
-        const type = this.itemType(arg, tables, ctx);
+        const type = this.itemType(arg, tables, ctx, aliases);
         if (type && first.u === 'SUM' && T.category(type) === 'decimal') return { name: 'DECIMAL', prec: 38, scale: type.scale };
         return type;
       }
@@ -720,18 +733,26 @@ function assignmentSelect(tokens) {
   return { tokens: out, targets };
 }
 
-// Tables named after FROM, JOIN, INTO, UPDATE, DELETE or a comma in a FROM list.
+// Tables named after FROM, JOIN, INTO, UPDATE, DELETE or a comma in a FROM list; .aliases pairs
+// each with the names it goes by (its own and its alias), in the order they come.
 function referencedTables(tokens, scope) {
   const names = [];
+  names.aliases = [];
   for (let i = 0; i < tokens.length - 1; i++) {
     if (!isWord(tokens[i], 'FROM', 'JOIN', 'INTO', 'UPDATE', 'DELETE') && !isOp(tokens[i], ',')) continue;
     let j = i + 1;
     if (isWord(tokens[j], 'DBO') && isOp(tokens[j + 1], '.')) j += 2;
     const t = tokens[j];
     if (!t) continue;
-    if (t.k === 'temp') names.push('#' + t.u);
-    else if (t.k === 'var' && scope && scope.tableVars.has(t.u)) names.push(scope.tableVars.get(t.u));
-    else if ((t.k === 'word' && !KEYWORDS.has(t.u)) || t.k === 'ident') names.push(t.u);
+    let name = null;
+    if (t.k === 'temp') name = '#' + t.u;
+    else if (t.k === 'var' && scope && scope.tableVars.has(t.u)) name = scope.tableVars.get(t.u);
+    else if ((t.k === 'word' && !KEYWORDS.has(t.u)) || t.k === 'ident') name = t.u;
+    if (name === null) continue;
+    names.push(name);
+    if (t.k !== 'var') names.aliases.push([t.u, name]);
+    const alias = isWord(tokens[j + 1], 'AS') ? tokens[j + 2] : tokens[j + 1];
+    if (alias && ((alias.k === 'word' && !KEYWORDS.has(alias.u)) || alias.k === 'ident')) names.aliases.push([alias.u, name]);
   }
   return names;
 }
