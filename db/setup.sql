@@ -799,7 +799,9 @@ GO
 -- another item has the document name; 4 turns item @StarterPack_id active or inactive; 5 returns
 -- item @StarterPack_id; 6 returns the BODY of item @StarterPack_id, when it is of type @TYPE, with
 -- its tokens filled in from user @ID (USER_INFO) and today's date (dd/mm/yyyy); 8 returns the
--- address of item @StarterPack_id's page (PAGE_ADDRESS, its document name) with its TYPE.
+-- address of item @StarterPack_id's page (PAGE_ADDRESS, its document name) with its TYPE; 7 returns
+-- what a starter-pack document shows of sub-contractor @ID: its name, address, contact and tax
+-- numbers, with today's date (dd/mm/yyyy).
 CREATE PROCEDURE teltatix_spStarter_Pack
     @CallType INT = NULL,
     @StarterPack_id NVARCHAR(20) = NULL,
@@ -844,6 +846,14 @@ BEGIN
         WHERE S.STARTER_PACK_ID = @PackId AND S.TYPE = @TYPE AND U.USER_INFO_ID = @ID
     ELSE IF @CallType = 8
         SELECT STARTER_PACK_ID, DOCUMENT_NAME AS PAGE_ADDRESS, TYPE FROM MST_STARTERPACK WHERE STARTER_PACK_ID = @PackId
+    ELSE IF @CallType = 7
+        SELECT S.SUB_CONTRACTOR_ID, S.REGISTRATION_NUMBER, S.TITLE, S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME,
+               dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) AS SUB_CONTRACTOR_NAME, S.ADDRESS1, S.ADDRESS2,
+               S.ADDRESS3, S.CITY, S.POSTALCODE, K.NAME AS COUNTRY_NAME, S.EMAIL, S.HOMEPHONE, S.MOBILEPHONE,
+               CONVERT(VARCHAR(10), S.DOB, 103) AS DOB, S.NI_NUMBER, S.UTR_NUMBER, S.VAT_NO, S.LOGIN_ID,
+               CONVERT(VARCHAR(10), GETDATE(), 103) AS TODAY
+        FROM SUB_CONTRACTOR S LEFT OUTER JOIN MST_COUNTRY K ON K.COUNTRY_ID = S.COUNTRY_ID
+        WHERE S.SUB_CONTRACTOR_ID = @ID
 END
 GO
 

@@ -310,7 +310,7 @@ namespace BUSINESSLAYER
         //  *********************************************************************
         public DataSet SubContractor_NotesList_View(string strCallType, string strIsSubContractor, int iContractorId)
         {
-            return objDBAccess.RunSPReturnDataSet("icml_spNotes_Insert_View",
+            return objDBAccess.RunSPReturnDataSet("teltatix_spNotes_Insert_View",
                 new SqlParameter("@CallType", strCallType),
                 new SqlParameter("@IS_CONTRACTOR", strIsSubContractor),
                 new SqlParameter("@MASTER_ID", iContractorId)
@@ -325,7 +325,7 @@ namespace BUSINESSLAYER
             string rt_Value = "0";
             // The integer result is returned as text. The initial "0" is always overwritten, so it
             // is not used as a fallback.
-            rt_Value = objDBAccess.RunSPReturnInteger("icml_spNotes_Insert_View",
+            rt_Value = objDBAccess.RunSPReturnInteger("teltatix_spNotes_Insert_View",
                 new SqlParameter("@CallType", 4),
                 new SqlParameter("@NOTES_ID", strNotesId)
                 ).ToString();
@@ -341,7 +341,7 @@ namespace BUSINESSLAYER
         {
             // This table is never used, because the procedure's own table is returned.
             DataTable dtSubContNoteView = new DataTable();
-            return objDBAccess.RunSPReturnDataTable("icml_spNotes_Insert_View",
+            return objDBAccess.RunSPReturnDataTable("teltatix_spNotes_Insert_View",
                 new SqlParameter("@CallType", 5),
                new SqlParameter("@NOTES_ID", strNotesId)
                 );
@@ -358,7 +358,7 @@ namespace BUSINESSLAYER
 
             // strCallType chooses insert or update in the procedure, and strNotesId identifies the
             // note being updated.
-            rt_Value = objDBAccess.RunSPReturnInteger("icml_spNotes_Insert_View",
+            rt_Value = objDBAccess.RunSPReturnInteger("teltatix_spNotes_Insert_View",
                 new SqlParameter("@CallType", strCallType),
                 new SqlParameter("@MASTER_ID", strMasterId),
                 new SqlParameter("@NOTES_SUBJECT_ID", strNotesSubjectId),
