@@ -160,9 +160,8 @@ namespace BUSINESSLAYER.Tests
             int bank = NewBank(shows, Db.Unique("BankA"), "11112222");
             NewBank(hides, Db.Unique("BankB"), "33334444");
             Contractor contractor = new Contractor();
-            DataTable accounts = contractor.Populate_Account(shows).Tables[0];
-            Assert.Equal(bank, accounts.Rows[0]["BANK_ID"]);
-            Assert.StartsWith("11112222-BankA", accounts.Rows[0]["ACC_NUMBER"].ToString());
+            DataRow account = contractor.Populate_Account(shows).Tables[0].Select("BANK_ID = " + bank).Single();
+            Assert.StartsWith("11112222-BankA", account["ACC_NUMBER"].ToString());
             Assert.Empty(contractor.Populate_Account(hides).Tables[0].Rows);
             Assert.Contains(bank.ToString(), Column(contractor.Populate_Bank_Id().Tables[0], "BANK_ID"));
 
