@@ -287,7 +287,7 @@ namespace BUSINESSLAYER
             DataTable dtSubContractor = new DataTable();
             // Entries are shown as "last, first middle" followed by the registration number. The
             // comma is added only when a last name exists.
-            dtSubContractor = objDBAccess.RunSQLReturnDataTable("select SUB_CONTRACTOR_ID,(CASE(LTRIM(RTRIM(ISNULL(LAST_NAME,'')))) WHEN '' THEN '' ELSE LTRIM(RTRIM(ISNULL(LAST_NAME,''))) + ', ' END + LTRIM(RTRIM(ISNULL(FIRST_NAME,'')))+' '+ LTRIM(RTRIM(ISNULL(MIDDLE_NAME,'')))+''+ REGISTRATION_NUMBER)AS Name from sub_contractor where  IS_DELETED = 0  ORDER BY Name ASC");
+            dtSubContractor = objDBAccess.RunSQLReturnDataTable("select SUB_CONTRACTOR_ID,(CASE(LTRIM(RTRIM(ISNULL(LAST_NAME,'')))) WHEN '' THEN '' ELSE LTRIM(RTRIM(ISNULL(LAST_NAME,''))) + ', ' END + LTRIM(RTRIM(ISNULL(FIRST_NAME,'')))+' '+ LTRIM(RTRIM(ISNULL(MIDDLE_NAME,'')))+' '+ REGISTRATION_NUMBER)AS Name from sub_contractor where  IS_DELETED = 0  ORDER BY Name ASC");
             genericDropDown.DataValueField = "SUB_CONTRACTOR_ID";
             genericDropDown.DataTextField = "Name";
             genericDropDown.DataSource = dtSubContractor;
@@ -578,7 +578,7 @@ namespace BUSINESSLAYER
         public void Populate_StarterPack(DropDownList genericDropDown)
         {
             DataTable dtStarterpack = new DataTable();
-            dtStarterpack = objDBAccess.RunSQLReturnDataTable("SELECT DESCRIPTION FROM MST_STARTERPACK WHERE STATUS = 1");
+            dtStarterpack = objDBAccess.RunSQLReturnDataTable("SELECT STARTER_PACK_ID, DESCRIPTION FROM MST_STARTERPACK WHERE STATUS = 1");
             genericDropDown.DataValueField = "STARTER_PACK_ID";
             genericDropDown.DataTextField = "DESCRIPTION";
             genericDropDown.DataSource = dtStarterpack;
@@ -661,7 +661,7 @@ namespace BUSINESSLAYER
             // The text is built as "last,first,middle", and empty parts are skipped along with
             // their comma.
             dtUser = objDBAccess.RunSQLReturnDataTable("SELECT USER_INFO_ID, ((CASE WHEN ISNULL(UI.USER_INFO_LAST_NAME,'') <> '' THEN ISNULL(UI.USER_INFO_LAST_NAME,'') + ',' ELSE '' END ) + (CASE WHEN ISNULL(UI.USER_INFO_FIRST_NAME,'') <> '' THEN ISNULL(UI.USER_INFO_FIRST_NAME,'') +',' ELSE '' END ) +  isnull(UI.USER_INFO_MIDDLE_NAME,'') ) " +
-                                                                 "AS [NAME]  FROM USER_INFO UI WHERE UI.CATEGORY_FK = 1 OR UI.CATEGORY_FK = 4 and UI.STATUS =1 ORDER BY UI.USER_INFO_LAST_NAME ASC ");
+                                                                 "AS [NAME]  FROM USER_INFO UI WHERE (UI.CATEGORY_FK = 1 OR UI.CATEGORY_FK = 4) and UI.STATUS =1 ORDER BY UI.USER_INFO_LAST_NAME ASC ");
             genericDropDown.DataValueField = "USER_INFO_ID";
             genericDropDown.DataTextField = "NAME";
             genericDropDown.DataSource = dtUser;
