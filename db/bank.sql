@@ -1,6 +1,6 @@
 -- Bank accounts: the accounts of contractors, sub-contractors and companies (MST_BANK, MASTER_ID
 -- being the owner's id), and the accounts a company receives and pays through
--- (COMPANY_FINANCIAL_INFO).
+-- (COMPANY_FINANCIAL_INFO); the accounts of the business itself (MST_INTERNAL_BANK).
 
 CREATE TABLE MST_BANK (
     BANK_ID INT IDENTITY(1,1) PRIMARY KEY,
@@ -8,6 +8,20 @@ CREATE TABLE MST_BANK (
     BANK_NAME NVARCHAR(100) NULL,
     ACC_NUMBER NVARCHAR(50) NULL,
     ISACTIVE BIT NOT NULL DEFAULT 1
+)
+GO
+
+-- An account of the business's own, held for company COMPANY_ID (MST_COMPANY); PAYING 1 for the
+-- accounts payments are made from.
+CREATE TABLE MST_INTERNAL_BANK (
+    BANK_ID INT IDENTITY(1,1) PRIMARY KEY,
+    COMPANY_ID INT NULL,
+    ACC_NAME NVARCHAR(100) NULL,
+    ACC_TYPE INT NULL,
+    BANK_NAME NVARCHAR(100) NULL,
+    ACC_NUMBER NVARCHAR(50) NULL,
+    ISACTIVE BIT NOT NULL DEFAULT 1,
+    PAYING BIT NOT NULL DEFAULT 0
 )
 GO
 

@@ -368,9 +368,11 @@ GO
 -- or RDSTATUS DESC; NAME when blank), only rows @START_RECORD to @END_RECORD (counted from 1),
 -- then their number in all as TOTAL_RECORDS; 5 sets the management fee of contractor
 -- @contractor_id to type @MGMT_FEE_TYPE and value @MGMT_FEE_VALUE, in its rules and in every agency
--- template of its sub-contractors (SUCCESS 1, or 0 when the contractor has no rules). @strSearch
--- comes with its quotes doubled, as a page puts text into SQL; it is read back as typed. (Call
--- types 2 and 3 are the upload pages'.)
+-- template of its sub-contractors (SUCCESS 1, or 0 when the contractor has no rules); 2 (the
+-- document upload page) lists every contractor whose name or registration number holds @strSearch,
+-- taken as typed, by name, with the number of documents uploaded for it (DOCUMENTS); 3 lists the
+-- documents uploaded for contractor @contractor_id, latest first. For 1 and 4 @strSearch comes
+-- with its quotes doubled, as a page puts text into SQL; it is read back as typed.
 CREATE PROCEDURE teltatix_spContractorList
     @CallType NVARCHAR(10) = NULL,
     @strSearch NVARCHAR(200) = NULL,
@@ -428,6 +430,17 @@ BEGIN
         WHERE CONTRACTOR_ID = @contractor_id
         SELECT 1 AS SUCCESS
     END
+    ELSE IF @CallType = '2'
+        SELECT C.CONTRACTOR_ID, C.NAME, C.REGISTRATION_NUMBER, CAST(C.STATUS AS INT) AS RDSTATUS,
+               (SELECT COUNT(*) FROM CONTRACTOR_UPLOADED_DOCUMENT D WHERE D.CONTRACTOR_ID = C.CONTRACTOR_ID) AS DOCUMENTS
+        FROM CONTRACTOR C
+        WHERE C.NAME LIKE '%' + ISNULL(@strSearch, '') + '%' OR C.REGISTRATION_NUMBER LIKE '%' + ISNULL(@strSearch, '') + '%'
+        ORDER BY C.NAME
+    ELSE IF @CallType = '3'
+        SELECT DOCUMENT_ID, FILE_NAME, DESCRIPTION, FILE_NAME_WITH_ID, FILE_PATH, CAST(IS_MAS_DOC AS INT) AS IS_MAS_DOC,
+               CONVERT(VARCHAR(10), CREATION_DATE, 103) AS UPLOADED_ON
+        FROM CONTRACTOR_UPLOADED_DOCUMENT WHERE CONTRACTOR_ID = @contractor_id
+        ORDER BY DOCUMENT_ID DESC
 END
 GO
 

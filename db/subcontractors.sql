@@ -12,9 +12,11 @@
 -- The compliance page sets IS_NI_REGISTER, NI_NUMBER, IS_CI_REGISTER (registered under CIS),
 -- UTR_NUMBER, CI_DEDUCTION (1 when tax is deducted under CIS), IS_IR35_APPLIED, VERIFICATION_NO
 -- and the sub-contractor's sign-in: LOGIN_ID and PASSWORD as the page sends it (encrypted).
+-- CONTRACTOR_ID is the contractor (agency) it was first given terms with (agency template).
 CREATE TABLE SUB_CONTRACTOR (
     SUB_CONTRACTOR_ID INT IDENTITY(1,1) PRIMARY KEY,
     REGISTRATION_NUMBER NVARCHAR(20) NULL,
+    CONTRACTOR_ID INT NULL,
     TITLE NVARCHAR(20) NULL,
     FIRST_NAME NVARCHAR(100) NULL,
     MIDDLE_NAME NVARCHAR(100) NULL,
@@ -364,6 +366,7 @@ GO
 -- 1 saves the sub-contractor's terms with the contractor: code @SUB_CONTRACTOR_CODE, rate
 --   @SUB_CONTRACTOR_RATE, management fee and bank charges; returns AGENCY_TEMPLATE_ID, or 0 when
 --   the code is blank or another sub-contractor of the contractor has it, or either does not exist;
+--   the first contractor a sub-contractor gets terms with becomes its CONTRACTOR_ID;
 -- 2 saves the timesheet fee rule of the pair: management fee and bank charges, running from
 --   @RULE_DATE_FROM to @RULE_DATE_TO (adds the pair's terms, without a code, when there are none);
 -- 3 adds the sub-contractor's rate @RATE_UNIT for unit @CONTRACT_RULE_UNIT_ID under contract rule
@@ -423,6 +426,7 @@ BEGIN
         BEGIN
             UPDATE SUB_CONTRACTOR_AGENCY_TEMPLATE SET SUB_CONTRACTOR_CODE = @Code, SUB_CONTRACTOR_RATE = @Rate
             WHERE AGENCY_TEMPLATE_ID = @Id
+            UPDATE SUB_CONTRACTOR SET CONTRACTOR_ID = @CONTRACTOR_ID WHERE SUB_CONTRACTOR_ID = @SUB_CONTRACTOR_ID AND CONTRACTOR_ID IS NULL
             SELECT @Id AS AGENCY_TEMPLATE_ID
         END
         ELSE

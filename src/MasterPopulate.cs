@@ -268,7 +268,7 @@ namespace BUSINESSLAYER
             DataTable dtSubContractor = new DataTable();
             // Call type 7 selects the sub-contractor list. The other parameters are sent empty or
             // as zero so that the procedure signature is satisfied.
-            dtSubContractor = objDBAccess.RunSPReturnDataTable("icml_spPaymentLine", new SqlParameter("@CallType", 7),  new SqlParameter("@Contractor_SubContractor_Id",SqlDbType.BigInt),   new SqlParameter("@INVOICE_AUTHORIZATION_DETAIL_ID", SqlDbType.BigInt),  new SqlParameter("@SESSION_ID", ""), new SqlParameter("@PaymentType", ""),  new SqlParameter("@strPaging", ""),  new SqlParameter("@CompanyId", "0"), new SqlParameter("@InvoiceNo", ""), new SqlParameter("@IsEnabled", "0"));
+            dtSubContractor = objDBAccess.RunSPReturnDataTable("teltatix_spPaymentLine", new SqlParameter("@CallType", 7),  new SqlParameter("@Contractor_SubContractor_Id",SqlDbType.BigInt),   new SqlParameter("@INVOICE_AUTHORIZATION_DETAIL_ID", SqlDbType.BigInt),  new SqlParameter("@SESSION_ID", ""), new SqlParameter("@PaymentType", ""),  new SqlParameter("@strPaging", ""),  new SqlParameter("@CompanyId", "0"), new SqlParameter("@InvoiceNo", ""), new SqlParameter("@IsEnabled", "0"));
             genericDropDown.DataValueField = "SUB_CONTRACTOR_ID";
             genericDropDown.DataTextField = "Name";
             genericDropDown.DataSource = dtSubContractor;

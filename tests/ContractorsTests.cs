@@ -17,7 +17,7 @@ namespace BUSINESSLAYER.Tests
         }
 
         /// <summary>A contractor saved as the contractor page saves one.</summary>
-        private static int NewContractor(string name, string login = "")
+        internal static int NewContractor(string name, string login = "")
         {
             return new Contractor().saveContractorDetail(0, name, Sb("1 High St~~~York~YO1~"), Sb("0100~0101~desk@agency.example"),
                 Sb("Ann~0700~ann@agency.example"), Sb("Bob~0701~bob@agency.example"), true, false, true, false, login, DataValidation.EncryptedText("pw"));
@@ -34,7 +34,7 @@ namespace BUSINESSLAYER.Tests
         }
 
         /// <summary>A company saved as the company formation page saves one.</summary>
-        private static int NewCompany(string name, string showBanks = "1", string incorporated = "01/04/2020")
+        internal static int NewCompany(string name, string showBanks = "1", string incorporated = "01/04/2020")
         {
             return new CompanyInformation().AddCompanyInformation("-1", name, incorporated, "0123", "GB1", "T1", "1 Quay", "", "Hull", "",
                 "HU1", "0100", "", "co@company.example", "logo.png", showBanks, "1", "", "01/04/2024", "31/03/2025", "06/04/2024", "05/04/2025");

@@ -11,9 +11,9 @@ namespace BUSINESSLAYER.Tests
     public class SubContractorTests
     {
         /// <summary>A sub-contractor saved as the personal details page saves a new one.</summary>
-        private static int NewSub(string first, string email = "", string country = "", string dob = "02/03/1980", string last = "Lee")
+        internal static int NewSub(string first, string email = "", string country = "", string dob = "02/03/1980", string last = "Lee", string middle = "")
         {
-            return new SubContractor().SaveSubContractorPersonal("-1", "Mr", " " + first + " ", last, "", email, "M", "", "Single", dob,
+            return new SubContractor().SaveSubContractorPersonal("-1", "Mr", " " + first + " ", last, middle, email, "M", "", "Single", dob,
                 "P1", "0", "", "T-" + first, "", "1 Road", "", "", country, "Leeds", "LS1", "0113", "07-" + first, "1", country, "", "1");
         }
 
