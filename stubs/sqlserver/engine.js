@@ -56,6 +56,23 @@ alasql.yy.CaseValue.prototype.toJS = function (context, tableid, defcols) {
   }
   return s;
 };
+// A column named through the alias of a table must be a column of that table, as SQL Server
+// requires (alasql would read it as NULL).
+const compileDefCols = alasql.yy.Select.prototype.compileDefCols;
+alasql.yy.Select.prototype.compileDefCols = function (query, databaseid) {
+  const defcols = compileDefCols.call(this, query, databaseid);
+  defcols['..'] = {};
+  for (const f of [...(this.from || []), ...(this.joins || []).map(j => Object.assign({ as: j.as }, j.table))]) {
+    if (f.tableid && !(f instanceof alasql.yy.Select)) defcols['..'][f.as || f.tableid] = alasql.databases[f.databaseid || databaseid].tables[f.tableid];
+  }
+  return defcols;
+};
+const columnToJS = alasql.yy.Column.prototype.toJS;
+alasql.yy.Column.prototype.toJS = function (context, tableid, defcols) {
+  const table = this.tableid && defcols && defcols['..'] && defcols['..'][this.tableid];
+  if (table && table.columns && !table.columns.some(c => c.columnid === this.columnid)) throw new SqlError(`Invalid column name '${this.columnid}'.`, 207);
+  return columnToJS.call(this, context, tableid, defcols);
+};
 for (const [name, fn] of Object.entries(T.functions)) alasql.fn['T_' + name] = fn;
 
 const db = () => alasql.databases.alasql;
