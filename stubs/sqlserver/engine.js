@@ -607,6 +607,18 @@ class Engine {
       return null;
     }
     if (isWord(first, 'DBO') && isOp(tokens[1], '.')) return this.itemType(tokens.slice(2), tables, ctx, aliases);
+    // string + string is a string, also when a part is NULL, as SQL Server types it.
+    if (topLevelOp(tokens, 1, tokens.length, '+') < tokens.length) {
+      const types = [];
+      for (let start = 0; start < tokens.length;) {
+        const plus = topLevelOp(tokens, start + 1, tokens.length, '+');
+        types.push(this.itemType(tokens.slice(start, plus), tables, ctx, aliases));
+        start = plus + 1;
+      }
+      if (!types.every(t => t && T.category(t) === 'string')) return null;
+      const len = types.some(t => t.len < 0) ? -1 : Math.min(types.reduce((n, t) => n + t.len, 0), 4000);
+      return { name: types.some(t => t.name.startsWith('N')) ? 'NVARCHAR' : 'VARCHAR', len };
+    }
     if (!whole || first.k !== 'word') return null;
     const fn = this.functions.get(first.u);
     if (fn && fn.kind === 'scalar') return fn.returns;
