@@ -342,8 +342,9 @@ namespace BUSINESSLAYER
             genericDropDown.DataSource = phoneTable;
             genericDropDown.DataBind();
             // This overwrites the display text of the item that is selected after binding, which
-            // by default is the first one. It does not change which item is selected.
-            genericDropDown.SelectedItem.Text = no;
+            // by default is the first one. It does not change which item is selected. With no phone
+            // bound there is no selected item, and the list is left empty.
+            if (genericDropDown.SelectedItem != null) genericDropDown.SelectedItem.Text = no;
         }
 
         /********************************************************************************      
