@@ -74,6 +74,8 @@ alasql.yy.Column.prototype.toJS = function (context, tableid, defcols) {
   return columnToJS.call(this, context, tableid, defcols);
 };
 for (const [name, fn] of Object.entries(T.functions)) alasql.fn['T_' + name] = fn;
+alasql.fn.T_BACKSLASH = s => s.replace(/\u0001/g, '\\');
+alasql.fn.T_SUM_OF = (sum, count) => (count ? sum : null);
 
 const db = () => alasql.databases.alasql;
 const RECORDSET = {};
@@ -89,7 +91,11 @@ const DATEPART_FUNCTIONS = new Set(['DATEADD', 'DATEDIFF', 'DATEPART', 'DATENAME
 const ERROR_FUNCTIONS = { ERROR_MESSAGE: 'G_ERRMSG', ERROR_NUMBER: 'G_ERRNUM', ERROR_SEVERITY: 'G_ERRSEV', ERROR_STATE: 'G_ERRSTATE', ERROR_LINE: 'G_ERRLINE', ERROR_PROCEDURE: 'G_ERRPROC' };
 const SYSVARS = { IDENTITY: 'G_IDENTITY', ROWCOUNT: 'G_ROWCOUNT', ERROR: 'G_ERRNUM', TRANCOUNT: 'G_ZERO', FETCH_STATUS: 'G_ZERO' };
 
-const sqlString = s => "'" + String(s).replace(/'/g, "''") + "'";
+// A string literal for alasql, which takes a backslash in a literal as an escape where T-SQL takes it
+// as itself: a literal holding one is passed with a stand-in character that T_BACKSLASH turns back.
+const sqlString = s => String(s).includes('\\')
+  ? "T_BACKSLASH('" + String(s).replace(/'/g, "''").replace(/\\/g, '\u0001') + "')"
+  : "'" + String(s).replace(/'/g, "''") + "'";
 const findClose = (tokens, open) => {
   let depth = 0;
   for (let i = open; i < tokens.length; i++) {
@@ -391,8 +397,18 @@ class Engine {
   }
 
   rewrite(tokens, from, to, scope, out, tvfs) {
+    let depth = 0, orderBy = -1;
     for (let i = from; i < to; i++) {
-      const t = tokens[i], next = tokens[i + 1], prev = tokens[i - 1];
+      const t = tokens[i], next = tokens[i + 1], prev = tokens[i - 1], column = tokens[i + 2];
+      // In ORDER BY, table.column is the table's column also where a select item is named after
+      // it; alasql takes such a name for the select item unless it is an expression.
+      if (orderBy >= 0 && ['word', 'ident'].includes(t.k) && t.u !== 'DBO' && isOp(next, '.') && column
+          && ['word', 'ident'].includes(column.k) && !isOp(tokens[i + 3], '(')
+          && tokens.some((x, j) => x.u === column.u && isWord(tokens[j - 1], 'AS'))) {
+        out.push(`([${t.u}].[${column.u}])`);
+        i += 2;
+        continue;
+      }
       switch (t.k) {
         case 'str':
           out.push(isWord(prev, 'AS') ? `[${t.v.toUpperCase()}]` : sqlString(t.v));
@@ -410,9 +426,12 @@ class Engine {
         case 'temp': out.push(`[TMP_${t.u}]`); break;
         case 'ident': out.push(`[${t.u}]`); break;
         case 'op':
+          if (t.v === '(') depth++;
+          else if (t.v === ')' && --depth < orderBy) orderBy = -1;
           out.push(t.v === '!=' ? '<>' : t.v);
           break;
         case 'word': {
+          if (t.u === 'ORDER' && isWord(next, 'BY')) orderBy = depth;
           if (t.u === 'DBO' && isOp(next, '.')) { i++; break; }
           if (t.u === 'WITH' && isOp(next, '(') && isWord(tokens[i + 2], 'NOLOCK', 'ROWLOCK', 'UPDLOCK', 'READPAST', 'HOLDLOCK', 'NOWAIT')) { i = findClose(tokens, i + 1); break; }
           if (t.u === 'TOP' && isOp(next, '(')) {
@@ -451,6 +470,16 @@ class Engine {
             if (DATEPART_FUNCTIONS.has(t.u)) {
               out.push(`T_${t.u}(`, sqlString(tokens[i + 2].v));
               this.rewrite(tokens, i + 3, close + 1, scope, out, tvfs);
+              i = close;
+              break;
+            }
+            if (t.u === 'SUM') {
+              // SUM over no rows, or over NULLs alone, is NULL in T-SQL, where alasql gives 0.
+              out.push('T_SUM_OF(SUM(');
+              this.rewrite(tokens, i + 2, close, scope, out, tvfs);
+              out.push('),COUNT(');
+              this.rewrite(tokens, i + 2, close, scope, out, tvfs);
+              out.push('))');
               i = close;
               break;
             }
