@@ -556,11 +556,11 @@ public class PaymentFiles : System.Web.UI.Page
             row.Append(strnewline);
 
             dblAmount+= Convert.ToDouble(dr1[i]["NET_AMOUNT_TO_PAY"]);
-            // Full batches of 99 are registered with prefix "SDP", while the tail batch below is
-            // registered with "IP".
+            // Each CHAPS file, a full batch of 99 or the tail below, is registered as file type "2"
+            // with prefix "SDP".
             if (i > 0 && (i + 1) % 99 == 0)
             {
-                result = InsertFileDetails("1", "3", "SDP", "SIF", strTemp.ToString(), dblAmount.ToString(), PayingBankID, "1", "1");
+                result = InsertFileDetails("1", "2", "SDP", "SIF", strTemp.ToString(), dblAmount.ToString(), PayingBankID, "1", "1");
                 string[] strArray = result.Split('§');
                 if (result.Length > 0 && int.Parse(strArray[0]) > 0)
                 {
@@ -582,7 +582,7 @@ public class PaymentFiles : System.Web.UI.Page
        //Paymenet Rows % 99 != 0 
         if (dr1.Length % 99 != 0 && strTemp.Length > 0)
         {
-            result = InsertFileDetails("1", "3", "IP", "sif", strTemp.ToString(), dblAmount.ToString(), PayingBankID, "1", "1");
+            result = InsertFileDetails("1", "2", "SDP", "sif", strTemp.ToString(), dblAmount.ToString(), PayingBankID, "1", "1");
             string[] strArray = result.Split('§');
             if (result.Length > 0 && int.Parse(strArray[0]) > 0)
             {
