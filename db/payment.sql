@@ -22,6 +22,54 @@ CREATE TABLE SUB_CONTRACTOR_ADVANCE (
 )
 GO
 
+-- A payment line: NET_AMOUNT_TO_PAY (AMOUNT_TO_PAY less BANK_CHARGES) paid to sub-contractor
+-- MASTER_ID of company COMPANY_ID by payment type PAYMENT_TYPES_ID (MST_PAYMENT_TYPES: 1 BACS,
+-- 2 CHAPS, 3 international, 4 cheque) into the payee's account BANK_ID (MST_BANK), whose details
+-- the TO_ and SORT_CODE/SWIFT_CODE columns hold, from the company's paying account PAYING_BANK_ID
+-- (MST_INTERNAL_BANK), on VALUE_DATE. INV_NO names the invoices it pays, each followed by '#'.
+-- FILE_ID is the bank payment file (PAYMENT_FILE) it was written to, NULL until then;
+-- SDP_REFERENCE the bank's reference for it.
+CREATE TABLE PAYMENT_LINE (
+    PAYMENT_LINE_ID INT IDENTITY(1,1) PRIMARY KEY,
+    COMPANY_ID INT NULL,
+    MASTER_ID INT NULL,
+    PAYMENT_TYPES_ID INT NOT NULL,
+    BANK_ID INT NULL,
+    TO_BANK_NAME NVARCHAR(100) NULL,
+    TO_ACC_NUMBER NVARCHAR(50) NULL,
+    TO_ACC_NAME NVARCHAR(100) NULL,
+    SORT_CODE NVARCHAR(50) NULL,
+    SWIFT_CODE NVARCHAR(50) NULL,
+    AMOUNT_TO_PAY DECIMAL(18,2) NOT NULL DEFAULT 0,
+    BANK_CHARGES DECIMAL(18,2) NOT NULL DEFAULT 0,
+    NET_AMOUNT_TO_PAY DECIMAL(18,2) NOT NULL DEFAULT 0,
+    PAYING_BANK_ID INT NULL,
+    VALUE_DATE DATETIME NULL,
+    INV_NO NVARCHAR(1000) NULL,
+    FILE_ID INT NULL,
+    SDP_REFERENCE NVARCHAR(100) NULL,
+    CREATION_USER INT NULL,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- A deduction (MST_DEDUCTIONS; 1 is CIS) of DEDUCTION_AMOUNT taken from sub-contractor
+-- SUBCONTRACTOR_ID's payment line PAYMENT_LINE_ID, on PAYABLE_AMOUNT paid, on CREATION_DATE.
+-- BATCH_ID is the deduction batch (DEDUCTION_BATCH) it is paid over in, NULL until then.
+CREATE TABLE SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION (
+    SUB_PAYMENT_LINE_DEDUCTION_ID INT IDENTITY(1,1) PRIMARY KEY,
+    PAYMENT_LINE_ID INT NULL,
+    INVOICE_AUTHORIZATION_DETAIL_ID INT NULL,
+    SUBCONTRACTOR_ID INT NOT NULL,
+    DEDUCTIONS_ID INT NOT NULL,
+    DEDUCTION_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    PAYABLE_AMOUNT DECIMAL(18,2) NULL,
+    BATCH_ID INT NULL,
+    CREATION_USER INT NULL,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
 -- @CallType 7 lists the sub-contractors (not deleted) a payment line can be made for, by name
 -- (Name: the name followed by the registration number). The other parameters are those Payment.cs
 -- sends with its own call types.

@@ -40,11 +40,10 @@ namespace BUSINESSLAYER.Tests
                 "HU1", "0100", "", "co@company.example", "logo.png", showBanks, "1", "", "01/04/2024", "31/03/2025", "06/04/2024", "05/04/2025");
         }
 
-        /// <summary>A bank account: Bank.SaveCompanyBankDetails, which saves them, is not built yet.</summary>
+        /// <summary>A bank account of a company.</summary>
         private static int NewBank(int companyId, string bankName, string account)
         {
-            Db.Exec("INSERT INTO MST_BANK (MASTER_ID, BANK_NAME, ACC_NUMBER) VALUES (" + companyId + ", '" + bankName + "', '" + account + "')");
-            return Convert.ToInt32(Db.Scalar("SELECT MAX(BANK_ID) FROM MST_BANK WHERE BANK_NAME = '" + bankName + "'"));
+            return BankTests.NewAccount("6", companyId, bankName, account);
         }
 
         private static int NewSupplier(string name, string country = "", string expenseType = "", string stopPayments = "0")

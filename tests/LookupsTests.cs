@@ -43,12 +43,10 @@ namespace BUSINESSLAYER.Tests
             return Find(new Setup().getPaymentDetails(name, ""), "NAME", name, "PAYMENT_TYPES_ID");
         }
 
-        /// <summary>A bank account: Bank's saves are not built yet.</summary>
-        private static string NewBank(string table, string owner, int ownerId, string bank, string account, string flag = "ISACTIVE", int set = 1)
+        /// <summary>A bank account of a sub-contractor (call type "4") or a contractor ("5").</summary>
+        private static string NewBank(string callType, int ownerId, string bank, string account, string active = "1")
         {
-            Db.Exec("INSERT INTO " + table + " (" + owner + ", BANK_NAME, ACC_NUMBER, " + flag + ") VALUES (" + ownerId + ", "
-                + (bank == null ? "NULL" : "'" + bank + "'") + ", '" + account + "', " + set + ")");
-            return Db.Scalar("SELECT MAX(BANK_ID) FROM " + table + " WHERE ACC_NUMBER = '" + account + "'").ToString();
+            return BankTests.NewAccount(callType, ownerId, bank, account, active).ToString();
         }
 
         [Fact]
@@ -89,7 +87,7 @@ namespace BUSINESSLAYER.Tests
         {
             string cheque = Db.Unique("Cheque"), bacs = Db.Unique("Bacs");
             string chequeId = NewPaymentType(cheque, cheque), bacsId = NewPaymentType(bacs, bacs);
-            string bank = NewBank("MST_BANK", "MASTER_ID", SubContractorTests.NewSub(Db.Unique("Pat")), "Bank", Db.Unique("9"));
+            string bank = NewBank("4", SubContractorTests.NewSub(Db.Unique("Pat")), "Bank", Db.Unique("9"));
 
             string[] byCheque = Ddl(l => lists.Populate_PaymentType_For_CreatePaymetLine(l, 1, ""));
             Assert.Contains(chequeId + "=" + cheque, byCheque);
@@ -109,8 +107,8 @@ namespace BUSINESSLAYER.Tests
         {
             int owner = ContractorsTests.NewContractor(Db.Unique("Banked"));
             string current = Db.Unique("1"), old = Db.Unique("2");
-            string currentId = NewBank("MST_BANK", "MASTER_ID", owner, "Barclays", current);
-            string oldId = NewBank("MST_BANK", "MASTER_ID", owner, null, old, "ISACTIVE", 0);
+            string currentId = NewBank("5", owner, "Barclays", current);
+            string oldId = NewBank("5", owner, "", old, "0");
 
             string[] active = Ddl(l => lists.Populate_Bank_Id(l, owner));
             Assert.Contains(currentId + "=Barclays-" + current, active);
@@ -126,9 +124,9 @@ namespace BUSINESSLAYER.Tests
         {
             int company = ContractorsTests.NewCompany(Db.Unique("Payer"));
             string paying = Db.Unique("3"), receiving = Db.Unique("4"), plain = Db.Unique("5");
-            string payingId = NewBank("MST_INTERNAL_BANK", "COMPANY_ID", company, "Lloyds", paying, "PAYING");
-            string plainId = NewBank("MST_INTERNAL_BANK", "COMPANY_ID", company, "", plain, "PAYING");
-            NewBank("MST_INTERNAL_BANK", "COMPANY_ID", company, "Lloyds", receiving, "PAYING", 0);
+            string payingId = BankTests.NewOwnAccount(company, "Lloyds", paying, "1").ToString();
+            string plainId = BankTests.NewOwnAccount(company, "", plain, "1").ToString();
+            BankTests.NewOwnAccount(company, "Lloyds", receiving, "0");
             Assert.Equal(new[] { "0=-- Select Account --", plainId + "=" + plain, payingId + "=Lloyds - " + paying },
                 Ddl(l => lists.Populate_Payee_Account(l, company.ToString())));
         }

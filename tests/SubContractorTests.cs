@@ -46,11 +46,10 @@ namespace BUSINESSLAYER.Tests
                 "400", "inv@agency.example", "pay@agency.example", "1", "Weekly");
         }
 
-        /// <summary>A bank account: Bank's saves are not built yet.</summary>
-        private static int NewBank(int masterId, string name)
+        /// <summary>A bank account of a sub-contractor (call type "4") or a contractor ("5").</summary>
+        private static int NewBank(int masterId, string name, string callType = "4")
         {
-            Db.Exec("INSERT INTO MST_BANK (MASTER_ID, BANK_NAME, ACC_NUMBER) VALUES (" + masterId + ", '" + name + "', '12345678')");
-            return Convert.ToInt32(Db.Scalar("SELECT MAX(BANK_ID) FROM MST_BANK WHERE BANK_NAME = '" + name + "'"));
+            return BankTests.NewAccount(callType, masterId, name, name);
         }
 
         [Fact]
@@ -323,7 +322,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal("", label.Text);
 
             int contractor = NewContractor(Db.Unique("Agency"));
-            int account = NewBank(contractor, Db.Unique("BankC"));
+            int account = NewBank(contractor, Db.Unique("BankC"), "5");
             new Contractor().save_Payment_Details(contractor, 2, label, account + "~250.50", 0, 1, "0");
             Assert.Equal("Data Saved Successfully", label.Text);
             DataSet agency = new Contractor().load_ContPayment(contractor.ToString());
