@@ -466,14 +466,18 @@ CREATE PROCEDURE icml_spSearchPaymentFiles
 AS
 BEGIN
     SET NOCOUNT ON
-    DECLARE @Id INT, @Start DATETIME, @Value DATETIME, @Flags INT, @Count INT, @Saved INT, @Item INT, @Entry NVARCHAR(200),
+    DECLARE @Flagged TABLE (FILE_STATUS INT)
+    DECLARE @Id INT, @Start DATETIME, @Value DATETIME, @Count INT, @Saved INT, @Item INT, @Entry NVARCHAR(200),
         @Line NVARCHAR(50)
     SET @Id = CAST(ISNULL(NULLIF(@FILE_ID, ''), '0') AS INT)
     IF ISDATE(@START_DATE) = 1 SET @Start = CONVERT(DATETIME, @START_DATE, 103)
     IF ISDATE(@VALUE_DATE) = 1 SET @Value = CONVERT(DATETIME, @VALUE_DATE, 103)
     IF @CALLTYPE IN ('1', '2')
     BEGIN
-        SET @Flags = dbo.teltatix_fnYes(@DOWNLOADED) + dbo.teltatix_fnYes(@ACCEPTED) + dbo.teltatix_fnYes(@REJECTED) + dbo.teltatix_fnYes(@DELETED)
+        IF dbo.teltatix_fnYes(@DOWNLOADED) = 1 INSERT INTO @Flagged (FILE_STATUS) SELECT 1 UNION ALL SELECT 2
+        IF dbo.teltatix_fnYes(@ACCEPTED) = 1 INSERT INTO @Flagged (FILE_STATUS) VALUES (3)
+        IF dbo.teltatix_fnYes(@REJECTED) = 1 INSERT INTO @Flagged (FILE_STATUS) VALUES (4)
+        IF dbo.teltatix_fnYes(@DELETED) = 1 INSERT INTO @Flagged (FILE_STATUS) VALUES (5)
         SELECT F.FILE_ID, F.FILE_NAME, F.EXTENSION, F.BANK_TYPE, F.FILE_TYPE, F.TOTAL_AMOUNT, F.FILE_STATUS,
                CASE F.FILE_STATUS WHEN 1 THEN 'New' WHEN 2 THEN 'Downloaded' WHEN 3 THEN 'Accepted' WHEN 4 THEN 'Rejected'
                     WHEN 5 THEN 'Deleted' WHEN 8 THEN 'Cheques' ELSE '' END AS STATUS,
@@ -486,10 +490,7 @@ BEGIN
                AND (@Value IS NULL OR F.VALUE_DATE = @Value)
                AND (ISNULL(@AMOUNT, '') = '' OR F.TOTAL_AMOUNT = @AMOUNT)
                AND (ISNULL(@STATUS, '') = '' OR F.FILE_STATUS = @STATUS)
-               AND (@Flags = 0 OR (dbo.teltatix_fnYes(@DOWNLOADED) = 1 AND F.FILE_STATUS IN (1, 2))
-                    OR (dbo.teltatix_fnYes(@ACCEPTED) = 1 AND F.FILE_STATUS = 3)
-                    OR (dbo.teltatix_fnYes(@REJECTED) = 1 AND F.FILE_STATUS = 4)
-                    OR (dbo.teltatix_fnYes(@DELETED) = 1 AND F.FILE_STATUS = 5))))
+               AND (NOT EXISTS (SELECT 1 FROM @Flagged) OR EXISTS (SELECT 1 FROM @Flagged X WHERE X.FILE_STATUS = F.FILE_STATUS))))
         ORDER BY CASE WHEN @ORDER_BY = 'FILE_NAME' THEN F.FILE_NAME END, CASE WHEN @ORDER_BY = 'FILE_NAME DESC' THEN F.FILE_NAME END DESC,
                  CASE WHEN @ORDER_BY = 'TOTAL_AMOUNT' THEN F.TOTAL_AMOUNT END, CASE WHEN @ORDER_BY = 'TOTAL_AMOUNT DESC' THEN F.TOTAL_AMOUNT END DESC,
                  CASE WHEN @ORDER_BY = 'CREATION_DATE' THEN F.CREATION_DATE END, CASE WHEN @ORDER_BY = 'CREATION_DATE DESC' THEN F.CREATION_DATE END DESC,
