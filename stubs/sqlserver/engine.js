@@ -38,6 +38,24 @@ alasql.yy.Op.prototype.toJS = function (context, tableid, defcols) {
   }
   return opToJS.call(this, context, tableid, defcols);
 };
+// alasql hands an IN (SELECT ...) subquery every subquery parsed before it in the statement as its
+// own and gives it the first place in the statement's list, so of two subqueries in a statement
+// both ran the later one. It stays in the statement's list, after the others, as scalar and EXISTS
+// subqueries do (a subquery without a list of its own uses the statement's).
+const performAction = alasql.parser.performAction;
+alasql.parser.performAction = function (yytext, yyleng, yylineno, yy, yystate, $$) {
+  const before = yy.queries;
+  const result = performAction.apply(this, arguments);
+  const op = this.$;
+  if (before && before.length && op instanceof alasql.yy.Op && (op.op === 'IN' || op.op === 'NOT IN') && op.right instanceof alasql.yy.Select
+      && yy.queries !== before && yy.queries.length === 1 && yy.queries[0] === op.right) {
+    delete op.right.queries;
+    before.push(op.right);
+    yy.queries = before;
+    op.queriesidx = before.length - 1;
+  }
+  return result;
+};
 const uniOpToJS = alasql.yy.UniOp.prototype.toJS;
 alasql.yy.UniOp.prototype.toJS = function (context, tableid, defcols) {
   if (this.op === 'NOT') return `alasql.tsql.not(${this.right.toJS(context, tableid, defcols)})`;
@@ -657,7 +675,8 @@ class Engine {
       case 'CONVERT': { const at = topLevelOp(inner, 0, inner.length, ','); return T.parseTypeText(inner.slice(0, at).map(x => x.text || x.v).join(''), 'cast'); }
       case 'COUNT': case 'LEN': case 'CHARINDEX': case 'DATEDIFF': case 'DATEPART': case 'YEAR': case 'MONTH': case 'DAY': case 'ISNUMERIC': return { name: 'INT' };
       case 'GETDATE': case 'DATEADD': return { name: 'DATETIME' };
-      case 'SUM': case 'MAX': case 'MIN': case 'ISNULL': case 'COALESCE': {
+      // ABS and ROUND give the type of the value they take.
+      case 'SUM': case 'MAX': case 'MIN': case 'ISNULL': case 'COALESCE': case 'ABS': case 'ROUND': {
         const argEnd = topLevelOp(inner, 0, inner.length, ',');
         let arg = inner.slice(0, argEnd);
         if (isWord(arg[0], 'DISTINCT')) arg = arg.slice(1);

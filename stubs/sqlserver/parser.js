@@ -270,6 +270,17 @@ class Parser {
     this.expectWord('SELECT');
     let p = this.pos;
     while (isWord(this.tokens[p], 'DISTINCT', 'ALL')) p++;
+    if (isWord(this.tokens[p], 'TOP')) {
+      // TOP n, TOP (expr), PERCENT, WITH TIES come before the first item, as in SELECT TOP 1 @v = x.
+      p++;
+      if (isOp(this.tokens[p], '(')) for (let depth = 0; this.tokens[p]; p++) {
+        if (isOp(this.tokens[p], '(')) depth++;
+        else if (isOp(this.tokens[p], ')') && --depth === 0) break;
+      }
+      p++;
+      if (isWord(this.tokens[p], 'PERCENT')) p++;
+      if (isWord(this.tokens[p], 'WITH') && isWord(this.tokens[p + 1], 'TIES')) p += 2;
+    }
     const assign = this.tokens[p] && this.tokens[p].k === 'var' && isOp(this.tokens[p + 1], '=', '+=');
     this.scanExpr();
     return { k: 'select', tokens: this.tokens.slice(start, this.pos), assign, scope: this.scope };
