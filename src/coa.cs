@@ -578,7 +578,8 @@ namespace BUSINESSLAYER
         {
             DataSet objDS = null;
 
-            objDS = objAccess.RunSPReturnDataSet("AC_PS_COA", new SqlParameter[] { new SqlParameter("@CALL_TYPE", 23), 
+            // Call type 18: 23 is countLedgerInTranDetails' count, which gave this search a count instead of its ledgers.
+            objDS = objAccess.RunSPReturnDataSet("AC_PS_COA", new SqlParameter[] { new SqlParameter("@CALL_TYPE", 18), 
                                                             new SqlParameter("@COA_NAME", Coa_Name), new SqlParameter("@DR_CR", rbtn), new SqlParameter("@MAPPING_NO",MappingNo),new SqlParameter("@COMPANYID", cmp_id),new SqlParameter("@COA_CMP_CMP_FYEAR_FK", fyear_id)});
             return objDS;
         }
