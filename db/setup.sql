@@ -263,7 +263,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '3'
         SELECT PAYMENT_TYPES_ID, NAME, SHORT_NAME, CAST(STATUS AS INT) AS RDSTATUS
         FROM MST_PAYMENT_TYPES
@@ -313,7 +316,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1' OR @CallType = '3'
         SELECT PAYMENT_TYPE_ID, PAYMENT_TYPES, SHORT_NAME, UK_NONUK, VALUE_DATE, DEFAULT_BANK_CHARGE, MAX_BANK_CHARGE,
                CAST(STATUS AS INT) AS RDSTATUS
@@ -362,7 +368,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1'
         SELECT CONTRACT_RULE_UNIT_ID, NAME, CAST(STATUS AS INT) AS RDSTATUS
         FROM MST_CONTRACT_RULE_UNIT
@@ -405,7 +414,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1'
         SELECT OCCUPATION_ID, NAME, CAST(STATUS AS INT) AS RDSTATUS
         FROM MST_OCCUPATION
@@ -448,7 +460,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1'
         SELECT NOTES_SUBJECT_ID, NOTES_SUBJECT_NAME, CAST(NOTES_SUBJECT_STATUS AS INT) AS RDSTATUS
         FROM MST_NOTES_SUBJECT
@@ -625,7 +640,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1' OR (@CallType = '2' AND @EditId IS NULL)
         SELECT COUNTRY_ID, NAME, NATIONALITY, CAST(STATUS AS INT) AS RDSTATUS
         FROM MST_COUNTRY
@@ -664,7 +682,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1'
         SELECT CONTRACT_RULES_ID, NAME, CAST(STATUS AS INT) AS RDSTATUS FROM MST_CONTRACT_RULES ORDER BY NAME
     ELSE IF @CallType = '2'
@@ -870,7 +891,10 @@ GO
 
 -- @CallType: 1 lists every expense type; 2 saves expense type @EditId and sets @RESULT to its id,
 -- or 0 when the name is taken; 4 turns expense type @EditId active or inactive; 5 returns expense
--- type @EditId.
+-- type @EditId. The ledger pickers (coa_name, coa_id_pk, by name), where @LedgerID is the ledger the
+-- record being edited has, always offered: 6 the groups of the chart; 7 the ledgers under group
+-- @GroupID that no other expense type has; 9 the ledgers under group @GroupID; 11 the sales ledgers
+-- (account type 7) and 12 the duties and taxes ledgers (account type 11), for revenue and VAT.
 CREATE PROCEDURE teltatix_spExpenseTypes
     @CallType NVARCHAR(10) = NULL,
     @EditId NVARCHAR(20) = NULL,
@@ -885,7 +909,10 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT
+    DECLARE @Group TABLE (COA_ID_PK INT)
     SET @Id = CAST(ISNULL(NULLIF(@EditId, ''), '0') AS INT)
+    IF @CallType = '7' OR @CallType = '9'
+        INSERT INTO @Group (COA_ID_PK) SELECT COA_ID_PK FROM udf_Hier_Mapping_No(CAST(NULLIF(@GroupID, '') AS INT))
     IF @CallType = '1' OR @CallType = '5'
         SELECT EXPENSE_TYPES_ID, NAME, SHORT_NAME, GROUP_ID, LEDGER_ID, COA_MAPPING_NO, CAST(STATUS AS INT) AS RDSTATUS
         FROM MST_EXPENSE_TYPES WHERE @CallType = '1' OR EXPENSE_TYPES_ID = @Id
@@ -912,6 +939,18 @@ BEGIN
     ELSE IF @CallType = '4'
         UPDATE MST_EXPENSE_TYPES SET STATUS = CASE WHEN STATUS = 1 THEN 0 ELSE 1 END, UPDATION_DATE = GETDATE()
         WHERE EXPENSE_TYPES_ID = @Id
+    ELSE IF @CallType = '6'
+        SELECT COA_NAME AS coa_name, COA_ID_PK AS coa_id_pk FROM AC_COA WHERE COA_IS_GROUP = 1 ORDER BY COA_NAME
+    ELSE IF @CallType IN ('7', '9', '11', '12')
+        SELECT A.COA_NAME AS coa_name, A.COA_ID_PK AS coa_id_pk FROM AC_COA A
+        WHERE A.COA_IS_GROUP = 0
+          AND (CAST(A.COA_ID_PK AS NVARCHAR(20)) = @LedgerID
+               OR (@CallType = '7' AND A.COA_ID_PK IN (SELECT COA_ID_PK FROM @Group)
+                   AND NOT EXISTS (SELECT 1 FROM MST_EXPENSE_TYPES E WHERE E.LEDGER_ID = A.COA_ID_PK))
+               OR (@CallType = '9' AND A.COA_ID_PK IN (SELECT COA_ID_PK FROM @Group))
+               OR (@CallType = '11' AND A.AC_ACC_TYPE_FK = 7)
+               OR (@CallType = '12' AND A.AC_ACC_TYPE_FK = 11))
+        ORDER BY A.COA_NAME
 END
 GO
 

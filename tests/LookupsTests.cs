@@ -13,12 +13,12 @@ namespace BUSINESSLAYER.Tests
         private readonly MasterPopulate lists = new MasterPopulate();
 
         /// <summary>The list's items as "value=text".</summary>
-        private static string[] Items(ListControl list)
+        internal static string[] Items(ListControl list)
         {
             return list.Items.Cast<ListItem>().Select(i => i.Value + "=" + i.Text).ToArray();
         }
 
-        private static string[] Ddl(Action<DropDownList> populate)
+        internal static string[] Ddl(Action<DropDownList> populate)
         {
             DropDownList list = new DropDownList();
             populate(list);
