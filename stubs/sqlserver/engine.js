@@ -91,6 +91,14 @@ alasql.yy.Column.prototype.toJS = function (context, tableid, defcols) {
   if (table && table.columns && !table.columns.some(c => c.columnid === this.columnid)) throw new SqlError(`Invalid column name '${this.columnid}'.`, 207);
   return columnToJS.call(this, context, tableid, defcols);
 };
+// MIN and MAX of any type, NULLs left out (alasql's own take only numbers and dates).
+const extreme = op => (v, acc, stage) => {
+  if (stage === 1) return T.isNull(v) ? null : v;
+  if (stage === 2) return T.isNull(v) ? acc : T.isNull(acc) || T.cmp(op, v, acc) ? v : acc;
+  return acc === undefined ? null : acc;
+};
+alasql.aggr.T_MAX = extreme('>');
+alasql.aggr.T_MIN = extreme('<');
 for (const [name, fn] of Object.entries(T.functions)) alasql.fn['T_' + name] = fn;
 alasql.fn.T_BACKSLASH = s => s.replace(/\u0001/g, '\\');
 alasql.fn.T_SUM_OF = (sum, count) => (count ? sum : null);
@@ -130,6 +138,7 @@ class Engine {
     this.procs = new Map();
     this.functions = new Map();
     this.tvfCount = 0;
+    this.rowCount = 0;
   }
 
   // ---- scripts and batches ----
@@ -366,13 +375,15 @@ class Engine {
       alasql(`DROP TABLE IF EXISTS [${alasqlName}]`);
     }
     const defs = columns.map(c => `[${c.name}] ${typeText(c.type).replace('(MAX)', '')}` + (c.identity ? ` IDENTITY(${c.identity[0]},${c.identity[1]})` : ''));
-    alasql(`CREATE TABLE [${alasqlName}] (${defs.join(', ')})`);
+    // Every row carries a hidden row id, by which UPDATE and DELETE find the rows they touch.
+    alasql(`CREATE TABLE [${alasqlName}] (${defs.join(', ')}, [__RID] INT)`);
     this.tables.set(alasqlName, { name: alasqlName, columns });
   }
 
   // Gives a table's new or changed rows its column types, defaults and length limits.
   normalize(meta, rows, ctx, inserted) {
     for (const row of rows) {
+      if (inserted) row.__RID = ++this.rowCount;
       for (const col of meta.columns) {
         let v = row[col.name];
         if (inserted && v === undefined && col.defaultExpr) v = this.evaluate(col.defaultExpr, ctx);
@@ -501,6 +512,13 @@ class Engine {
               i = close;
               break;
             }
+            if (t.u === 'MIN' || t.u === 'MAX') {
+              out.push(`T_${t.u}(`);
+              this.rewrite(tokens, isWord(tokens[i + 2], 'DISTINCT', 'ALL') ? i + 3 : i + 2, close, scope, out, tvfs);
+              out.push(')');
+              i = close;
+              break;
+            }
             if (T.functions[t.u] && !AGGREGATES.has(t.u)) { out.push('T_' + t.u); break; }
             if (this.functions.has(t.u)) { out.push('U_' + t.u); break; }
             out.push(t.u);
@@ -575,7 +593,12 @@ class Engine {
 
   dml(s, ctx) {
     const tokens = s.tokens;
-    const target = s.verb === 'INSERT' ? s.table : dmlTarget(tokens, s.scope || ctx.scope);
+    let target = s.verb === 'INSERT' ? s.table : dmlTarget(tokens, s.scope || ctx.scope);
+    if (!this.tables.has(this.tableName(target))) {
+      // The target may be an alias of a table in the statement's FROM clause.
+      const alias = referencedTables(tokens, s.scope || ctx.scope).aliases.find(a => a[0] === target && a[1] !== target);
+      if (alias) target = alias[1];
+    }
     const meta = this.tables.get(this.tableName(target));
     const t = meta && db().tables[meta.name];
     if (!meta || !t) throw new SqlError(`Invalid object name '${target}'.`, 208);
@@ -591,10 +614,11 @@ class Engine {
       if (s.defaultValues) {
         this.insertRecord(meta, {}, ctx);
         count = 1;
+      } else if (s.verb === 'INSERT') {
+        count = this.query(withColumnList(s, meta), ctx, s.scope);
+        this.normalize(meta, t.data.slice(before), ctx, true);
       } else {
-        count = this.query(s.verb === 'DELETE' && !isWord(tokens[1], 'FROM') ? withFrom(tokens) : tokens, ctx, s.scope);
-        if (s.verb === 'INSERT') this.normalize(meta, t.data.slice(before), ctx, true);
-        if (s.verb === 'UPDATE') this.normalize(meta, t.data, ctx, false);
+        count = this.updateOrDelete(s, meta, t, ctx);
       }
     } catch (e) {
       t.data = snapshot;
@@ -607,11 +631,33 @@ class Engine {
     return null;
   }
 
+  // UPDATE and DELETE run as a SELECT of the row ids they touch, with the new values (alasql's
+  // own can neither join nor correlate a subquery): SET expressions all see the old row.
+  updateOrDelete(s, meta, t, ctx) {
+    if (!s.rowQuery) s.rowQuery = rowQuery(s, meta);
+    const q = s.rowQuery;
+    const rows = this.query(q.tokens, ctx, s.scope);
+    const byId = new Map(t.data.map(r => [r.__RID, r]));
+    const touched = new Map();
+    for (const r of rows) {
+      const row = byId.get(r.__K);
+      if (row && !touched.has(row)) touched.set(row, r);
+    }
+    if (s.verb === 'DELETE') {
+      t.data = t.data.filter(r => !touched.has(r));
+    } else {
+      for (const [row, r] of touched) q.assignments.forEach((a, n) => { row[a.column] = r['__V' + n] === undefined ? null : r['__V' + n]; });
+      this.normalize(meta, [...touched.keys()], ctx, false);
+    }
+    return touched.size;
+  }
+
   // Columns and rows of a SELECT with SQL Server's types: the column's own type where the item
   // reads a column, else the type that CAST, CONVERT, a variable, a literal or a function gives,
   // else the type the values have.
   shape(result, s, ctx) {
     if (!s.items) s.items = selectItems(s.tokens);
+    result.columns = result.columns.filter(c => c.columnid !== '__RID');
     const names = result.columns.map(c => c.columnid);
     const positional = s.items && !s.items.some(it => it.star) && s.items.length === names.length;
     const refs = referencedTables(s.tokens, s.scope || ctx.scope);
@@ -846,10 +892,66 @@ function dmlTarget(tokens, scope) {
   return t.u;
 }
 
-function withFrom(tokens) {
-  const copy = [tokens[0], { k: 'word', v: 'FROM', u: 'FROM' }, ...tokens.slice(1)];
-  return copy;
+const word = v => ({ k: 'word', v, u: v });
+const op = v => ({ k: 'op', v });
+const ident = v => ({ k: 'ident', v, u: v });
+
+// INSERT INTO t VALUES (...) names the columns, identity left out, as SQL Server fills them.
+function withColumnList(s, meta) {
+  if (s.withColumns) return s.withColumns;
+  const tokens = s.tokens;
+  const at = tokens.findIndex(t => isWord(t, 'VALUES'));
+  if (at < 0 || isOp(tokens[at - 1], ')')) return (s.withColumns = tokens);
+  const columns = meta.columns.filter(c => !c.identity).flatMap((c, i) => (i ? [op(','), ident(c.name)] : [ident(c.name)]));
+  return (s.withColumns = [...tokens.slice(0, at), op('('), ...columns, op(')'), ...tokens.slice(at)]);
 }
+
+// The SELECT behind an UPDATE or DELETE: the target's row ids (and, for UPDATE, each SET
+// expression) over the FROM clause, or the target alone, filtered by the WHERE clause.
+function rowQuery(s, meta) {
+  const tokens = s.tokens;
+  let i = 1;
+  const top = [];
+  if (isWord(tokens[i], 'TOP')) {
+    const end = isOp(tokens[i + 1], '(') ? findClose(tokens, i + 1) + 1 : i + 2;
+    top.push(...tokens.slice(i, end));
+    i = end;
+  }
+  if (s.verb === 'DELETE' && isWord(tokens[i], 'FROM')) i++;
+  const targetStart = i;
+  if (isWord(tokens[i], 'DBO') && isOp(tokens[i + 1], '.')) i += 2;
+  const target = tokens[i++];
+  const targetEnd = i;
+  if (isWord(tokens[i], 'WITH') && isOp(tokens[i + 1], '(')) i = findClose(tokens, i + 1) + 1;
+  const assignments = [];
+  if (s.verb === 'UPDATE') {
+    i++;
+    const end = topLevel(tokens, i, tokens.length, t => isWord(t, 'FROM', 'WHERE', 'OPTION'));
+    const setEnd = end < 0 ? tokens.length : end;
+    for (const a of splitArgs(tokens, i, setEnd)) {
+      const j = isOp(a[1], '.') ? 2 : 0;
+      if (!a[j] || !isOp(a[j + 1], '=', '+=', '-=', '*=', '/=')) throw new SqlError(`Incorrect syntax near '${(a[j + 1] || a[0]).v}'.`, 102, 15);
+      const column = a[j].u;
+      if (!meta.columns.some(c => c.name === column)) throw new SqlError(`Invalid column name '${a[j].v}'.`, 207);
+      let expr = a.slice(j + 2);
+      if (a[j + 1].v !== '=') expr = [...a.slice(0, j + 1), op(a[j + 1].v[0]), op('('), ...expr, op(')')];
+      assignments.push({ column, expr });
+    }
+    i = setEnd;
+  }
+  let from = tokens.slice(targetStart, targetEnd);
+  if (isWord(tokens[i], 'FROM')) {
+    const end = topLevel(tokens, i + 1, tokens.length, t => isWord(t, 'WHERE', 'OPTION'));
+    from = tokens.slice(i + 1, end < 0 ? tokens.length : end);
+    i = end < 0 ? tokens.length : end;
+  }
+  const out = [word('SELECT'), ...top, target, op('.'), ident('__RID'), word('AS'), ident('__K')];
+  assignments.forEach((a, n) => out.push(op(','), op('('), ...a.expr, op(')'), word('AS'), ident('__V' + n)));
+  out.push(word('FROM'), ...from);
+  if (isWord(tokens[i], 'WHERE')) out.push(...tokens.slice(i, topLevelWordEnd(tokens, i + 1, 'OPTION')));
+  return { tokens: out, assignments };
+}
+const topLevelWordEnd = (tokens, from, w) => { const i = topLevel(tokens, from, tokens.length, t => isWord(t, w)); return i < 0 ? tokens.length : i; };
 
 function inferType(values) {
   let type = null;
