@@ -573,11 +573,18 @@ GO
 -- gross amount from @Invoice_Range_from to @Invoice_Range_To, date from @INVOICE_DATE_From to
 -- @INVOICE_DATE_To (a blank bound is open), invoice @INVOICE_ID (any when 0), number holding
 -- @Invoice_Number, of company @COMPANY_ID (any when 0), cancelled or not as @CANCELLED says (any
--- when NULL). The receipt flags @RS_Unmatched, @RS_Partly_matched, @RS_Fully_matched keep the
--- invoices whose receipt status is ticked, the payment flags @PS_Unpaid, @PS_Partly_paid,
--- @PS_Fully_paid those whose payment status is ticked; with none of a group ticked, that status
--- does not narrow the search. (The other parameters, and the other call types, are the invoicing
--- pages'.)
+-- when NULL), of invoice type @Type (INVOICE.INVOICE_TYPE; any when blank or 0), billing
+-- sub-contractor @SUB_CONTRACTOR_ID (any when blank or 0). The receipt flags @RS_Unmatched,
+-- @RS_Partly_matched, @RS_Fully_matched keep the invoices whose receipt status is ticked, the
+-- payment flags @PS_Unpaid, @PS_Partly_paid, @PS_Fully_paid those whose payment status is ticked,
+-- the flags @UNAUTHORIZED, @PARTLY_AUTHORIZED, @FULLY_AUTHORIZED those whose authorisation status
+-- is ticked; with none of a group ticked, that status does not narrow the search. Latest first.
+-- 2 searches as 1 and returns only rows @START_RECORD to @END_RECORD (counted from 1) in the order
+--   @ORDER_BY names (INVOICE_NUMBER, INVOICE_DATE, CONTRACTOR_NAME or GROSS_AMOUNT, each may be
+--   followed by DESC; latest first when blank or another), then their number in all as
+--   TOTAL_RECORDS.
+-- 3 cancels invoice @INVOICE_ID and returns 0, or, when credit notes not cancelled are raised
+--   against it, leaves it and returns their number.
 CREATE PROCEDURE teltatix_spContractorInvoice
     @Call_Type INT = NULL,
     @cONTRACTORiD INT = 0,
@@ -606,21 +613,30 @@ CREATE PROCEDURE teltatix_spContractorInvoice
 AS
 BEGIN
     SET NOCOUNT ON
-    DECLARE @AmountFrom DECIMAL(18,2), @AmountTo DECIMAL(18,2), @DateFrom DATETIME, @DateTo DATETIME
-    IF @Call_Type = 1
+    DECLARE @AmountFrom DECIMAL(18,2), @AmountTo DECIMAL(18,2), @DateFrom DATETIME, @DateTo DATETIME, @Order NVARCHAR(100),
+            @Skip INT, @Take INT
+    DECLARE @Found TABLE (INVOICE_ID INT, INVOICE_NUMBER NVARCHAR(50), INVOICE_DATE DATETIME, CONTRACTOR_ID INT,
+            CONTRACTOR_NAME NVARCHAR(200), COMPANY_ID INT, INVOICE_TYPE INT, NET_AMOUNT DECIMAL(18,2), VAT_AMOUNT DECIMAL(18,2),
+            GROSS_AMOUNT DECIMAL(18,2), RECEIPT_STATUS INT, PAYMENT_STATUS INT, AUTHORIZATION_STATUS INT, CANCELLED INT)
+    IF @Call_Type IN (1, 2)
     BEGIN
         SET @AmountFrom = CAST(NULLIF(LTRIM(RTRIM(ISNULL(@Invoice_Range_from, ''))), '') AS DECIMAL(18,2))
         SET @AmountTo = CAST(NULLIF(LTRIM(RTRIM(ISNULL(@Invoice_Range_To, ''))), '') AS DECIMAL(18,2))
         SET @DateFrom = CONVERT(DATETIME, NULLIF(LTRIM(RTRIM(ISNULL(@INVOICE_DATE_From, ''))), ''), 103)
         SET @DateTo = CONVERT(DATETIME, NULLIF(LTRIM(RTRIM(ISNULL(@INVOICE_DATE_To, ''))), ''), 103)
-        SELECT I.INVOICE_ID, I.INVOICE_NUMBER, I.INVOICE_DATE, I.CONTRACTOR_ID, C.NAME AS CONTRACTOR_NAME, I.COMPANY_ID,
-               I.NET_AMOUNT, I.VAT_AMOUNT, I.GROSS_AMOUNT, I.RECEIPT_STATUS, I.PAYMENT_STATUS,
-               CAST(I.CANCELLED AS INT) AS CANCELLED
+        INSERT INTO @Found (INVOICE_ID, INVOICE_NUMBER, INVOICE_DATE, CONTRACTOR_ID, CONTRACTOR_NAME, COMPANY_ID, INVOICE_TYPE,
+            NET_AMOUNT, VAT_AMOUNT, GROSS_AMOUNT, RECEIPT_STATUS, PAYMENT_STATUS, AUTHORIZATION_STATUS, CANCELLED)
+        SELECT I.INVOICE_ID, I.INVOICE_NUMBER, I.INVOICE_DATE, I.CONTRACTOR_ID, C.NAME, I.COMPANY_ID, I.INVOICE_TYPE,
+               I.NET_AMOUNT, I.VAT_AMOUNT, I.GROSS_AMOUNT, I.RECEIPT_STATUS, I.PAYMENT_STATUS, I.AUTHORIZATION_STATUS,
+               CAST(I.CANCELLED AS INT)
         FROM INVOICE I LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = I.CONTRACTOR_ID
         WHERE (ISNULL(@cONTRACTORiD, 0) = 0 OR I.CONTRACTOR_ID = @cONTRACTORiD)
           AND (ISNULL(@INVOICE_ID, 0) = 0 OR I.INVOICE_ID = @INVOICE_ID)
           AND (ISNULL(@COMPANY_ID, 0) = 0 OR I.COMPANY_ID = @COMPANY_ID)
           AND (@CANCELLED IS NULL OR I.CANCELLED = @CANCELLED)
+          AND (ISNULL(@Type, '') IN ('', '0') OR I.INVOICE_TYPE = @Type)
+          AND (ISNULL(@SUB_CONTRACTOR_ID, '') IN ('', '0')
+               OR EXISTS (SELECT 1 FROM INVOICE_DETAIL D WHERE D.INVOICE_ID = I.INVOICE_ID AND D.SUB_CONTRACTOR_ID = @SUB_CONTRACTOR_ID))
           AND (ISNULL(@Invoice_Number, '') = '' OR I.INVOICE_NUMBER LIKE '%' + @Invoice_Number + '%')
           AND (@AmountFrom IS NULL OR I.GROSS_AMOUNT >= @AmountFrom)
           AND (@AmountTo IS NULL OR I.GROSS_AMOUNT <= @AmountTo)
@@ -632,7 +648,44 @@ BEGIN
           AND ((ISNULL(@PS_Unpaid, 0) = 0 AND ISNULL(@PS_Partly_paid, 0) = 0 AND ISNULL(@PS_Fully_paid, 0) = 0)
                OR (@PS_Unpaid = 1 AND I.PAYMENT_STATUS = 0) OR (@PS_Partly_paid = 1 AND I.PAYMENT_STATUS = 1)
                OR (@PS_Fully_paid = 1 AND I.PAYMENT_STATUS = 2))
-        ORDER BY I.INVOICE_DATE DESC, I.INVOICE_ID DESC
+          AND ((ISNULL(@UNAUTHORIZED, 0) = 0 AND ISNULL(@PARTLY_AUTHORIZED, 0) = 0 AND ISNULL(@FULLY_AUTHORIZED, 0) = 0)
+               OR (@UNAUTHORIZED = 1 AND I.AUTHORIZATION_STATUS = 0) OR (@PARTLY_AUTHORIZED = 1 AND I.AUTHORIZATION_STATUS = 1)
+               OR (@FULLY_AUTHORIZED = 1 AND I.AUTHORIZATION_STATUS = 2))
+    END
+    IF @Call_Type = 1
+        SELECT INVOICE_ID, INVOICE_NUMBER, INVOICE_DATE, CONTRACTOR_ID, CONTRACTOR_NAME, COMPANY_ID, INVOICE_TYPE, NET_AMOUNT,
+               VAT_AMOUNT, GROSS_AMOUNT, RECEIPT_STATUS, PAYMENT_STATUS, AUTHORIZATION_STATUS, CANCELLED
+        FROM @Found ORDER BY INVOICE_DATE DESC, INVOICE_ID DESC
+    ELSE IF @Call_Type = 2
+    BEGIN
+        SET @Order = UPPER(LTRIM(RTRIM(ISNULL(@ORDER_BY, ''))))
+        SET @Skip = ISNULL(@START_RECORD, 1) - 1
+        IF @Skip < 0 SET @Skip = 0
+        SET @Take = ISNULL(@END_RECORD, 2147483647) - @Skip
+        IF @Take < 1 SET @Take = 1
+        SELECT INVOICE_ID, INVOICE_NUMBER, INVOICE_DATE, CONTRACTOR_ID, CONTRACTOR_NAME, COMPANY_ID, INVOICE_TYPE, NET_AMOUNT,
+               VAT_AMOUNT, GROSS_AMOUNT, RECEIPT_STATUS, PAYMENT_STATUS, AUTHORIZATION_STATUS, CANCELLED
+        FROM @Found
+        ORDER BY CASE WHEN @Order = 'INVOICE_NUMBER' THEN INVOICE_NUMBER END,
+                 CASE WHEN @Order = 'INVOICE_NUMBER DESC' THEN INVOICE_NUMBER END DESC,
+                 CASE WHEN @Order = 'CONTRACTOR_NAME' THEN CONTRACTOR_NAME END,
+                 CASE WHEN @Order = 'CONTRACTOR_NAME DESC' THEN CONTRACTOR_NAME END DESC,
+                 CASE WHEN @Order = 'GROSS_AMOUNT' THEN GROSS_AMOUNT END,
+                 CASE WHEN @Order = 'GROSS_AMOUNT DESC' THEN GROSS_AMOUNT END DESC,
+                 CASE WHEN @Order = 'INVOICE_DATE' THEN INVOICE_DATE END,
+                 INVOICE_DATE DESC, INVOICE_ID DESC
+        OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY
+        SELECT COUNT(*) AS TOTAL_RECORDS FROM @Found
+    END
+    ELSE IF @Call_Type = 3
+    BEGIN
+        IF EXISTS (SELECT 1 FROM CREDIT_NOTE WHERE INVOICE_ID = @INVOICE_ID AND CANCELLED = 0)
+        BEGIN
+            SELECT CAST(COUNT(*) AS INT) AS ACTIVE_CREDIT_NOTES FROM CREDIT_NOTE WHERE INVOICE_ID = @INVOICE_ID AND CANCELLED = 0
+            RETURN
+        END
+        UPDATE INVOICE SET CANCELLED = 1, UPDATION_DATE = GETDATE() WHERE INVOICE_ID = @INVOICE_ID
+        SELECT 0 AS ACTIVE_CREDIT_NOTES
     END
 END
 GO
@@ -793,7 +846,10 @@ GO
 --   says (any when NULL); the flags @Fully, @Partially, @Unpaid keep the invoices fully paid,
 --   partly paid, unpaid (all when none is ticked). PAYMENT_STATUS reads Unpaid, Partly paid or
 --   Fully paid.
--- (The other call types, and the parameters they take, are the invoicing and payment pages'.)
+-- 5 cancels supplier invoice @INVOICE_NUMBER (its SUPPLIER_INVOICE_ID, as the search lists it).
+-- 12 returns history version @SuppHistID (the invoice as it was, with the reason for the change),
+--   then its lines as they were.
+-- (The other call types, and the parameters they take, are the payment pages'.)
 CREATE PROCEDURE teltatix_spSupplierInvoice
     @Call_Type INT = NULL,
     @SUPPLIER_INVOICE_ID INT = 0,
@@ -972,6 +1028,17 @@ BEGIN
                OR (@Fully = 1 AND I.AMOUNT_PAID > 0 AND I.AMOUNT_PAID >= I.GROSS_AMOUNT)
                OR (@Partially = 1 AND I.AMOUNT_PAID > 0 AND I.AMOUNT_PAID < I.GROSS_AMOUNT))
         ORDER BY I.INVOICE_DATE DESC, I.SUPPLIER_INVOICE_ID DESC
+    END
+    ELSE IF @Call_Type = 5
+        UPDATE SUPPLIER_INVOICE SET CANCELLED = 1, UPDATION_DATE = GETDATE() WHERE SUPPLIER_INVOICE_ID = @INVOICE_NUMBER
+    ELSE IF @Call_Type = 12
+    BEGIN
+        SELECT H.SUPPLIER_INVOICE_HISTORY_ID, H.SUPPLIER_INVOICE_ID, H.INVOICE_NUMBER, CONVERT(VARCHAR(10), H.INVOICE_DATE, 103)
+               AS INVOICE_DATE, H.VAT_RATE, H.NOTE, H.NET_AMOUNT, H.VAT_AMOUNT, H.GROSS_AMOUNT, H.REASON, H.CREATION_USER,
+               CONVERT(VARCHAR(10), H.CREATION_DATE, 103) AS CHANGED_ON
+        FROM SUPPLIER_INVOICE_HISTORY H WHERE H.SUPPLIER_INVOICE_HISTORY_ID = @SuppHistID
+        SELECT HISTORY_DETAIL_ID, SUPPLIER_INVOICE_DETAIL_ID, DESCRIPTION, AMOUNT, VAT_RATE, VAT_AMOUNT
+        FROM SUPPLIER_INVOICE_HISTORY_DETAIL WHERE SUPPLIER_INVOICE_HISTORY_ID = @SuppHistID ORDER BY HISTORY_DETAIL_ID
     END
 END
 GO

@@ -46,7 +46,7 @@ namespace BUSINESSLAYER.Tests
             return BankTests.NewAccount("6", companyId, bankName, account);
         }
 
-        private static int NewSupplier(string name, string country = "", string expenseType = "", string stopPayments = "0")
+        internal static int NewSupplier(string name, string country = "", string expenseType = "", string stopPayments = "0")
         {
             return new Supplier().InsertUpdateSupplier("", " " + name + " ", "1 Mill Lane", "", "", "Hull", "HU2", country, "0200", "",
                 "", "sales@supplier.example", "inv@supplier.example", "pay@supplier.example", expenseType, "1", " Ring first ", stopPayments);
@@ -169,7 +169,7 @@ namespace BUSINESSLAYER.Tests
             Assert.DoesNotContain(hides.ToString(), Column(contractor.Populate_Company().Tables[0], "COMPANY_ID"));
         }
 
-        /// <summary>An invoice; the invoicing pages that raise them are not built yet.</summary>
+        /// <summary>An invoice with receipt and payment statuses, which only the payment pages (not built yet) set.</summary>
         private static void NewInvoice(int contractorId, string number, string date, decimal gross, int receipt, int payment, int invCompany = 0)
         {
             Db.Exec("INSERT INTO INVOICE (CONTRACTOR_ID, INV_COMPANY_ID, INVOICE_NUMBER, INVOICE_DATE, GROSS_AMOUNT, RECEIPT_STATUS, PAYMENT_STATUS) VALUES ("
