@@ -1550,8 +1550,7 @@ public class Invoicing
         }
         else
         {
-            // objrec is set to "1" on both branches here.
-            objrec.Value = "1";
+            objrec.Value = "0";
             objlblwarning.Text = "No Record Found";
             objlblwarning.Visible = true;
             objGenricDataGrid.Visible = false;
@@ -2079,6 +2078,7 @@ public class Invoicing
        }
         else
        {                       
+        genericDropDown.Items.Clear();
         genericDropDown.Items.Insert(0, new ListItem("-- Email not found--", ""));
         }
     }
