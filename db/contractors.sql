@@ -333,8 +333,9 @@ BEGIN
 END
 GO
 
--- @CallType 1 returns contractor @MasterId with its details, country name and sign-in id. (Call
--- type 2 is the invoicing pages'.)
+-- @CallType 1 returns contractor @MasterId with its details, country name and sign-in id; 2
+-- returns what the invoicing pages take of it: its name, address and e-mail, the invoicing choices
+-- of its rules (NULL when none are saved) and its next invoice number (NEXT_INVOICE_NUMBER).
 CREATE PROCEDURE teltatix_spContractorView
     @CallType NVARCHAR(10) = NULL,
     @MasterId NVARCHAR(20) = NULL
@@ -347,6 +348,15 @@ BEGIN
                C.ACCOUNTS_NAME, C.ACCOUNTS_PHONE, C.ACCOUNTS_EMAIL, C.IS_CSV, C.IS_PDF, C.IS_PHONE, C.IS_FAX, C.LOGIN_ID,
                CAST(C.STATUS AS INT) AS RDSTATUS
         FROM CONTRACTOR C LEFT OUTER JOIN MST_COUNTRY K ON K.COUNTRY_ID = C.COUNTRY_ID
+        WHERE C.CONTRACTOR_ID = @MasterId
+    ELSE IF @CallType = '2'
+        SELECT C.CONTRACTOR_ID, C.NAME, C.REGISTRATION_NUMBER, C.ADDRESS_1, C.ADDRESS_2, C.ADDRESS_3, C.CITY, C.POSTCODE, C.EMAIL,
+               C.ACCOUNTS_EMAIL, CAST(C.STATUS AS INT) AS RDSTATUS, R.INV_PREFIX, R.INV_NUM_SETUP,
+               CAST(R.IS_VAT_APPLY AS INT) AS IS_VAT_APPLY, R.VAT_NUMBER, R.VAT_RATE, CAST(R.MGMT_FEE_TYPE AS INT) AS MGMT_FEE_TYPE,
+               R.MGMT_FEE, CAST(R.IS_CONTRACTOR_NAME AS INT) AS IS_CONTRACTOR_NAME,
+               CAST(R.IS_SUB_CONTRACTOR_REF_ID AS INT) AS IS_SUB_CONTRACTOR_REF_ID,
+               dbo.teltatix_fnNextInvoiceNumber(C.CONTRACTOR_ID) AS NEXT_INVOICE_NUMBER
+        FROM CONTRACTOR C LEFT OUTER JOIN CONTRACTOR_RULES R ON R.CONTRACTOR_ID = C.CONTRACTOR_ID
         WHERE C.CONTRACTOR_ID = @MasterId
 END
 GO
