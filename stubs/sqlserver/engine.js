@@ -700,17 +700,28 @@ class Engine {
       return null;
     }
     if (isWord(first, 'DBO') && isOp(tokens[1], '.')) return this.itemType(tokens.slice(2), tables, ctx, aliases);
-    // string + string is a string, also when a part is NULL, as SQL Server types it.
-    if (topLevelOp(tokens, 1, tokens.length, '+') < tokens.length) {
-      const types = [];
-      for (let start = 0; start < tokens.length;) {
-        const plus = topLevelOp(tokens, start + 1, tokens.length, '+');
-        types.push(this.itemType(tokens.slice(start, plus), tables, ctx, aliases));
-        start = plus + 1;
+    if (isOp(first, '-', '+')) return this.itemType(tokens.slice(1), tables, ctx, aliases);
+    const parts = arithmeticParts(tokens);
+    if (parts) {
+      const types = parts.operands.map(o => this.itemType(o, tables, ctx, aliases));
+      if (!types.every(Boolean)) return null;
+      const cats = types.map(t => T.category(t));
+      // string + string is a string, also when a part is NULL, as SQL Server types it.
+      if (cats.every(c => c === 'string') && parts.ops.every(o => o === '+')) {
+        const len = types.some(t => t.len < 0) ? -1 : Math.min(types.reduce((n, t) => n + t.len, 0), 4000);
+        return { name: types.some(t => t.name.startsWith('N')) ? 'NVARCHAR' : 'VARCHAR', len };
       }
-      if (!types.every(t => t && T.category(t) === 'string')) return null;
-      const len = types.some(t => t.len < 0) ? -1 : Math.min(types.reduce((n, t) => n + t.len, 0), 4000);
-      return { name: types.some(t => t.name.startsWith('N')) ? 'NVARCHAR' : 'VARCHAR', len };
+      if (cats.includes('date')) return { name: 'DATETIME' };
+      if (cats.includes('string')) return null;
+      if (cats.includes('float')) return { name: 'FLOAT' };
+      // Numbers: decimal when a part is decimal, with the scale SQL Server's rules come near.
+      if (cats.includes('decimal')) {
+        const scales = types.map(t => t.scale || 0);
+        let scale = parts.ops.includes('*') ? scales.reduce((a, b) => a + b, 0) : Math.max(...scales);
+        if (parts.ops.includes('/')) scale = Math.max(scale, 6);
+        return { name: 'DECIMAL', prec: 38, scale: Math.min(scale, 12) };
+      }
+      return { name: types.some(t => t.name === 'BIGINT') ? 'BIGINT' : 'INT' };
     }
     if (!whole || first.k !== 'word') return null;
     const fn = this.functions.get(first.u);
@@ -744,7 +755,8 @@ class Engine {
   bindFunction(f, args) {
     const ctx = this.newContext({ identity: null, rowcount: 0 }, f.name, f.scope);
     f.params.forEach((p, i) => {
-      const value = i < args.length && !(args[i] === undefined) ? T.convert(args[i], p.type) : this.paramDefault(f, p);
+      // alasql passes a column of an unmatched outer-join row as undefined: that is NULL.
+      const value = i < args.length ? T.convert(args[i] === undefined ? null : args[i], p.type) : this.paramDefault(f, p);
       ctx.vars.set(p.name, { type: p.type, value });
     });
     return ctx;
@@ -795,6 +807,26 @@ function topLevel(tokens, from, to, match) {
     else if (depth === 0 && match(t)) return i;
   }
   return -1;
+}
+// An expression split at its top-level arithmetic operators (outside brackets and CASE ... END),
+// or null when it has none. A '+' or '-' after an operator or at the start is a sign.
+function arithmeticParts(tokens) {
+  const operands = [], ops = [];
+  let depth = 0, cases = 0, start = 0;
+  tokens.forEach((t, i) => {
+    if (isOp(t, '(')) depth++;
+    else if (isOp(t, ')')) depth--;
+    else if (isWord(t, 'CASE')) cases++;
+    else if (isWord(t, 'END') && cases > 0) cases--;
+    else if (depth === 0 && cases === 0 && isOp(t, '+', '-', '*', '/', '%') && i > start && (tokens[i - 1].k !== 'op' || isOp(tokens[i - 1], ')'))) {
+      operands.push(tokens.slice(start, i));
+      ops.push(t.v);
+      start = i + 1;
+    }
+  });
+  if (!ops.length) return null;
+  operands.push(tokens.slice(start));
+  return { operands, ops };
 }
 const topLevelWord = (tokens, from, to, word) => { const i = topLevel(tokens, from, to, t => isWord(t, word)); return i < 0 ? to : i; };
 const topLevelOp = (tokens, from, to, op) => { const i = topLevel(tokens, from, to, t => isOp(t, op)); return i < 0 ? to : i; };
