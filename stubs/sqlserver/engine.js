@@ -102,6 +102,8 @@ alasql.aggr.T_MIN = extreme('<');
 for (const [name, fn] of Object.entries(T.functions)) alasql.fn['T_' + name] = fn;
 alasql.fn.T_BACKSLASH = s => s.replace(/\u0001/g, '\\');
 alasql.fn.T_SUM_OF = (sum, count) => (count ? sum : null);
+// alasql compares an ORDER BY expression with == to go on to the next key: a date is compared by its value.
+alasql.fn.T_ORDER_KEY = v => (v instanceof Date ? v.valueOf() : v);
 
 const db = () => alasql.databases.alasql;
 const RECORDSET = {};
@@ -434,7 +436,7 @@ class Engine {
       if (orderBy >= 0 && ['word', 'ident'].includes(t.k) && t.u !== 'DBO' && isOp(next, '.') && column
           && ['word', 'ident'].includes(column.k) && !isOp(tokens[i + 3], '(')
           && tokens.some((x, j) => x.u === column.u && isWord(tokens[j - 1], 'AS'))) {
-        out.push(`([${t.u}].[${column.u}])`);
+        out.push(`T_ORDER_KEY([${t.u}].[${column.u}])`);
         i += 2;
         continue;
       }
@@ -722,6 +724,12 @@ class Engine {
         return { name: 'DECIMAL', prec: 38, scale: Math.min(scale, 12) };
       }
       return { name: types.some(t => t.name === 'BIGINT') ? 'BIGINT' : 'INT' };
+    }
+    // A scalar subquery has the type of the one item it selects.
+    if (isOp(first, '(') && findClose(tokens, 0) === tokens.length - 1 && isWord(tokens[1], 'SELECT')) {
+      const inner = tokens.slice(2, -1);
+      const end = Math.min(topLevelWord(inner, 0, inner.length, 'FROM'), topLevelOp(inner, 0, inner.length, ','));
+      return isWord(inner[0], 'TOP', 'DISTINCT') ? null : this.itemType(inner.slice(0, end), tables, ctx, aliases);
     }
     if (!whole || first.k !== 'word') return null;
     const fn = this.functions.get(first.u);
