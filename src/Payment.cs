@@ -88,7 +88,7 @@ namespace BUSINESSLAYER
 			}
 			else if( strCallType == "2")
 			{
-				intHeaderId = objDBAccess.RunSPReturnInteger("spTransDetailsInsert", new SqlParameter("@MasterId",strMaterId) , new SqlParameter("@File_Id",strFileId),new SqlParameter("@Acc_Short_Name" ,strAccShortName ),new SqlParameter("@Acc_Num" ,strAccNumber ),new SqlParameter("@Posting_Date" ,strPostInDate ),new SqlParameter("@Value_Date" ,strValueDate ),new SqlParameter("@Tran_Type" ,strTransType ),new SqlParameter("@Bank_Ref_Num" ,strBankRefNo ),new SqlParameter("@Cr_Amt" ,strCreditAmt ),new SqlParameter("@Description" ,strDescription ),new SqlParameter("@Tran_Curr" ,strTransCurrency ),new SqlParameter("@Narrative" ,strNarrative ),new SqlParameter("@Details1" ,strDetails1 ),new SqlParameter("@Details2" ,strDetails2 ),new SqlParameter("@Details3" ,strDetails3 ),new SqlParameter("@Details4" ,strDetails4 ),new SqlParameter("@Details5" ,strDetails5 ),new SqlParameter("@Held_At1" ,strHeld1 ),new SqlParameter("@Held_At2" ,strHeld2 ),new SqlParameter("@Paid_Via1" ,strPaid1 ),new SqlParameter("@Paid_Via2" ,strPaid2 ),new SqlParameter("@User" ,strUser ) );
+				intHeaderId = objDBAccess.RunSPReturnInteger("spTransDetailsInsert", new SqlParameter("@MasterId",strMaterId) , new SqlParameter("@File_Id",strFileId),new SqlParameter("@Acc_Short_Name" ,strAccShortName ),new SqlParameter("@Acc_Num" ,strAccNumber ),new SqlParameter("@Posting_Date" ,strPostInDate ),new SqlParameter("@Value_Date" ,strValueDate ),new SqlParameter("@Tran_Type" ,strTransType ),new SqlParameter("@Bank_Ref_Num" ,strBankRefNo ),new SqlParameter("@Dr_Amt" ,strDebitAmt ),new SqlParameter("@Cr_Amt" ,strCreditAmt ),new SqlParameter("@Description" ,strDescription ),new SqlParameter("@Tran_Curr" ,strTransCurrency ),new SqlParameter("@Narrative" ,strNarrative ),new SqlParameter("@Details1" ,strDetails1 ),new SqlParameter("@Details2" ,strDetails2 ),new SqlParameter("@Details3" ,strDetails3 ),new SqlParameter("@Details4" ,strDetails4 ),new SqlParameter("@Details5" ,strDetails5 ),new SqlParameter("@Held_At1" ,strHeld1 ),new SqlParameter("@Held_At2" ,strHeld2 ),new SqlParameter("@Paid_Via1" ,strPaid1 ),new SqlParameter("@Paid_Via2" ,strPaid2 ),new SqlParameter("@User" ,strUser ) );
 			}
 			return intHeaderId;
 		}
@@ -156,13 +156,13 @@ namespace BUSINESSLAYER
 
 		public DataSet Select_Payment_Detail(string txtName , string txtNo , string txtVDate ,string txtAmount, string strCompanyId , string strCallType)
 		{
-			DataSet dsReceiptDetails = objDBAccess.RunSPReturnDataSet("teltatix_sp_PaymentManualMatch" , new SqlParameter("@txtName",txtName), new SqlParameter("@txtNo",txtNo), new SqlParameter("@txtVDate",txtVDate), new SqlParameter("@txtAmount",txtAmount), new SqlParameter("@CallType",strCallType));
+			DataSet dsReceiptDetails = objDBAccess.RunSPReturnDataSet("teltatix_sp_PaymentManualMatch" , new SqlParameter("@txtName",txtName), new SqlParameter("@txtNo",txtNo), new SqlParameter("@txtVDate",txtVDate), new SqlParameter("@txtAmount",txtAmount), new SqlParameter("@CmpId",strCompanyId), new SqlParameter("@CallType",strCallType));
 			return dsReceiptDetails;
 		}
 
 		public DataSet Select_Payment_Detail(string txtName , string txtNo , string txtVDate ,string txtAmount, string strCompanyId,string BankID, string MatchType,string strCallType)
 		{
-			DataSet dsReceiptDetails = objDBAccess.RunSPReturnDataSet("teltatix_sp_PaymentManualMatch" , new SqlParameter("@txtName",txtName), new SqlParameter("@txtNo",txtNo), new SqlParameter("@txtVDate",txtVDate), new SqlParameter("@txtAmount",txtAmount), new SqlParameter("@BANK_ID ",BankID),new SqlParameter("@TYPE_MATCH",MatchType),new SqlParameter("@CallType",strCallType));
+			DataSet dsReceiptDetails = objDBAccess.RunSPReturnDataSet("teltatix_sp_PaymentManualMatch" , new SqlParameter("@txtName",txtName), new SqlParameter("@txtNo",txtNo), new SqlParameter("@txtVDate",txtVDate), new SqlParameter("@txtAmount",txtAmount), new SqlParameter("@BANK_ID ",BankID),new SqlParameter("@TYPE_MATCH",MatchType),new SqlParameter("@CmpId",strCompanyId),new SqlParameter("@CallType",strCallType));
 			return dsReceiptDetails;
 		}
 
