@@ -700,9 +700,23 @@ BEGIN
 END
 GO
 
--- @CallType 6 lists the receipts of contractor @Contractor_Id that are partly matched: some of
--- their amount, not all, is allocated to invoices; BALANCE is what is left. (The other call types
--- and parameters are the receipt pages'.)
+-- Receipts of contractors (RECEIPT, db/payment.sql). @CallType, as Contractor and the receipt pages
+-- pick it:
+--  1 makes the receipt of bank statement line @AMT_ID_PK: money in, mapped as a receipt from a
+--    contractor (TYPE_MATCH 1) and not matched yet, for that contractor, of the line's amount, value
+--    date, bank reference, company and financial year; the line is then matched. Returns the
+--    receipt's RECEIPT_ID, or 0 when the line is no such line or has a receipt already.
+--  2 Table 0: the receipts to allocate: receipts @RECEIPT_ID (RECEIPT_IDs) when given, else those of
+--    company @COMPANY_ID ('' any) with something left to allocate (also those without, when @IsEdit
+--    is yes) from contractors whose name holds @ContractorSearch, received from @FromDate to
+--    @ToDate (each any when blank). Table 1: the invoices, not cancelled, of the company and of the
+--    contractors of those receipts with something owed on them (also those allocated from the
+--    receipts, when @IsEdit is yes) whose number holds @InvNo, of gross amount @GrossINVAmnt (each
+--    any when blank), oldest first.
+--  3 deletes the receipt of statement line @AMT_ID_PK when nothing of it is allocated, the line
+--    being no longer matched: 1, or 0 when there is no such receipt or some of it is allocated.
+--  6 lists the receipts of contractor @Contractor_Id that are partly matched: some of their amount,
+--    not all, is allocated to invoices; BALANCE is what is left.
 CREATE PROCEDURE spReceiptsForInvoice
     @CallType NVARCHAR(10) = NULL,
     @Contractor_Id INT = NULL,
@@ -718,7 +732,68 @@ CREATE PROCEDURE spReceiptsForInvoice
 AS
 BEGIN
     SET NOCOUNT ON
-    IF @CallType = '6'
+    DECLARE @Line INT, @Id INT, @Cmp INT, @Edit INT, @From DATETIME, @To DATETIME, @Gross DECIMAL(18,2)
+    DECLARE @Chosen TABLE (RECEIPT_ID INT)
+    IF @CallType = '1'
+    BEGIN
+        SELECT @Line = D.AMT_ID_PK FROM PAYMENT_DTA_DETAILS D
+        WHERE CAST(D.AMT_ID_PK AS NVARCHAR(20)) = @AMT_ID_PK AND D.TYPE = 0 AND D.TYPE_MATCH = 1 AND D.MATCH_ID IS NOT NULL AND D.MATCHED_AMOUNT = 0
+        IF @Line IS NULL OR EXISTS (SELECT 1 FROM RECEIPT WHERE AMT_ID_PK = @Line)
+        BEGIN
+            SELECT 0 AS RECEIPT_ID
+            RETURN
+        END
+        INSERT INTO RECEIPT (CONTRACTOR_ID, COMPANY_ID, RECEIPT_REF_NUMBER, RECEIPT_DATE, AMOUNT, AMT_ID_PK, FIN_YEAR_ID)
+        SELECT D.MATCH_ID, D.AMT_CMP_FK, D.BANK_REF_NUM, D.VALUE_DATE, D.AMT_AMT_VALUE, D.AMT_ID_PK, D.FIN_YEAR_ID
+        FROM PAYMENT_DTA_DETAILS D WHERE D.AMT_ID_PK = @Line
+        SET @Id = CAST(SCOPE_IDENTITY() AS INT)
+        UPDATE PAYMENT_DTA_DETAILS SET MATCHED_AMOUNT = AMT_AMT_VALUE, AMT_BALANCE = 0 WHERE AMT_ID_PK = @Line
+        SELECT @Id AS RECEIPT_ID
+    END
+    ELSE IF @CallType = '2'
+    BEGIN
+        SET @Cmp = CAST(NULLIF(@COMPANY_ID, '') AS INT)
+        SET @Edit = dbo.teltatix_fnYes(@IsEdit)
+        IF ISDATE(@FromDate) = 1 SET @From = CONVERT(DATETIME, @FromDate, 103)
+        IF ISDATE(@ToDate) = 1 SET @To = CONVERT(DATETIME, @ToDate, 103)
+        IF ISNUMERIC(@GrossINVAmnt) = 1 SET @Gross = CAST(@GrossINVAmnt AS DECIMAL(18,2))
+        IF ISNULL(@RECEIPT_ID, '') <> ''
+            INSERT INTO @Chosen (RECEIPT_ID)
+            SELECT R.RECEIPT_ID FROM RECEIPT R WHERE CAST(R.RECEIPT_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@RECEIPT_ID, ','))
+        ELSE
+            INSERT INTO @Chosen (RECEIPT_ID)
+            SELECT R.RECEIPT_ID FROM RECEIPT R LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = R.CONTRACTOR_ID
+            WHERE (@Cmp IS NULL OR R.COMPANY_ID = @Cmp) AND (R.ALLOCATED_AMOUNT < R.AMOUNT OR @Edit = 1)
+              AND (ISNULL(@ContractorSearch, '') = '' OR C.NAME LIKE '%' + @ContractorSearch + '%')
+              AND (@From IS NULL OR R.RECEIPT_DATE >= @From) AND (@To IS NULL OR R.RECEIPT_DATE <= @To)
+        SELECT R.RECEIPT_ID, R.RECEIPT_REF_NUMBER, CONVERT(VARCHAR(10), R.RECEIPT_DATE, 103) AS RECEIPT_DATE, R.CONTRACTOR_ID,
+               C.NAME AS CONTRACTOR_NAME, R.AMOUNT, R.ALLOCATED_AMOUNT, CAST(R.AMOUNT - R.ALLOCATED_AMOUNT AS DECIMAL(18,2)) AS BALANCE, R.AMT_ID_PK
+        FROM @Chosen X INNER JOIN RECEIPT R ON R.RECEIPT_ID = X.RECEIPT_ID LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = R.CONTRACTOR_ID
+        ORDER BY R.RECEIPT_DATE, R.RECEIPT_ID
+        SELECT I.INVOICE_ID, I.INVOICE_NUMBER, CONVERT(VARCHAR(10), I.INVOICE_DATE, 103) AS INVOICE_DATE, I.CONTRACTOR_ID, C.NAME AS CONTRACTOR_NAME,
+               I.GROSS_AMOUNT, I.MATCHED_AMOUNT, dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) AS BALANCE, I.RECEIPT_STATUS
+        FROM INVOICE I LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = I.CONTRACTOR_ID
+        WHERE I.CANCELLED = 0 AND (@Cmp IS NULL OR I.COMPANY_ID = @Cmp)
+          AND I.CONTRACTOR_ID IN (SELECT R.CONTRACTOR_ID FROM RECEIPT R WHERE R.RECEIPT_ID IN (SELECT RECEIPT_ID FROM @Chosen))
+          AND (dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) > 0
+               OR (@Edit = 1 AND I.INVOICE_ID IN (SELECT A.INVOICE_ID FROM RECEIPT_ALLOCATION_DETAIL A WHERE A.RECEIPT_ID IN (SELECT RECEIPT_ID FROM @Chosen))))
+          AND (ISNULL(@InvNo, '') = '' OR I.INVOICE_NUMBER LIKE '%' + @InvNo + '%') AND (@Gross IS NULL OR I.GROSS_AMOUNT = @Gross)
+        ORDER BY I.INVOICE_DATE, I.INVOICE_ID
+    END
+    ELSE IF @CallType = '3'
+    BEGIN
+        SELECT @Id = RECEIPT_ID, @Line = AMT_ID_PK FROM RECEIPT
+        WHERE CAST(AMT_ID_PK AS NVARCHAR(20)) = @AMT_ID_PK AND ALLOCATED_AMOUNT = 0
+        IF @Id IS NULL
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        DELETE FROM RECEIPT WHERE RECEIPT_ID = @Id
+        UPDATE PAYMENT_DTA_DETAILS SET MATCHED_AMOUNT = 0, AMT_BALANCE = AMT_AMT_VALUE WHERE AMT_ID_PK = @Line
+        SELECT 1 AS SUCCESS
+    END
+    ELSE IF @CallType = '6'
         SELECT RECEIPT_ID, RECEIPT_REF_NUMBER, RECEIPT_DATE, AMOUNT, ALLOCATED_AMOUNT,
                CAST(AMOUNT - ALLOCATED_AMOUNT AS DECIMAL(18,2)) AS BALANCE
         FROM RECEIPT
