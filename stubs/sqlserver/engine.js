@@ -56,6 +56,15 @@ alasql.parser.performAction = function (yytext, yyleng, yylineno, yy, yystate, $
   }
   return result;
 };
+// A subquery inside an EXISTS subquery is listed with the statement's subqueries, but alasql
+// compiles the EXISTS subquery without that list, so it could not run one (EXISTS (SELECT ...
+// WHERE x < (SELECT SUM(...) ...)) failed): it gets the statement's list, as the other subqueries do.
+const compileQueries = alasql.yy.Select.prototype.compileQueries;
+alasql.yy.Select.prototype.compileQueries = function (query) {
+  const result = compileQueries.call(this, query);
+  for (const nq of query.existsfn || []) if (!nq.query.queriesfn) nq.query.queriesfn = query.queriesfn;
+  return result;
+};
 const uniOpToJS = alasql.yy.UniOp.prototype.toJS;
 alasql.yy.UniOp.prototype.toJS = function (context, tableid, defcols) {
   if (this.op === 'NOT') return `alasql.tsql.not(${this.right.toJS(context, tableid, defcols)})`;
