@@ -421,7 +421,7 @@ namespace BUSINESSLAYER
 		public string GetBankChargeForPaymentType(string strPaymentType)
 		{
 			string strBankCharge;
-			strBankCharge = "rr";
+			strBankCharge = objDBAccess.RunSPReturnDataTable("teltatix_spPaymentSplitDetails", new SqlParameter("@CallType","2"), new SqlParameter("@PaymentType",strPaymentType)).Rows[0][0].ToString();
 			return strBankCharge;
 		}
 		//++++++++++++++ For Statement Details ++++++++++++++++++
@@ -1017,7 +1017,7 @@ namespace BUSINESSLAYER
 		public DataTable select_RecipentList_ID(int type, int ID)
 		{
 			DataTable dt;
-			dt=objDBAccess.RunSPReturnDataTable("teltatix_spReturnPayment", new SqlParameter("@Call_Type",9),new SqlParameter("@ID",ID));
+			dt=objDBAccess.RunSPReturnDataTable("teltatix_spReturnPayment", new SqlParameter("@Call_Type",9),new SqlParameter("@Type",type),new SqlParameter("@ID",ID));
 			return dt;
 		}
 		//***
