@@ -934,7 +934,33 @@ GO
 -- 5 cancels supplier invoice @INVOICE_NUMBER (its SUPPLIER_INVOICE_ID, as the search lists it).
 -- 12 returns history version @SuppHistID (the invoice as it was, with the reason for the change),
 --   then its lines as they were.
--- (The other call types, and the parameters they take, are the payment pages'.)
+-- The payment pages pay suppliers (supplier payments, SUPPLIER_PAYMENT) and the reverse commission
+-- of contractors (CONTRACTOR_PAYMENT) by payment lines (PAYMENT_LINE) under a header
+-- (PAYMENT_LINE_HEADER) of the payee:
+-- 6 the invoices of supplier @Supplier_ID left to pay (not cancelled, not fully paid) of company
+--   @Company_ID (any when 0), filtered as 4 filters them (@Partially, @Unpaid), oldest first.
+-- 7 pays @AmountPaid of supplier invoice @SUPPLIER_INVOICE_ID of supplier @Supplier_ID: a supplier
+--   payment, by user @userID, waiting to be put on payment lines; the invoice's AMOUNT_PAID grows.
+--   SUCCESS is its id, or 0 when the amount is not above 0 or above what is left of the invoice, or
+--   the invoice is not the supplier's or is cancelled. (@Balance, the page's figure, is not used.)
+-- 8 the supplier payments of supplier @Supplier_ID and company @Company_ID (any when 0) not all on
+--   payment lines yet (AMOUNT_LEFT); 15 their count (PAYMENTS) and what is left of them (AMOUNT_LEFT).
+-- 16 the bank accounts (MST_BANK) @Id_List (ids separated by ',').
+-- 17 starts a header paying @Header_Amount (above 0) to supplier @Supplier_ID, or to contractor
+--   @Supplier_ID when @Is_ReverseCommission is yes; returns its HEADER_ID, 0 when refused.
+-- 10 adds to header @HeaderId (of payee @Supplier_ID) a payment line of company @Company_ID by user
+--   @UserId: @AmountToPay less @BankCharges (@NET_AMOUNT) by payment type @PaymentType into the
+--   account @ToBank, @To_AccName, @To_AccNo, @SortCode, @SwiftCode, from the company's own account
+--   @BankId ('' or 0: its paying account, the default first), of value date today. Returns the
+--   line's id, or 0 when the amounts are wrong or the header's lines would pay more than it.
+-- 14 puts on header @HeaderId the supplier payments (@Type 1, for a supplier's header) or the
+--   payments of reverse commission (@Type 2, for a contractor's) @Supp_Payment_Id_List, paying of
+--   each the amount in the same place of @Amount_List (lists separated by ','): each of the header's
+--   payee, within what is left of it, the amounts coming to the header's amount. SUCCESS is the
+--   count put on it, 0 (none) when refused.
+-- 11 AMOUNT_PAID of supplier invoice @MasterId.
+-- 18 how far supplier payment @MasterId (@Type 1) or payment of reverse commission @MasterId (@Type
+--   2) is on payment lines: 0 not at all, 1 partly, 2 all of it; -1 when there is no such payment.
 CREATE PROCEDURE teltatix_spSupplierInvoice
     @Call_Type INT = NULL,
     @SUPPLIER_INVOICE_ID INT = 0,
@@ -988,8 +1014,11 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @Id INT, @HistId INT, @Line INT, @DetailId INT, @AmountFrom DECIMAL(18,2), @AmountTo DECIMAL(18,2),
-            @DateFrom DATETIME, @DateTo DATETIME
+            @DateFrom DATETIME, @DateTo DATETIME, @Paid DECIMAL(18,2), @Amt DECIMAL(18,2), @Charges DECIMAL(18,2), @PayeeType INT,
+            @Payee INT, @Bank INT
     DECLARE @Kept TABLE (DETAIL_ID INT)
+    DECLARE @Payments TABLE (SUPPLIER_PAYMENT_ID INT)
+    DECLARE @Pairs TABLE (ID INT, AMOUNT DECIMAL(18,2))
     SET @Id = ISNULL(@SUPPLIER_INVOICE_ID, 0)
     IF @Call_Type = 1
     BEGIN
@@ -1124,6 +1153,134 @@ BEGIN
         FROM SUPPLIER_INVOICE_HISTORY H WHERE H.SUPPLIER_INVOICE_HISTORY_ID = @SuppHistID
         SELECT HISTORY_DETAIL_ID, SUPPLIER_INVOICE_DETAIL_ID, DESCRIPTION, AMOUNT, VAT_RATE, VAT_AMOUNT
         FROM SUPPLIER_INVOICE_HISTORY_DETAIL WHERE SUPPLIER_INVOICE_HISTORY_ID = @SuppHistID ORDER BY HISTORY_DETAIL_ID
+    END
+    ELSE IF @Call_Type = 6
+    BEGIN
+        SET @AmountFrom = CAST(NULLIF(LTRIM(RTRIM(ISNULL(@Invoice_Range_from, ''))), '') AS DECIMAL(18,2))
+        SET @AmountTo = CAST(NULLIF(LTRIM(RTRIM(ISNULL(@Invoice_Range_To, ''))), '') AS DECIMAL(18,2))
+        SET @DateFrom = CONVERT(DATETIME, NULLIF(LTRIM(RTRIM(ISNULL(@INVOICE_DATE_From, ''))), ''), 103)
+        SET @DateTo = CONVERT(DATETIME, NULLIF(LTRIM(RTRIM(ISNULL(@INVOICE_DATE_To, ''))), ''), 103)
+        SELECT I.SUPPLIER_INVOICE_ID, I.SUPPLIER_ID, I.COMPANY_ID, I.INVOICE_NUMBER, I.INVOICE_DATE, I.NET_AMOUNT, I.VAT_AMOUNT, I.GROSS_AMOUNT,
+               I.AMOUNT_PAID, CAST(I.GROSS_AMOUNT - I.AMOUNT_PAID AS DECIMAL(18,2)) AS BALANCE,
+               CASE WHEN I.AMOUNT_PAID <= 0 THEN 'Unpaid' ELSE 'Partly paid' END AS PAYMENT_STATUS
+        FROM SUPPLIER_INVOICE I
+        WHERE I.SUPPLIER_ID = @Supplier_ID AND I.CANCELLED = 0 AND I.AMOUNT_PAID < I.GROSS_AMOUNT
+          AND (ISNULL(@Company_ID, '') IN ('', '0') OR I.COMPANY_ID = @Company_ID)
+          AND (ISNULL(@INVOICE_NUMBER, '') = '' OR I.INVOICE_NUMBER LIKE '%' + @INVOICE_NUMBER + '%')
+          AND (@AmountFrom IS NULL OR I.GROSS_AMOUNT >= @AmountFrom) AND (@AmountTo IS NULL OR I.GROSS_AMOUNT <= @AmountTo)
+          AND (@DateFrom IS NULL OR I.INVOICE_DATE >= @DateFrom) AND (@DateTo IS NULL OR I.INVOICE_DATE <= @DateTo)
+          AND ((ISNULL(@Partially, 0) = 0 AND ISNULL(@Unpaid, 0) = 0) OR (@Unpaid = 1 AND I.AMOUNT_PAID <= 0) OR (@Partially = 1 AND I.AMOUNT_PAID > 0))
+        ORDER BY I.INVOICE_DATE, I.SUPPLIER_INVOICE_ID
+    END
+    ELSE IF @Call_Type = 7
+    BEGIN
+        SET @Paid = CAST(@AmountPaid AS DECIMAL(18,2))
+        IF ISNULL(@Paid, 0) <= 0 OR NOT EXISTS (SELECT 1 FROM SUPPLIER_INVOICE WHERE SUPPLIER_INVOICE_ID = @Id AND SUPPLIER_ID = @Supplier_ID
+                                                AND CANCELLED = 0 AND GROSS_AMOUNT - AMOUNT_PAID >= @Paid)
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        UPDATE SUPPLIER_INVOICE SET AMOUNT_PAID = AMOUNT_PAID + @Paid WHERE SUPPLIER_INVOICE_ID = @Id
+        INSERT INTO SUPPLIER_PAYMENT (SUPPLIER_INVOICE_ID, SUPPLIER_ID, COMPANY_ID, AMOUNT, BALANCE, CREATION_USER)
+        SELECT SUPPLIER_INVOICE_ID, SUPPLIER_ID, COMPANY_ID, @Paid, GROSS_AMOUNT - AMOUNT_PAID, CAST(NULLIF(@userID, '') AS INT)
+        FROM SUPPLIER_INVOICE WHERE SUPPLIER_INVOICE_ID = @Id
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS SUCCESS
+    END
+    ELSE IF @Call_Type IN (8, 15)
+    BEGIN
+        INSERT INTO @Payments (SUPPLIER_PAYMENT_ID)
+        SELECT P.SUPPLIER_PAYMENT_ID FROM SUPPLIER_PAYMENT P
+        WHERE P.SUPPLIER_ID = @Supplier_ID AND (ISNULL(@Company_ID, '') IN ('', '0') OR P.COMPANY_ID = @Company_ID) AND P.AMOUNT > P.PAID_AMOUNT
+        IF @Call_Type = 8
+            SELECT P.SUPPLIER_PAYMENT_ID, P.SUPPLIER_INVOICE_ID, I.INVOICE_NUMBER, P.COMPANY_ID, P.AMOUNT, P.PAID_AMOUNT,
+                   CAST(P.AMOUNT - P.PAID_AMOUNT AS DECIMAL(18,2)) AS AMOUNT_LEFT, CONVERT(VARCHAR(10), P.CREATION_DATE, 103) AS PAYMENT_DATE
+            FROM @Payments X INNER JOIN SUPPLIER_PAYMENT P ON P.SUPPLIER_PAYMENT_ID = X.SUPPLIER_PAYMENT_ID
+                 LEFT OUTER JOIN SUPPLIER_INVOICE I ON I.SUPPLIER_INVOICE_ID = P.SUPPLIER_INVOICE_ID
+            ORDER BY P.SUPPLIER_PAYMENT_ID
+        ELSE
+            SELECT CAST(COUNT(*) AS INT) AS PAYMENTS, CAST(ISNULL(SUM(P.AMOUNT - P.PAID_AMOUNT), 0) AS DECIMAL(18,2)) AS AMOUNT_LEFT
+            FROM @Payments X INNER JOIN SUPPLIER_PAYMENT P ON P.SUPPLIER_PAYMENT_ID = X.SUPPLIER_PAYMENT_ID
+    END
+    ELSE IF @Call_Type = 16
+        SELECT B.BANK_ID, B.MASTER_ID, B.MASTER_TYPE, B.BANK_NAME, B.ACC_NAME, B.ACC_NUMBER, B.SORT_CODE, B.SWIFT_CODE, B.BIC
+        FROM MST_BANK B WHERE CAST(B.BANK_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@Id_List, ','))
+        ORDER BY B.BANK_ID
+    ELSE IF @Call_Type = 17
+    BEGIN
+        SET @PayeeType = CASE WHEN dbo.teltatix_fnYes(@Is_ReverseCommission) = 1 THEN 3 ELSE 2 END
+        SET @Amt = CAST(@Header_Amount AS DECIMAL(18,2))
+        IF ISNULL(@Amt, 0) <= 0 OR (@PayeeType = 2 AND NOT EXISTS (SELECT 1 FROM MST_SUPPLIERS WHERE SUPPLIERS_ID = @Supplier_ID))
+           OR (@PayeeType = 3 AND NOT EXISTS (SELECT 1 FROM CONTRACTOR WHERE CONTRACTOR_ID = @Supplier_ID))
+        BEGIN
+            SELECT 0 AS HEADER_ID
+            RETURN
+        END
+        INSERT INTO PAYMENT_LINE_HEADER (PAYEE_TYPE, MASTER_ID, HEADER_AMOUNT) VALUES (@PayeeType, @Supplier_ID, @Amt)
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS HEADER_ID
+    END
+    ELSE IF @Call_Type = 10
+    BEGIN
+        SET @Amt = CAST(@AmountToPay AS DECIMAL(18,2))
+        SET @Charges = CAST(ISNULL(@BankCharges, 0) AS DECIMAL(18,2))
+        SELECT @PayeeType = PAYEE_TYPE, @Paid = HEADER_AMOUNT FROM PAYMENT_LINE_HEADER WHERE HEADER_ID = @HeaderId AND MASTER_ID = @Supplier_ID
+        SET @Bank = CASE WHEN ISNUMERIC(@BankId) = 1 THEN CAST(@BankId AS INT) ELSE 0 END
+        IF @Bank = 0
+            SELECT TOP 1 @Bank = BANK_ID FROM MST_INTERNAL_BANK WHERE CAST(COMPANY_ID AS NVARCHAR(20)) = @Company_ID AND PAYING = 1 AND ISACTIVE = 1
+            ORDER BY IS_DEFAULT DESC, BANK_ID
+        IF @PayeeType = 3 SET @Payee = (SELECT MIN(B.BANK_ID) FROM MST_BANK B WHERE B.MASTER_TYPE = 2 AND B.MASTER_ID = @Supplier_ID AND B.ACC_NUMBER = @To_AccNo)
+        IF @PayeeType IS NULL OR ISNULL(@Amt, 0) <= 0 OR @Charges < 0 OR CAST(ISNULL(@NET_AMOUNT, -1) AS DECIMAL(18,2)) <> @Amt - @Charges
+           OR @Amt - @Charges <= 0 OR NOT EXISTS (SELECT 1 FROM MST_COMPANY WHERE CAST(COMPANY_ID AS NVARCHAR(20)) = @Company_ID)
+           OR @Amt + ISNULL((SELECT SUM(L.AMOUNT_TO_PAY) FROM PAYMENT_LINE L WHERE L.HEADER_ID = @HeaderId AND L.STATUS = 0), 0) > @Paid
+        BEGIN
+            SELECT 0 AS PAYMENT_LINE_ID
+            RETURN
+        END
+        INSERT INTO PAYMENT_LINE (COMPANY_ID, PAYEE_TYPE, MASTER_ID, HEADER_ID, PAYMENT_TYPES_ID, BANK_ID, TO_BANK_NAME, TO_ACC_NUMBER, TO_ACC_NAME, SORT_CODE,
+            SWIFT_CODE, AMOUNT_TO_PAY, BANK_CHARGES, NET_AMOUNT_TO_PAY, PAYING_BANK_ID, VALUE_DATE, INV_NO, CREATION_USER)
+        VALUES (CAST(@Company_ID AS INT), @PayeeType, @Supplier_ID, @HeaderId, @PaymentType,
+            @Payee,
+            @ToBank, @To_AccNo, @To_AccName, @SortCode, @SwiftCode, @Amt, @Charges, @Amt - @Charges, NULLIF(@Bank, 0),
+            CONVERT(DATETIME, CONVERT(VARCHAR(10), GETDATE(), 103), 103), '', CAST(NULLIF(@userID, '') AS INT))
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS PAYMENT_LINE_ID
+    END
+    ELSE IF @Call_Type = 14
+    BEGIN
+        SELECT @PayeeType = PAYEE_TYPE, @Payee = MASTER_ID, @Paid = HEADER_AMOUNT FROM PAYMENT_LINE_HEADER WHERE HEADER_ID = @HeaderId
+        INSERT INTO @Pairs (ID, AMOUNT)
+        SELECT CAST(I.STR_VALUE AS INT), CAST(A.STR_VALUE AS DECIMAL(18,2))
+        FROM FN_PARSE_ARRAY_ACCOUNTING(@Supp_Payment_Id_List, ',') I INNER JOIN FN_PARSE_ARRAY_ACCOUNTING(@Amount_List, ',') A ON A.STR_POS = I.STR_POS
+        WHERE ISNUMERIC(I.STR_VALUE) = 1 AND ISNUMERIC(A.STR_VALUE) = 1
+        IF @PayeeType IS NULL OR @PayeeType <> @Type + 1 OR NOT EXISTS (SELECT 1 FROM @Pairs) OR EXISTS (SELECT 1 FROM PAYMENT_LINE_DETAIL WHERE HEADER_ID = @HeaderId)
+           OR (SELECT COUNT(*) FROM @Pairs) <> (SELECT COUNT(*) FROM FN_PARSE_ARRAY_ACCOUNTING(@Supp_Payment_Id_List, ','))
+           OR (SELECT COUNT(*) FROM @Pairs) <> (SELECT COUNT(*) FROM FN_PARSE_ARRAY_ACCOUNTING(@Amount_List, ','))
+           OR (SELECT SUM(AMOUNT) FROM @Pairs) <> @Paid OR EXISTS (SELECT 1 FROM @Pairs WHERE AMOUNT <= 0)
+           OR (@Type = 1 AND EXISTS (SELECT 1 FROM @Pairs X LEFT OUTER JOIN SUPPLIER_PAYMENT P ON P.SUPPLIER_PAYMENT_ID = X.ID AND P.SUPPLIER_ID = @Payee
+                                     WHERE P.SUPPLIER_PAYMENT_ID IS NULL OR X.AMOUNT > P.AMOUNT - P.PAID_AMOUNT))
+           OR (@Type = 2 AND EXISTS (SELECT 1 FROM @Pairs X LEFT OUTER JOIN CONTRACTOR_PAYMENT P ON P.CONTRACTOR_PAYMENT_ID = X.ID AND P.CONTRACTOR_ID = @Payee
+                                     WHERE P.CONTRACTOR_PAYMENT_ID IS NULL OR X.AMOUNT > P.PAYMENT_AMOUNT - P.PAID_AMOUNT))
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        INSERT INTO PAYMENT_LINE_DETAIL (HEADER_ID, REFERENCE_TYPE, REFERENCE_ID, AMOUNT) SELECT @HeaderId, @Type + 3, X.ID, X.AMOUNT FROM @Pairs X
+        IF @Type = 1
+            UPDATE SUPPLIER_PAYMENT SET PAID_AMOUNT = PAID_AMOUNT + (SELECT X.AMOUNT FROM @Pairs X WHERE X.ID = SUPPLIER_PAYMENT.SUPPLIER_PAYMENT_ID)
+            WHERE SUPPLIER_PAYMENT_ID IN (SELECT X.ID FROM @Pairs X)
+        ELSE
+            UPDATE CONTRACTOR_PAYMENT SET PAID_AMOUNT = PAID_AMOUNT + (SELECT X.AMOUNT FROM @Pairs X WHERE X.ID = CONTRACTOR_PAYMENT.CONTRACTOR_PAYMENT_ID)
+            WHERE CONTRACTOR_PAYMENT_ID IN (SELECT X.ID FROM @Pairs X)
+        SELECT CAST(COUNT(*) AS INT) AS SUCCESS FROM @Pairs
+    END
+    ELSE IF @Call_Type = 11
+        SELECT AMOUNT_PAID FROM SUPPLIER_INVOICE WHERE SUPPLIER_INVOICE_ID = @MasterId
+    ELSE IF @Call_Type = 18
+    BEGIN
+        IF @Type = 2
+            SELECT @Amt = PAYMENT_AMOUNT, @Paid = PAID_AMOUNT FROM CONTRACTOR_PAYMENT WHERE CONTRACTOR_PAYMENT_ID = @MasterId
+        ELSE
+            SELECT @Amt = AMOUNT, @Paid = PAID_AMOUNT FROM SUPPLIER_PAYMENT WHERE SUPPLIER_PAYMENT_ID = @MasterId
+        SELECT CASE WHEN @Amt IS NULL THEN -1 WHEN @Paid <= 0 THEN 0 WHEN @Paid < @Amt THEN 1 ELSE 2 END AS PAYMENT_STATUS
     END
 END
 GO

@@ -1,7 +1,9 @@
 -- Receipts and payments: the bank files uploaded and the statement lines read from them
 -- (PAYMENT_DTA_DETAILS), their mapping and matching to receipts, payment lines and ledgers; the
--- receipts of contractors and their allocation to invoices; advances to sub-contractors and their
--- authorisation; payment lines. Dates arrive as dd/mm/yyyy text; id lists that a page packs into
+-- receipts of contractors and their allocation to invoices and to the pay of sub-contractors;
+-- advances to sub-contractors and their authorisation; payment lines to sub-contractors, suppliers
+-- and contractors (reverse commission), returned or recalled; refunds and write-offs paid outside
+-- the payment lines. Dates arrive as dd/mm/yyyy text; id lists that a page packs into
 -- one parameter are comma-separated unless a procedure says otherwise; yes/no values arrive as '1'
 -- or 'True' for yes (teltatix_fnYes). Amounts are plain DECIMAL(18,2) columns.
 
@@ -46,11 +48,15 @@ GO
 -- Money advanced to sub-contractor SUB_CONTRACTOR_ID (code SUB_CONTRACTOR_CODE) by company
 -- COMPANY_ID, to be recovered from later payments. IS_AUTHORIZED: 0 waiting for authorisation,
 -- 1 authorised (on AUTHORIZED_DATE), 2 its authorisation taken back (waiting again), 3 rejected.
--- APPROVAL_SOURCE and APPROVAL_USER say who asked for it, NARRATION why.
+-- APPROVAL_SOURCE and APPROVAL_USER say who asked for it, NARRATION why. PAID_AMOUNT is what of it
+-- payment lines have paid the sub-contractor, RECOVERED_AMOUNT what of that later payment lines have
+-- taken back (ADVANCE_SETELED of PAYMENT_LINE).
 CREATE TABLE SUB_CONTRACTOR_ADVANCE (
     SUB_CONTRACTOR_ADVANCE_ID INT IDENTITY(1,1) PRIMARY KEY,
     SUB_CONTRACTOR_ID INT NOT NULL,
     ADVANCE_AMOUNT DECIMAL(18,2) NULL,
+    PAID_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    RECOVERED_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
     IS_AUTHORIZED INT NOT NULL DEFAULT 0,
     SUB_CONTRACTOR_CODE NVARCHAR(50) NULL,
     COMPANY_ID INT NULL,
@@ -68,12 +74,16 @@ GO
 -- contractor's money for the invoice has come. IS_ADVANCE_AUTHORIZED: 0 waiting for authorisation,
 -- 1 authorised (on AUTHORIZED_DATE, in financial year FIN_YEAR_ID), 2 its authorisation taken back
 -- (waiting again), 3 rejected. APPROVAL_SOURCE and APPROVAL_USER say who asked for it, NARRATION why.
+-- Pay that is not an advance is authorised when the contractor's money for the invoice is allocated
+-- to the sub-contractors (teltatix_spUpdateInvoiceAllocation). PAID_AMOUNT is what of AMOUNT payment
+-- lines have settled (paid, deducted or set against advances).
 CREATE TABLE INVOICE_AUTHORIZED_DETAIL (
     INVOICE_AUTHORIZATION_DETAIL_ID INT IDENTITY(1,1) PRIMARY KEY,
     INVOICE_ID INT NOT NULL,
     INVOICE_DETAIL_ID INT NULL,
     SUB_CONTRACTOR_ID INT NULL,
     AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    PAID_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
     IS_ADVANCE BIT NOT NULL DEFAULT 0,
     IS_ADVANCE_AUTHORIZED INT NOT NULL DEFAULT 0,
     APPROVAL_SOURCE NVARCHAR(100) NULL,
@@ -105,7 +115,8 @@ GO
 -- AMT_DESC; BALANCE is the account's balance the bank gave with it. TYPE_MATCH says what it is:
 -- 0 not mapped, 1 a receipt from contractor MATCH_ID, 2 a payment (MATCH_ID the payment line,
 -- PAYMENT_LINE, once matched with one), 3 a bank charge or another item of ledger MATCH_ID (AC_COA),
--- 4 a transfer with the company's own account MATCH_ID. MATCHED_AMOUNT is the part matched, in
+-- 4 a transfer with the company's own account MATCH_ID, 5 money in that is a payment returned by
+-- the bank (matched with the payment lines whose RETURN_AMT_ID_PK it is). MATCHED_AMOUNT is the part matched, in
 -- financial year FIN_YEAR_ID; AMT_BALANCE the part not matched yet. NARRATIVE is further text of the
 -- line, STATUS the bank's status of it.
 CREATE TABLE PAYMENT_DTA_DETAILS (
@@ -290,18 +301,27 @@ CREATE TABLE TBL_BALANCE_DETAIL (
 )
 GO
 
--- A payment line: NET_AMOUNT_TO_PAY (AMOUNT_TO_PAY less BANK_CHARGES) paid to sub-contractor
--- MASTER_ID of company COMPANY_ID by payment type PAYMENT_TYPES_ID (MST_PAYMENT_TYPES: 1 BACS,
+-- A payment line: NET_AMOUNT_TO_PAY (AMOUNT_TO_PAY less BANK_CHARGES) paid to payee MASTER_ID of
+-- company COMPANY_ID by payment type PAYMENT_TYPES_ID (MST_PAYMENT_TYPES: 1 BACS,
 -- 2 CHAPS, 3 international, 4 cheque) into the payee's account BANK_ID (MST_BANK), whose details
 -- the TO_ and SORT_CODE/SWIFT_CODE columns hold, from the company's paying account PAYING_BANK_ID
--- (MST_INTERNAL_BANK), on VALUE_DATE. INV_NO names the invoices it pays, each followed by '#'.
+-- (MST_INTERNAL_BANK), on VALUE_DATE. PAYEE_TYPE: 1 a sub-contractor (SUB_CONTRACTOR), 2 a supplier
+-- (MST_SUPPLIERS), 3 a contractor (CONTRACTOR; reverse commission); the lines of suppliers and
+-- contractors belong to a header (HEADER_ID, PAYMENT_LINE_HEADER). DEDUCTION, PENALTY and
+-- ADVANCE_SETELED are what was taken from the sub-contractor's pay besides (deductions, penalties,
+-- advances recovered). INV_NO names the invoices it pays, each followed by '#'.
 -- FILE_ID is the bank payment file (PAYMENT_FILE) it was written to, NULL until then;
 -- SDP_REFERENCE the bank's reference for it. AMT_ID_PK is the bank statement line (PAYMENT_DTA_DETAILS)
--- it was matched with, NULL until then.
+-- it was matched with, NULL until then. STATUS: 0 made, 1 returned by the bank (the money came back
+-- in statement line RETURN_AMT_ID_PK), 2 recalled (its money not back yet), 3 recalled and its money
+-- back (in RETURN_AMT_ID_PK); FAULT 1 when it was the payee's fault, REASON why, STATUS_USER and
+-- STATUS_DATE who set the status and when. What a line paid is in PAYMENT_LINE_DETAIL.
 CREATE TABLE PAYMENT_LINE (
     PAYMENT_LINE_ID INT IDENTITY(1,1) PRIMARY KEY,
     COMPANY_ID INT NULL,
+    PAYEE_TYPE INT NOT NULL DEFAULT 1,
     MASTER_ID INT NULL,
+    HEADER_ID INT NULL,
     PAYMENT_TYPES_ID INT NOT NULL,
     BANK_ID INT NULL,
     TO_BANK_NAME NVARCHAR(100) NULL,
@@ -312,12 +332,21 @@ CREATE TABLE PAYMENT_LINE (
     AMOUNT_TO_PAY DECIMAL(18,2) NOT NULL DEFAULT 0,
     BANK_CHARGES DECIMAL(18,2) NOT NULL DEFAULT 0,
     NET_AMOUNT_TO_PAY DECIMAL(18,2) NOT NULL DEFAULT 0,
+    DEDUCTION DECIMAL(18,2) NOT NULL DEFAULT 0,
+    PENALTY DECIMAL(18,2) NOT NULL DEFAULT 0,
+    ADVANCE_SETELED DECIMAL(18,2) NOT NULL DEFAULT 0,
     PAYING_BANK_ID INT NULL,
     VALUE_DATE DATETIME NULL,
     INV_NO NVARCHAR(1000) NULL,
     FILE_ID INT NULL,
     SDP_REFERENCE NVARCHAR(100) NULL,
     AMT_ID_PK INT NULL,
+    STATUS INT NOT NULL DEFAULT 0,
+    FAULT INT NULL,
+    REASON NVARCHAR(500) NULL,
+    STATUS_USER INT NULL,
+    STATUS_DATE DATETIME NULL,
+    RETURN_AMT_ID_PK INT NULL,
     CREATION_USER INT NULL,
     CREATION_DATE DATETIME NULL DEFAULT GETDATE()
 )
@@ -325,7 +354,8 @@ GO
 
 -- A deduction (MST_DEDUCTIONS; 1 is CIS) of DEDUCTION_AMOUNT taken from sub-contractor
 -- SUBCONTRACTOR_ID's payment line PAYMENT_LINE_ID, on PAYABLE_AMOUNT paid, on CREATION_DATE.
--- BATCH_ID is the deduction batch (DEDUCTION_BATCH) it is paid over in, NULL until then.
+-- BATCH_ID is the deduction batch (DEDUCTION_BATCH) it is paid over in, NULL until then; REFUND_ID
+-- the explicit payment (EXPLICIT_PAYMENT) that gave it back to the sub-contractor instead.
 CREATE TABLE SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION (
     SUB_PAYMENT_LINE_DEDUCTION_ID INT IDENTITY(1,1) PRIMARY KEY,
     PAYMENT_LINE_ID INT NULL,
@@ -335,18 +365,275 @@ CREATE TABLE SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION (
     DEDUCTION_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
     PAYABLE_AMOUNT DECIMAL(18,2) NULL,
     BATCH_ID INT NULL,
+    REFUND_ID INT NULL,
     CREATION_USER INT NULL,
     CREATION_DATE DATETIME NULL DEFAULT GETDATE()
 )
 GO
 
--- @CallType 7 lists the sub-contractors (not deleted) a payment line can be made for, by name
--- (Name: the name followed by the registration number). The other parameters are those Payment.cs
--- sends with its own call types.
+-- What each payment line paid (PAYMENT_LINE_ID), or what a header of lines to a supplier or
+-- contractor pays (HEADER_ID): AMOUNT of item REFERENCE_ID, REFERENCE_TYPE being 1 pay authorised on
+-- an invoice (INVOICE_AUTHORIZED_DETAIL), 2 an advance to a sub-contractor (SUB_CONTRACTOR_ADVANCE),
+-- 3 an advance recovered from the line (SUB_CONTRACTOR_ADVANCE), 4 a supplier payment
+-- (SUPPLIER_PAYMENT), 5 a payment of reverse commission (CONTRACTOR_PAYMENT).
+CREATE TABLE PAYMENT_LINE_DETAIL (
+    PAYMENT_LINE_DETAIL_ID INT IDENTITY(1,1) PRIMARY KEY,
+    PAYMENT_LINE_ID INT NULL,
+    HEADER_ID INT NULL,
+    REFERENCE_TYPE INT NOT NULL,
+    REFERENCE_ID INT NOT NULL,
+    AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0
+)
+GO
+
+-- HEADER_AMOUNT paid to supplier MASTER_ID (PAYEE_TYPE 2) or contractor MASTER_ID (3, reverse
+-- commission) by the payment lines of the header, into one or more of the payee's accounts.
+CREATE TABLE PAYMENT_LINE_HEADER (
+    HEADER_ID INT IDENTITY(1,1) PRIMARY KEY,
+    PAYEE_TYPE INT NOT NULL,
+    MASTER_ID INT NOT NULL,
+    HEADER_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- The payment lines a user builds on the payment line page in session SESSION_ID, before
+-- teltatix_spPaymentLine 4 makes them (Payment.Create_Payment_Line writes the rows with these
+-- columns). A row pays sub-contractor MASTER_ID AMOUNT_TO_PAY of item REFERENCE_ID (REFERENCE_TYPE
+-- 1 pay authorised on an invoice, 2 an authorised advance) into the account the TO_, SORT_CODE and
+-- SWIFT_CODE columns name by payment type PAYMENT_TYPES_ID, less BANK_CHARGES: NET_AMOUNT_TO_PAY.
+-- DEDUCTION, PENALTY and ADVANCE_SETELED are what is taken of the item besides (deductions,
+-- penalties, advances recovered). PAYMENT_LINES_TOTAL_AMOUNT is what the session pays the
+-- sub-contractor in all (the AMOUNT_TO_PAY of its rows). RECORD_TYPE is the split the account comes
+-- from (teltatix_spPaymentSplitDetails): 0 the standing one, 1 the one for the next payment only.
+CREATE TABLE TEMP_PAYMENT_LINE_DATA (
+    SESSION_ID VARCHAR(50) NULL,
+    MASTER_ID INT NULL,
+    PAYMENT_LINES_TOTAL_AMOUNT DECIMAL(18,2) NULL,
+    REFERENCE_ID INT NULL,
+    TO_BANK_NAME VARCHAR(100) NULL,
+    TO_ACC_NUMBER VARCHAR(50) NULL,
+    TO_ACC_NAME VARCHAR(100) NULL,
+    SORT_CODE VARCHAR(50) NULL,
+    SWIFT_CODE VARCHAR(50) NULL,
+    PAYMENT_TYPES_ID INT NULL,
+    AMOUNT_TO_PAY DECIMAL(18,2) NULL,
+    BANK_CHARGES DECIMAL(18,2) NULL,
+    NET_AMOUNT_TO_PAY DECIMAL(18,2) NULL,
+    CREATION_USER INT NULL,
+    DEDUCTION DECIMAL(18,2) NULL,
+    PENALTY DECIMAL(18,2) NULL,
+    RECORD_TYPE INT NULL,
+    REFERENCE_TYPE INT NULL,
+    ADVANCE_SETELED DECIMAL(18,2) NULL
+)
+GO
+
+-- The deductions of the payment lines built in session SESSION_ID: DEDUCTION_AMOUNT of deduction
+-- DEDUCTIONS_ID taken from sub-contractor SUBCONTRACTOR_ID's pay authorised as
+-- INVOICE_AUTHORIZATION_DETAIL_ID, on PAYABLE_AMOUNT (SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION once
+-- the lines are made).
+CREATE TABLE TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION (
+    INVOICE_AUTHORIZATION_DETAIL_ID INT NULL,
+    DEDUCTIONS_ID INT NULL,
+    DEDUCTION_AMOUNT DECIMAL(18,2) NULL,
+    SUBCONTRACTOR_ID INT NULL,
+    CREATION_DATE DATETIME NULL,
+    CREATION_USER INT NULL,
+    PAYABLE_AMOUNT DECIMAL(18,2) NULL,
+    SESSION_ID VARCHAR(50) NULL
+)
+GO
+
+-- AMOUNT paid of supplier invoice SUPPLIER_INVOICE_ID of supplier SUPPLIER_ID (company COMPANY_ID),
+-- leaving BALANCE of it to pay; PAID_AMOUNT is what of it headers of payment lines pay
+-- (PAYMENT_LINE_DETAIL).
+CREATE TABLE SUPPLIER_PAYMENT (
+    SUPPLIER_PAYMENT_ID INT IDENTITY(1,1) PRIMARY KEY,
+    SUPPLIER_INVOICE_ID INT NOT NULL,
+    SUPPLIER_ID INT NOT NULL,
+    COMPANY_ID INT NULL,
+    AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    BALANCE DECIMAL(18,2) NULL,
+    PAID_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    CREATION_USER INT NULL,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- The reverse commission due to contractor CONTRACTOR_ID for FROM_DATE to TO_DATE: COMM_AMOUNT, of
+-- which BALANCE_AMOUNT is still to pay. Its payments are CONTRACTOR_PAYMENT.
+CREATE TABLE CONTRACTOR_REVERSE_COMMISSION (
+    REVERSE_PAID_ID INT IDENTITY(1,1) PRIMARY KEY,
+    CONTRACTOR_ID INT NOT NULL,
+    FROM_DATE DATETIME NULL,
+    TO_DATE DATETIME NULL,
+    COMM_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    BALANCE_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- PAYMENT_AMOUNT paid to contractor CONTRACTOR_ID of reverse commission REVERSE_PAID_ID; PAID_AMOUNT
+-- is what of it headers of payment lines pay (PAYMENT_LINE_DETAIL).
+CREATE TABLE CONTRACTOR_PAYMENT (
+    CONTRACTOR_PAYMENT_ID INT IDENTITY(1,1) PRIMARY KEY,
+    REVERSE_PAID_ID INT NOT NULL,
+    CONTRACTOR_ID INT NOT NULL,
+    PAYMENT_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    PAID_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- Money paid out of company COMPANY_ID outside the payment lines (ExplicitPayment): PAYMENT_AMOUNT
+-- refunded to payee MASTER_ID, of which ACTUAL_PAID went out (the rest kept as charges), charged to
+-- ledger LEDGER_ID of group GROUP_ID (AC_COA). PAYMENT_CATEGORY is the payee's kind as the refund page
+-- offers it: 1 a sub-contractor, 2 a contractor, 3 a supplier; PAYMENT_TYPE the kind of refund:
+-- for sub-contractors 1 CHAPS charges, 2 deductions (SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION.REFUND_ID),
+-- 3 others; for contractors 1 what is left of receipt RECEIPT_ID, 2 reverse commission, 3 others;
+-- for suppliers 1 others. APPROVAL_USER approved it, NARRATION says why.
+CREATE TABLE EXPLICIT_PAYMENT (
+    EXPLICIT_PAYMENT_ID INT IDENTITY(1,1) PRIMARY KEY,
+    PAYMENT_CATEGORY INT NOT NULL,
+    PAYMENT_TYPE INT NULL,
+    MASTER_ID INT NOT NULL,
+    RECEIPT_ID INT NULL,
+    PAYMENT_AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    ACTUAL_PAID DECIMAL(18,2) NULL,
+    GROUP_ID INT NULL,
+    LEDGER_ID INT NULL,
+    NARRATION NVARCHAR(500) NULL,
+    APPROVAL_USER NVARCHAR(100) NULL,
+    COMPANY_ID INT NULL,
+    CREATION_USER INT NULL,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- AMOUNT left unpaid of invoice INVOICE_ID written off to ledger LEDGER_ID of group GROUP_ID (AC_COA)
+-- in company COMPANY_ID's financial year FIN_YEAR_ID, counting in the invoice's MATCHED_AMOUNT.
+CREATE TABLE INVOICE_ADJUSTMENT (
+    INVOICE_ADJUSTMENT_ID INT IDENTITY(1,1) PRIMARY KEY,
+    INVOICE_ID INT NOT NULL,
+    AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    GROUP_ID INT NULL,
+    LEDGER_ID INT NULL,
+    COMPANY_ID INT NULL,
+    FIN_YEAR_ID INT NULL,
+    CREATION_DATE DATETIME NULL DEFAULT GETDATE()
+)
+GO
+
+-- The letters the payment pages' lists are filtered by (Payment.Select_Alphabets).
+CREATE TABLE ALPHABETS (
+    ALPHABET NCHAR(1) NOT NULL PRIMARY KEY
+)
+GO
+
+INSERT INTO ALPHABETS (ALPHABET) VALUES ('A'), ('B'), ('C'), ('D'), ('E'), ('F'), ('G'), ('H'), ('I'), ('J'), ('K'), ('L'), ('M'), ('N'), ('O'),
+    ('P'), ('Q'), ('R'), ('S'), ('T'), ('U'), ('V'), ('W'), ('X'), ('Y'), ('Z')
+GO
+
+-- The name of payee @MasterId of kind @PayeeType (as PAYMENT_LINE.PAYEE_TYPE).
+CREATE FUNCTION teltatix_fnPayeeName (@PayeeType INT, @MasterId INT)
+RETURNS NVARCHAR(310)
+AS
+BEGIN
+    IF @PayeeType = 2 RETURN (SELECT NAME FROM MST_SUPPLIERS WHERE SUPPLIERS_ID = @MasterId)
+    IF @PayeeType = 3 RETURN (SELECT NAME FROM CONTRACTOR WHERE CONTRACTOR_ID = @MasterId)
+    RETURN (SELECT dbo.icml_fnSubContractorName(FIRST_NAME, MIDDLE_NAME, LAST_NAME) FROM SUB_CONTRACTOR WHERE SUB_CONTRACTOR_ID = @MasterId)
+END
+GO
+
+-- What payment lines have settled of the pay authorised on invoice @InvoiceId.
+CREATE FUNCTION teltatix_fnInvoicePaid (@InvoiceId INT)
+RETURNS DECIMAL(18,2)
+AS
+BEGIN
+    RETURN ISNULL((SELECT SUM(A.PAID_AMOUNT) FROM INVOICE_AUTHORIZED_DETAIL A WHERE A.INVOICE_ID = @InvoiceId), 0)
+END
+GO
+
+-- Payment line @PAYMENT_LINE_ID no longer pays what it paid (it is deleted, returned or recalled):
+-- the items it paid wait to be paid again, the advances it recovered are owed again and its
+-- deductions not yet paid over or refunded are dropped; for a line of a header (suppliers,
+-- contractors) its AMOUNT_TO_PAY comes off what the header pays of its items, the last first.
+-- The invoices' PAYMENT_STATUS follows.
+CREATE PROCEDURE teltatix_spPaymentLineGiveBack
+    @PAYMENT_LINE_ID INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Header INT, @Left DECIMAL(18,2), @Detail INT, @Take DECIMAL(18,2), @Ref INT, @RefType INT
+    DECLARE @Paid TABLE (REFERENCE_TYPE INT, REFERENCE_ID INT, AMOUNT DECIMAL(18,2))
+    INSERT INTO @Paid (REFERENCE_TYPE, REFERENCE_ID, AMOUNT)
+    SELECT P.REFERENCE_TYPE, P.REFERENCE_ID, SUM(P.AMOUNT) FROM PAYMENT_LINE_DETAIL P WHERE P.PAYMENT_LINE_ID = @PAYMENT_LINE_ID
+    GROUP BY P.REFERENCE_TYPE, P.REFERENCE_ID
+    UPDATE INVOICE_AUTHORIZED_DETAIL SET PAID_AMOUNT = PAID_AMOUNT - (SELECT X.AMOUNT FROM @Paid X WHERE X.REFERENCE_TYPE = 1
+                                                                      AND X.REFERENCE_ID = INVOICE_AUTHORIZED_DETAIL.INVOICE_AUTHORIZATION_DETAIL_ID)
+    WHERE INVOICE_AUTHORIZATION_DETAIL_ID IN (SELECT X.REFERENCE_ID FROM @Paid X WHERE X.REFERENCE_TYPE = 1)
+    UPDATE SUB_CONTRACTOR_ADVANCE
+    SET PAID_AMOUNT = PAID_AMOUNT - ISNULL((SELECT X.AMOUNT FROM @Paid X WHERE X.REFERENCE_TYPE = 2 AND X.REFERENCE_ID = SUB_CONTRACTOR_ADVANCE.SUB_CONTRACTOR_ADVANCE_ID), 0),
+        RECOVERED_AMOUNT = RECOVERED_AMOUNT - ISNULL((SELECT X.AMOUNT FROM @Paid X WHERE X.REFERENCE_TYPE = 3
+                                                      AND X.REFERENCE_ID = SUB_CONTRACTOR_ADVANCE.SUB_CONTRACTOR_ADVANCE_ID), 0)
+    WHERE SUB_CONTRACTOR_ADVANCE_ID IN (SELECT X.REFERENCE_ID FROM @Paid X WHERE X.REFERENCE_TYPE IN (2, 3))
+    DELETE FROM PAYMENT_LINE_DETAIL WHERE PAYMENT_LINE_ID = @PAYMENT_LINE_ID
+    DELETE FROM SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION WHERE PAYMENT_LINE_ID = @PAYMENT_LINE_ID AND BATCH_ID IS NULL AND REFUND_ID IS NULL
+    SELECT @Header = HEADER_ID, @Left = AMOUNT_TO_PAY FROM PAYMENT_LINE WHERE PAYMENT_LINE_ID = @PAYMENT_LINE_ID
+    WHILE @Header IS NOT NULL AND @Left > 0 AND EXISTS (SELECT 1 FROM PAYMENT_LINE_DETAIL WHERE HEADER_ID = @Header AND AMOUNT > 0)
+    BEGIN
+        SELECT @Detail = MAX(PAYMENT_LINE_DETAIL_ID) FROM PAYMENT_LINE_DETAIL WHERE HEADER_ID = @Header AND AMOUNT > 0
+        SELECT @Take = CASE WHEN AMOUNT < @Left THEN AMOUNT ELSE @Left END, @Ref = REFERENCE_ID, @RefType = REFERENCE_TYPE
+        FROM PAYMENT_LINE_DETAIL WHERE PAYMENT_LINE_DETAIL_ID = @Detail
+        IF @RefType = 4 UPDATE SUPPLIER_PAYMENT SET PAID_AMOUNT = PAID_AMOUNT - @Take WHERE SUPPLIER_PAYMENT_ID = @Ref
+        IF @RefType = 5 UPDATE CONTRACTOR_PAYMENT SET PAID_AMOUNT = PAID_AMOUNT - @Take WHERE CONTRACTOR_PAYMENT_ID = @Ref
+        UPDATE PAYMENT_LINE_DETAIL SET AMOUNT = AMOUNT - @Take WHERE PAYMENT_LINE_DETAIL_ID = @Detail
+        SET @Left = @Left - @Take
+    END
+    UPDATE INVOICE SET PAYMENT_STATUS = CASE WHEN dbo.teltatix_fnInvoicePaid(INVOICE_ID) <= 0 THEN 0
+                                             WHEN dbo.teltatix_fnInvoicePaid(INVOICE_ID) >= ISNULL(AMOUNT_PAYABLE, 0) THEN 2 ELSE 1 END
+    WHERE INVOICE_ID IN (SELECT A.INVOICE_ID FROM INVOICE_AUTHORIZED_DETAIL A INNER JOIN @Paid X ON X.REFERENCE_ID = A.INVOICE_AUTHORIZATION_DETAIL_ID
+                         WHERE X.REFERENCE_TYPE = 1)
+END
+GO
+
+-- Payment lines of sub-contractors. Items to pay are pay authorised on invoices
+-- (INVOICE_AUTHORIZED_DETAIL, @PaymentType 1) and authorised advances to sub-contractors
+-- (SUB_CONTRACTOR_ADVANCE, @PaymentType 2); @INVOICE_AUTHORIZATION_DETAIL_ID names one of them.
+-- @CallType, as the payment line pages pick it (Payment passes 4):
+--  1 the items waiting to be paid (authorised, not all settled): of sub-contractor
+--    @Contractor_SubContractor_Id ('' or 0 any), on an invoice whose number holds @InvoiceNo (when
+--    given, advances to sub-contractors are left out); with @IsEnabled yes only those whose
+--    contractor's payments are not stopped (HELD 0). By sub-contractor, oldest first; page
+--    @strPaging of 20 (all when '' or 0). AMOUNT_LEFT is what is left to settle, ADVANCE_TO_RECOVER
+--    what the sub-contractor owes of advances paid. The second result gives their count
+--    (TOTAL_RECORDS) and what is left of them (TOTAL_AMOUNT).
+--  2 the deductions the sub-contractor of pay @INVOICE_AUTHORIZATION_DETAIL_ID has, each with what it
+--    takes of what is left of the pay (DEDUCTION_AMOUNT: DEDUCTIONS_VALUE per cent of PAYABLE_AMOUNT
+--    for DEDUCTIONS_TYPE 1, else DEDUCTIONS_VALUE).
+--  3 takes back the authorisation of item @INVOICE_AUTHORIZATION_DETAIL_ID when nothing of it is
+--    settled yet: it waits for authorisation again. SUCCESS 1, or 0 when refused.
+--  4 makes the payment lines of company @CompanyId built in session @SESSION_ID
+--    (TEMP_PAYMENT_LINE_DATA, TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION): one line a sub-contractor,
+--    payment type and account, paying the sum of its rows, from the company's paying account (the
+--    default first), of value date today, naming the invoices it pays (INV_NO). Each row settles
+--    AMOUNT_TO_PAY + DEDUCTION + PENALTY + ADVANCE_SETELED of its item; ADVANCE_SETELED recovers the
+--    sub-contractor's advances paid, the oldest first; the deductions go with the first line that
+--    pays their item; a split for the next payment only (RECORD_TYPE 1) is used up. The session's
+--    rows are cleared either way. SUCCESS is the count of lines made, 0 (nothing made) when an item
+--    is not an authorised item of its sub-contractor and the company, a row settles more than is
+--    left of its item, an amount is not above 0, NET_AMOUNT_TO_PAY is not AMOUNT_TO_PAY less
+--    BANK_CHARGES, a sub-contractor's rows do not come to its PAYMENT_LINES_TOTAL_AMOUNT, more
+--    advances are recovered than it owes, or an item's deductions differ from its DEDUCTION.
+--  5 the payment lines that paid item @INVOICE_AUTHORIZATION_DETAIL_ID: what each settled of it
+--    (AMOUNT) and a DESCRIPTION of it.
+--  7 lists the sub-contractors (not deleted) a payment line can be made for, by name (Name: the
+--    name followed by the registration number).
 CREATE PROCEDURE teltatix_spPaymentLine
     @CallType NVARCHAR(10) = NULL,
-    @Contractor_SubContractor_Id BIGINT = NULL,
-    @INVOICE_AUTHORIZATION_DETAIL_ID BIGINT = NULL,
+    @Contractor_SubContractor_Id NVARCHAR(20) = NULL,
+    @INVOICE_AUTHORIZATION_DETAIL_ID NVARCHAR(20) = NULL,
     @SESSION_ID NVARCHAR(100) = NULL,
     @PaymentType NVARCHAR(50) = NULL,
     @strPaging NVARCHAR(50) = NULL,
@@ -356,7 +643,222 @@ CREATE PROCEDURE teltatix_spPaymentLine
 AS
 BEGIN
     SET NOCOUNT ON
-    IF @CallType = '7'
+    DECLARE @Sub INT, @Page INT, @Cmp INT, @Count INT, @g INT, @n INT, @Line INT, @First INT, @Type INT, @Bank INT, @Payer INT,
+        @BankName VARCHAR(100), @AccNo VARCHAR(50), @AccName VARCHAR(100), @Sort VARCHAR(50), @Swift VARCHAR(50), @InvNo NVARCHAR(1000),
+        @Amount DECIMAL(18,2), @Charges DECIMAL(18,2), @Net DECIMAL(18,2), @Deduction DECIMAL(18,2), @Penalty DECIMAL(18,2),
+        @Recover DECIMAL(18,2), @Take DECIMAL(18,2), @Adv INT, @User INT, @Today DATETIME, @Id INT
+    DECLARE @All TABLE (REFERENCE_TYPE INT, REFERENCE_ID INT, SUB_CONTRACTOR_ID INT, SUB_NAME NVARCHAR(310), COMPANY_ID INT, INVOICE_ID INT,
+        AMOUNT DECIMAL(18,2), PAID_AMOUNT DECIMAL(18,2), IS_ADVANCE INT, HELD INT, CREATION_DATE DATETIME)
+    DECLARE @Items TABLE (ROW_NO INT IDENTITY(1,1), REFERENCE_TYPE INT, REFERENCE_ID INT, SUB_CONTRACTOR_ID INT, SUB_NAME NVARCHAR(310),
+        COMPANY_ID INT, INVOICE_ID INT, AMOUNT DECIMAL(18,2), PAID_AMOUNT DECIMAL(18,2), IS_ADVANCE INT, HELD INT)
+    DECLARE @Refs TABLE (REFERENCE_TYPE INT, REFERENCE_ID INT, MASTER_ID INT, MASTERS INT, SETTLED DECIMAL(18,2), DEDUCTION DECIMAL(18,2))
+    DECLARE @Left TABLE (REFERENCE_TYPE INT, REFERENCE_ID INT, LEFT_AMOUNT DECIMAL(18,2))
+    DECLARE @Subs TABLE (MASTER_ID INT, AMOUNT_TO_PAY DECIMAL(18,2), ADVANCE_SETELED DECIMAL(18,2), LOW_TOTAL DECIMAL(18,2),
+        HIGH_TOTAL DECIMAL(18,2))
+    DECLARE @Groups TABLE (GROUP_NO INT IDENTITY(1,1), MASTER_ID INT, PAYMENT_TYPES_ID INT, TO_BANK_NAME VARCHAR(100), TO_ACC_NUMBER VARCHAR(50),
+        TO_ACC_NAME VARCHAR(100), SORT_CODE VARCHAR(50), SWIFT_CODE VARCHAR(50))
+    DECLARE @Part TABLE (REFERENCE_TYPE INT, REFERENCE_ID INT, AMOUNT_TO_PAY DECIMAL(18,2), BANK_CHARGES DECIMAL(18,2), DEDUCTION DECIMAL(18,2),
+        PENALTY DECIMAL(18,2), ADVANCE_SETELED DECIMAL(18,2), CREATION_USER INT)
+    DECLARE @Numbers TABLE (ROW_NO INT IDENTITY(1,1), INVOICE_NUMBER NVARCHAR(50))
+    SET @Sub = CASE WHEN ISNUMERIC(@Contractor_SubContractor_Id) = 1 THEN CAST(@Contractor_SubContractor_Id AS INT) ELSE 0 END
+    SET @Id = CASE WHEN ISNUMERIC(@INVOICE_AUTHORIZATION_DETAIL_ID) = 1 THEN CAST(@INVOICE_AUTHORIZATION_DETAIL_ID AS INT) ELSE 0 END
+    SET @Type = CASE WHEN @PaymentType = '2' THEN 2 ELSE 1 END
+    IF @CallType = '1'
+    BEGIN
+        SET @Page = CASE WHEN ISNUMERIC(@strPaging) = 1 THEN CAST(@strPaging AS INT) ELSE 0 END
+        INSERT INTO @All (REFERENCE_TYPE, REFERENCE_ID, SUB_CONTRACTOR_ID, SUB_NAME, COMPANY_ID, INVOICE_ID, AMOUNT, PAID_AMOUNT, IS_ADVANCE, HELD, CREATION_DATE)
+        SELECT 1, A.INVOICE_AUTHORIZATION_DETAIL_ID, A.SUB_CONTRACTOR_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME),
+               A.COMPANY_ID, A.INVOICE_ID, A.AMOUNT, A.PAID_AMOUNT, CAST(A.IS_ADVANCE AS INT), CASE WHEN R.STOP_PAYMENT = 1 THEN 1 ELSE 0 END,
+               A.CREATION_DATE
+        FROM INVOICE_AUTHORIZED_DETAIL A INNER JOIN INVOICE I ON I.INVOICE_ID = A.INVOICE_ID
+             LEFT OUTER JOIN CONTRACTOR_RULES R ON R.CONTRACTOR_ID = I.CONTRACTOR_ID
+             LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = A.SUB_CONTRACTOR_ID
+        WHERE A.IS_ADVANCE_AUTHORIZED = 1 AND A.AMOUNT > A.PAID_AMOUNT AND (@Sub = 0 OR A.SUB_CONTRACTOR_ID = @Sub)
+          AND (ISNULL(@InvoiceNo, '') = '' OR I.INVOICE_NUMBER LIKE '%' + @InvoiceNo + '%')
+        IF ISNULL(@InvoiceNo, '') = ''
+            INSERT INTO @All (REFERENCE_TYPE, REFERENCE_ID, SUB_CONTRACTOR_ID, SUB_NAME, COMPANY_ID, AMOUNT, PAID_AMOUNT, IS_ADVANCE, HELD, CREATION_DATE)
+            SELECT 2, V.SUB_CONTRACTOR_ADVANCE_ID, V.SUB_CONTRACTOR_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME),
+                   V.COMPANY_ID, V.ADVANCE_AMOUNT, V.PAID_AMOUNT, 1, 0, V.CREATION_DATE
+            FROM SUB_CONTRACTOR_ADVANCE V LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = V.SUB_CONTRACTOR_ID
+            WHERE V.IS_AUTHORIZED = 1 AND V.ADVANCE_AMOUNT > V.PAID_AMOUNT AND (@Sub = 0 OR V.SUB_CONTRACTOR_ID = @Sub)
+        IF dbo.teltatix_fnYes(@IsEnabled) = 1 DELETE FROM @All WHERE HELD = 1
+        INSERT INTO @Items (REFERENCE_TYPE, REFERENCE_ID, SUB_CONTRACTOR_ID, SUB_NAME, COMPANY_ID, INVOICE_ID, AMOUNT, PAID_AMOUNT, IS_ADVANCE, HELD)
+        SELECT X.REFERENCE_TYPE, X.REFERENCE_ID, X.SUB_CONTRACTOR_ID, X.SUB_NAME, X.COMPANY_ID, X.INVOICE_ID, X.AMOUNT, X.PAID_AMOUNT, X.IS_ADVANCE, X.HELD
+        FROM @All X ORDER BY X.SUB_NAME, X.SUB_CONTRACTOR_ID, X.CREATION_DATE, X.REFERENCE_TYPE, X.REFERENCE_ID
+        SELECT X.ROW_NO, X.REFERENCE_TYPE, X.REFERENCE_ID, X.SUB_CONTRACTOR_ID, X.SUB_NAME, S.REGISTRATION_NUMBER, X.COMPANY_ID, X.INVOICE_ID,
+               I.INVOICE_NUMBER, X.AMOUNT, X.PAID_AMOUNT, CAST(X.AMOUNT - X.PAID_AMOUNT AS DECIMAL(18,2)) AS AMOUNT_LEFT, X.IS_ADVANCE, X.HELD,
+               CAST(ISNULL((SELECT SUM(V.PAID_AMOUNT - V.RECOVERED_AMOUNT) FROM SUB_CONTRACTOR_ADVANCE V WHERE V.SUB_CONTRACTOR_ID = X.SUB_CONTRACTOR_ID), 0)
+                    AS DECIMAL(18,2)) AS ADVANCE_TO_RECOVER
+        FROM @Items X LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = X.SUB_CONTRACTOR_ID
+             LEFT OUTER JOIN INVOICE I ON I.INVOICE_ID = X.INVOICE_ID
+        WHERE @Page <= 0 OR (X.ROW_NO > (@Page - 1) * 20 AND X.ROW_NO <= @Page * 20)
+        ORDER BY X.ROW_NO
+        SELECT CAST(COUNT(*) AS INT) AS TOTAL_RECORDS, CAST(ISNULL(SUM(X.AMOUNT - X.PAID_AMOUNT), 0) AS DECIMAL(18,2)) AS TOTAL_AMOUNT FROM @Items X
+    END
+    ELSE IF @CallType = '2'
+        SELECT A.INVOICE_AUTHORIZATION_DETAIL_ID, A.SUB_CONTRACTOR_ID AS SUBCONTRACTOR_ID, D.DEDUCTIONS_ID, M.NAME, D.DEDUCTIONS_TYPE,
+               D.DEDUCTIONS_VALUE, CAST(A.AMOUNT - A.PAID_AMOUNT AS DECIMAL(18,2)) AS PAYABLE_AMOUNT,
+               CAST(CASE WHEN D.DEDUCTIONS_TYPE = 1 THEN ROUND((A.AMOUNT - A.PAID_AMOUNT) * ISNULL(D.DEDUCTIONS_VALUE, 0) / 100, 2)
+                         ELSE ISNULL(D.DEDUCTIONS_VALUE, 0) END AS DECIMAL(18,2)) AS DEDUCTION_AMOUNT
+        FROM INVOICE_AUTHORIZED_DETAIL A INNER JOIN SUB_CONTRACTOR_DEDUCTIONS D ON D.SUB_CONTRACTOR_ID = A.SUB_CONTRACTOR_ID
+             INNER JOIN MST_DEDUCTIONS M ON M.DEDUCTIONS_ID = D.DEDUCTIONS_ID
+        WHERE A.INVOICE_AUTHORIZATION_DETAIL_ID = @Id AND M.STATUS = 1
+        ORDER BY M.NAME
+    ELSE IF @CallType = '3'
+    BEGIN
+        IF @Type = 2
+        BEGIN
+            UPDATE SUB_CONTRACTOR_ADVANCE SET IS_AUTHORIZED = 2, AUTHORIZED_DATE = NULL
+            WHERE SUB_CONTRACTOR_ADVANCE_ID = @Id AND IS_AUTHORIZED = 1 AND PAID_AMOUNT = 0
+            SET @Count = @@ROWCOUNT
+        END
+        ELSE
+        BEGIN
+            UPDATE INVOICE_AUTHORIZED_DETAIL SET IS_ADVANCE_AUTHORIZED = 2, AUTHORIZED_DATE = NULL
+            WHERE INVOICE_AUTHORIZATION_DETAIL_ID = @Id AND IS_ADVANCE_AUTHORIZED = 1 AND PAID_AMOUNT = 0
+            SET @Count = @@ROWCOUNT
+            UPDATE INVOICE SET AUTHORIZATION_STATUS = CASE WHEN dbo.teltatix_fnAuthorizedAmount(INVOICE_ID, NULL, 1) <= 0 THEN 0
+                                                           WHEN dbo.teltatix_fnAuthorizedAmount(INVOICE_ID, NULL, 1) >= ISNULL(AMOUNT_PAYABLE, 0) THEN 2 ELSE 1 END
+            WHERE INVOICE_ID IN (SELECT A.INVOICE_ID FROM INVOICE_AUTHORIZED_DETAIL A WHERE A.INVOICE_AUTHORIZATION_DETAIL_ID = @Id)
+        END
+        SELECT @Count AS SUCCESS
+    END
+    ELSE IF @CallType = '4'
+    BEGIN
+        IF ISNUMERIC(@CompanyId) = 1 SET @Cmp = (SELECT COMPANY_ID FROM MST_COMPANY WHERE COMPANY_ID = CAST(@CompanyId AS INT))
+        INSERT INTO @Refs (REFERENCE_TYPE, REFERENCE_ID, MASTER_ID, MASTERS, SETTLED, DEDUCTION)
+        SELECT T.REFERENCE_TYPE, T.REFERENCE_ID, MIN(T.MASTER_ID), COUNT(DISTINCT T.MASTER_ID),
+               SUM(ISNULL(T.AMOUNT_TO_PAY, 0) + ISNULL(T.DEDUCTION, 0) + ISNULL(T.PENALTY, 0) + ISNULL(T.ADVANCE_SETELED, 0)), SUM(ISNULL(T.DEDUCTION, 0))
+        FROM TEMP_PAYMENT_LINE_DATA T WHERE T.SESSION_ID = @SESSION_ID
+        GROUP BY T.REFERENCE_TYPE, T.REFERENCE_ID
+        INSERT INTO @Left (REFERENCE_TYPE, REFERENCE_ID, LEFT_AMOUNT)
+        SELECT 1, A.INVOICE_AUTHORIZATION_DETAIL_ID, A.AMOUNT - A.PAID_AMOUNT
+        FROM @Refs R INNER JOIN INVOICE_AUTHORIZED_DETAIL A ON A.INVOICE_AUTHORIZATION_DETAIL_ID = R.REFERENCE_ID
+        WHERE R.REFERENCE_TYPE = 1 AND A.IS_ADVANCE_AUTHORIZED = 1 AND A.SUB_CONTRACTOR_ID = R.MASTER_ID AND A.COMPANY_ID = @Cmp
+        INSERT INTO @Left (REFERENCE_TYPE, REFERENCE_ID, LEFT_AMOUNT)
+        SELECT 2, V.SUB_CONTRACTOR_ADVANCE_ID, V.ADVANCE_AMOUNT - V.PAID_AMOUNT
+        FROM @Refs R INNER JOIN SUB_CONTRACTOR_ADVANCE V ON V.SUB_CONTRACTOR_ADVANCE_ID = R.REFERENCE_ID
+        WHERE R.REFERENCE_TYPE = 2 AND V.IS_AUTHORIZED = 1 AND V.SUB_CONTRACTOR_ID = R.MASTER_ID AND V.COMPANY_ID = @Cmp
+        INSERT INTO @Subs (MASTER_ID, AMOUNT_TO_PAY, ADVANCE_SETELED, LOW_TOTAL, HIGH_TOTAL)
+        SELECT T.MASTER_ID, SUM(ISNULL(T.AMOUNT_TO_PAY, 0)), SUM(ISNULL(T.ADVANCE_SETELED, 0)), MIN(ISNULL(T.PAYMENT_LINES_TOTAL_AMOUNT, -1)),
+               MAX(ISNULL(T.PAYMENT_LINES_TOTAL_AMOUNT, -1))
+        FROM TEMP_PAYMENT_LINE_DATA T WHERE T.SESSION_ID = @SESSION_ID
+        GROUP BY T.MASTER_ID
+        IF @Cmp IS NULL OR NOT EXISTS (SELECT 1 FROM @Refs)
+           OR EXISTS (SELECT 1 FROM @Refs R LEFT OUTER JOIN @Left L ON L.REFERENCE_TYPE = R.REFERENCE_TYPE AND L.REFERENCE_ID = R.REFERENCE_ID
+                      WHERE R.MASTERS <> 1 OR L.LEFT_AMOUNT IS NULL OR R.SETTLED > L.LEFT_AMOUNT
+                      OR R.DEDUCTION <> ISNULL((SELECT SUM(D.DEDUCTION_AMOUNT) FROM TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D
+                                                WHERE D.SESSION_ID = @SESSION_ID AND D.INVOICE_AUTHORIZATION_DETAIL_ID = R.REFERENCE_ID AND R.REFERENCE_TYPE = 1), 0))
+           OR EXISTS (SELECT 1 FROM @Subs S WHERE S.LOW_TOTAL <> S.AMOUNT_TO_PAY OR S.HIGH_TOTAL <> S.AMOUNT_TO_PAY
+                      OR S.ADVANCE_SETELED > ISNULL((SELECT SUM(V.PAID_AMOUNT - V.RECOVERED_AMOUNT) FROM SUB_CONTRACTOR_ADVANCE V
+                                                     WHERE V.SUB_CONTRACTOR_ID = S.MASTER_ID), 0))
+           OR EXISTS (SELECT 1 FROM TEMP_PAYMENT_LINE_DATA T WHERE T.SESSION_ID = @SESSION_ID
+                      AND (ISNULL(T.AMOUNT_TO_PAY, 0) <= 0 OR ISNULL(T.BANK_CHARGES, 0) < 0 OR ISNULL(T.DEDUCTION, 0) < 0 OR ISNULL(T.PENALTY, 0) < 0
+                           OR ISNULL(T.ADVANCE_SETELED, 0) < 0 OR ISNULL(T.NET_AMOUNT_TO_PAY, 0) <= 0
+                           OR ISNULL(T.NET_AMOUNT_TO_PAY, 0) <> ISNULL(T.AMOUNT_TO_PAY, 0) - ISNULL(T.BANK_CHARGES, 0)))
+           OR EXISTS (SELECT 1 FROM TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D WHERE D.SESSION_ID = @SESSION_ID
+                      AND NOT EXISTS (SELECT 1 FROM @Refs R WHERE R.REFERENCE_TYPE = 1 AND R.REFERENCE_ID = D.INVOICE_AUTHORIZATION_DETAIL_ID
+                                      AND R.MASTER_ID = D.SUBCONTRACTOR_ID))
+        BEGIN
+            DELETE FROM TEMP_PAYMENT_LINE_DATA WHERE SESSION_ID = @SESSION_ID
+            DELETE FROM TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION WHERE SESSION_ID = @SESSION_ID
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        SELECT TOP 1 @Payer = BANK_ID FROM MST_INTERNAL_BANK WHERE COMPANY_ID = @Cmp AND PAYING = 1 AND ISACTIVE = 1 ORDER BY IS_DEFAULT DESC, BANK_ID
+        SET @Today = CONVERT(DATETIME, CONVERT(VARCHAR(10), GETDATE(), 103), 103)
+        INSERT INTO @Groups (MASTER_ID, PAYMENT_TYPES_ID, TO_BANK_NAME, TO_ACC_NUMBER, TO_ACC_NAME, SORT_CODE, SWIFT_CODE)
+        SELECT DISTINCT T.MASTER_ID, T.PAYMENT_TYPES_ID, ISNULL(T.TO_BANK_NAME, ''), ISNULL(T.TO_ACC_NUMBER, ''), ISNULL(T.TO_ACC_NAME, ''),
+               ISNULL(T.SORT_CODE, ''), ISNULL(T.SWIFT_CODE, '')
+        FROM TEMP_PAYMENT_LINE_DATA T WHERE T.SESSION_ID = @SESSION_ID
+        SET @g = 1
+        WHILE @g <= (SELECT COUNT(*) FROM @Groups)
+        BEGIN
+            SELECT @Sub = MASTER_ID, @Type = PAYMENT_TYPES_ID, @BankName = TO_BANK_NAME, @AccNo = TO_ACC_NUMBER, @AccName = TO_ACC_NAME,
+                   @Sort = SORT_CODE, @Swift = SWIFT_CODE
+            FROM @Groups WHERE GROUP_NO = @g
+            DELETE FROM @Part
+            INSERT INTO @Part (REFERENCE_TYPE, REFERENCE_ID, AMOUNT_TO_PAY, BANK_CHARGES, DEDUCTION, PENALTY, ADVANCE_SETELED, CREATION_USER)
+            SELECT T.REFERENCE_TYPE, T.REFERENCE_ID, ISNULL(T.AMOUNT_TO_PAY, 0), ISNULL(T.BANK_CHARGES, 0), ISNULL(T.DEDUCTION, 0), ISNULL(T.PENALTY, 0),
+                   ISNULL(T.ADVANCE_SETELED, 0), T.CREATION_USER
+            FROM TEMP_PAYMENT_LINE_DATA T
+            WHERE T.SESSION_ID = @SESSION_ID AND T.MASTER_ID = @Sub AND ISNULL(T.PAYMENT_TYPES_ID, -1) = ISNULL(@Type, -1)
+              AND ISNULL(T.TO_BANK_NAME, '') = @BankName AND ISNULL(T.TO_ACC_NUMBER, '') = @AccNo AND ISNULL(T.TO_ACC_NAME, '') = @AccName
+              AND ISNULL(T.SORT_CODE, '') = @Sort AND ISNULL(T.SWIFT_CODE, '') = @Swift
+            SELECT @Amount = SUM(AMOUNT_TO_PAY), @Charges = SUM(BANK_CHARGES), @Deduction = SUM(DEDUCTION), @Penalty = SUM(PENALTY),
+                   @Recover = SUM(ADVANCE_SETELED), @User = MAX(CREATION_USER)
+            FROM @Part
+            SET @Bank = (SELECT MIN(B.BANK_ID) FROM MST_BANK B WHERE B.MASTER_ID = @Sub AND B.MASTER_TYPE = 1 AND B.ACC_NUMBER = @AccNo
+                         AND ISNULL(B.SORT_CODE, '') = @Sort)
+            SET @InvNo = ''
+            DELETE FROM @Numbers
+            INSERT INTO @Numbers (INVOICE_NUMBER)
+            SELECT DISTINCT I.INVOICE_NUMBER FROM @Part P INNER JOIN INVOICE_AUTHORIZED_DETAIL A ON A.INVOICE_AUTHORIZATION_DETAIL_ID = P.REFERENCE_ID
+                 INNER JOIN INVOICE I ON I.INVOICE_ID = A.INVOICE_ID
+            WHERE P.REFERENCE_TYPE = 1
+            SET @n = (SELECT MIN(ROW_NO) FROM @Numbers)
+            WHILE @n <= (SELECT MAX(ROW_NO) FROM @Numbers)
+            BEGIN
+                SELECT @InvNo = @InvNo + ISNULL(INVOICE_NUMBER, '') + '#' FROM @Numbers WHERE ROW_NO = @n
+                SET @n = @n + 1
+            END
+            INSERT INTO PAYMENT_LINE (COMPANY_ID, PAYEE_TYPE, MASTER_ID, PAYMENT_TYPES_ID, BANK_ID, TO_BANK_NAME, TO_ACC_NUMBER, TO_ACC_NAME, SORT_CODE,
+                SWIFT_CODE, AMOUNT_TO_PAY, BANK_CHARGES, NET_AMOUNT_TO_PAY, DEDUCTION, PENALTY, ADVANCE_SETELED, PAYING_BANK_ID, VALUE_DATE, INV_NO,
+                CREATION_USER)
+            VALUES (@Cmp, 1, @Sub, @Type, @Bank, NULLIF(@BankName, ''), NULLIF(@AccNo, ''), NULLIF(@AccName, ''), NULLIF(@Sort, ''), NULLIF(@Swift, ''),
+                @Amount, @Charges, @Amount - @Charges, @Deduction, @Penalty, @Recover, @Payer, @Today, @InvNo, @User)
+            SET @Line = CAST(SCOPE_IDENTITY() AS INT)
+            IF @First IS NULL SET @First = @Line
+            INSERT INTO PAYMENT_LINE_DETAIL (PAYMENT_LINE_ID, REFERENCE_TYPE, REFERENCE_ID, AMOUNT)
+            SELECT @Line, P.REFERENCE_TYPE, P.REFERENCE_ID, SUM(P.AMOUNT_TO_PAY + P.DEDUCTION + P.PENALTY + P.ADVANCE_SETELED)
+            FROM @Part P GROUP BY P.REFERENCE_TYPE, P.REFERENCE_ID
+            WHILE @Recover > 0
+            BEGIN
+                SET @Adv = (SELECT MIN(SUB_CONTRACTOR_ADVANCE_ID) FROM SUB_CONTRACTOR_ADVANCE WHERE SUB_CONTRACTOR_ID = @Sub AND PAID_AMOUNT > RECOVERED_AMOUNT)
+                IF @Adv IS NULL BREAK
+                SELECT @Take = CASE WHEN PAID_AMOUNT - RECOVERED_AMOUNT < @Recover THEN PAID_AMOUNT - RECOVERED_AMOUNT ELSE @Recover END
+                FROM SUB_CONTRACTOR_ADVANCE WHERE SUB_CONTRACTOR_ADVANCE_ID = @Adv
+                UPDATE SUB_CONTRACTOR_ADVANCE SET RECOVERED_AMOUNT = RECOVERED_AMOUNT + @Take WHERE SUB_CONTRACTOR_ADVANCE_ID = @Adv
+                INSERT INTO PAYMENT_LINE_DETAIL (PAYMENT_LINE_ID, REFERENCE_TYPE, REFERENCE_ID, AMOUNT) VALUES (@Line, 3, @Adv, @Take)
+                SET @Recover = @Recover - @Take
+            END
+            SET @g = @g + 1
+        END
+        UPDATE INVOICE_AUTHORIZED_DETAIL SET PAID_AMOUNT = PAID_AMOUNT + (SELECT R.SETTLED FROM @Refs R WHERE R.REFERENCE_TYPE = 1
+                                                                          AND R.REFERENCE_ID = INVOICE_AUTHORIZED_DETAIL.INVOICE_AUTHORIZATION_DETAIL_ID)
+        WHERE INVOICE_AUTHORIZATION_DETAIL_ID IN (SELECT R.REFERENCE_ID FROM @Refs R WHERE R.REFERENCE_TYPE = 1)
+        UPDATE SUB_CONTRACTOR_ADVANCE SET PAID_AMOUNT = PAID_AMOUNT + (SELECT R.SETTLED FROM @Refs R WHERE R.REFERENCE_TYPE = 2
+                                                                       AND R.REFERENCE_ID = SUB_CONTRACTOR_ADVANCE.SUB_CONTRACTOR_ADVANCE_ID)
+        WHERE SUB_CONTRACTOR_ADVANCE_ID IN (SELECT R.REFERENCE_ID FROM @Refs R WHERE R.REFERENCE_TYPE = 2)
+        UPDATE INVOICE SET PAYMENT_STATUS = CASE WHEN dbo.teltatix_fnInvoicePaid(INVOICE_ID) <= 0 THEN 0
+                                                 WHEN dbo.teltatix_fnInvoicePaid(INVOICE_ID) >= ISNULL(AMOUNT_PAYABLE, 0) THEN 2 ELSE 1 END
+        WHERE INVOICE_ID IN (SELECT A.INVOICE_ID FROM INVOICE_AUTHORIZED_DETAIL A INNER JOIN @Refs R ON R.REFERENCE_ID = A.INVOICE_AUTHORIZATION_DETAIL_ID
+                             WHERE R.REFERENCE_TYPE = 1)
+        INSERT INTO SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION (PAYMENT_LINE_ID, INVOICE_AUTHORIZATION_DETAIL_ID, SUBCONTRACTOR_ID, DEDUCTIONS_ID,
+            DEDUCTION_AMOUNT, PAYABLE_AMOUNT, CREATION_USER, CREATION_DATE)
+        SELECT (SELECT MIN(P.PAYMENT_LINE_ID) FROM PAYMENT_LINE_DETAIL P WHERE P.REFERENCE_TYPE = 1 AND P.REFERENCE_ID = D.INVOICE_AUTHORIZATION_DETAIL_ID
+                AND P.PAYMENT_LINE_ID >= @First),
+               D.INVOICE_AUTHORIZATION_DETAIL_ID, D.SUBCONTRACTOR_ID, D.DEDUCTIONS_ID, ISNULL(D.DEDUCTION_AMOUNT, 0), D.PAYABLE_AMOUNT, D.CREATION_USER,
+               ISNULL(D.CREATION_DATE, GETDATE())
+        FROM TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D WHERE D.SESSION_ID = @SESSION_ID
+        DELETE FROM PAYMENT_SPLIT_DETAIL WHERE PAYMENT_SPLIT_ID IN (SELECT P.PAYMENT_SPLIT_ID FROM PAYMENT_SPLIT P WHERE P.IS_CONTRACTOR = 0 AND P.ONETIME = 1
+            AND P.MASTER_ID IN (SELECT T.MASTER_ID FROM TEMP_PAYMENT_LINE_DATA T WHERE T.SESSION_ID = @SESSION_ID AND T.RECORD_TYPE = 1))
+        DELETE FROM PAYMENT_SPLIT WHERE IS_CONTRACTOR = 0 AND ONETIME = 1
+            AND MASTER_ID IN (SELECT T.MASTER_ID FROM TEMP_PAYMENT_LINE_DATA T WHERE T.SESSION_ID = @SESSION_ID AND T.RECORD_TYPE = 1)
+        DELETE FROM TEMP_PAYMENT_LINE_DATA WHERE SESSION_ID = @SESSION_ID
+        DELETE FROM TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION WHERE SESSION_ID = @SESSION_ID
+        SELECT CAST(COUNT(*) AS INT) AS SUCCESS FROM @Groups
+    END
+    ELSE IF @CallType = '5'
+        SELECT L.PAYMENT_LINE_ID, P.AMOUNT, L.NET_AMOUNT_TO_PAY, L.PAYMENT_TYPES_ID, T.NAME AS PAYMENT_TYPE, L.TO_ACC_NAME, L.TO_ACC_NUMBER,
+               L.SORT_CODE, CONVERT(VARCHAR(10), L.VALUE_DATE, 103) AS VALUE_DATE, L.FILE_ID, L.STATUS,
+               'Paid by ' + ISNULL(T.NAME, 'payment') + ' into ' + ISNULL(L.TO_ACC_NUMBER, 'no account') + ' on '
+                   + ISNULL(CONVERT(VARCHAR(10), L.VALUE_DATE, 103), '') + ', line ' + CAST(L.PAYMENT_LINE_ID AS NVARCHAR(20)) AS DESCRIPTION
+        FROM PAYMENT_LINE_DETAIL P INNER JOIN PAYMENT_LINE L ON L.PAYMENT_LINE_ID = P.PAYMENT_LINE_ID
+             LEFT OUTER JOIN MST_PAYMENT_TYPES T ON T.PAYMENT_TYPES_ID = L.PAYMENT_TYPES_ID
+        WHERE P.REFERENCE_TYPE = @Type AND P.REFERENCE_ID = @Id
+        ORDER BY L.PAYMENT_LINE_ID
+    ELSE IF @CallType = '7'
         SELECT SUB_CONTRACTOR_ID,
                dbo.icml_fnSubContractorName(FIRST_NAME, MIDDLE_NAME, LAST_NAME) + ' ' + ISNULL(REGISTRATION_NUMBER, '') AS Name
         FROM SUB_CONTRACTOR
@@ -1121,7 +1623,7 @@ BEGIN
     IF @CallType = '6'
         SELECT L.PAYMENT_LINE_ID, L.MASTER_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) AS SUB_NAME, L.TO_ACC_NAME,
                L.TO_ACC_NUMBER, L.PAYMENT_TYPES_ID, L.NET_AMOUNT_TO_PAY, CONVERT(VARCHAR(10), L.VALUE_DATE, 103) AS VALUE_DATE, L.INV_NO
-        FROM PAYMENT_LINE L LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = L.MASTER_ID
+        FROM PAYMENT_LINE L LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = L.MASTER_ID AND L.PAYEE_TYPE = 1
         WHERE CAST(L.COMPANY_ID AS NVARCHAR(20)) = @CmpId AND L.AMT_ID_PK IS NULL
           AND (ISNULL(@txtName, '') = '' OR dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) LIKE '%' + @txtName + '%'
                OR L.TO_ACC_NAME LIKE '%' + @txtName + '%')
@@ -1393,6 +1895,1062 @@ BEGIN
                                                        WHEN dbo.teltatix_fnAuthorizedAmount(INVOICE_ID, NULL, 1) >= ISNULL(AMOUNT_PAYABLE, 0) THEN 2 ELSE 1 END
         WHERE INVOICE_ID IN (SELECT INVOICE_ID FROM @Invoices)
         SELECT @Count AS SUCCESS
+    END
+END
+GO
+
+-- The bank charge passed on for a payment made by payment type @PaymentType (its MST_PAYMENT_TYPES
+-- id, name or short name): TO_BE_CHARGE of the bank charge (MST_BANK_CHARGES) of that type, 0 when
+-- there is none.
+CREATE FUNCTION teltatix_fnBankCharge (@PaymentType NVARCHAR(50))
+RETURNS DECIMAL(18,2)
+AS
+BEGIN
+    RETURN ISNULL((SELECT MAX(C.TO_BE_CHARGE) FROM MST_BANK_CHARGES C
+                   WHERE C.TYPE = @PaymentType OR C.TYPE IN (SELECT T.NAME FROM MST_PAYMENT_TYPES T WHERE CAST(T.PAYMENT_TYPES_ID AS NVARCHAR(20)) = @PaymentType)
+                      OR C.TYPE IN (SELECT T.SHORT_NAME FROM MST_PAYMENT_TYPES T WHERE CAST(T.PAYMENT_TYPES_ID AS NVARCHAR(20)) = @PaymentType)), 0)
+END
+GO
+
+-- @CallType, as the payment line page picks it:
+--  1 how @PAYMENT_AMOUNT paid to sub-contractor @PAGE_SUB_CONTRACTOR_ID by payment type @PaymentType
+--    (MST_PAYMENT_TYPES) goes to its accounts, one row an account, by its split of the pay on
+--    invoices (PAYMENT_SPLIT of kind INVOICE): the split for the next payment only when it has one
+--    (RECORD_TYPE 1), else the standing one (0); without a split all goes to its first active
+--    account. Percentages are rounded to the penny and amounts taken in order, the last account
+--    taking what is left. With @IsChequePayment 1, or a split by cheque, one row pays it all by
+--    cheque (payment type 4, no account). BANK_CHARGES is the charge of the payment type
+--    (teltatix_fnBankCharge) and NET_AMOUNT_TO_PAY what is left after it.
+--  2 BANK_CHARGE: the charge of payment type @PaymentType.
+CREATE PROCEDURE teltatix_spPaymentSplitDetails
+    @CallType NVARCHAR(10) = NULL,
+    @PAGE_SUB_CONTRACTOR_ID NVARCHAR(20) = NULL,
+    @PAYMENT_AMOUNT NVARCHAR(30) = NULL,
+    @PaymentType NVARCHAR(50) = NULL,
+    @IsChequePayment NVARCHAR(10) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Sub INT, @Amount DECIMAL(18,2), @Split INT, @Rule INT, @Once INT, @Cheque INT, @i INT, @Last INT, @Left DECIMAL(18,2),
+        @Share DECIMAL(18,2), @Value DECIMAL(18,2), @Charge DECIMAL(18,2)
+    DECLARE @Rows TABLE (ROW_NO INT IDENTITY(1,1), BANK_ID INT, VALUE DECIMAL(18,2), AMOUNT_TO_PAY DECIMAL(18,2))
+    IF @CallType = '2'
+    BEGIN
+        SELECT dbo.teltatix_fnBankCharge(@PaymentType) AS BANK_CHARGE
+        RETURN
+    END
+    IF ISNULL(@CallType, '') <> '1' RETURN
+    SET @Sub = CASE WHEN ISNUMERIC(@PAGE_SUB_CONTRACTOR_ID) = 1 THEN CAST(@PAGE_SUB_CONTRACTOR_ID AS INT) ELSE 0 END
+    SET @Amount = CASE WHEN ISNUMERIC(@PAYMENT_AMOUNT) = 1 THEN CAST(@PAYMENT_AMOUNT AS DECIMAL(18,2)) ELSE 0 END
+    SET @Cheque = dbo.teltatix_fnYes(@IsChequePayment)
+    SET @Once = 0
+    SET @Rule = 1
+    SELECT TOP 1 @Split = PAYMENT_SPLIT_ID, @Rule = PAY_RULE, @Once = CAST(ONETIME AS INT), @Cheque = CASE WHEN IS_CHEQUE = 1 THEN 1 ELSE @Cheque END
+    FROM PAYMENT_SPLIT WHERE IS_CONTRACTOR = 0 AND MASTER_ID = @Sub AND TYPE = 'INVOICE'
+    ORDER BY ONETIME DESC
+    IF @Cheque = 1
+    BEGIN
+        SET @Charge = dbo.teltatix_fnBankCharge('4')
+        SELECT CAST(NULL AS INT) AS BANK_ID, CAST(NULL AS NVARCHAR(100)) AS TO_BANK_NAME, CAST(NULL AS NVARCHAR(50)) AS TO_ACC_NUMBER,
+               CAST(NULL AS NVARCHAR(100)) AS TO_ACC_NAME, CAST(NULL AS NVARCHAR(20)) AS SORT_CODE, CAST(NULL AS NVARCHAR(20)) AS SWIFT_CODE,
+               4 AS PAYMENT_TYPES_ID, @Rule AS PAY_RULE, CAST(100 AS DECIMAL(18,2)) AS VALUE, @Amount AS AMOUNT_TO_PAY, @Charge AS BANK_CHARGES,
+               CAST(@Amount - @Charge AS DECIMAL(18,2)) AS NET_AMOUNT_TO_PAY, @Once AS RECORD_TYPE
+        RETURN
+    END
+    IF @Split IS NOT NULL
+        INSERT INTO @Rows (BANK_ID, VALUE) SELECT D.BANK_ID, D.VALUE FROM PAYMENT_SPLIT_DETAIL D WHERE D.PAYMENT_SPLIT_ID = @Split ORDER BY D.PAYMENT_SPLIT_DETAIL_ID
+    ELSE
+        INSERT INTO @Rows (BANK_ID, VALUE)
+        SELECT TOP 1 B.BANK_ID, 100 FROM MST_BANK B WHERE B.MASTER_ID = @Sub AND B.MASTER_TYPE = 1 AND B.ISACTIVE = 1 ORDER BY B.BANK_ID
+    SET @Left = @Amount
+    SET @i = 1
+    SET @Last = (SELECT COUNT(*) FROM @Rows)
+    WHILE @i <= @Last
+    BEGIN
+        SELECT @Value = VALUE FROM @Rows WHERE ROW_NO = @i
+        SET @Share = CASE WHEN @i = @Last THEN @Left WHEN @Rule = 1 THEN ROUND(@Amount * @Value / 100, 2) ELSE @Value END
+        IF @Share > @Left SET @Share = @Left
+        UPDATE @Rows SET AMOUNT_TO_PAY = @Share WHERE ROW_NO = @i
+        SET @Left = @Left - @Share
+        SET @i = @i + 1
+    END
+    SET @Charge = dbo.teltatix_fnBankCharge(@PaymentType)
+    SELECT R.BANK_ID, B.BANK_NAME AS TO_BANK_NAME, B.ACC_NUMBER AS TO_ACC_NUMBER, B.ACC_NAME AS TO_ACC_NAME, B.SORT_CODE, B.SWIFT_CODE,
+           CAST(@PaymentType AS INT) AS PAYMENT_TYPES_ID, @Rule AS PAY_RULE, R.VALUE, R.AMOUNT_TO_PAY, @Charge AS BANK_CHARGES,
+           CAST(R.AMOUNT_TO_PAY - @Charge AS DECIMAL(18,2)) AS NET_AMOUNT_TO_PAY, @Once AS RECORD_TYPE
+    FROM @Rows R LEFT OUTER JOIN MST_BANK B ON B.BANK_ID = R.BANK_ID
+    WHERE R.AMOUNT_TO_PAY > 0
+    ORDER BY R.ROW_NO
+END
+GO
+
+-- The allocation of the pay on an invoice to its sub-contractors that user CREATION_USER is
+-- preparing (teltatix_spInsertTempInvoice, teltatix_spInsertTempSubInvoice), one row a
+-- sub-contractor row (INVOICE_DETAIL_ID) of the invoice: AMOUNT to authorise, as an advance when
+-- IS_ADVANCE is 1, authorised at once (STATUS 1) or waiting for authorisation (0). AUTH_TYPE and
+-- PERCENTAGE are how it was proposed.
+CREATE TABLE TEMP_INVOICE_ALLOCATION (
+    TEMP_ALLOCATION_ID INT IDENTITY(1,1) PRIMARY KEY,
+    CREATION_USER INT NOT NULL,
+    INVOICE_ID INT NOT NULL,
+    INVOICE_DETAIL_ID INT NOT NULL,
+    SUB_CONTRACTOR_ID INT NULL,
+    SUB_CONTRACTOR_CODE NVARCHAR(50) NULL,
+    AUTH_TYPE NVARCHAR(10) NULL,
+    PERCENTAGE DECIMAL(18,2) NULL,
+    AMOUNT DECIMAL(18,2) NOT NULL DEFAULT 0,
+    IS_ADVANCE INT NOT NULL DEFAULT 0,
+    STATUS INT NOT NULL DEFAULT 1
+)
+GO
+
+-- Allocating what contractors paid on invoices to the pay of their sub-contractors. @CALL_TYPE (the
+-- allocation page picks it):
+--  1 the invoices of company @COMPANY_ID ('' any), not cancelled, that receipts have matched (of
+--    RECEIPT_STATUS @RECPT_TYPE: 1 partly, 2 fully, other both) and whose sub-contractors' pay is
+--    not all asked for (with @Flag 1 also those it is), of a contractor whose name holds
+--    @ContractorSearch and of a number that holds @InvNo (each any when blank), oldest first, page
+--    @START_RECORD of 20 (0 all). AUTHORIZED is what of the pay is authorised or asked for (not
+--    rejected), LEFT_TO_AUTHORIZE the rest. The second result gives the count (TOTAL_RECORDS).
+--  2 the sub-contractor rows of invoice @INVOICE_ID with what of their pay is authorised or asked
+--    for and what is left.
+CREATE PROCEDURE teltatix_spInvoiceDetail_SubContractorWise
+    @CALL_TYPE INT = NULL,
+    @RECPT_TYPE NVARCHAR(10) = NULL,
+    @INVOICE_ID INT = 0,
+    @ContractorSearch NVARCHAR(200) = NULL,
+    @InvNo NVARCHAR(50) = NULL,
+    @COMPANY_ID NVARCHAR(20) = NULL,
+    @START_RECORD INT = 0,
+    @Flag INT = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Rows TABLE (ROW_NO INT IDENTITY(1,1), INVOICE_ID INT)
+    IF @CALL_TYPE = 1
+    BEGIN
+        INSERT INTO @Rows (INVOICE_ID)
+        SELECT I.INVOICE_ID FROM INVOICE I LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = I.CONTRACTOR_ID
+        WHERE I.CANCELLED = 0 AND I.MATCHED_AMOUNT > 0 AND (ISNULL(@COMPANY_ID, '') = '' OR CAST(I.COMPANY_ID AS NVARCHAR(20)) = @COMPANY_ID)
+          AND (ISNULL(@RECPT_TYPE, '') NOT IN ('1', '2') OR CAST(I.RECEIPT_STATUS AS NVARCHAR(10)) = @RECPT_TYPE)
+          AND (@Flag = 1 OR ISNULL(I.AMOUNT_PAYABLE, 0) > dbo.teltatix_fnAuthorizedAmount(I.INVOICE_ID, NULL, NULL))
+          AND (ISNULL(@ContractorSearch, '') = '' OR C.NAME LIKE '%' + @ContractorSearch + '%')
+          AND (ISNULL(@InvNo, '') = '' OR I.INVOICE_NUMBER LIKE '%' + @InvNo + '%')
+        ORDER BY I.INVOICE_DATE, I.INVOICE_ID
+        SELECT R.ROW_NO, I.INVOICE_ID, I.INVOICE_NUMBER, CONVERT(VARCHAR(10), I.INVOICE_DATE, 103) AS INVOICE_DATE, I.CONTRACTOR_ID,
+               C.NAME AS CONTRACTOR_NAME, I.GROSS_AMOUNT, I.MATCHED_AMOUNT, I.RECEIPT_STATUS, I.AMOUNT_PAYABLE,
+               dbo.teltatix_fnAuthorizedAmount(I.INVOICE_ID, NULL, NULL) AS AUTHORIZED,
+               CAST(ISNULL(I.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(I.INVOICE_ID, NULL, NULL) AS DECIMAL(18,2)) AS LEFT_TO_AUTHORIZE
+        FROM @Rows R INNER JOIN INVOICE I ON I.INVOICE_ID = R.INVOICE_ID LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = I.CONTRACTOR_ID
+        WHERE ISNULL(@START_RECORD, 0) <= 0 OR (R.ROW_NO > (@START_RECORD - 1) * 20 AND R.ROW_NO <= @START_RECORD * 20)
+        ORDER BY R.ROW_NO
+        SELECT CAST(COUNT(*) AS INT) AS TOTAL_RECORDS FROM @Rows
+    END
+    ELSE IF @CALL_TYPE = 2
+        SELECT D.INVOICE_DETAIL_ID, D.SUB_CONTRACTOR_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) AS SUB_NAME,
+               D.SUB_CONTRACTOR_CODE, D.AMOUNT_PAYABLE, dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL) AS AUTHORIZED,
+               CAST(ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL) AS DECIMAL(18,2)) AS LEFT_TO_AUTHORIZE
+        FROM INVOICE_DETAIL D LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = D.SUB_CONTRACTOR_ID
+        WHERE D.INVOICE_ID = @INVOICE_ID ORDER BY D.INVOICE_DETAIL_ID
+END
+GO
+
+-- User @USER_INFO_ID's allocation of the pay on invoice @str_Inv_Id (TEMP_INVOICE_ALLOCATION).
+-- @Call_Type (the allocation page picks it):
+--  1 proposes it afresh, for each sub-contractor row with pay left to authorise (LEFT_TO_AUTHORIZE):
+--    @auth_Type 1 all that is left, 2 @percentage per cent of the row's pay (AMOUNT_PAYABLE), 3 the
+--    row's share of what the receipts matched (AMOUNT_PAYABLE x MATCHED_AMOUNT / GROSS_AMOUNT) less
+--    what is authorised or asked for; never more than is left. Each is authorised at once, not an
+--    advance. Nothing is proposed when the invoice is not there, is cancelled or is not of company
+--    @CompanyId (when given).
+--  2 returns it as it is.
+-- Either returns the rows, then their total (TOTAL_AMOUNT) and that of the advances (TOTAL_ADVANCE).
+-- @primary_Id, @Amount, @recpt_Amount, @invGrossAmount, @balance_Amount and @FinYearId are the page's
+-- own figures and are not used.
+CREATE PROCEDURE teltatix_spInsertTempInvoice
+    @Call_Type INT = NULL,
+    @str_Inv_Id NVARCHAR(20) = NULL,
+    @auth_Type NVARCHAR(10) = NULL,
+    @percentage NVARCHAR(30) = NULL,
+    @Amount NVARCHAR(30) = NULL,
+    @recpt_Amount NVARCHAR(30) = NULL,
+    @primary_Id BIGINT = NULL,
+    @invGrossAmount NVARCHAR(30) = NULL,
+    @balance_Amount NVARCHAR(30) = NULL,
+    @USER_INFO_ID INT = NULL,
+    @CompanyId NVARCHAR(20) = NULL,
+    @FinYearId NVARCHAR(20) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Inv INT, @Percent DECIMAL(18,2)
+    SET @Inv = CASE WHEN ISNUMERIC(@str_Inv_Id) = 1 THEN CAST(@str_Inv_Id AS INT) ELSE 0 END
+    SET @Percent = CASE WHEN ISNUMERIC(@percentage) = 1 THEN CAST(@percentage AS DECIMAL(18,2)) ELSE 0 END
+    IF @Call_Type = 1
+    BEGIN
+        DELETE FROM TEMP_INVOICE_ALLOCATION WHERE CREATION_USER = @USER_INFO_ID AND INVOICE_ID = @Inv
+        INSERT INTO TEMP_INVOICE_ALLOCATION (CREATION_USER, INVOICE_ID, INVOICE_DETAIL_ID, SUB_CONTRACTOR_ID, SUB_CONTRACTOR_CODE, AUTH_TYPE,
+            PERCENTAGE, AMOUNT)
+        SELECT @USER_INFO_ID, @Inv, D.INVOICE_DETAIL_ID, D.SUB_CONTRACTOR_ID, D.SUB_CONTRACTOR_CODE, @auth_Type, @Percent,
+               CASE WHEN @auth_Type = '2' THEN ROUND(ISNULL(D.AMOUNT_PAYABLE, 0) * @Percent / 100, 2)
+                    WHEN @auth_Type = '3' THEN ROUND(ISNULL(D.AMOUNT_PAYABLE, 0) * I.MATCHED_AMOUNT / I.GROSS_AMOUNT, 2)
+                         - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL)
+                    ELSE ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL) END
+        FROM INVOICE_DETAIL D INNER JOIN INVOICE I ON I.INVOICE_ID = D.INVOICE_ID
+        WHERE D.INVOICE_ID = @Inv AND I.CANCELLED = 0 AND (ISNULL(@CompanyId, '') IN ('', '0') OR CAST(I.COMPANY_ID AS NVARCHAR(20)) = @CompanyId)
+          AND ISNULL(D.AMOUNT_PAYABLE, 0) > dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL)
+        UPDATE TEMP_INVOICE_ALLOCATION SET AMOUNT = CASE WHEN AMOUNT < 0 THEN 0 ELSE AMOUNT END
+        WHERE CREATION_USER = @USER_INFO_ID AND INVOICE_ID = @Inv
+        UPDATE TEMP_INVOICE_ALLOCATION
+        SET AMOUNT = (SELECT ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL) FROM INVOICE_DETAIL D
+                      WHERE D.INVOICE_DETAIL_ID = TEMP_INVOICE_ALLOCATION.INVOICE_DETAIL_ID)
+        WHERE CREATION_USER = @USER_INFO_ID AND INVOICE_ID = @Inv
+          AND AMOUNT > (SELECT ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL) FROM INVOICE_DETAIL D
+                        WHERE D.INVOICE_DETAIL_ID = TEMP_INVOICE_ALLOCATION.INVOICE_DETAIL_ID)
+    END
+    IF @Call_Type IN (1, 2)
+    BEGIN
+        SELECT T.INVOICE_DETAIL_ID, T.SUB_CONTRACTOR_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) AS SUB_NAME,
+               T.SUB_CONTRACTOR_CODE, D.AMOUNT_PAYABLE,
+               CAST(ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL) AS DECIMAL(18,2)) AS LEFT_TO_AUTHORIZE,
+               T.AMOUNT, T.IS_ADVANCE, T.STATUS
+        FROM TEMP_INVOICE_ALLOCATION T INNER JOIN INVOICE_DETAIL D ON D.INVOICE_DETAIL_ID = T.INVOICE_DETAIL_ID
+             LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = T.SUB_CONTRACTOR_ID
+        WHERE T.CREATION_USER = @USER_INFO_ID AND T.INVOICE_ID = @Inv
+        ORDER BY T.INVOICE_DETAIL_ID
+        SELECT CAST(ISNULL(SUM(T.AMOUNT), 0) AS DECIMAL(18,2)) AS TOTAL_AMOUNT,
+               CAST(ISNULL(SUM(CASE WHEN T.IS_ADVANCE = 1 THEN T.AMOUNT ELSE 0 END), 0) AS DECIMAL(18,2)) AS TOTAL_ADVANCE
+        FROM TEMP_INVOICE_ALLOCATION T WHERE T.CREATION_USER = @USER_INFO_ID AND T.INVOICE_ID = @Inv
+    END
+END
+GO
+
+-- @Call_Type 1 (the allocation page picks it) changes user @USER_INFO_ID's proposed row of
+-- sub-contractor row @inv_detail_id (of sub-contractor @sub_cont_id) of invoice @str_Inv_Id: amount
+-- @sub_Invoice_amount (0 leaves the row out), authorised at once (@payment_Status 1) or waiting for
+-- authorisation (0), an advance when @SETADVANCE is yes. SUCCESS 1, or 0 when there is no such row,
+-- or the amount is below 0 or more than is left of the row's pay. The other parameters are the
+-- page's own figures.
+CREATE PROCEDURE teltatix_spInsertTempSubInvoice
+    @Call_Type INT = NULL,
+    @str_Inv_Id NVARCHAR(20) = NULL,
+    @Amount NVARCHAR(30) = NULL,
+    @auth_Type_Main NVARCHAR(10) = NULL,
+    @percentage_Main NVARCHAR(30) = NULL,
+    @sub_cont_id NVARCHAR(20) = NULL,
+    @sub_cont_code NVARCHAR(50) = NULL,
+    @sub_Invoice_amount NVARCHAR(30) = NULL,
+    @payment_Status INT = 1,
+    @inv_detail_id NVARCHAR(20) = NULL,
+    @USER_INFO_ID INT = NULL,
+    @SETADVANCE NVARCHAR(10) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Value DECIMAL(18,2)
+    IF ISNUMERIC(@sub_Invoice_amount) = 1 SET @Value = CAST(@sub_Invoice_amount AS DECIMAL(18,2))
+    IF ISNULL(@Call_Type, 0) <> 1 OR @Value IS NULL OR @Value < 0
+       OR NOT EXISTS (SELECT 1 FROM TEMP_INVOICE_ALLOCATION T INNER JOIN INVOICE_DETAIL D ON D.INVOICE_DETAIL_ID = T.INVOICE_DETAIL_ID
+                      WHERE T.CREATION_USER = @USER_INFO_ID AND CAST(T.INVOICE_ID AS NVARCHAR(20)) = @str_Inv_Id
+                        AND CAST(T.INVOICE_DETAIL_ID AS NVARCHAR(20)) = @inv_detail_id AND CAST(T.SUB_CONTRACTOR_ID AS NVARCHAR(20)) = @sub_cont_id
+                        AND @Value <= ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL))
+    BEGIN
+        SELECT 0 AS SUCCESS
+        RETURN
+    END
+    UPDATE TEMP_INVOICE_ALLOCATION SET AMOUNT = @Value, STATUS = CASE WHEN @payment_Status = 0 THEN 0 ELSE 1 END,
+        IS_ADVANCE = dbo.teltatix_fnYes(@SETADVANCE)
+    WHERE CREATION_USER = @USER_INFO_ID AND CAST(INVOICE_ID AS NVARCHAR(20)) = @str_Inv_Id AND CAST(INVOICE_DETAIL_ID AS NVARCHAR(20)) = @inv_detail_id
+    SELECT 1 AS SUCCESS
+END
+GO
+
+-- @CALL_TYPE (the allocation page picks it) for user @CREATION_USER's allocation of invoice
+-- @INVOICE_ID: 1 authorises it: each row above 0 becomes pay authorised on the invoice
+-- (INVOICE_AUTHORIZED_DETAIL; waiting for authorisation instead when its STATUS is 0, an advance when
+-- IS_ADVANCE is 1) in financial year @FinYearId; the invoice's AUTHORIZATION_STATUS follows and the
+-- allocation is cleared. Returns the count authorised, or 0 (nothing done) when @TOTAL_ALLOCATED is
+-- not the allocation's total, @TOTAL_ADV not that of its advances, nothing is allocated, or a row is
+-- more than is left of its pay. 2 drops the allocation (1). @AUTHORIZED_TYPE,
+-- @PERCENTAGE_AUTHORIZED, @SESSION_ID and @CompanyId are the page's own and are not used.
+CREATE PROCEDURE teltatix_spUpdateInvoiceAllocation
+    @CALL_TYPE NVARCHAR(10) = NULL,
+    @INVOICE_ID NVARCHAR(20) = NULL,
+    @AUTHORIZED_TYPE NVARCHAR(10) = NULL,
+    @PERCENTAGE_AUTHORIZED NVARCHAR(30) = NULL,
+    @TOTAL_ALLOCATED DECIMAL(18,2) = NULL,
+    @TOTAL_ADV DECIMAL(18,2) = NULL,
+    @CREATION_USER NVARCHAR(20) = NULL,
+    @SESSION_ID NVARCHAR(100) = NULL,
+    @CompanyId NVARCHAR(20) = NULL,
+    @FinYearId NVARCHAR(20) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Inv INT, @User INT, @Count INT
+    SET @Inv = CASE WHEN ISNUMERIC(@INVOICE_ID) = 1 THEN CAST(@INVOICE_ID AS INT) ELSE 0 END
+    SET @User = CASE WHEN ISNUMERIC(@CREATION_USER) = 1 THEN CAST(@CREATION_USER AS INT) ELSE 0 END
+    IF @CALL_TYPE = '2'
+    BEGIN
+        DELETE FROM TEMP_INVOICE_ALLOCATION WHERE CREATION_USER = @User AND INVOICE_ID = @Inv
+        SELECT 1 AS SUCCESS
+        RETURN
+    END
+    IF ISNULL(@CALL_TYPE, '') <> '1' OR NOT EXISTS (SELECT 1 FROM TEMP_INVOICE_ALLOCATION WHERE CREATION_USER = @User AND INVOICE_ID = @Inv AND AMOUNT > 0)
+       OR ISNULL(@TOTAL_ALLOCATED, -1) <> (SELECT SUM(AMOUNT) FROM TEMP_INVOICE_ALLOCATION WHERE CREATION_USER = @User AND INVOICE_ID = @Inv)
+       OR ISNULL(@TOTAL_ADV, 0) <> ISNULL((SELECT SUM(AMOUNT) FROM TEMP_INVOICE_ALLOCATION WHERE CREATION_USER = @User AND INVOICE_ID = @Inv AND IS_ADVANCE = 1), 0)
+       OR EXISTS (SELECT 1 FROM TEMP_INVOICE_ALLOCATION T INNER JOIN INVOICE_DETAIL D ON D.INVOICE_DETAIL_ID = T.INVOICE_DETAIL_ID
+                  WHERE T.CREATION_USER = @User AND T.INVOICE_ID = @Inv
+                    AND T.AMOUNT > ISNULL(D.AMOUNT_PAYABLE, 0) - dbo.teltatix_fnAuthorizedAmount(D.INVOICE_ID, D.INVOICE_DETAIL_ID, NULL))
+    BEGIN
+        SELECT 0 AS SUCCESS
+        RETURN
+    END
+    INSERT INTO INVOICE_AUTHORIZED_DETAIL (INVOICE_ID, INVOICE_DETAIL_ID, SUB_CONTRACTOR_ID, AMOUNT, IS_ADVANCE, IS_ADVANCE_AUTHORIZED, COMPANY_ID,
+        FIN_YEAR_ID, AUTHORIZED_DATE, CREATION_USER)
+    SELECT T.INVOICE_ID, T.INVOICE_DETAIL_ID, T.SUB_CONTRACTOR_ID, T.AMOUNT, T.IS_ADVANCE, T.STATUS, I.COMPANY_ID, CAST(NULLIF(@FinYearId, '') AS INT),
+           CASE WHEN T.STATUS = 1 THEN GETDATE() END, @User
+    FROM TEMP_INVOICE_ALLOCATION T INNER JOIN INVOICE I ON I.INVOICE_ID = T.INVOICE_ID
+    WHERE T.CREATION_USER = @User AND T.INVOICE_ID = @Inv AND T.AMOUNT > 0
+    SET @Count = @@ROWCOUNT
+    DELETE FROM TEMP_INVOICE_ALLOCATION WHERE CREATION_USER = @User AND INVOICE_ID = @Inv
+    UPDATE INVOICE SET AUTHORIZATION_STATUS = CASE WHEN dbo.teltatix_fnAuthorizedAmount(INVOICE_ID, NULL, 1) <= 0 THEN 0
+                                                   WHEN dbo.teltatix_fnAuthorizedAmount(INVOICE_ID, NULL, 1) >= ISNULL(AMOUNT_PAYABLE, 0) THEN 2 ELSE 1 END
+    WHERE INVOICE_ID = @Inv
+    SELECT @Count AS SUCCESS
+END
+GO
+
+-- Taking back what receipts matched of an invoice. @call_type: 1 (Payment passes it) invoice @inv_Id
+-- with what receipts matched of it (MATCHED_AMOUNT), what of its sub-contractors' pay is authorised
+-- (AUTHORIZED) and paid (PAID), then the receipts' allocations to it; 2 (the page picks it) takes
+-- @inv_Amount back from allocation @recpt_Detal_Id of a receipt to invoice @inv_Id (the whole
+-- allocation when it is all of it), to the receipt; the invoice's RECEIPT_STATUS follows. SUCCESS 1,
+-- or 0 when there is no such allocation or the amount is not above 0 or is more than it.
+CREATE PROCEDURE teltatix_spCancelInvoice
+    @call_type INT = NULL,
+    @inv_Id NVARCHAR(20) = NULL,
+    @inv_Amount NVARCHAR(30) = NULL,
+    @recpt_Detal_Id NVARCHAR(20) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Inv INT, @Id INT, @Rec INT, @Old DECIMAL(18,2), @Amt DECIMAL(18,2)
+    SET @Inv = CASE WHEN ISNUMERIC(@inv_Id) = 1 THEN CAST(@inv_Id AS INT) ELSE 0 END
+    IF @call_type = 1
+    BEGIN
+        SELECT I.INVOICE_ID, I.INVOICE_NUMBER, CONVERT(VARCHAR(10), I.INVOICE_DATE, 103) AS INVOICE_DATE, I.CONTRACTOR_ID, I.GROSS_AMOUNT,
+               I.MATCHED_AMOUNT, I.RECEIPT_STATUS, dbo.teltatix_fnAuthorizedAmount(I.INVOICE_ID, NULL, 1) AS AUTHORIZED,
+               dbo.teltatix_fnInvoicePaid(I.INVOICE_ID) AS PAID
+        FROM INVOICE I WHERE I.INVOICE_ID = @Inv
+        SELECT A.RECEIPT_ALLOCATION_DETAIL_ID, A.RECEIPT_ID, R.RECEIPT_REF_NUMBER, CONVERT(VARCHAR(10), R.RECEIPT_DATE, 103) AS RECEIPT_DATE, A.AMOUNT
+        FROM RECEIPT_ALLOCATION_DETAIL A INNER JOIN RECEIPT R ON R.RECEIPT_ID = A.RECEIPT_ID
+        WHERE A.INVOICE_ID = @Inv ORDER BY A.RECEIPT_ALLOCATION_DETAIL_ID
+    END
+    ELSE IF @call_type = 2
+    BEGIN
+        IF ISNUMERIC(@inv_Amount) = 1 SET @Amt = CAST(@inv_Amount AS DECIMAL(18,2))
+        SELECT @Id = RECEIPT_ALLOCATION_DETAIL_ID, @Rec = RECEIPT_ID, @Old = AMOUNT FROM RECEIPT_ALLOCATION_DETAIL
+        WHERE CAST(RECEIPT_ALLOCATION_DETAIL_ID AS NVARCHAR(20)) = @recpt_Detal_Id AND INVOICE_ID = @Inv
+        IF @Id IS NULL OR @Amt IS NULL OR @Amt <= 0 OR @Amt > @Old
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        IF @Amt = @Old
+            DELETE FROM RECEIPT_ALLOCATION_DETAIL WHERE RECEIPT_ALLOCATION_DETAIL_ID = @Id
+        ELSE
+            UPDATE RECEIPT_ALLOCATION_DETAIL SET AMOUNT = AMOUNT - @Amt WHERE RECEIPT_ALLOCATION_DETAIL_ID = @Id
+        UPDATE RECEIPT SET ALLOCATED_AMOUNT = ALLOCATED_AMOUNT - @Amt WHERE RECEIPT_ID = @Rec
+        UPDATE INVOICE SET MATCHED_AMOUNT = MATCHED_AMOUNT - @Amt WHERE INVOICE_ID = @Inv
+        UPDATE INVOICE SET RECEIPT_STATUS = CASE WHEN MATCHED_AMOUNT <= 0 THEN 0 WHEN dbo.teltatix_fnInvoiceBalance(INVOICE_ID) <= 0 THEN 2 ELSE 1 END
+        WHERE INVOICE_ID = @Inv
+        SELECT 1 AS SUCCESS
+    END
+END
+GO
+
+-- Reverse commission: the part of the commission on a contractor's invoices (INVOICE.COMMISSION, not
+-- cancelled, by invoice date) given back to the contractor, REVERSE_COMMISSION per cent of it as the
+-- contractor's rules say (IS_REVERSE_COMMISSION yes). Dates are dd/mm/yyyy. @Call_Type (as Payment
+-- passes it):
+--  1 the last twelve weeks, Monday to Sunday, before this one: Weeks ('dd/mm/yyyy - dd/mm/yyyy') and
+--    Week_Count (1 for last week).
+--  2 the reverse commission due to each contractor for @FROM_Date to @To_Date: the commission on its
+--    invoices (INVOICE_COMMISSION), the rate, COMM_AMOUNT (to the penny) and RECORDED, the reverse
+--    commission recorded for that period (0 when none), by name.
+--  3 with @MasterId: the count (PAYMENTS) and what is left (AMOUNT_LEFT) of contractor @MasterId's
+--    payments of reverse commission not all on payment lines yet.
+--  3 without it: records reverse commission @Comm_Amount (above 0) due to contractor @ContractorId
+--    for @FROM_Date to @To_Date, @Balance_Amt of it to pay (all when NULL). Returns its id, or 0 when
+--    the dates are not a period or one is recorded for it already.
+--  4 contractor @MasterId's reverse commissions, with what is paid of them (PAID).
+--  5 with @Reverse_Paid_ID: pays @PaidAmt (above 0, within what its payments leave) of reverse
+--    commission @Reverse_Paid_ID of contractor @ContractorId, to be put on payment lines; returns
+--    the payment's id, 0 when refused.
+--  5 without it: contractor @ContractorId's payments of reverse commission not all on payment lines
+--    yet (AMOUNT_LEFT).
+--  6 PAYMENT_AMOUNT: what is paid in all of reverse commission @MasterId.
+--  7 records that @PaidAmt of reverse commission @Reverse_Paid_ID (of contractor @ContractorId and
+--    amount @Comm_Amount) is paid in all: its BALANCE_AMOUNT becomes the rest. SUCCESS 1, or 0 when
+--    refused.
+--  8 records, as 3 does, the reverse commission due (as 2 finds it) to every contractor with some
+--    due and none recorded for @FROM_Date to @To_Date; returns their count.
+--  9 contractor @ContractorId's address, then company @CompId's, then invoice @InvId.
+--  10 the contractor (CONTRACTOR_ID) that user @UserInfoId signs in as (the same login id), 0 when none.
+CREATE PROCEDURE teltatix_spContractor_Reverse_Commission_Payment
+    @Call_Type INT = NULL,
+    @FROM_Date NVARCHAR(30) = NULL,
+    @To_Date NVARCHAR(30) = NULL,
+    @ContractorId INT = NULL,
+    @MasterId INT = NULL,
+    @Reverse_Paid_ID INT = NULL,
+    @Comm_Amount DECIMAL(18,2) = NULL,
+    @Balance_Amt DECIMAL(18,2) = NULL,
+    @PaidAmt DECIMAL(18,2) = NULL,
+    @CompId INT = NULL,
+    @InvId INT = NULL,
+    @UserInfoId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @From DATETIME, @To DATETIME, @Monday DATETIME, @n INT
+    DECLARE @Weeks TABLE (Weeks NVARCHAR(30), Week_Count INT)
+    DECLARE @Due TABLE (CONTRACTOR_ID INT, INVOICE_COMMISSION DECIMAL(18,2), REVERSE_COMMISSION DECIMAL(18,2))
+    IF ISDATE(@FROM_Date) = 1 SET @From = CONVERT(DATETIME, @FROM_Date, 103)
+    IF ISDATE(@To_Date) = 1 SET @To = CONVERT(DATETIME, @To_Date, 103)
+    IF @Call_Type IN (2, 8)
+        INSERT INTO @Due (CONTRACTOR_ID, INVOICE_COMMISSION, REVERSE_COMMISSION)
+        SELECT R.CONTRACTOR_ID, ISNULL(SUM(I.COMMISSION), 0), MAX(R.REVERSE_COMMISSION)
+        FROM CONTRACTOR_RULES R INNER JOIN INVOICE I ON I.CONTRACTOR_ID = R.CONTRACTOR_ID
+        WHERE R.IS_REVERSE_COMMISSION = 1 AND I.CANCELLED = 0 AND I.INVOICE_DATE >= @From AND I.INVOICE_DATE < DATEADD(DAY, 1, @To)
+        GROUP BY R.CONTRACTOR_ID
+    IF @Call_Type = 1
+    BEGIN
+        SET @Monday = CONVERT(DATETIME, CONVERT(VARCHAR(10), GETDATE(), 103), 103)
+        SET @Monday = DATEADD(DAY, -(DATEDIFF(DAY, CAST(0 AS DATETIME), @Monday) % 7), @Monday)
+        SET @n = 1
+        WHILE @n <= 12
+        BEGIN
+            SET @From = DATEADD(DAY, -7 * @n, @Monday)
+            INSERT INTO @Weeks (Weeks, Week_Count) VALUES (CONVERT(VARCHAR(10), @From, 103) + ' - ' + CONVERT(VARCHAR(10), DATEADD(DAY, 6, @From), 103), @n)
+            SET @n = @n + 1
+        END
+        SELECT Weeks, Week_Count FROM @Weeks ORDER BY Week_Count
+    END
+    ELSE IF @Call_Type = 2
+        SELECT D.CONTRACTOR_ID, C.NAME, D.INVOICE_COMMISSION, D.REVERSE_COMMISSION,
+               CAST(ROUND(D.INVOICE_COMMISSION * ISNULL(D.REVERSE_COMMISSION, 0) / 100, 2) AS DECIMAL(18,2)) AS COMM_AMOUNT,
+               ISNULL((SELECT MIN(X.REVERSE_PAID_ID) FROM CONTRACTOR_REVERSE_COMMISSION X WHERE X.CONTRACTOR_ID = D.CONTRACTOR_ID
+                       AND X.FROM_DATE = @From AND X.TO_DATE = @To), 0) AS RECORDED
+        FROM @Due D INNER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = D.CONTRACTOR_ID
+        ORDER BY C.NAME
+    ELSE IF @Call_Type = 3 AND @MasterId IS NOT NULL
+        SELECT CAST(COUNT(*) AS INT) AS PAYMENTS, CAST(ISNULL(SUM(P.PAYMENT_AMOUNT - P.PAID_AMOUNT), 0) AS DECIMAL(18,2)) AS AMOUNT_LEFT
+        FROM CONTRACTOR_PAYMENT P WHERE P.CONTRACTOR_ID = @MasterId AND P.PAYMENT_AMOUNT > P.PAID_AMOUNT
+    ELSE IF @Call_Type = 3
+    BEGIN
+        IF @From IS NULL OR @To IS NULL OR @To < @From OR ISNULL(@Comm_Amount, 0) <= 0 OR ISNULL(@Balance_Amt, 0) < 0 OR @Balance_Amt > @Comm_Amount
+           OR NOT EXISTS (SELECT 1 FROM CONTRACTOR WHERE CONTRACTOR_ID = @ContractorId)
+           OR EXISTS (SELECT 1 FROM CONTRACTOR_REVERSE_COMMISSION WHERE CONTRACTOR_ID = @ContractorId AND FROM_DATE = @From AND TO_DATE = @To)
+        BEGIN
+            SELECT 0 AS REVERSE_PAID_ID
+            RETURN
+        END
+        INSERT INTO CONTRACTOR_REVERSE_COMMISSION (CONTRACTOR_ID, FROM_DATE, TO_DATE, COMM_AMOUNT, BALANCE_AMOUNT)
+        VALUES (@ContractorId, @From, @To, @Comm_Amount, ISNULL(@Balance_Amt, @Comm_Amount))
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS REVERSE_PAID_ID
+    END
+    ELSE IF @Call_Type = 4
+        SELECT R.REVERSE_PAID_ID, R.CONTRACTOR_ID, CONVERT(VARCHAR(10), R.FROM_DATE, 103) AS FROM_DATE, CONVERT(VARCHAR(10), R.TO_DATE, 103) AS TO_DATE,
+               R.COMM_AMOUNT, R.BALANCE_AMOUNT,
+               CAST(ISNULL((SELECT SUM(P.PAYMENT_AMOUNT) FROM CONTRACTOR_PAYMENT P WHERE P.REVERSE_PAID_ID = R.REVERSE_PAID_ID), 0) AS DECIMAL(18,2)) AS PAID
+        FROM CONTRACTOR_REVERSE_COMMISSION R WHERE R.CONTRACTOR_ID = @MasterId
+        ORDER BY R.FROM_DATE, R.REVERSE_PAID_ID
+    ELSE IF @Call_Type = 5 AND @Reverse_Paid_ID IS NOT NULL
+    BEGIN
+        IF ISNULL(@PaidAmt, 0) <= 0
+           OR NOT EXISTS (SELECT 1 FROM CONTRACTOR_REVERSE_COMMISSION R WHERE R.REVERSE_PAID_ID = @Reverse_Paid_ID AND R.CONTRACTOR_ID = @ContractorId
+                          AND @PaidAmt <= R.COMM_AMOUNT - ISNULL((SELECT SUM(P.PAYMENT_AMOUNT) FROM CONTRACTOR_PAYMENT P
+                                                                  WHERE P.REVERSE_PAID_ID = R.REVERSE_PAID_ID), 0))
+        BEGIN
+            SELECT 0 AS CONTRACTOR_PAYMENT_ID
+            RETURN
+        END
+        INSERT INTO CONTRACTOR_PAYMENT (REVERSE_PAID_ID, CONTRACTOR_ID, PAYMENT_AMOUNT) VALUES (@Reverse_Paid_ID, @ContractorId, @PaidAmt)
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS CONTRACTOR_PAYMENT_ID
+    END
+    ELSE IF @Call_Type = 5
+        SELECT P.CONTRACTOR_PAYMENT_ID, P.REVERSE_PAID_ID, CONVERT(VARCHAR(10), R.FROM_DATE, 103) AS FROM_DATE,
+               CONVERT(VARCHAR(10), R.TO_DATE, 103) AS TO_DATE, P.PAYMENT_AMOUNT, P.PAID_AMOUNT,
+               CAST(P.PAYMENT_AMOUNT - P.PAID_AMOUNT AS DECIMAL(18,2)) AS AMOUNT_LEFT
+        FROM CONTRACTOR_PAYMENT P INNER JOIN CONTRACTOR_REVERSE_COMMISSION R ON R.REVERSE_PAID_ID = P.REVERSE_PAID_ID
+        WHERE P.CONTRACTOR_ID = @ContractorId AND P.PAYMENT_AMOUNT > P.PAID_AMOUNT
+        ORDER BY P.CONTRACTOR_PAYMENT_ID
+    ELSE IF @Call_Type = 6
+        SELECT CAST(ISNULL(SUM(P.PAYMENT_AMOUNT), 0) AS DECIMAL(18,2)) AS PAYMENT_AMOUNT FROM CONTRACTOR_PAYMENT P WHERE P.REVERSE_PAID_ID = @MasterId
+    ELSE IF @Call_Type = 7
+    BEGIN
+        UPDATE CONTRACTOR_REVERSE_COMMISSION SET BALANCE_AMOUNT = COMM_AMOUNT - @PaidAmt
+        WHERE REVERSE_PAID_ID = @Reverse_Paid_ID AND CONTRACTOR_ID = @ContractorId AND COMM_AMOUNT = @Comm_Amount AND @PaidAmt >= 0 AND @PaidAmt <= COMM_AMOUNT
+        SELECT CAST(@@ROWCOUNT AS INT) AS SUCCESS
+    END
+    ELSE IF @Call_Type = 8
+    BEGIN
+        IF @From IS NULL OR @To IS NULL OR @To < @From
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        INSERT INTO CONTRACTOR_REVERSE_COMMISSION (CONTRACTOR_ID, FROM_DATE, TO_DATE, COMM_AMOUNT, BALANCE_AMOUNT)
+        SELECT D.CONTRACTOR_ID, @From, @To, ROUND(D.INVOICE_COMMISSION * ISNULL(D.REVERSE_COMMISSION, 0) / 100, 2),
+               ROUND(D.INVOICE_COMMISSION * ISNULL(D.REVERSE_COMMISSION, 0) / 100, 2)
+        FROM @Due D
+        WHERE ROUND(D.INVOICE_COMMISSION * ISNULL(D.REVERSE_COMMISSION, 0) / 100, 2) > 0
+          AND NOT EXISTS (SELECT 1 FROM CONTRACTOR_REVERSE_COMMISSION X WHERE X.CONTRACTOR_ID = D.CONTRACTOR_ID AND X.FROM_DATE = @From AND X.TO_DATE = @To)
+        SELECT CAST(@@ROWCOUNT AS INT) AS SUCCESS
+    END
+    ELSE IF @Call_Type = 9
+    BEGIN
+        SELECT CONTRACTOR_ID, NAME, ADDRESS_1, ADDRESS_2, ADDRESS_3, CITY, POSTCODE, EMAIL, ACCOUNTS_NAME, ACCOUNTS_EMAIL
+        FROM CONTRACTOR WHERE CONTRACTOR_ID = @ContractorId
+        SELECT COMPANY_ID, NAME, ADDRESS1, ADDRESS2, CITY, POSTCODE, PHONE, FAX, EMAIL, VAT_NUMBER FROM MST_COMPANY WHERE COMPANY_ID = @CompId
+        SELECT INVOICE_ID, INVOICE_NUMBER, CONVERT(VARCHAR(10), INVOICE_DATE, 103) AS INVOICE_DATE, GROSS_AMOUNT, COMMISSION
+        FROM INVOICE WHERE INVOICE_ID = @InvId
+    END
+    ELSE IF @Call_Type = 10
+        SELECT ISNULL((SELECT MIN(C.CONTRACTOR_ID) FROM CONTRACTOR C INNER JOIN USER_INFO U ON U.LOGIN_ID = C.LOGIN_ID WHERE U.USER_INFO_ID = @UserInfoId), 0)
+               AS CONTRACTOR_ID
+END
+GO
+
+-- Payment lines whose money came back: returned by the bank, or recalled by the company. Lines
+-- (PAYMENT_LINE) are of company @CmpId; statement lines (PAYMENT_DTA_DETAILS) of money in, not
+-- matched yet. A line that comes back no longer pays what it paid (teltatix_spPaymentLineGiveBack).
+-- Dates are dd/mm/yyyy. @Call_Type (as Payment passes it, or the pages pick it):
+--  1 marks statement line @AmtIdPk as money of payments returned (TYPE_MATCH 5).
+--  6 gives statement line @AmtIdPk the mapping @Status: 5 money of payments returned, 0 none.
+--  2 the statement lines marked as money of payments returned: lines @SelectedId (ids separated by
+--    ',') when given, else those not matched yet (also the matched ones with @IsEdit yes), with the
+--    count of payment lines matched with each (RETURNED_LINES).
+--  3 sets the status of payment lines @SelectedList (ids separated by ','; line @paymentID when
+--    blank), each in a bank file and of status 0, by user @UserID: @Ret_Recal_Status 1 returned by
+--    the bank, their money back in statement line @AmtIdPk (marked or not mapped, of their amount
+--    together), matched with them in financial year @FinYearId; 2 recalled, their money not back
+--    yet. @Fault 1 when it was the payee's fault, @Reasone why. Returns SUCCESS, the count of lines,
+--    or 0 (none changed) when refused.
+--  7 the money of recalled line @paymentID came back in statement line @AmtIdPk (of its amount):
+--    they are matched, in financial year @FinYearId. SUCCESS 1, or 0 when refused.
+--  8 whom a notice of it can go to: @Type 1 users, 2 sub-contractors, 3 contractors, whose name
+--    holds @USER_NAME: ID, NAME, EMAIL; 9 the one of @Type with id @ID.
+--  10 the lines recalled (status 2 or 3) from @startDate to @endDate; 12 the lines that can be
+--    returned or recalled (in a bank file, status 0) of value date from @startDate to @endDate (each
+--    end open when blank).
+--  11 payment line @paymentID; 13 the payment lines of bank payment file @ID.
+CREATE PROCEDURE teltatix_spReturnPayment
+    @Call_Type INT = NULL,
+    @AmtIdPk INT = NULL,
+    @Status INT = NULL,
+    @SelectedId NVARCHAR(MAX) = NULL,
+    @IsEdit NVARCHAR(10) = NULL,
+    @paymentID INT = NULL,
+    @UserID INT = NULL,
+    @Ret_Recal_Status INT = NULL,
+    @ID INT = NULL,
+    @Fault INT = NULL,
+    @Reasone NVARCHAR(500) = NULL,
+    @SelectedList NVARCHAR(MAX) = NULL,
+    @CmpId NVARCHAR(20) = NULL,
+    @FinYearId NVARCHAR(20) = NULL,
+    @Type INT = NULL,
+    @USER_NAME NVARCHAR(200) = NULL,
+    @startDate NVARCHAR(30) = NULL,
+    @endDate NVARCHAR(30) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @From DATETIME, @To DATETIME, @Line INT, @Count INT
+    DECLARE @Lines TABLE (ROW_NO INT IDENTITY(1,1), PAYMENT_LINE_ID INT)
+    DECLARE @People TABLE (ID INT, NAME NVARCHAR(310), EMAIL NVARCHAR(200))
+    IF ISDATE(@startDate) = 1 SET @From = CONVERT(DATETIME, @startDate, 103)
+    IF ISDATE(@endDate) = 1 SET @To = CONVERT(DATETIME, @endDate, 103)
+    IF @Call_Type IN (1, 6)
+    BEGIN
+        UPDATE PAYMENT_DTA_DETAILS SET TYPE_MATCH = CASE WHEN @Call_Type = 1 THEN 5 ELSE @Status END, MATCH_ID = NULL
+        WHERE AMT_ID_PK = @AmtIdPk AND TYPE = 0 AND MATCHED_AMOUNT = 0 AND (@Call_Type = 1 OR @Status IN (0, 5))
+        SELECT CAST(@@ROWCOUNT AS INT) AS SUCCESS
+    END
+    ELSE IF @Call_Type = 2
+        SELECT D.AMT_ID_PK, D.AMT_CMP_FK, D.ACC_NUM, CONVERT(VARCHAR(10), D.VALUE_DATE, 103) AS VALUE_DATE, D.BANK_REF_NUM, D.AMT_DESC, D.AMT_AMT_VALUE,
+               D.MATCHED_AMOUNT, D.AMT_BALANCE,
+               CAST((SELECT COUNT(*) FROM PAYMENT_LINE L WHERE L.RETURN_AMT_ID_PK = D.AMT_ID_PK) AS INT) AS RETURNED_LINES
+        FROM PAYMENT_DTA_DETAILS D
+        WHERE D.TYPE_MATCH = 5
+          AND ((ISNULL(@SelectedId, '') <> '' AND CAST(D.AMT_ID_PK AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@SelectedId, ',')))
+               OR (ISNULL(@SelectedId, '') = '' AND (D.MATCHED_AMOUNT = 0 OR dbo.teltatix_fnYes(@IsEdit) = 1)))
+        ORDER BY D.VALUE_DATE, D.AMT_ID_PK
+    ELSE IF @Call_Type IN (3, 7)
+    BEGIN
+        IF @Call_Type = 7
+            INSERT INTO @Lines (PAYMENT_LINE_ID) SELECT PAYMENT_LINE_ID FROM PAYMENT_LINE WHERE PAYMENT_LINE_ID = @paymentID AND STATUS = 2
+                AND CAST(COMPANY_ID AS NVARCHAR(20)) = @CmpId
+        ELSE
+            INSERT INTO @Lines (PAYMENT_LINE_ID)
+            SELECT L.PAYMENT_LINE_ID FROM PAYMENT_LINE L
+            WHERE L.STATUS = 0 AND L.FILE_ID IS NOT NULL AND CAST(L.COMPANY_ID AS NVARCHAR(20)) = @CmpId
+              AND ((ISNULL(@SelectedList, '') <> '' AND CAST(L.PAYMENT_LINE_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@SelectedList, ',')))
+                   OR (ISNULL(@SelectedList, '') = '' AND L.PAYMENT_LINE_ID = @paymentID))
+        IF NOT EXISTS (SELECT 1 FROM @Lines) OR (@Call_Type = 3 AND ISNULL(@Ret_Recal_Status, 0) NOT IN (1, 2))
+           OR (ISNULL(@SelectedList, '') <> '' AND @Call_Type = 3
+               AND (SELECT COUNT(*) FROM @Lines) <> (SELECT COUNT(*) FROM FN_PARSE_ARRAY_ACCOUNTING(@SelectedList, ',')))
+           OR ((@Call_Type = 7 OR @Ret_Recal_Status = 1)
+               AND NOT EXISTS (SELECT 1 FROM PAYMENT_DTA_DETAILS D WHERE D.AMT_ID_PK = @AmtIdPk AND CAST(D.AMT_CMP_FK AS NVARCHAR(20)) = @CmpId
+                               AND D.TYPE = 0 AND D.MATCHED_AMOUNT = 0 AND D.TYPE_MATCH IN (0, 5)
+                               AND D.AMT_AMT_VALUE = (SELECT SUM(L.NET_AMOUNT_TO_PAY) FROM PAYMENT_LINE L INNER JOIN @Lines X ON X.PAYMENT_LINE_ID = L.PAYMENT_LINE_ID)))
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        IF @Call_Type = 3
+            UPDATE PAYMENT_LINE SET STATUS = @Ret_Recal_Status, FAULT = @Fault, REASON = @Reasone, STATUS_USER = @UserID, STATUS_DATE = GETDATE(),
+                RETURN_AMT_ID_PK = CASE WHEN @Ret_Recal_Status = 1 THEN @AmtIdPk END
+            WHERE PAYMENT_LINE_ID IN (SELECT PAYMENT_LINE_ID FROM @Lines)
+        ELSE
+            UPDATE PAYMENT_LINE SET STATUS = 3, RETURN_AMT_ID_PK = @AmtIdPk WHERE PAYMENT_LINE_ID = @paymentID
+        SET @Count = (SELECT COUNT(*) FROM @Lines)
+        IF @Call_Type = 7 OR @Ret_Recal_Status = 1
+        BEGIN
+            UPDATE PAYMENT_DTA_DETAILS SET TYPE_MATCH = 5, MATCH_ID = (SELECT MIN(PAYMENT_LINE_ID) FROM @Lines), MATCHED_AMOUNT = AMT_AMT_VALUE, AMT_BALANCE = 0,
+                FIN_YEAR_ID = CAST(NULLIF(@FinYearId, '') AS INT)
+            WHERE AMT_ID_PK = @AmtIdPk
+            SET @Line = (SELECT MIN(ROW_NO) FROM @Lines)
+            WHILE @Line <= (SELECT MAX(ROW_NO) FROM @Lines)
+            BEGIN
+                SELECT @ID = PAYMENT_LINE_ID FROM @Lines WHERE ROW_NO = @Line
+                EXEC teltatix_spPaymentLineGiveBack @PAYMENT_LINE_ID = @ID
+                SET @Line = @Line + 1
+            END
+        END
+        SELECT @Count AS SUCCESS
+    END
+    ELSE IF @Call_Type IN (8, 9)
+    BEGIN
+        IF @Type = 1
+            INSERT INTO @People (ID, NAME, EMAIL)
+            SELECT USER_INFO_ID, LTRIM(RTRIM(ISNULL(USER_INFO_FIRST_NAME, '') + ' ' + ISNULL(USER_INFO_LAST_NAME, ''))), USER_INFO_EMAIL_ADDRESS FROM USER_INFO
+        ELSE IF @Type = 2
+            INSERT INTO @People (ID, NAME, EMAIL)
+            SELECT SUB_CONTRACTOR_ID, dbo.icml_fnSubContractorName(FIRST_NAME, MIDDLE_NAME, LAST_NAME), EMAIL FROM SUB_CONTRACTOR WHERE IS_DELETED = 0
+        ELSE IF @Type = 3
+            INSERT INTO @People (ID, NAME, EMAIL) SELECT CONTRACTOR_ID, NAME, EMAIL FROM CONTRACTOR
+        SELECT P.ID, P.NAME, P.EMAIL FROM @People P
+        WHERE (@Call_Type = 8 AND (ISNULL(@USER_NAME, '') = '' OR P.NAME LIKE '%' + @USER_NAME + '%')) OR (@Call_Type = 9 AND P.ID = @ID)
+        ORDER BY P.NAME
+    END
+    ELSE IF @Call_Type IN (10, 11, 12, 13)
+        SELECT L.PAYMENT_LINE_ID, L.COMPANY_ID, L.PAYEE_TYPE, L.MASTER_ID, dbo.teltatix_fnPayeeName(L.PAYEE_TYPE, L.MASTER_ID) AS PAYEE_NAME,
+               L.TO_BANK_NAME, L.TO_ACC_NAME, L.TO_ACC_NUMBER, L.SORT_CODE, L.NET_AMOUNT_TO_PAY, CONVERT(VARCHAR(10), L.VALUE_DATE, 103) AS VALUE_DATE,
+               L.INV_NO, L.FILE_ID, F.FILE_NAME, L.AMT_ID_PK, L.STATUS, L.FAULT, L.REASON, CONVERT(VARCHAR(10), L.STATUS_DATE, 103) AS STATUS_DATE,
+               L.RETURN_AMT_ID_PK
+        FROM PAYMENT_LINE L LEFT OUTER JOIN PAYMENT_FILE F ON F.FILE_ID = L.FILE_ID
+        WHERE (@Call_Type = 10 AND L.STATUS IN (2, 3) AND (@From IS NULL OR L.STATUS_DATE >= @From) AND (@To IS NULL OR L.STATUS_DATE < DATEADD(DAY, 1, @To)))
+           OR (@Call_Type = 12 AND L.STATUS = 0 AND L.FILE_ID IS NOT NULL AND (@From IS NULL OR L.VALUE_DATE >= @From) AND (@To IS NULL OR L.VALUE_DATE <= @To))
+           OR (@Call_Type = 11 AND L.PAYMENT_LINE_ID = @paymentID) OR (@Call_Type = 13 AND L.FILE_ID = @ID)
+        ORDER BY L.PAYMENT_LINE_ID
+END
+GO
+
+-- Payment lines as the bank payment files (PAYMENT_FILE) hold them. Dates are dd/mm/yyyy; a blank
+-- filter takes any. @CALLTYPE (the payment file pages pick it):
+--  1 the lines in files created on or after @START_DATE, of value date @VALUE_DATE and net amount
+--    @AMOUNT; where any of @IMPORTED (files new or downloaded), @ACCEPTED, @REJECTED is yes, only
+--    the lines of files of the statuses flagged; @UNMATCHED and @MATCHED yes keep the lines not
+--    matched, or matched, with a bank statement line (both kinds when neither is yes). By file.
+--  2 the files of the bank's instruction number @BBNINSNUM take status @FILE_STATUS (1, 2, 3, 4, 5 or
+--    8, as PAYMENT_FILE) and, when @VALUE_DATE is a date, that value date with their lines. SUCCESS
+--    is the count of files, 0 when there is none or the status is none of those.
+--  3 deletes payment line @PAYMENT_LINE_ID that is in no file (or in a deleted one), not matched and
+--    of status 0: what it paid waits to be paid again. SUCCESS 1, or 0 when refused.
+CREATE PROCEDURE teltatix_spPaymentLines
+    @CALLTYPE NVARCHAR(10) = NULL,
+    @START_DATE NVARCHAR(30) = NULL,
+    @VALUE_DATE NVARCHAR(30) = NULL,
+    @AMOUNT NVARCHAR(30) = NULL,
+    @IMPORTED NVARCHAR(10) = NULL,
+    @ACCEPTED NVARCHAR(10) = NULL,
+    @REJECTED NVARCHAR(10) = NULL,
+    @UNMATCHED NVARCHAR(10) = NULL,
+    @MATCHED NVARCHAR(10) = NULL,
+    @BBNINSNUM NVARCHAR(50) = NULL,
+    @FILE_STATUS NVARCHAR(10) = NULL,
+    @PAYMENT_LINE_ID NVARCHAR(20) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Start DATETIME, @Value DATETIME, @Net DECIMAL(18,2), @Status INT, @Line INT
+    DECLARE @Flagged TABLE (FILE_STATUS INT)
+    DECLARE @Files TABLE (FILE_ID INT)
+    IF ISDATE(@START_DATE) = 1 SET @Start = CONVERT(DATETIME, @START_DATE, 103)
+    IF ISDATE(@VALUE_DATE) = 1 SET @Value = CONVERT(DATETIME, @VALUE_DATE, 103)
+    IF ISNUMERIC(@AMOUNT) = 1 SET @Net = CAST(@AMOUNT AS DECIMAL(18,2))
+    IF @CALLTYPE = '1'
+    BEGIN
+        IF dbo.teltatix_fnYes(@IMPORTED) = 1 INSERT INTO @Flagged (FILE_STATUS) SELECT 1 UNION ALL SELECT 2
+        IF dbo.teltatix_fnYes(@ACCEPTED) = 1 INSERT INTO @Flagged (FILE_STATUS) VALUES (3)
+        IF dbo.teltatix_fnYes(@REJECTED) = 1 INSERT INTO @Flagged (FILE_STATUS) VALUES (4)
+        SELECT L.PAYMENT_LINE_ID, L.FILE_ID, F.FILE_NAME, F.FILE_STATUS,
+               CASE F.FILE_STATUS WHEN 1 THEN 'New' WHEN 2 THEN 'Downloaded' WHEN 3 THEN 'Accepted' WHEN 4 THEN 'Rejected'
+                    WHEN 5 THEN 'Deleted' WHEN 8 THEN 'Cheques' ELSE '' END AS STATUS,
+               F.BBNINSNUM, CONVERT(VARCHAR(10), F.CREATION_DATE, 103) AS CREATION_DATE, CONVERT(VARCHAR(10), L.VALUE_DATE, 103) AS VALUE_DATE,
+               L.COMPANY_ID, L.PAYEE_TYPE, L.MASTER_ID, dbo.teltatix_fnPayeeName(L.PAYEE_TYPE, L.MASTER_ID) AS PAYEE_NAME, L.TO_ACC_NAME,
+               L.TO_ACC_NUMBER, L.SORT_CODE, L.NET_AMOUNT_TO_PAY, L.INV_NO, L.AMT_ID_PK, CASE WHEN L.AMT_ID_PK IS NULL THEN 0 ELSE 1 END AS MATCHED,
+               L.STATUS AS LINE_STATUS
+        FROM PAYMENT_LINE L INNER JOIN PAYMENT_FILE F ON F.FILE_ID = L.FILE_ID
+        WHERE (@Start IS NULL OR F.CREATION_DATE >= @Start) AND (@Value IS NULL OR L.VALUE_DATE = @Value)
+          AND (@Net IS NULL OR L.NET_AMOUNT_TO_PAY = @Net)
+          AND (NOT EXISTS (SELECT 1 FROM @Flagged) OR F.FILE_STATUS IN (SELECT X.FILE_STATUS FROM @Flagged X))
+          AND ((dbo.teltatix_fnYes(@UNMATCHED) = 0 AND dbo.teltatix_fnYes(@MATCHED) = 0)
+               OR (dbo.teltatix_fnYes(@UNMATCHED) = 1 AND L.AMT_ID_PK IS NULL) OR (dbo.teltatix_fnYes(@MATCHED) = 1 AND L.AMT_ID_PK IS NOT NULL))
+        ORDER BY L.FILE_ID, L.PAYMENT_LINE_ID
+    END
+    ELSE IF @CALLTYPE = '2'
+    BEGIN
+        SET @Status = CASE WHEN ISNUMERIC(@FILE_STATUS) = 1 THEN CAST(@FILE_STATUS AS INT) ELSE 0 END
+        INSERT INTO @Files (FILE_ID) SELECT FILE_ID FROM PAYMENT_FILE WHERE BBNINSNUM = @BBNINSNUM AND ISNULL(@BBNINSNUM, '') <> ''
+        IF NOT EXISTS (SELECT 1 FROM @Files) OR @Status NOT IN (1, 2, 3, 4, 5, 8)
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        UPDATE PAYMENT_FILE SET FILE_STATUS = @Status, VALUE_DATE = ISNULL(@Value, VALUE_DATE) WHERE FILE_ID IN (SELECT FILE_ID FROM @Files)
+        IF @Value IS NOT NULL UPDATE PAYMENT_LINE SET VALUE_DATE = @Value WHERE FILE_ID IN (SELECT FILE_ID FROM @Files)
+        IF @Status = 5 UPDATE PAYMENT_LINE SET FILE_ID = NULL WHERE FILE_ID IN (SELECT FILE_ID FROM @Files)
+        SELECT CAST(COUNT(*) AS INT) AS SUCCESS FROM @Files
+    END
+    ELSE IF @CALLTYPE = '3'
+    BEGIN
+        SELECT @Line = L.PAYMENT_LINE_ID FROM PAYMENT_LINE L LEFT OUTER JOIN PAYMENT_FILE F ON F.FILE_ID = L.FILE_ID
+        WHERE CAST(L.PAYMENT_LINE_ID AS NVARCHAR(20)) = @PAYMENT_LINE_ID AND L.STATUS = 0 AND L.AMT_ID_PK IS NULL
+          AND (L.FILE_ID IS NULL OR F.FILE_STATUS = 5)
+        IF @Line IS NULL
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        EXEC teltatix_spPaymentLineGiveBack @PAYMENT_LINE_ID = @Line
+        DELETE FROM PAYMENT_LINE WHERE PAYMENT_LINE_ID = @Line
+        SELECT 1 AS SUCCESS
+    END
+END
+GO
+
+-- Replacing a sub-contractor entered as a stand-in (dummy) by the real one. @CALL_TYPE (the page
+-- picks it):
+--  1 the sub-contractors (not deleted) whose name holds @SEARCH_SUBY and whose registration number
+--    holds @SEARCH_REG_NO (each any when blank), by name, with the count of their invoice rows.
+--  2 with @IS_REPLACE yes: what was entered for sub-contractor @DUMMY_SUBY_ID (its invoice rows and
+--    lines, credit and debit note rows, pay authorised and advances, payment lines and deductions)
+--    becomes sub-contractor @REAL_SUBY_ID's; with @IS_DELETE yes the dummy is deleted then. SUCCESS 1,
+--    or 0 when either is not there (or deleted), they are the same, @IS_REPLACE is not yes, or both
+--    are on the same invoice.
+CREATE PROCEDURE teltatix_spDummySuby
+    @CALL_TYPE NVARCHAR(10) = NULL,
+    @SEARCH_SUBY NVARCHAR(200) = NULL,
+    @SEARCH_REG_NO NVARCHAR(50) = NULL,
+    @REAL_SUBY_ID NVARCHAR(20) = NULL,
+    @DUMMY_SUBY_ID NVARCHAR(20) = NULL,
+    @IS_DELETE NVARCHAR(10) = NULL,
+    @IS_REPLACE NVARCHAR(10) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @Real INT, @Dummy INT
+    IF @CALL_TYPE = '1'
+        SELECT S.SUB_CONTRACTOR_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) AS SUB_NAME, S.REGISTRATION_NUMBER,
+               S.EMAIL, CAST((SELECT COUNT(*) FROM INVOICE_DETAIL D WHERE D.SUB_CONTRACTOR_ID = S.SUB_CONTRACTOR_ID) AS INT) AS INVOICES
+        FROM SUB_CONTRACTOR S
+        WHERE S.IS_DELETED = 0 AND (ISNULL(@SEARCH_SUBY, '') = '' OR dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) LIKE '%' + @SEARCH_SUBY + '%')
+          AND (ISNULL(@SEARCH_REG_NO, '') = '' OR S.REGISTRATION_NUMBER LIKE '%' + @SEARCH_REG_NO + '%')
+        ORDER BY SUB_NAME, S.SUB_CONTRACTOR_ID
+    ELSE IF @CALL_TYPE = '2'
+    BEGIN
+        SET @Real = (SELECT SUB_CONTRACTOR_ID FROM SUB_CONTRACTOR WHERE CAST(SUB_CONTRACTOR_ID AS NVARCHAR(20)) = @REAL_SUBY_ID AND IS_DELETED = 0)
+        SET @Dummy = (SELECT SUB_CONTRACTOR_ID FROM SUB_CONTRACTOR WHERE CAST(SUB_CONTRACTOR_ID AS NVARCHAR(20)) = @DUMMY_SUBY_ID AND IS_DELETED = 0)
+        IF @Real IS NULL OR @Dummy IS NULL OR @Real = @Dummy OR dbo.teltatix_fnYes(@IS_REPLACE) = 0
+           OR EXISTS (SELECT 1 FROM INVOICE_DETAIL D WHERE D.SUB_CONTRACTOR_ID = @Dummy
+                      AND D.INVOICE_ID IN (SELECT R.INVOICE_ID FROM INVOICE_DETAIL R WHERE R.SUB_CONTRACTOR_ID = @Real))
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        UPDATE INVOICE_DETAIL SET SUB_CONTRACTOR_ID = @Real WHERE SUB_CONTRACTOR_ID = @Dummy
+        UPDATE INVOICE_LINE SET SUB_CONTRACTOR_ID = @Real WHERE SUB_CONTRACTOR_ID = @Dummy
+        UPDATE CREDIT_NOTE_DETAIL SET SUB_CONTRACTOR_ID = @Real WHERE SUB_CONTRACTOR_ID = @Dummy
+        UPDATE DEBIT_NOTE_DETAIL SET SUB_CONTRACTOR_ID = @Real WHERE SUB_CONTRACTOR_ID = @Dummy
+        UPDATE INVOICE_AUTHORIZED_DETAIL SET SUB_CONTRACTOR_ID = @Real WHERE SUB_CONTRACTOR_ID = @Dummy
+        UPDATE SUB_CONTRACTOR_ADVANCE SET SUB_CONTRACTOR_ID = @Real WHERE SUB_CONTRACTOR_ID = @Dummy
+        UPDATE PAYMENT_LINE SET MASTER_ID = @Real WHERE PAYEE_TYPE = 1 AND MASTER_ID = @Dummy
+        UPDATE SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION SET SUBCONTRACTOR_ID = @Real WHERE SUBCONTRACTOR_ID = @Dummy
+        IF dbo.teltatix_fnYes(@IS_DELETE) = 1 UPDATE SUB_CONTRACTOR SET IS_DELETED = 1, UPDATION_DATE = GETDATE() WHERE SUB_CONTRACTOR_ID = @Dummy
+        SELECT 1 AS SUCCESS
+    END
+END
+GO
+
+-- The companies (active, not deleted) user @USER_INFO_ID may make payments for (its PAYMENT_COMPANY,
+-- company ids separated by ','), by name.
+CREATE PROCEDURE teltatix_spGetPaymentCompanyDropdown
+    @USER_INFO_ID NVARCHAR(20) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @List NVARCHAR(500)
+    SELECT @List = PAYMENT_COMPANY FROM USER_INFO WHERE CAST(USER_INFO_ID AS NVARCHAR(20)) = @USER_INFO_ID
+    SELECT C.COMPANY_ID, C.NAME FROM MST_COMPANY C
+    WHERE C.ISDELETED = 0 AND C.STATUS = 1 AND CAST(C.COMPANY_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@List, ','))
+    ORDER BY C.NAME
+END
+GO
+
+-- 1 when user @UserId (active) has login id @login and authorisation password @password (encrypted
+-- as the user pages save it), else 0: asked before payments are authorised.
+CREATE PROCEDURE teltatix_sp_checkLogin
+    @login NVARCHAR(50) = NULL,
+    @password NVARCHAR(100) = NULL,
+    @UserId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT CASE WHEN EXISTS (SELECT 1 FROM USER_INFO WHERE USER_INFO_ID = @UserId AND LOGIN_ID = @login AND AUTH_PASSWORD = @password AND STATUS = 1)
+                THEN 1 ELSE 0 END AS RESULT
+END
+GO
+
+-- Money paid out outside the payment lines (EXPLICIT_PAYMENT): refunds to sub-contractors
+-- (category 1), contractors (2) and suppliers (3), of the kinds ExplicitPayment.LoadDropDown offers
+-- (@PAYMENT_TYPE). Amounts are above 0; @ACTUAL_PAID, what goes out, is at most the amount (all of
+-- it when blank). Dates are dd/mm/yyyy; a blank filter takes any. @CALLTYPE (the refund pages pick it):
+--  1 the receipts of company @COMPANY_ID ('' or 0 any) with something left to allocate (BALANCE):
+--    receipts @SelectedReceipts (ids separated by ',') when given, else those of contractor
+--    @CONTRACTOR_ID (0 any) received from @START_DATE to @END_DATE, of balance from @PRICE_FROM to
+--    @PRICE_TO, whose reference holds @NARRATION; oldest first.
+--  2 refunds @PAYMENT_AMOUNT of what is left of receipt @RECEIPT_ID to its contractor @CONTRACTOR_ID:
+--    the receipt keeps that much less to allocate.
+--  3 refunds @PAYMENT_AMOUNT to contractor @CONTRACTOR_ID, 4 to sub-contractor @SUB_CONTRACTOR_ID
+--    (approved by @APPROVAL_USER), 5 to supplier @SUPPLIER_ID (by user @UserID), of company
+--    @COMPANY_ID, charged to ledger @LEDGER_ID (a ledger of the chart) of group @GROUP_ID.
+--  2 to 5 return SUCCESS, the refund's id, or 0 when refused.
+--  6 the refunds of category @PAYMENT_CATEGORY and kind @PAYMENT_TYPE ('' or 0 any) of company
+--    @COMPANY_ID made from @START_DATE to @END_DATE, of amount from @PRICE_FROM to @PRICE_TO, newest
+--    first, with the payee's name.
+--  7 the deductions taken from sub-contractors' pay (SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION) neither
+--    paid over in a batch nor refunded: of deduction @DEDUCTION_ID and sub-contractor
+--    @SUB_CONTRACTOR_ID (each any when '' or 0), taken from @START_DATE to @END_DATE.
+--  8 refunds to sub-contractor @SUB_CONTRACTOR_ID the deductions @SUB_PAYMENT_LINE_DEDUCTION_ID (ids
+--    separated by @Delimiter) as one refund of their total (category 1, kind @PAYMENT_TYPE), approved
+--    by @APPROVAL_USER, of company @COMPANY_ID: each the sub-contractor's, neither paid over nor
+--    refunded, of deduction @DEDUCTION_ID (any when '' or 0) and, with @DEDUCTION_TYPE 1, CIS
+--    (deduction 1), with 0 not CIS ('' either). Returns the refund's id, 0 when refused.
+CREATE PROCEDURE teltatix_spExplicitPayment
+    @CALLTYPE NVARCHAR(10) = NULL,
+    @CONTRACTOR_ID NVARCHAR(20) = NULL,
+    @SUB_CONTRACTOR_ID NVARCHAR(20) = NULL,
+    @SUPPLIER_ID NVARCHAR(20) = NULL,
+    @RECEIPT_ID NVARCHAR(20) = NULL,
+    @START_DATE NVARCHAR(30) = NULL,
+    @END_DATE NVARCHAR(30) = NULL,
+    @PRICE_FROM NVARCHAR(30) = NULL,
+    @PRICE_TO NVARCHAR(30) = NULL,
+    @COMPANY_ID NVARCHAR(20) = NULL,
+    @NARRATION NVARCHAR(500) = NULL,
+    @SelectedReceipts NVARCHAR(MAX) = NULL,
+    @PAYMENT_AMOUNT NVARCHAR(30) = NULL,
+    @ACTUAL_PAID NVARCHAR(30) = NULL,
+    @PAYMENT_CATEGORY NVARCHAR(10) = NULL,
+    @PAYMENT_TYPE NVARCHAR(10) = NULL,
+    @GROUP_ID NVARCHAR(20) = NULL,
+    @LEDGER_ID NVARCHAR(20) = NULL,
+    @APPROVAL_USER NVARCHAR(100) = NULL,
+    @UserID NVARCHAR(20) = NULL,
+    @DEDUCTION_ID NVARCHAR(20) = NULL,
+    @SUB_PAYMENT_LINE_DEDUCTION_ID NVARCHAR(MAX) = NULL,
+    @Delimiter NVARCHAR(10) = NULL,
+    @DEDUCTION_TYPE NVARCHAR(10) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @From DATETIME, @To DATETIME, @Low DECIMAL(18,2), @High DECIMAL(18,2), @Amt DECIMAL(18,2), @Actual DECIMAL(18,2), @Cmp INT,
+        @Payee INT, @Category INT, @Rec INT, @Id INT, @Sub INT, @Deduction INT
+    DECLARE @Rows TABLE (ID INT)
+    IF ISDATE(@START_DATE) = 1 SET @From = CONVERT(DATETIME, @START_DATE, 103)
+    IF ISDATE(@END_DATE) = 1 SET @To = DATEADD(DAY, 1, CONVERT(DATETIME, @END_DATE, 103))
+    IF ISNUMERIC(@PRICE_FROM) = 1 SET @Low = CAST(@PRICE_FROM AS DECIMAL(18,2))
+    IF ISNUMERIC(@PRICE_TO) = 1 SET @High = CAST(@PRICE_TO AS DECIMAL(18,2))
+    IF ISNUMERIC(@PAYMENT_AMOUNT) = 1 SET @Amt = CAST(@PAYMENT_AMOUNT AS DECIMAL(18,2))
+    SET @Actual = CASE WHEN ISNUMERIC(@ACTUAL_PAID) = 1 THEN CAST(@ACTUAL_PAID AS DECIMAL(18,2)) ELSE @Amt END
+    IF ISNUMERIC(@COMPANY_ID) = 1 SET @Cmp = (SELECT COMPANY_ID FROM MST_COMPANY WHERE COMPANY_ID = CAST(@COMPANY_ID AS INT))
+    SET @Sub = CASE WHEN ISNUMERIC(@SUB_CONTRACTOR_ID) = 1 THEN CAST(@SUB_CONTRACTOR_ID AS INT) ELSE 0 END
+    SET @Deduction = CASE WHEN ISNUMERIC(@DEDUCTION_ID) = 1 THEN CAST(@DEDUCTION_ID AS INT) ELSE 0 END
+    IF @CALLTYPE = '1'
+        SELECT R.RECEIPT_ID, R.RECEIPT_REF_NUMBER, CONVERT(VARCHAR(10), R.RECEIPT_DATE, 103) AS RECEIPT_DATE, R.CONTRACTOR_ID, C.NAME AS CONTRACTOR_NAME,
+               R.COMPANY_ID, R.AMOUNT, R.ALLOCATED_AMOUNT, CAST(R.AMOUNT - R.ALLOCATED_AMOUNT AS DECIMAL(18,2)) AS BALANCE
+        FROM RECEIPT R LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = R.CONTRACTOR_ID
+        WHERE R.AMOUNT > R.ALLOCATED_AMOUNT AND (ISNULL(@COMPANY_ID, '') IN ('', '0') OR CAST(R.COMPANY_ID AS NVARCHAR(20)) = @COMPANY_ID)
+          AND ((ISNULL(@SelectedReceipts, '') <> '' AND CAST(R.RECEIPT_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@SelectedReceipts, ',')))
+               OR (ISNULL(@SelectedReceipts, '') = '' AND (ISNULL(@CONTRACTOR_ID, '') IN ('', '0') OR CAST(R.CONTRACTOR_ID AS NVARCHAR(20)) = @CONTRACTOR_ID)
+                   AND (@From IS NULL OR R.RECEIPT_DATE >= @From) AND (@To IS NULL OR R.RECEIPT_DATE < @To)
+                   AND (@Low IS NULL OR R.AMOUNT - R.ALLOCATED_AMOUNT >= @Low) AND (@High IS NULL OR R.AMOUNT - R.ALLOCATED_AMOUNT <= @High)
+                   AND (ISNULL(@NARRATION, '') = '' OR R.RECEIPT_REF_NUMBER LIKE '%' + @NARRATION + '%')))
+        ORDER BY R.RECEIPT_DATE, R.RECEIPT_ID
+    ELSE IF @CALLTYPE = '2'
+    BEGIN
+        SELECT @Rec = RECEIPT_ID, @Cmp = COMPANY_ID, @Payee = CONTRACTOR_ID FROM RECEIPT
+        WHERE CAST(RECEIPT_ID AS NVARCHAR(20)) = @RECEIPT_ID AND CAST(CONTRACTOR_ID AS NVARCHAR(20)) = @CONTRACTOR_ID AND AMOUNT - ALLOCATED_AMOUNT >= @Amt
+        IF @Rec IS NULL OR ISNULL(@Amt, 0) <= 0 OR ISNULL(@Actual, -1) < 0 OR @Actual > @Amt
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        UPDATE RECEIPT SET ALLOCATED_AMOUNT = ALLOCATED_AMOUNT + @Amt WHERE RECEIPT_ID = @Rec
+        INSERT INTO EXPLICIT_PAYMENT (PAYMENT_CATEGORY, PAYMENT_TYPE, MASTER_ID, RECEIPT_ID, PAYMENT_AMOUNT, ACTUAL_PAID, COMPANY_ID)
+        VALUES (2, CAST(NULLIF(@PAYMENT_TYPE, '') AS INT), @Payee, @Rec, @Amt, @Actual, @Cmp)
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS SUCCESS
+    END
+    ELSE IF @CALLTYPE IN ('3', '4', '5')
+    BEGIN
+        SET @Category = CASE @CALLTYPE WHEN '3' THEN 2 WHEN '4' THEN 1 ELSE 3 END
+        IF @Category = 2 SET @Payee = (SELECT CONTRACTOR_ID FROM CONTRACTOR WHERE CAST(CONTRACTOR_ID AS NVARCHAR(20)) = @CONTRACTOR_ID)
+        IF @Category = 1 SET @Payee = (SELECT SUB_CONTRACTOR_ID FROM SUB_CONTRACTOR WHERE SUB_CONTRACTOR_ID = @Sub AND IS_DELETED = 0)
+        IF @Category = 3 SET @Payee = (SELECT SUPPLIERS_ID FROM MST_SUPPLIERS WHERE CAST(SUPPLIERS_ID AS NVARCHAR(20)) = @SUPPLIER_ID)
+        IF @Payee IS NULL OR @Cmp IS NULL OR ISNULL(@Amt, 0) <= 0 OR ISNULL(@Actual, -1) < 0 OR @Actual > @Amt
+           OR NOT EXISTS (SELECT 1 FROM AC_COA WHERE CAST(COA_ID_PK AS NVARCHAR(20)) = @LEDGER_ID AND COA_IS_GROUP = 0)
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        INSERT INTO EXPLICIT_PAYMENT (PAYMENT_CATEGORY, PAYMENT_TYPE, MASTER_ID, PAYMENT_AMOUNT, ACTUAL_PAID, GROUP_ID, LEDGER_ID, NARRATION,
+            APPROVAL_USER, COMPANY_ID, CREATION_USER)
+        VALUES (@Category, CAST(NULLIF(@PAYMENT_TYPE, '') AS INT), @Payee, @Amt, @Actual, CAST(NULLIF(@GROUP_ID, '') AS INT), CAST(@LEDGER_ID AS INT),
+            @NARRATION, @APPROVAL_USER, @Cmp, CASE WHEN ISNUMERIC(@UserID) = 1 THEN CAST(@UserID AS INT) END)
+        SELECT CAST(SCOPE_IDENTITY() AS INT) AS SUCCESS
+    END
+    ELSE IF @CALLTYPE = '6'
+        SELECT E.EXPLICIT_PAYMENT_ID, E.PAYMENT_CATEGORY, E.PAYMENT_TYPE, E.MASTER_ID,
+               dbo.teltatix_fnPayeeName(CASE E.PAYMENT_CATEGORY WHEN 1 THEN 1 WHEN 2 THEN 3 ELSE 2 END, E.MASTER_ID) AS PAYEE_NAME, E.RECEIPT_ID,
+               E.PAYMENT_AMOUNT, E.ACTUAL_PAID, E.GROUP_ID, E.LEDGER_ID, A.COA_NAME AS LEDGER_NAME, E.NARRATION, E.APPROVAL_USER, E.COMPANY_ID,
+               CONVERT(VARCHAR(10), E.CREATION_DATE, 103) AS PAYMENT_DATE
+        FROM EXPLICIT_PAYMENT E LEFT OUTER JOIN AC_COA A ON A.COA_ID_PK = E.LEDGER_ID
+        WHERE (ISNULL(@PAYMENT_CATEGORY, '') IN ('', '0') OR CAST(E.PAYMENT_CATEGORY AS NVARCHAR(10)) = @PAYMENT_CATEGORY)
+          AND (ISNULL(@PAYMENT_TYPE, '') IN ('', '0') OR CAST(E.PAYMENT_TYPE AS NVARCHAR(10)) = @PAYMENT_TYPE)
+          AND (ISNULL(@COMPANY_ID, '') IN ('', '0') OR CAST(E.COMPANY_ID AS NVARCHAR(20)) = @COMPANY_ID)
+          AND (@From IS NULL OR E.CREATION_DATE >= @From) AND (@To IS NULL OR E.CREATION_DATE < @To)
+          AND (@Low IS NULL OR E.PAYMENT_AMOUNT >= @Low) AND (@High IS NULL OR E.PAYMENT_AMOUNT <= @High)
+        ORDER BY E.CREATION_DATE DESC, E.EXPLICIT_PAYMENT_ID DESC
+    ELSE IF @CALLTYPE = '7'
+        SELECT D.SUB_PAYMENT_LINE_DEDUCTION_ID, D.SUBCONTRACTOR_ID, dbo.icml_fnSubContractorName(S.FIRST_NAME, S.MIDDLE_NAME, S.LAST_NAME) AS SUB_NAME,
+               D.DEDUCTIONS_ID, M.NAME AS DEDUCTION_NAME, D.DEDUCTION_AMOUNT, D.PAYABLE_AMOUNT, D.PAYMENT_LINE_ID,
+               CONVERT(VARCHAR(10), D.CREATION_DATE, 103) AS CREATION_DATE
+        FROM SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D LEFT OUTER JOIN SUB_CONTRACTOR S ON S.SUB_CONTRACTOR_ID = D.SUBCONTRACTOR_ID
+             LEFT OUTER JOIN MST_DEDUCTIONS M ON M.DEDUCTIONS_ID = D.DEDUCTIONS_ID
+        WHERE D.BATCH_ID IS NULL AND D.REFUND_ID IS NULL AND (@Deduction = 0 OR D.DEDUCTIONS_ID = @Deduction) AND (@Sub = 0 OR D.SUBCONTRACTOR_ID = @Sub)
+          AND (@From IS NULL OR D.CREATION_DATE >= @From) AND (@To IS NULL OR D.CREATION_DATE < @To)
+        ORDER BY SUB_NAME, D.CREATION_DATE, D.SUB_PAYMENT_LINE_DEDUCTION_ID
+    ELSE IF @CALLTYPE = '8'
+    BEGIN
+        INSERT INTO @Rows (ID)
+        SELECT D.SUB_PAYMENT_LINE_DEDUCTION_ID FROM SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D
+        WHERE CAST(D.SUB_PAYMENT_LINE_DEDUCTION_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@SUB_PAYMENT_LINE_DEDUCTION_ID, @Delimiter))
+          AND D.SUBCONTRACTOR_ID = @Sub AND D.BATCH_ID IS NULL AND D.REFUND_ID IS NULL AND (@Deduction = 0 OR D.DEDUCTIONS_ID = @Deduction)
+          AND (ISNULL(@DEDUCTION_TYPE, '') = '' OR (@DEDUCTION_TYPE = '1' AND D.DEDUCTIONS_ID = 1) OR (@DEDUCTION_TYPE = '0' AND D.DEDUCTIONS_ID <> 1))
+        SELECT @Amt = SUM(D.DEDUCTION_AMOUNT) FROM SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D WHERE D.SUB_PAYMENT_LINE_DEDUCTION_ID IN (SELECT ID FROM @Rows)
+        IF NOT EXISTS (SELECT 1 FROM @Rows) OR @Cmp IS NULL OR ISNULL(@Amt, 0) <= 0
+           OR (SELECT COUNT(*) FROM @Rows) <> (SELECT COUNT(*) FROM FN_PARSE_ARRAY_ACCOUNTING(@SUB_PAYMENT_LINE_DEDUCTION_ID, @Delimiter))
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        INSERT INTO EXPLICIT_PAYMENT (PAYMENT_CATEGORY, PAYMENT_TYPE, MASTER_ID, PAYMENT_AMOUNT, ACTUAL_PAID, NARRATION, APPROVAL_USER, COMPANY_ID)
+        VALUES (1, CAST(NULLIF(@PAYMENT_TYPE, '') AS INT), @Sub, @Amt, @Amt, @NARRATION, @APPROVAL_USER, @Cmp)
+        SET @Id = CAST(SCOPE_IDENTITY() AS INT)
+        UPDATE SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION SET REFUND_ID = @Id WHERE SUB_PAYMENT_LINE_DEDUCTION_ID IN (SELECT ID FROM @Rows)
+        SELECT @Id AS SUCCESS
+    END
+END
+GO
+
+-- Writing off what is left unpaid of invoices that receipts have matched in part. @CALLTYPE (the
+-- page picks it):
+--  1 the invoices of company @COMPANY_ID, not cancelled, matched in part (something left, BALANCE):
+--    of contractor @CONTRACTOR_ID ('' or 0 any), whose number holds @INVOICE_NO, dated from
+--    @START_DATE to @END_DATE and within the financial year @FYearStartDate to @FYearEndDate, of
+--    balance from @PRICE_FROM to @PRICE_TO (each any when blank); in the order @ORDER_BY names
+--    (INVOICE_NUMBER, INVOICE_DATE or BALANCE, each with or without DESC; oldest first otherwise).
+--  2 writes off what is left of invoices @INVOICE_IDS (ids separated by ',') of company @COMPANY_ID to
+--    ledger @LEDGER_ID (a ledger of the chart) of group @GROUP_ID in financial year @FinYearId: they
+--    become fully matched. @AMOUNT must be what is left of them together. SUCCESS is the count
+--    written off, 0 when refused (one is not matched in part, is cancelled or of another company).
+CREATE PROCEDURE teltatix_spExplicitAdjustment
+    @CALLTYPE NVARCHAR(10) = NULL,
+    @CONTRACTOR_ID NVARCHAR(20) = NULL,
+    @INVOICE_NO NVARCHAR(50) = NULL,
+    @START_DATE NVARCHAR(30) = NULL,
+    @END_DATE NVARCHAR(30) = NULL,
+    @PRICE_FROM NVARCHAR(30) = NULL,
+    @PRICE_TO NVARCHAR(30) = NULL,
+    @COMPANY_ID NVARCHAR(20) = NULL,
+    @ORDER_BY NVARCHAR(50) = NULL,
+    @FYearStartDate NVARCHAR(30) = NULL,
+    @FYearEndDate NVARCHAR(30) = NULL,
+    @INVOICE_IDS NVARCHAR(MAX) = NULL,
+    @AMOUNT NVARCHAR(30) = NULL,
+    @GROUP_ID NVARCHAR(20) = NULL,
+    @LEDGER_ID NVARCHAR(20) = NULL,
+    @FinYearId NVARCHAR(20) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @From DATETIME, @To DATETIME, @YearFrom DATETIME, @YearTo DATETIME, @Low DECIMAL(18,2), @High DECIMAL(18,2)
+    DECLARE @Invoices TABLE (INVOICE_ID INT, BALANCE DECIMAL(18,2))
+    IF ISDATE(@START_DATE) = 1 SET @From = CONVERT(DATETIME, @START_DATE, 103)
+    IF ISDATE(@END_DATE) = 1 SET @To = CONVERT(DATETIME, @END_DATE, 103)
+    IF ISDATE(@FYearStartDate) = 1 SET @YearFrom = CONVERT(DATETIME, @FYearStartDate, 103)
+    IF ISDATE(@FYearEndDate) = 1 SET @YearTo = CONVERT(DATETIME, @FYearEndDate, 103)
+    IF ISNUMERIC(@PRICE_FROM) = 1 SET @Low = CAST(@PRICE_FROM AS DECIMAL(18,2))
+    IF ISNUMERIC(@PRICE_TO) = 1 SET @High = CAST(@PRICE_TO AS DECIMAL(18,2))
+    IF @CALLTYPE = '1'
+        SELECT I.INVOICE_ID, I.INVOICE_NUMBER, I.INVOICE_DATE, I.CONTRACTOR_ID, C.NAME AS CONTRACTOR_NAME, I.GROSS_AMOUNT, I.MATCHED_AMOUNT,
+               dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) AS BALANCE
+        FROM INVOICE I LEFT OUTER JOIN CONTRACTOR C ON C.CONTRACTOR_ID = I.CONTRACTOR_ID
+        WHERE I.CANCELLED = 0 AND I.MATCHED_AMOUNT > 0 AND dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) > 0
+          AND CAST(I.COMPANY_ID AS NVARCHAR(20)) = @COMPANY_ID
+          AND (ISNULL(@CONTRACTOR_ID, '') IN ('', '0') OR CAST(I.CONTRACTOR_ID AS NVARCHAR(20)) = @CONTRACTOR_ID)
+          AND (ISNULL(@INVOICE_NO, '') = '' OR I.INVOICE_NUMBER LIKE '%' + @INVOICE_NO + '%')
+          AND (@From IS NULL OR I.INVOICE_DATE >= @From) AND (@To IS NULL OR I.INVOICE_DATE <= @To)
+          AND (@YearFrom IS NULL OR I.INVOICE_DATE >= @YearFrom) AND (@YearTo IS NULL OR I.INVOICE_DATE <= @YearTo)
+          AND (@Low IS NULL OR dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) >= @Low) AND (@High IS NULL OR dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) <= @High)
+        ORDER BY CASE WHEN @ORDER_BY = 'INVOICE_NUMBER' THEN I.INVOICE_NUMBER END, CASE WHEN @ORDER_BY = 'INVOICE_NUMBER DESC' THEN I.INVOICE_NUMBER END DESC,
+                 CASE WHEN @ORDER_BY = 'BALANCE' THEN dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) END,
+                 CASE WHEN @ORDER_BY = 'BALANCE DESC' THEN dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) END DESC,
+                 CASE WHEN @ORDER_BY = 'INVOICE_DATE DESC' THEN I.INVOICE_DATE END DESC, I.INVOICE_DATE, I.INVOICE_ID
+    ELSE IF @CALLTYPE = '2'
+    BEGIN
+        INSERT INTO @Invoices (INVOICE_ID, BALANCE)
+        SELECT I.INVOICE_ID, dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) FROM INVOICE I
+        WHERE CAST(I.INVOICE_ID AS NVARCHAR(20)) IN (SELECT STR_VALUE FROM FN_PARSE_ARRAY_ACCOUNTING(@INVOICE_IDS, ','))
+          AND I.CANCELLED = 0 AND I.MATCHED_AMOUNT > 0 AND dbo.teltatix_fnInvoiceBalance(I.INVOICE_ID) > 0 AND CAST(I.COMPANY_ID AS NVARCHAR(20)) = @COMPANY_ID
+        IF NOT EXISTS (SELECT 1 FROM @Invoices) OR (SELECT COUNT(*) FROM @Invoices) <> (SELECT COUNT(*) FROM FN_PARSE_ARRAY_ACCOUNTING(@INVOICE_IDS, ','))
+           OR ISNUMERIC(@AMOUNT) = 0 OR (SELECT SUM(BALANCE) FROM @Invoices) <> CASE WHEN ISNUMERIC(@AMOUNT) = 1 THEN CAST(@AMOUNT AS DECIMAL(18,2)) END
+           OR NOT EXISTS (SELECT 1 FROM AC_COA WHERE CAST(COA_ID_PK AS NVARCHAR(20)) = @LEDGER_ID AND COA_IS_GROUP = 0)
+        BEGIN
+            SELECT 0 AS SUCCESS
+            RETURN
+        END
+        INSERT INTO INVOICE_ADJUSTMENT (INVOICE_ID, AMOUNT, GROUP_ID, LEDGER_ID, COMPANY_ID, FIN_YEAR_ID)
+        SELECT X.INVOICE_ID, X.BALANCE, CAST(NULLIF(@GROUP_ID, '') AS INT), CAST(@LEDGER_ID AS INT), CAST(@COMPANY_ID AS INT), CAST(NULLIF(@FinYearId, '') AS INT)
+        FROM @Invoices X
+        UPDATE INVOICE SET MATCHED_AMOUNT = MATCHED_AMOUNT + (SELECT X.BALANCE FROM @Invoices X WHERE X.INVOICE_ID = INVOICE.INVOICE_ID), RECEIPT_STATUS = 2
+        WHERE INVOICE_ID IN (SELECT X.INVOICE_ID FROM @Invoices X)
+        SELECT CAST(COUNT(*) AS INT) AS SUCCESS FROM @Invoices
     END
 END
 GO

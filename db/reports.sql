@@ -5,10 +5,11 @@
 -- to 30). Dates are dd/mm/yyyy; a blank date leaves that end of the period open. Deduction 1 is
 -- CIS: 9, 11, 12 are about it, 10, 15, 18 about the other deductions; 13, 14, 16 take the kind of
 -- batch @Batch_Id.
---  9, 10 list the deductions not yet in a batch, taken from @sDate to @eDate in company @Company_ID
---    (0 any) from sub-contractor @subContractorID ('' or '0' any): one row a sub-contractor and
---    deduction, with the sub-contractor's NAME, REGISTRATION_NUMBER, UTR_NUMBER, VERIFICATION_NO,
---    DEDUCTION_NAME, GROSS_AMOUNT (what it was taken on) and DEDUCTION_AMOUNT, by name.
+--  9, 10 list the deductions not yet in a batch nor refunded (EXPLICIT_PAYMENT), taken from @sDate
+--    to @eDate in company @Company_ID (0 any) from sub-contractor @subContractorID ('' or '0' any):
+--    one row a sub-contractor and deduction, with the sub-contractor's NAME, REGISTRATION_NUMBER,
+--    UTR_NUMBER, VERIFICATION_NO, DEDUCTION_NAME, GROSS_AMOUNT (what it was taken on) and
+--    DEDUCTION_AMOUNT, by name.
 --  11, 15 save a batch: @Batch_Id '' or '0' starts one named @BATCH_NAME for @sDate to @eDate,
 --    another id adds to that unpaid batch. Sub-contractor @subContractorID's deductions of the
 --    period not yet in a batch go into it, to be paid over as @PAID_AMOUNT ('' their total). The
@@ -70,7 +71,7 @@ BEGIN
         INSERT INTO @Due (SUB_CONTRACTOR_ID, DEDUCTIONS_ID, GROSS_AMOUNT, DEDUCTION_AMOUNT)
         SELECT D.SUBCONTRACTOR_ID, D.DEDUCTIONS_ID, SUM(ISNULL(D.PAYABLE_AMOUNT, 0)), SUM(D.DEDUCTION_AMOUNT)
         FROM SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION D LEFT OUTER JOIN PAYMENT_LINE L ON L.PAYMENT_LINE_ID = D.PAYMENT_LINE_ID
-        WHERE D.BATCH_ID IS NULL AND (CASE WHEN D.DEDUCTIONS_ID = 1 THEN 1 ELSE 0 END) = @Kind
+        WHERE D.BATCH_ID IS NULL AND D.REFUND_ID IS NULL AND (CASE WHEN D.DEDUCTIONS_ID = 1 THEN 1 ELSE 0 END) = @Kind
           AND (@Start IS NULL OR D.CREATION_DATE >= @Start) AND (@End IS NULL OR D.CREATION_DATE < DATEADD(DAY, 1, @End))
           AND (ISNULL(@Company_ID, 0) = 0 OR L.COMPANY_ID = @Company_ID) AND (@Sub = 0 OR D.SUBCONTRACTOR_ID = @Sub)
         GROUP BY D.SUBCONTRACTOR_ID, D.DEDUCTIONS_ID
@@ -91,7 +92,7 @@ BEGIN
             SET @Id = SCOPE_IDENTITY()
         END
         UPDATE SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION SET BATCH_ID = @Id
-        WHERE BATCH_ID IS NULL AND SUBCONTRACTOR_ID = @Sub AND DEDUCTIONS_ID IN (SELECT DEDUCTIONS_ID FROM @Due)
+        WHERE BATCH_ID IS NULL AND REFUND_ID IS NULL AND SUBCONTRACTOR_ID = @Sub AND DEDUCTIONS_ID IN (SELECT DEDUCTIONS_ID FROM @Due)
           AND CREATION_DATE >= @Start AND CREATION_DATE < DATEADD(DAY, 1, @End)
         INSERT INTO DEDUCTION_BATCH_DETAIL (BATCH_ID, SUB_CONTRACTOR_ID, DEDUCTION_AMOUNT, AMOUNT)
         VALUES (@Id, @Sub, @Amount, ISNULL(NULLIF(@PAID_AMOUNT, ''), @Amount))

@@ -133,15 +133,15 @@ namespace BUSINESSLAYER.Tests
             Assert.Empty(holidays.list_saved_holidays(2031, 12).Tables[0].Rows);
         }
 
-        /// <summary>
-        /// A deduction taken from a sub-contractor's payment line: the payment lines that take them
-        /// (Payment.Create_Payment_Line) are not built yet.
-        /// </summary>
+        /// <summary>A deduction taken from 100 of the sub-contractor's pay by a payment line, made by Payment.Create_Payment_Line.</summary>
         private static void NewDeduction(int company, int sub, int deduction, decimal amount, string date)
         {
-            Db.Exec("INSERT INTO PAYMENT_LINE (COMPANY_ID, MASTER_ID, PAYMENT_TYPES_ID, NET_AMOUNT_TO_PAY) VALUES (" + company + ", " + sub + ", 1, 100)");
-            Db.Exec("INSERT INTO SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION (PAYMENT_LINE_ID, SUBCONTRACTOR_ID, DEDUCTIONS_ID, DEDUCTION_AMOUNT, PAYABLE_AMOUNT, CREATION_DATE) "
-                + "VALUES ((SELECT MAX(PAYMENT_LINE_ID) FROM PAYMENT_LINE), " + sub + ", " + deduction + ", " + amount + ", 100, '" + date + "')");
+            PaymentLineTests.World w = new PaymentLineTests.World { Company = company, Co = company.ToString(), Sub = sub, Su = sub.ToString() };
+            w.Contractor = ContractorsTests.NewContractor(Db.Unique("Agency"));
+            int item = PaymentLineTests.Authorised(w, Db.Unique("INV"), 200, 100m);
+            DataTable deductions = new Payment().Get_Table_For_Create_PaymentLine("TEMP_SUB_CONTRACTOR_PAYMENT_LINE_DEDUCTION");
+            deductions.Rows.Add(item, deduction, amount, sub, DateTime.ParseExact(date, "dd/MM/yyyy", null), 1, 100m);
+            Assert.Equal(1, PaymentLineTests.Build(w, PaymentLineTests.Row(PaymentLineTests.Lines(), w, 100m - amount, 1, item, 100m - amount, 0, amount), deductions));
         }
 
         [Fact]
