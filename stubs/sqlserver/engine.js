@@ -669,12 +669,16 @@ class Engine {
   shape(result, s, ctx) {
     if (!s.items) s.items = selectItems(s.tokens);
     result.columns = result.columns.filter(c => c.columnid !== '__RID');
+    // alasql gives a grouped query without rows the columns of its tables: it has its select list's.
+    if (!result.data.length && s.items && !s.items.some(it => it.star) && s.items.length !== result.columns.length)
+      result.columns = s.items.map(it => ({ columnid: it.alias || it.tokens[it.tokens.length - 1].v }));
     const names = result.columns.map(c => c.columnid);
     const positional = s.items && !s.items.some(it => it.star) && s.items.length === names.length;
     const refs = referencedTables(s.tokens, s.scope || ctx.scope);
     const tables = refs.map(n => this.tables.get(this.tableName(n))).filter(Boolean);
     const aliases = new Map();
     for (const [alias, n] of refs.aliases) if (this.tables.has(this.tableName(n))) aliases.set(alias, this.tables.get(this.tableName(n)));
+    this.derivedTables(s.tokens, tables, aliases, ctx);
     const columns = result.columns.map((c, i) => {
       let type = positional ? this.itemType(s.items[i].tokens, tables, ctx, aliases) : null;
       if (!type && c.dbtypeid) {
@@ -690,6 +694,24 @@ class Engine {
       for (const r of rows) r[i] = T.convert(r[i], col.type, undefined, false);
     });
     return { columns, rows };
+  }
+
+  // A derived table, (SELECT ...) alias, has columns of the types of the items it selects.
+  derivedTables(tokens, tables, aliases, ctx) {
+    for (let i = 0; i < tokens.length - 1; i++) {
+      if (!isOp(tokens[i], '(') || !isWord(tokens[i + 1], 'SELECT')) continue;
+      const close = findClose(tokens, i);
+      const alias = isWord(tokens[close + 1], 'AS') ? tokens[close + 2] : tokens[close + 1];
+      if (!alias || !((alias.k === 'word' && !KEYWORDS.has(alias.u)) || alias.k === 'ident') || aliases.has(alias.u)) continue;
+      const inner = tokens.slice(i + 1, close);
+      const items = selectItems(inner) || [];
+      if (!items.length || items.some(it => it.star)) continue;
+      const innerAliases = new Map(aliases);
+      this.derivedTables(inner, tables, innerAliases, ctx);
+      const columns = items.map(it => ({ name: (it.alias || it.tokens[it.tokens.length - 1].v).toUpperCase(), type: this.itemType(it.tokens, tables, ctx, innerAliases) }));
+      aliases.set(alias.u, { columns: columns.filter(c => c.type) });
+      i = close;
+    }
   }
 
   findColumn(tables, name) {

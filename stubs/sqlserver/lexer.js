@@ -3,6 +3,7 @@
 // Kinds: word, ident ([x] or "x"), str ('x' or N'x'), num, var (@x), sysvar (@@x), temp (#x), op.
 
 const OPS = ['<>', '!=', '>=', '<=', '!<', '!>', '+=', '-=', '*=', '/=', '::'];
+const COMPARE = OPS.slice(0, 6);
 
 function tokenize(sql) {
   const tokens = [];
@@ -70,6 +71,12 @@ function tokenize(sql) {
     }
     const two = sql.substr(i, 2);
     if (OPS.includes(two)) { tokens.push({ k: 'op', v: two, pos: start }); i += 2; continue; }
+    // SQL Server takes a comparison with blanks inside it ('> =', '< >', '! =') as the operator.
+    if ('<>!'.includes(c)) {
+      let j = i + 1;
+      while (j < n && /\s/.test(sql[j])) j++;
+      if (j > i + 1 && COMPARE.includes(c + sql[j])) { tokens.push({ k: 'op', v: c + sql[j], pos: start }); i = j + 1; continue; }
+    }
     tokens.push({ k: 'op', v: c, pos: start });
     i++;
   }
