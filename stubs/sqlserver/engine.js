@@ -910,7 +910,6 @@ function selectItems(tokens) {
 
 // SELECT @a = x, @b = y FROM ... as SELECT x AS A0, y AS A1 FROM ...
 function assignmentSelect(tokens) {
-  const items = selectItems(tokens);
   const selectAt = tokens.findIndex(t => isWord(t, 'SELECT'));
   const firstItem = tokens.findIndex((t, i) => i > selectAt && t.k === 'var');
   const end = topLevel(tokens, firstItem, tokens.length, t => t.k === 'word' && CLAUSE_WORDS.has(t.u));
@@ -923,7 +922,6 @@ function assignmentSelect(tokens) {
     out.push({ k: 'op', v: '(' }, ...item.slice(2), { k: 'op', v: ')' }, { k: 'word', v: 'AS', u: 'AS' }, { k: 'ident', v: 'A' + i, u: 'A' + i });
   });
   if (end >= 0) out.push(...tokens.slice(end));
-  void items;
   return { tokens: out, targets };
 }
 
