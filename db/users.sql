@@ -300,40 +300,20 @@ CREATE PROCEDURE teltatix_spUserRightsInsert
 AS
 BEGIN
     SET NOCOUNT ON
-    DECLARE @Rights NVARCHAR(4000), @Actions NVARCHAR(4000), @RightAt INT, @ActionAt INT, @Right NVARCHAR(20), @Action NVARCHAR(20)
+    DECLARE @i INT, @Action NVARCHAR(4000)
     IF @callType <> 1 RETURN
     DELETE FROM USER_RIGHTS_ASSIGNED
     WHERE USER_INFO_ID = @USER_INFO_ID
       AND USER_ACTION_ID_FK IN (SELECT USER_ACTION_ID FROM USER_ACTION_RIGHTS WHERE RIGHT_CATEGORY = @CATEGORY)
-    SET @Rights = ISNULL(@arr_Right_IDS, '')
-    SET @Actions = ISNULL(@arr_ActionRight_IDS, '')
-    WHILE LEN(@Actions) > 0
+    SET @i = 1
+    SET @Action = dbo.teltatix_fnListItem(@arr_ActionRight_IDS, @Delimiter, @i)
+    WHILE @Action IS NOT NULL
     BEGIN
-        SET @ActionAt = CHARINDEX(@Delimiter, @Actions)
-        SET @RightAt = CHARINDEX(@Delimiter, @Rights)
-        IF @ActionAt = 0
-        BEGIN
-            SET @Action = @Actions
-            SET @Actions = ''
-        END
-        ELSE
-        BEGIN
-            SET @Action = LEFT(@Actions, @ActionAt - 1)
-            SET @Actions = SUBSTRING(@Actions, @ActionAt + LEN(@Delimiter), 4000)
-        END
-        IF @RightAt = 0
-        BEGIN
-            SET @Right = @Rights
-            SET @Rights = ''
-        END
-        ELSE
-        BEGIN
-            SET @Right = LEFT(@Rights, @RightAt - 1)
-            SET @Rights = SUBSTRING(@Rights, @RightAt + LEN(@Delimiter), 4000)
-        END
-        IF LTRIM(RTRIM(@Action)) <> ''
+        IF @Action <> ''
             INSERT INTO USER_RIGHTS_ASSIGNED (USER_INFO_ID, USER_ACTION_ID_FK, RIGHT_ID_FK)
-            VALUES (@USER_INFO_ID, @Action, NULLIF(LTRIM(RTRIM(@Right)), ''))
+            VALUES (@USER_INFO_ID, @Action, NULLIF(dbo.teltatix_fnListItem(@arr_Right_IDS, @Delimiter, @i), ''))
+        SET @i = @i + 1
+        SET @Action = dbo.teltatix_fnListItem(@arr_ActionRight_IDS, @Delimiter, @i)
     END
     UPDATE USER_INFO SET PAYMENT_COMPANY = @paymentCompany, PAYMENT_VALUE = @strPaymentCompany
     WHERE USER_INFO_ID = @USER_INFO_ID
