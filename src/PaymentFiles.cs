@@ -998,13 +998,11 @@ public class PaymentFiles : System.Web.UI.Page
             strIP.Append("5");
             if (strTemp.Length == 0)
             {
-                // This list collects debit account numbers rather than payment line ids, and it is
-                // what gets registered as the payment line ids.
-                strTemp.Append(dr1[i]["FROM_ACC_NUMBER"].ToString());
+                strTemp.Append(dr1[i]["PAYMENT_LINE_ID"].ToString());
             }
             else
             {
-                strTemp.Append("," + dr1[i]["FROM_ACC_NUMBER"].ToString());
+                strTemp.Append("," + dr1[i]["PAYMENT_LINE_ID"].ToString());
             }
             // The debit account is zero padded on the left to 13 characters; longer values have
             // their trailing characters removed, so they are cut to the first 13.
@@ -1085,7 +1083,7 @@ public class PaymentFiles : System.Web.UI.Page
              // raw length of the whole run.
              strIP.Append ("9" + String.Format("{0:00000}", dr1.Length.ToString()) + String.Format("{0:000000000000.00}", totalAmount));
                 //normal File
-            result = InsertFileDetails("2", "INTERNATIONAL", "IP", "12", strTemp.ToString(), totalAmount.ToString(), "0", "1", "1");
+            result = InsertFileDetails("2", "INTERNATIONAL", "IP", "IP", strTemp.ToString(), totalAmount.ToString(), "0", "1", "1");
             string[] strArray = result.Split('§');
             if (result.Length > 0 && int.Parse(strArray[0]) > 0)
                 {
@@ -1116,7 +1114,7 @@ public class PaymentFiles : System.Web.UI.Page
           strIP.Append ("9" + String.Format("{0:00000}", dr1.Length.ToString()) + String.Format("{0:000000000000.00}", totalAmount));
 
             //normal File
-            result = InsertFileDetails("2", "INTERNATIONAL", "IP", "12", strTemp.ToString(), totalAmount.ToString(), "0","1","1");
+            result = InsertFileDetails("2", "INTERNATIONAL", "IP", "IP", strTemp.ToString(), totalAmount.ToString(), "0","1","1");
             string[] strArray = result.Split('§');
             if (result.Length>0 && int.Parse(strArray[0])>0)
             {

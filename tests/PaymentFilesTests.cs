@@ -151,6 +151,24 @@ namespace BUSINESSLAYER.Tests
         }
 
         [Fact]
+        public void an_rbsi_international_file_registers_its_lines_and_is_listed_with_the_path_it_is_written_to()
+        {
+            int payer = Payer("2"), account = Account("1234567");
+            int first = Line(3, payer, account, 12.34m), second = Line(3, payer, account, 0.66m);
+            string made = files.Create_International_File_ForRBSI(files.getPaymentLines("2", "3", payer.ToString(), "0"));
+            Assert.StartsWith("IP", made);
+            string[] records = Written(made + ".IP").Split('\n');
+            Assert.StartsWith("1" + made + "20300115", records[0]);
+            Assert.Contains("USD000000000012.34GBP000000000012.34", records[1]);
+            Assert.Contains("USD000000000000.66GBP000000000000.66", records[2]);
+            Assert.Equal("92000000000013.00", records[3]);
+            DataRow file = files.download_Files().Select("FILE_NAME = '" + made + "'").Single();
+            Assert.Equal(DateTime.Now.ToString("yyyy") + "\\" + made + ".IP", file["FILE_PATH"]);
+            Assert.Equal(new object[] { first, second }, files.GetFileDetails(file["FILE_ID"].ToString(), "2").Tables[1].AsEnumerable().Select(r => r["PAYMENT_LINE_ID"]));
+            Assert.Empty(files.getPaymentLines("2", "3", payer.ToString(), "0").Rows);
+        }
+
+        [Fact]
         public void cheque_lines_of_every_paying_account_go_into_one_text_file_of_payees_and_amounts()
         {
             int account = Account("1234567");
