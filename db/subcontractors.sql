@@ -971,7 +971,8 @@ BEGIN
                 SELECT 0 AS SUCCESS
                 RETURN
             END
-            IF NOT EXISTS (SELECT 1 FROM MST_BANK WHERE BANK_ID = @Bank AND MASTER_ID = @mater_Id AND ISACTIVE = 1)
+            IF NOT EXISTS (SELECT 1 FROM MST_BANK WHERE BANK_ID = @Bank AND MASTER_ID = @mater_Id
+                           AND MASTER_TYPE = CASE WHEN @Owner = 1 THEN 2 ELSE 1 END AND ISACTIVE = 1)
             BEGIN
                 SELECT 0 AS SUCCESS
                 RETURN

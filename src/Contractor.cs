@@ -173,7 +173,7 @@ namespace BUSINESSLAYER
             dsAccount = objDBAccess.RunSQLReturnDS("SELECT ACC_NUMBER + '-' +  BANK_NAME  AS ACC_NUMBER, BANK_ID FROM MST_BANK MB " 
                                        + " INNER JOIN MST_COMPANY MC ON MC.COMPANY_ID = MB.MASTER_ID " 
                                        + " WHERE MC.IS_DISPLAY_BANK_DETAILS = '1' "
-                                       + " AND MB.MASTER_ID = '" + CompanyId + "'");
+                                       + " AND MB.MASTER_ID = '" + CompanyId + "' AND MB.MASTER_TYPE = 3");
             return dsAccount;
         }
 

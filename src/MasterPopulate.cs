@@ -413,8 +413,8 @@ namespace BUSINESSLAYER
                                                                       "+ '~' + LTRIM(RTRIM(ISNULL(CONTRACTOR.NAME,'N/A'))) AS SUB_CONTRACTOR_ID, "+
                                                                       "(CASE(LTRIM(RTRIM(ISNULL(LAST_NAME,'')))) WHEN '' THEN ''  ELSE LTRIM(RTRIM(ISNULL(LAST_NAME,''))) + ', ' END + LTRIM(RTRIM(ISNULL(FIRST_NAME,'')))+' '+ LTRIM(RTRIM(ISNULL(MIDDLE_NAME,''))))AS NAME " +
                                                                       "FROM SUB_CONTRACTOR " +
-                                                                      "LEFT JOIN CONTRACTOR ON CONTRACTOR.CONTRACTOR_ID = SUB_CONTRACTOR.CONTRACTOR_ID  " +
                                                                       "LEFT JOIN SUB_CONTRACTOR_AGENCY_TEMPLATE ON SUB_CONTRACTOR_AGENCY_TEMPLATE.SUB_CONTRACTOR_ID = SUB_CONTRACTOR.SUB_CONTRACTOR_ID  " +
+                                                                      "LEFT JOIN CONTRACTOR ON CONTRACTOR.CONTRACTOR_ID = SUB_CONTRACTOR_AGENCY_TEMPLATE.CONTRACTOR_ID  " +
                                                                       "WHERE IS_DELETED = 0  ORDER BY NAME ASC");
             genericDropDown.DataValueField = "SUB_CONTRACTOR_ID";
             genericDropDown.DataTextField = "NAME";

@@ -158,8 +158,9 @@ namespace BUSINESSLAYER.Tests
             int shows = NewCompany(Db.Unique("Shows")), hides = NewCompany(Db.Unique("Hides"), "0");
             int bank = NewBank(shows, Db.Unique("BankA"), "11112222");
             NewBank(hides, Db.Unique("BankB"), "33334444");
+            Db.Exec("INSERT INTO MST_BANK (MASTER_ID, MASTER_TYPE, ACC_NUMBER, BANK_NAME) VALUES (" + shows + ", 1, '1', 'Sub'), (" + shows + ", 2, '2', 'Agency')");
             Contractor contractor = new Contractor();
-            DataRow account = contractor.Populate_Account(shows).Tables[0].Select("BANK_ID = " + bank).Single();
+            DataRow account = contractor.Populate_Account(shows).Tables[0].Rows.Cast<DataRow>().Single();
             Assert.StartsWith("11112222-BankA", account["ACC_NUMBER"].ToString());
             Assert.Empty(contractor.Populate_Account(hides).Tables[0].Rows);
             Assert.Contains(bank.ToString(), Column(contractor.Populate_Bank_Id().Tables[0], "BANK_ID"));

@@ -152,11 +152,15 @@ namespace BUSINESSLAYER.Tests
             int plain = SubContractorTests.NewSub(Db.Unique("Cy"));
             string number = "SUB" + id.ToString("00000");
             new SubContractor().Insert_Sub_Contractor_Work_Agency(id, contractor, "K7", "30", 5, 1, 0.5, 2, 1, true);
+            int second = ContractorsTests.NewContractor(agency + "B");
+            new SubContractor().Insert_Sub_Contractor_Work_Agency(id, second, "M2", "30", 5, 1, 0.5, 2, 1, true);
             new SubContractor().SaveData(id, 1, 0, 0, 1, "", "", "", "", "");
 
             Assert.Contains(id + "=Lee, " + first + " Jo " + number, Ddl(lists.Populate_SubContractor));
             Assert.Contains(id + "=" + first + " Jo Lee " + number, Ddl(lists.Populate_SubContractor_PaymentLine));
-            Assert.Contains(id + "^K7#" + contractor + "~" + agency + "=Lee, " + first + " Jo", Ddl(lists.Populate_Company_SubContractor));
+            string[] agencies = Ddl(lists.Populate_Company_SubContractor);
+            Assert.Contains(id + "^K7#" + contractor + "~" + agency + "=Lee, " + first + " Jo", agencies);
+            Assert.Contains(id + "^M2#" + second + "~" + agency + "B=Lee, " + first + " Jo", agencies);
             string[] ir35 = Ddl(lists.Populate_IR35_SubContractor);
             Assert.Contains(id + "=" + first + " Jo Lee", ir35);
             Assert.DoesNotContain(ir35, i => i.StartsWith(plain + "="));

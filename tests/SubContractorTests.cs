@@ -348,6 +348,9 @@ namespace BUSINESSLAYER.Tests
                 sub.save_Payment_Details(id, 2, label, refused, 0, 0, 1, 0, "EXPENSE");
             }
             sub.save_Payment_Details(-1, 2, label, own + "~5", 0, 0, 1, 0, "EXPENSE");
+            int contractor = NewContractor(Db.Unique("Agency"));
+            Db.Exec("INSERT INTO MST_BANK (MASTER_ID, MASTER_TYPE, BANK_NAME) VALUES (" + contractor + ", 1, 'Sub-contractor bank')");
+            new Contractor().save_Payment_Details(contractor, 1, label, Db.Scalar("SELECT MAX(BANK_ID) FROM MST_BANK") + "~100", 1, 1, "0");
             Assert.Equal("", label.Text);
 
             sub.save_Payment_Details(id, 1, label, "", 0, 0, 0, 1, "EXPENSE");
