@@ -611,7 +611,7 @@ BEGIN
         SET @Dr = (SELECT SUM(AMT) FROM @Lines WHERE DR_CR = 'Dr')
         SET @Cr = (SELECT SUM(AMT) FROM @Lines WHERE DR_CR = 'Cr')
         IF @CALL_TYPE = 5
-            SELECT @Header = THDR_ID_PK, @Type = THDR_TTYPE_FK FROM AC_TRANS_HEADER
+            SELECT @Header = MAX(THDR_ID_PK), @Type = MAX(THDR_TTYPE_FK) FROM AC_TRANS_HEADER
             WHERE THDR_ID_PK = @Header AND THDR_CMP_FK = @Cmp AND THDR_FYEAR_FK = @Year
         ELSE
             SET @Header = NULL
@@ -866,8 +866,9 @@ GO
 --    when there is none or another accounting has the activity.
 --  4 with @AC_MASTER_ID changes its account, account type @ACC_TYPE_ID_FK and category
 --    @AC_MST_CATEGORY_ID_FK (SUCCESS its id, or 0 when there is none); without it adds one as 1
---    does, with those too and @IS_GROUP (1 when the account is a group; when not given, whether it
---    is one).
+--    does, with those too.
+--  Adding or changing the account sets @IS_GROUP (1 when the account is a group; when not given,
+--  whether it is one).
 --  3 accounting @AC_MASTER_ID, or every one when it is empty or 0, by activity. 5 every accounting
 --    with each of its transaction accounts (one row each; once, with none, when it has none).
 --  6 the transaction accounts of @AC_MASTER_ID; 10 their ids, comma-separated (GROUP_LEDGER_IDS).
@@ -897,6 +898,8 @@ BEGIN
     SET @Id = CAST(ISNULL(NULLIF(@AC_MASTER_ID, ''), '0') AS INT)
     SET @Activity = CAST(NULLIF(@ACTIVITY_ID, '') AS INT)
     SET @Account = CAST(NULLIF(@AM_COA_GROUP_ID, '') AS INT)
+    SET @Next = CASE WHEN ISNULL(@IS_GROUP, '') = '' THEN (SELECT COA_IS_GROUP FROM AC_COA WHERE COA_ID_PK = @Account)
+                     ELSE dbo.teltatix_fnYes(@IS_GROUP) END
     IF @CallType = '4' AND @Id = 0 SET @CallType = '1'
     IF @CallType = '1'
     BEGIN
@@ -904,8 +907,6 @@ BEGIN
             SELECT 0 AS SUCCESS
         ELSE
         BEGIN
-            SET @Next = CASE WHEN ISNULL(@IS_GROUP, '') = '' THEN (SELECT COA_IS_GROUP FROM AC_COA WHERE COA_ID_PK = @Account)
-                             ELSE dbo.teltatix_fnYes(@IS_GROUP) END
             INSERT INTO AC_MASTER (AM_ACTIVITY_ID_FK, AM_ACTION, AM_COA_GROUP_ID, AM_IS_GROUP, ACC_TYPE_ID_FK, AC_MST_CATEGORY_ID_FK)
             VALUES (@Activity, @AM_ACTION, @Account, ISNULL(@Next, 0),
                     CAST(NULLIF(@ACC_TYPE_ID_FK, '') AS INT), CAST(NULLIF(@AC_MST_CATEGORY_ID_FK, '') AS INT))
@@ -920,10 +921,11 @@ BEGIN
         ELSE
         BEGIN
             IF @CallType = '2'
-                UPDATE AC_MASTER SET AM_ACTIVITY_ID_FK = ISNULL(@Activity, AM_ACTIVITY_ID_FK), AM_ACTION = @AM_ACTION, AM_COA_GROUP_ID = @Account
+                UPDATE AC_MASTER SET AM_ACTIVITY_ID_FK = ISNULL(@Activity, AM_ACTIVITY_ID_FK), AM_ACTION = @AM_ACTION, AM_COA_GROUP_ID = @Account,
+                    AM_IS_GROUP = ISNULL(@Next, 0)
                 WHERE AM_ID_PK = @Id
             ELSE
-                UPDATE AC_MASTER SET AM_COA_GROUP_ID = @Account, ACC_TYPE_ID_FK = CAST(NULLIF(@ACC_TYPE_ID_FK, '') AS INT),
+                UPDATE AC_MASTER SET AM_COA_GROUP_ID = @Account, AM_IS_GROUP = ISNULL(@Next, 0), ACC_TYPE_ID_FK = CAST(NULLIF(@ACC_TYPE_ID_FK, '') AS INT),
                     AC_MST_CATEGORY_ID_FK = CAST(NULLIF(@AC_MST_CATEGORY_ID_FK, '') AS INT)
                 WHERE AM_ID_PK = @Id
             SELECT @Id AS SUCCESS

@@ -257,6 +257,12 @@ namespace BUSINESSLAYER.Tests
             Assert.True(posted > 0);
             Assert.Equal(0, coa.updateJV(posted.ToString(), books[0], books[1], "1", "", "", Day(3), b, "50", f, "49"));
             Assert.Equal(0, coa.updateJV(posted.ToString(), other[0], other[1], "1", "", "", Day(3), b, "50", f, "50"));
+            string t = Link(other, theirs);
+            int elsewhere = coa.addTransHeader(other[0], other[1], "1", "", "", Day(3), t, "50", t, "50", "");
+            Assert.Equal(0, coa.updateJV(elsewhere.ToString(), books[0], books[1], "1", "", "", Day(3), b, "50", f, "50"));
+            Assert.Equal(0, coa.updateJV("99999999", books[0], books[1], "1", "", "", Day(3), b, "50", f, "50"));
+            Assert.Equal(new[] { t, t }, Table(coa.getTransDetails(elsewhere.ToString(), "")).AsEnumerable().Select(r => r["COA_CMP_ID_PK"].ToString()));
+            Assert.Empty(Table(coa.getTransDetails("99999999", "")).Rows);
             Assert.Equal(0, coa.UpadteFinancialYear(books[0], books[1], Day(2)));
             Assert.Equal(1, coa.closeFinancialYear(books[0], books[1]));
             Assert.Equal(0, post(Day(4), b, f, "50"));
@@ -287,6 +293,10 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(new object[] { desc, "Cr", 1, "Sales", kind }, new[] { row["ACTIVITY_DESC"], row["AM_ACTION"], row["AM_IS_GROUP"], row["ACC_TYPE_DESC"], row["CATEGORY"] });
             Assert.Equal(0, coa.activity_List(receipt.ToString()).Tables[0].Rows[0]["AM_IS_GROUP"]);
             Assert.Equal(1, coa.activity_List(refund.ToString()).Tables[0].Rows[0]["AM_IS_GROUP"]);
+            Assert.Equal(master, coa.updateActivityMaster(master.ToString(), bank[1], "7", category.ToString()));
+            Assert.Equal(0, coa.activity_List(master.ToString()).Tables[0].Rows[0]["AM_IS_GROUP"]);
+            Assert.Equal(master, new Account().CreateAccountMaster(master.ToString(), invoice.ToString(), "Cr", bank[0], "2"));
+            Assert.Equal(1, coa.activity_List(master.ToString()).Tables[0].Rows[0]["AM_IS_GROUP"]);
 
             Assert.Equal(3, coa.updateTranActivity(master + "," + master + "," + receipt, bank[1] + "," + fees + "," + bank[1]));
             Assert.Equal(0, coa.updateTranActivity(master + "," + receipt, bank[1]));
