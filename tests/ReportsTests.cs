@@ -251,6 +251,8 @@ namespace BUSINESSLAYER.Tests
         public void user_registrations_count_and_list_the_sub_contractors_each_user_saved()
         {
             int user = UsersTests.NewUser(Db.Unique("reg"), "pw");
+            // Other tests register sub-contractors as user 1.
+            if (user == 1) user = UsersTests.NewUser(Db.Unique("reg"), "pw");
             string first = Db.Unique("Reg");
             int sub = new SubContractor().SaveSubContractorPersonal("-1", "Mr", first, "Lee", "", "", "M", "", "Single", "02/03/1980", "P1", "0", "",
                 "T-" + first, "", "1 Road", "", "", "", "Leeds", "LS1", "0113", "07", "1", "", "", user.ToString());
