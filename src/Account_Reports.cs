@@ -100,6 +100,7 @@ namespace BUSINESSLAYER
             {
                 jobID = DR["coa_cmp_id_pk"].ToString();
             }
+            DR.Close();
             return jobID;
         }
 

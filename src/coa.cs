@@ -306,8 +306,7 @@ namespace BUSINESSLAYER
 
         /// <summary>
         /// Returns 0 when the procedure gives no row or a NULL first column, so a tree with no
-        /// nodes and a tree with only depth 0 look the same here. The reader is not closed in this
-        /// method.
+        /// nodes and a tree with only depth 0 look the same here.
         /// </summary>
         public int MaxDepthLevel(string COA_Cmp_Cmp_Fk, string COA_Cmp_Cmp_FYear_Fk)
         {
@@ -321,6 +320,7 @@ namespace BUSINESSLAYER
                 i_depth_level = Convert.ToInt32(objDR[0]);
             }
 
+            objDR.Close();
             return i_depth_level;
         }
 
@@ -358,6 +358,7 @@ namespace BUSINESSLAYER
             {
                 returnValue = objDR.GetValue(0).ToString();
             }
+            objDR.Close();
             return returnValue;
         }
 
@@ -387,6 +388,7 @@ namespace BUSINESSLAYER
                 returnValue = objDR.GetValue(0).ToString();
 
             }
+            objDR.Close();
             return returnValue;
         }
 
@@ -426,6 +428,7 @@ namespace BUSINESSLAYER
             {
                 returnValue = objDR.GetValue(0).ToString();
             }
+            objDR.Close();
             return returnValue;
 
         }
@@ -447,6 +450,7 @@ namespace BUSINESSLAYER
             {
                 returnValue = objDR.GetValue(0).ToString();
             }
+            objDR.Close();
             return returnValue;
 
         }
@@ -472,6 +476,7 @@ namespace BUSINESSLAYER
                 returnValue = objDR.GetValue(0).ToString();
 
             }
+            objDR.Close();
             return returnValue;
         }
 
@@ -497,6 +502,7 @@ namespace BUSINESSLAYER
                 returnValue = objDR.GetValue(0).ToString();
 
             }
+            objDR.Close();
             return returnValue;
         }
 
@@ -533,6 +539,7 @@ namespace BUSINESSLAYER
             {
                 returnValue = objDR.GetValue(0).ToString();
             }
+            objDR.Close();
             return returnValue;
            
         }
@@ -553,6 +560,7 @@ namespace BUSINESSLAYER
                 Result = objDR.GetValue(0).ToString();
             }
 
+            objDR.Close();
             return Result;
         }
 
@@ -570,6 +578,7 @@ namespace BUSINESSLAYER
             {
                 return_value = Convert.ToInt32(objDR.GetValue(0).ToString());
             }
+            objDR.Close();
             return return_value;
         }
 
@@ -873,6 +882,7 @@ namespace BUSINESSLAYER
             {
                 strname =  objDR["ACTIVITY_DESC"].ToString();
             }
+            objDR.Close();
             return strname;
         }
 
@@ -891,6 +901,7 @@ namespace BUSINESSLAYER
                 success = Convert.ToInt32(objDR["SUCCESS"].ToString());
             }
 
+             objDR.Close();
              return success;
 
         }
@@ -1039,6 +1050,7 @@ namespace BUSINESSLAYER
             {
                 strname = objDR["COA_NAME"].ToString();
             }
+            objDR.Close();
             return strname;
         }
 

@@ -40,8 +40,7 @@ namespace BUSINESSLAYER
                     foreach (string Column in ColumnParameters)
                     {
                         strbuild.Append("<td>");
-                        // Cell values are appended without HTML encoding.
-                        strbuild.Append(ds.Tables[0].Rows[i][Column]);
+                        strbuild.Append(HttpUtility.HtmlEncode(ds.Tables[0].Rows[i][Column]));
                         strbuild.Append("</td>");
                     }
                     strbuild.Append("</tr>");
@@ -56,7 +55,7 @@ namespace BUSINESSLAYER
                     foreach (string Column in ColumnParameters)
                     {
                         strbuild.Append("<td>");
-                        strbuild.Append(ds.Tables[1].Rows[cnt][Column]);
+                        strbuild.Append(HttpUtility.HtmlEncode(ds.Tables[1].Rows[cnt][Column]));
                         strbuild.Append("</td>");
                     }
                     strbuild.Append("</tr>");
@@ -71,7 +70,7 @@ namespace BUSINESSLAYER
             // the response.
             HttpContext.Current.Response.Clear();
             string xlsName = fname + ".xls";
-            HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment;filename=" + xlsName);
+            HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment;filename=\"" + xlsName + "\"");
             HttpContext.Current.Response.Charset = "";
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.NoCache);
             HttpContext.Current.Response.ContentType = "application/vnd.xls";

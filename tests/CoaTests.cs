@@ -60,7 +60,7 @@ namespace BUSINESSLAYER.Tests
         /// <summary>The ledger's link in the books' year, the value journals post to.</summary>
         private static string Link(string[] books, string ledger)
         {
-            return new Account_Reports().get_Com_LedgerID(ledger, books[0], books[1]);
+            return Db.Closes(() => new Account_Reports().get_Com_LedgerID(ledger, books[0], books[1]));
         }
 
         [Fact]
@@ -110,7 +110,7 @@ namespace BUSINESSLAYER.Tests
             string[] books = NewBooks(Db.Unique("Tree"));
             string group = Db.Unique("Banks"), ledger = Db.Unique("Lloyds");
             string[] ids = NewBank(books, group, ledger, "250.50");
-            Assert.Equal(2, coa.MaxDepthLevel(books[0], books[1]));
+            Assert.Equal(2, Db.Closes(() => coa.MaxDepthLevel(books[0], books[1])));
             Assert.Equal(new[] { ids[1] + "=" + ledger }, Level(books, 2));
 
             DataRow row = Table(coa.getGroupDetails(int.Parse(ids[1]), books[0], books[1])).Rows[0];
@@ -123,7 +123,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(new[] { ids[0], ids[1] }, Table(coa.getHirMappingNo(ids[0])).AsEnumerable().Select(r => r["COA_ID_PK"].ToString()).OrderBy(x => int.Parse(x)));
             Assert.Equal("Assets->" + group + "->" + ledger + "->", new Account_Reports().get_Heraricy("#[" + ids[1] + "]"));
             string mapping = Table(coa.getGroupDetails(int.Parse(ids[1]), books[0], books[1])).Rows[0]["COA_MAPPING_NO"].ToString();
-            Assert.Equal(mapping + " " + ledger, coa.getLedgerName(ids[1]));
+            Assert.Equal(mapping + " " + ledger, Db.Closes(() => coa.getLedgerName(ids[1])));
         }
 
         [Fact]
@@ -131,20 +131,20 @@ namespace BUSINESSLAYER.Tests
         {
             string[] books = NewBooks(Db.Unique("Groups"));
             string name = Db.Unique("Debtors"), mapping = Db.Unique("12");
-            string group = coa.addGroup(books[0], books[1], Head(books, "Assets"), name, name, "Owed to us", mapping);
+            string group = Db.Closes(() => coa.addGroup(books[0], books[1], Head(books, "Assets"), name, name, "Owed to us", mapping));
             string sub = coa.addGroup(books[0], books[1], group, name + " UK", "", "", "");
-            string ledger = coa.addLedger(books[0], books[1], sub, Db.Unique("Acme"), "", "", "Dr", "0", "5", "");
+            string ledger = Db.Closes(() => coa.addLedger(books[0], books[1], sub, Db.Unique("Acme"), "", "", "Dr", "0", "5", ""));
             Assert.Equal("0", coa.addGroup(books[0], books[1], Head(books, "Income"), name, "", "", ""));
             Assert.Equal("0", coa.addGroup(books[0], books[1], Head(books, "Income"), Db.Unique("Other"), "", "", mapping));
             Assert.Equal("0", coa.addGroup(books[0], books[1], ledger, Db.Unique("Under a ledger"), "", "", ""));
 
-            Assert.Equal("1", coa.updateGroupDetails(books[1], books[0], name + " (trade)", "Trade", "", group, mapping));
+            Assert.Equal("1", Db.Closes(() => coa.updateGroupDetails(books[1], books[0], name + " (trade)", "Trade", "", group, mapping)));
             Assert.Equal("0", coa.updateGroupDetails(books[1], books[0], name + " UK", "", "", group, mapping));
             Assert.Contains(group + "=" + name + " (trade)", Level(books, 1));
-            Assert.Equal(string.Join(",", new[] { group, sub, ledger }.OrderBy(int.Parse)), coa.getParentIds(group, books[0], books[1]));
+            Assert.Equal(string.Join(",", new[] { group, sub, ledger }.OrderBy(int.Parse)), Db.Closes(() => coa.getParentIds(group, books[0], books[1])));
 
             Assert.Equal("0", coa.deleteGroup(Head(books, "Assets"), books[0], books[1]));
-            Assert.Equal("1", coa.deleteGroup(group, books[0], books[1]));
+            Assert.Equal("1", Db.Closes(() => coa.deleteGroup(group, books[0], books[1])));
             Assert.Equal(0, coa.MaxDepthLevel(books[0], books[1]));
             Assert.Equal("", coa.getLedgerName(ledger));
         }
@@ -155,13 +155,13 @@ namespace BUSINESSLAYER.Tests
             string[] books = NewBooks(Db.Unique("Ledgers")), other = NewBooks(Db.Unique("Sister"));
             string name = Db.Unique("Petty");
             string[] ids = NewBank(books, Db.Unique("Cash"), name, "40");
-            string link = coa.importLedger(other[1], other[0], "Cr", "15", ids[1]);
+            string link = Db.Closes(() => coa.importLedger(other[1], other[0], "Cr", "15", ids[1]));
             Assert.Equal(Link(other, ids[1]), link);
             Assert.Equal("0", coa.importLedger(other[1], other[0], "Cr", "15", ids[1]));
             Assert.Equal("0", coa.importLedger(other[1], other[0], "Cr", "15", ids[0]));
             Assert.Contains(ids[0], Level(other, 1).Select(i => i.Split('=')[0]));
 
-            Assert.Equal("1", coa.updateLedgerDetails(name + " box", "", "", "Cr", "12.5", ids[1], link, ""));
+            Assert.Equal("1", Db.Closes(() => coa.updateLedgerDetails(name + " box", "", "", "Cr", "12.5", ids[1], link, "")));
             DataRow row = Table(coa.getGroupDetails(int.Parse(ids[1]), other[0], other[1])).Rows[0];
             Assert.Equal(new object[] { name + " box", "Cr", 12.5m }, new[] { row["COA_NAME"], row["COA_CMP_DR_CR"], row["COA_CMP_BAL_OPENING"] });
             Assert.Equal(40m, Table(coa.getGroupDetails(int.Parse(ids[1]), books[0], books[1])).Rows[0]["COA_CMP_BAL_OPENING"]);
@@ -176,10 +176,10 @@ namespace BUSINESSLAYER.Tests
             string fees = coa.addLedger(books[0], books[1], ids[0], Db.Unique("Fees"), "", "", "Cr", "", "7", "");
             Assert.Equal(0, coa.countLedgerInTranDetails(ids[1]));
             Assert.True(coa.addTransHeader(books[0], books[1], "1", "", "", Day(5), Link(books, ids[1]), "9", Link(books, fees), "9", "") > 0);
-            Assert.Equal(1, coa.countLedgerInTranDetails(ids[1]));
+            Assert.Equal(1, Db.Closes(() => coa.countLedgerInTranDetails(ids[1])));
             Assert.Equal("0", coa.deleteLedger(ids[1], books[0], books[1]));
             Assert.Equal("0", coa.deleteGroup(ids[0], books[0], books[1]));
-            Assert.Equal("1", coa.deleteLedger(ids[1], other[0], other[1]));
+            Assert.Equal("1", Db.Closes(() => coa.deleteLedger(ids[1], other[0], other[1])));
             Assert.Equal("", Link(other, ids[1]));
             Assert.Equal("0", coa.deleteLedger(ids[1], other[0], other[1]));
         }
@@ -285,7 +285,7 @@ namespace BUSINESSLAYER.Tests
             Assert.True(master > 0);
             Assert.Equal(0, new Account().CreateAccountMaster("", invoice.ToString(), "Dr", bank[0], "1"));
             Assert.Equal(master, new Account().CreateAccountMaster(master.ToString(), invoice.ToString(), "Cr", bank[0], "2"));
-            Assert.Equal(desc, coa.getActivityName(master.ToString()));
+            Assert.Equal(desc, Db.Closes(() => coa.getActivityName(master.ToString())));
             int receipt = coa.addActivityMaster((invoice + 1).ToString(), "Dr", bank[1], "2", category.ToString());
             int refund = coa.addActivityMasterAddEdit("1", "Cr", (invoice + 2).ToString(), bank[0], "1", "");
             Assert.Equal(master, coa.updateActivityMaster(master.ToString(), bank[0], "7", category.ToString()));
@@ -300,7 +300,7 @@ namespace BUSINESSLAYER.Tests
 
             Assert.Equal(3, coa.updateTranActivity(master + "," + master + "," + receipt, bank[1] + "," + fees + "," + bank[1]));
             Assert.Equal(0, coa.updateTranActivity(master + "," + receipt, bank[1]));
-            Assert.Equal(1, coa.updateTranActivity(master.ToString(), fees));
+            Assert.Equal(1, Db.Closes(() => coa.updateTranActivity(master.ToString(), fees)));
             Assert.Equal(fees, coa.getTranAccMainIDS(master.ToString()).Tables[0].Rows[0]["GROUP_LEDGER_IDS"]);
             Assert.Equal(new[] { bank[1] }, coa.getTranAccMstRel(receipt.ToString()).Tables[0].AsEnumerable().Select(r => r["coa_id_pk"].ToString()));
             Assert.Contains(master + "=" + fees, coa.trans_activity_list().Tables[0].AsEnumerable().Select(r => r["AM_ID_PK"] + "=" + r["TRANS_COA_ID"]));

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -92,6 +94,27 @@ namespace BUSINESSLAYER.Tests
         public static object Scalar(string sql)
         {
             return new DBAccess().RunSQLReturnDataTable(sql).Rows[0][0];
+        }
+
+        /// <summary>
+        /// Runs the call and fails when it leaves a connection to the database open: the tests'
+        /// connections are not pooled, so a reader left open keeps its connection.
+        /// </summary>
+        public static T Closes<T>(Func<T> call)
+        {
+            int open = Connections();
+            T result = call();
+            Assert.True(Connections() <= open, "the call left a connection to the database open");
+            return result;
+        }
+
+        private static int Connections()
+        {
+            string port = ":" + int.Parse(new SqlConnectionStringBuilder(
+                ConfigurationManager.AppSettings["Connection_String"]).DataSource.Split(',')[1]).ToString("X4");
+            return new[] { "/proc/net/tcp", "/proc/net/tcp6" }.SelectMany(File.ReadLines)
+                .Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Count(field => field[2].EndsWith(port) && field[3] == "01");
         }
     }
 

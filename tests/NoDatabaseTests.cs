@@ -14,10 +14,12 @@ namespace BUSINESSLAYER.Tests
             table.Columns.Add("NAME");
             table.Columns.Add("AMOUNT");
             table.Rows.Add("Smith", "10.50");
+            table.Rows.Add("<i>Bell</i> & Co", "1");
             new ExportToExcel().GetExcelFile(ds, "report", "NAME", "AMOUNT");
             string html = web.Written();
             Assert.Contains("<td><b>NAME</b></td><td><b>AMOUNT</b></td>", html);
             Assert.Contains("<tr><td>Smith</td><td>10.50</td></tr>", html);
+            Assert.Contains("<tr><td>&lt;i&gt;Bell&lt;/i&gt; &amp; Co</td><td>1</td></tr>", html);
             Assert.EndsWith("</table></body> </html>", html);
             Assert.Equal("application/vnd.xls", web.Context.Response.ContentType);
         }
