@@ -139,6 +139,7 @@ namespace BUSINESSLAYER
 				new SqlParameter("@CallType","2"));
 			if(dReader!=null && dReader.Read())
 				intresult= int.Parse(dReader["SUCCESS"].ToString());
+			dReader.Close();
 			return intresult;
 		}
 		public void UpdateContractRulesUnitStatus(string ID,string UserID)
@@ -191,6 +192,7 @@ namespace BUSINESSLAYER
 				new SqlParameter("@CallType","2"));
 			if(dReader.Read())
 				intresult= int.Parse(dReader["Success"].ToString());
+			dReader.Close();
 			return intresult;
 		}
 		public void UpdateOccupationStatus(string ID,string UserID)
@@ -254,6 +256,7 @@ namespace BUSINESSLAYER
 				new SqlParameter("@CallType","2"));
 			if(dReader.Read())
 				intresult= int.Parse(dReader["Success"].ToString());
+			dReader.Close();
 			return intresult;
 		}
 		public void UpdateNotesSubjectStatus(string ID,string UserID)
@@ -602,6 +605,7 @@ namespace BUSINESSLAYER
 				,new SqlParameter("@CallType","2"));
 			if(dReader!=null && dReader.Read())
 				intresult= int.Parse(dReader["SUCCESS"].ToString());
+			dReader.Close();
 			return intresult;
 		}
 		public void UpdateContractRulesStatus(string ID,string UserID)
@@ -697,12 +701,12 @@ namespace BUSINESSLAYER
 
 					if(SearchValue != "" && strStatus != "")
 					{
-						dView.RowFilter ="Name LIKE '%" + SearchValue +  "%' AND RDSTATUS = " + strStatus;
+						dView.RowFilter ="Name LIKE '%" + objDataValidation.FilterInput(SearchValue.Replace("'","''")) +  "%' AND RDSTATUS = " + strStatus;
 					}
 					else
 					{
 						if(SearchValue != "")
-							dView.RowFilter ="Name LIKE '%" + SearchValue + "%'";
+							dView.RowFilter ="Name LIKE '%" + objDataValidation.FilterInput(SearchValue.Replace("'","''")) + "%'";
 
 						if(!strStatus.Equals(""))
 							dView.RowFilter = "RDSTATUS = " + strStatus;			
@@ -910,7 +914,7 @@ namespace BUSINESSLAYER
 
 			}
 			catch(Exception)
-			{}
+			{ throw; }
 		}
 		public void UpdateCurrencyStatus(string ID)
 		{
@@ -938,7 +942,7 @@ namespace BUSINESSLAYER
 						dView.Sort=OrderBy;
 
 					if(SearchValue != "")
-						dView.RowFilter ="Name LIKE '%" + SearchValue + "%'";
+						dView.RowFilter ="Name LIKE '%" + objDataValidation.FilterInput(SearchValue.Replace("'","''")) + "%'";
 
 					if(!SearchValue.Equals(""))
 					{
@@ -1078,12 +1082,12 @@ namespace BUSINESSLAYER
 
 					if(SearchValue != "" && strStatus != "")
 					{
-						dView.RowFilter ="Name LIKE '%" + SearchValue +  "%' AND RDSTATUS = " + strStatus;
+						dView.RowFilter ="Name LIKE '%" + objDataValidation.FilterInput(SearchValue.Replace("'","''")) +  "%' AND RDSTATUS = " + strStatus;
 					}
 					else
 					{
 						if(SearchValue !="")
-							dView.RowFilter ="Name LIKE '%" + SearchValue + "%'";
+							dView.RowFilter ="Name LIKE '%" + objDataValidation.FilterInput(SearchValue.Replace("'","''")) + "%'";
 
 						if(!strStatus.Equals(""))
 							dView.RowFilter = "RDSTATUS = " + strStatus;			
@@ -1168,10 +1172,10 @@ namespace BUSINESSLAYER
 
 					if(searchCondition !="" && strStatus !="")
 					{
-						dView.RowFilter ="Name LIKE '%" + searchCondition + "%' AND RDSTATUS = " + strStatus;
+						dView.RowFilter ="Name LIKE '%" + objDataValidation.FilterInput(searchCondition.Replace("'","''")) + "%' AND RDSTATUS = " + strStatus;
 					}
 					else if (searchCondition !="") 
-						dView.RowFilter = "Name LIKE '%" + searchCondition + "%'";
+						dView.RowFilter = "Name LIKE '%" + objDataValidation.FilterInput(searchCondition.Replace("'","''")) + "%'";
 
 					else if (!strStatus.Equals(""))
 						dView.RowFilter = " RDSTATUS = " + strStatus;
@@ -1492,12 +1496,12 @@ namespace BUSINESSLAYER
 					
 					if(searchCondition.Trim() !=string.Empty && strStatus.Trim()!=string.Empty)
 					{
-						dView.RowFilter = "Name LIKE '%"+searchCondition+"%' AND RDSTATUS = " + strStatus;
+						dView.RowFilter = "Name LIKE '%"+objDataValidation.FilterInput(searchCondition.Replace("'","''"))+"%' AND RDSTATUS = " + strStatus;
 					}
 					else
 					{
 						if(searchCondition!="")
-							dView.RowFilter = "Name LIKE '%"+searchCondition+"%'";
+							dView.RowFilter = "Name LIKE '%"+objDataValidation.FilterInput(searchCondition.Replace("'","''"))+"%'";
 						
 						if(!strStatus.Equals(""))
 							dView.RowFilter = " RDSTATUS = " + strStatus;
@@ -1552,6 +1556,7 @@ namespace BUSINESSLAYER
 				Reset_Password(userId);
 				result = 1;
 			}
+			dReader.Close();
 			return result;
 		}
 		public bool check_Login(string login_Id, Label lblmessage)
@@ -1562,14 +1567,21 @@ namespace BUSINESSLAYER
 			{
 				if (dReader["RESULT"].ToString() == "0")
 				{
+					dReader.Close();
 					lblmessage.Text = "Login Id already Exist";
 					return false;
 				}
 				else
+				{
+					dReader.Close();
 					return true;
+				}
 			}
 			else
+			{
+				dReader.Close();
 				return true;
+			}
 		}
 
 		public int save_Profile(int call_Type, string userid, params string[] list)
@@ -1640,6 +1652,7 @@ namespace BUSINESSLAYER
 				arr_.Add(myDBNull(dReader["USER_ACTION_ID"]) + "_" + myDBNull(dReader["RIGHT_ID_PK"]) + "_" + myDBNull(dReader["ACTION_DESC"]) + "_" + myDBNull(dReader["RIGHT_CATEGORY"]) + "_" + myDBNull(dReader["CATEGORY_ORDER_BY_NO"]));
 				arr_.ToString();
 			}
+			dReader.Close();
 			dReader=null;
 			return arr_;
 
@@ -1740,6 +1753,7 @@ namespace BUSINESSLAYER
 				mail.MailCc = "admin@mailhost.example";
 				mail.SendAsynchronouslyEmail();
 			}
+			DReader.Close();
 			DReader = null;
 		}
 
@@ -1839,10 +1853,14 @@ namespace BUSINESSLAYER
 			dReader = objDBAccess.RunSPReturnDR("[teltatix_spUserProfileInsert]", new SqlParameter("@CALL_TYPE", 3), new SqlParameter("@_USER_ID_PK", uid), new SqlParameter("@RightId", rid));
 			if (dReader.Read())
 			{
+				dReader.Close();
 				return true;
 			}
 			else
+			{
+				dReader.Close();
 				return false;
+			}
 		}
 		public DataTable change_auth_pass(string oldPass, int id, string pass)
 		{

@@ -52,6 +52,7 @@ namespace BUSINESSLAYER
                     sqlCount = Convert.ToInt32(DR[0]);
                 }
             }
+            DR.Close();
             if (dsReadData.Tables[0].Columns.Count < sqlCount)
             {
                 lblMessage.Text = "Uploaded file Column(s) is less than mandatory column(s) for this File type.Please upload correct file.";
@@ -100,6 +101,7 @@ namespace BUSINESSLAYER
                 string sFileAttributes = File.GetAttributes(sFileName).ToString();
                 if ((index = sFileAttributes.IndexOf("ReadOnly")) != -1)
                 {
+                    excel.Quit();
                     return "R";
                 }
                 File.Delete(sOutputFileName);
@@ -154,8 +156,7 @@ namespace BUSINESSLAYER
                     strDCols = strDCols + ds.Tables[0].Columns[k].ColumnName + "!";
                 }
             }
-            // The class-level DR field is overwritten here, and this reader is never closed in
-            // this method.
+            // The class-level DR field is overwritten here.
             DR = getCollName("", 2);
             string strMCols = "";
             if (DR.Read())
@@ -180,6 +181,7 @@ namespace BUSINESSLAYER
                     impCols = strXCols + "$" + strDCols;
                 }
             }
+            DR.Close();
             return impCols;
         }
 

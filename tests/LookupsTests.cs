@@ -342,7 +342,7 @@ namespace BUSINESSLAYER.Tests
             string path = Path.Combine(Path.GetTempPath(), "IMPORT_TEMPLATE_" + contractor + ".xls");
             Assert.Equal(path, upload.WriteInExcelFile("Pay,Code,Who", path));
             Assert.Equal(new[] { "[Sheet1]", "PAY\tCODE\tWHO" }, File.ReadAllLines(path));
-            Assert.Equal("", upload.match_standard(Sheet("PAY", "CODE", "WHO", "UNITS")));
+            Assert.Equal("", Db.Closes(() => upload.match_standard(Sheet("PAY", "CODE", "WHO", "UNITS"))));
             File.Delete(path);
         }
 

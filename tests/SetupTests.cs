@@ -79,7 +79,7 @@ namespace BUSINESSLAYER.Tests
             WebHost.SignedIn();
             Setup setup = new Setup();
             string name = Db.Unique("Hour");
-            Assert.Equal(1, setup.UpdateContractRulesUnitDetails("0", name, "1"));
+            Assert.Equal(1, Db.Closes(() => setup.UpdateContractRulesUnitDetails("0", name, "1")));
             Assert.Equal(0, setup.UpdateContractRulesUnitDetails("0", name, "1"));
             string id = Row(setup.getContracRulesUnit(name, ""), "NAME", name)[0].ToString();
             Assert.Equal(1, setup.UpdateContractRulesUnitDetails(id, name + "s", "1"));
@@ -97,7 +97,7 @@ namespace BUSINESSLAYER.Tests
             WebHost.SignedIn();
             Setup setup = new Setup();
             string name = Db.Unique("Welder");
-            Assert.Equal(1, setup.UpdateOccupationDetails("0", name, "1"));
+            Assert.Equal(1, Db.Closes(() => setup.UpdateOccupationDetails("0", name, "1")));
             Assert.Equal(0, setup.UpdateOccupationDetails("0", name, "1"));
             string id = Row(setup.getOccupation(name, ""), "NAME", name)[0].ToString();
             DropDownList list = new DropDownList();
@@ -119,7 +119,7 @@ namespace BUSINESSLAYER.Tests
             WebHost.SignedIn();
             Setup setup = new Setup();
             string name = Db.Unique("Subject");
-            Assert.Equal(1, setup.UpdateNotesSubjectDetails("0", name, "1"));
+            Assert.Equal(1, Db.Closes(() => setup.UpdateNotesSubjectDetails("0", name, "1")));
             Assert.Equal(0, setup.UpdateNotesSubjectDetails("0", name, "1"));
             string id = Row(setup.getNotesSubject(name, "1"), "NOTES_SUBJECT_NAME", name)[0].ToString();
             setup.UpdateNotesSubjectStatus(id, "1");
@@ -215,7 +215,7 @@ namespace BUSINESSLAYER.Tests
         {
             Setup setup = new Setup();
             string name = Db.Unique("Rule");
-            Assert.Equal(1, setup.UpdateContractRulesDetails("0", name, "1"));
+            Assert.Equal(1, Db.Closes(() => setup.UpdateContractRulesDetails("0", name, "1")));
             Assert.Equal(0, setup.UpdateContractRulesDetails("0", name, "1"));
             string id = Row(setup.getContracRules().Tables[0], "NAME", name)[0].ToString();
             setup.UpdateContractRulesStatus(id, "1");
@@ -382,7 +382,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal("", setup.getDeductionDetails("x"));
             Assert.Equal("0", setup.UpdatedgridCountry("x", name, "", "1"));
             Assert.Equal("0", setup.UpdateVATRules("0", name, "high", "S", "1"));
-            setup.UpdateCurrencyDetails("0", "one", name, "X", "1");
+            Assert.Throws<SqlException>(() => setup.UpdateCurrencyDetails("0", "one", name, "X", "1"));
             setup.UpdateOccupationStatus("x", "1");
             setup.UpdateContractRulesStatus("x", "1");
             Assert.Empty(setup.Bind_DeductionGrid(name, "").Rows);
@@ -402,6 +402,29 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(1, grid.CurrentPageIndex);
             new Setup().PageReset(grid, 0);
             Assert.Equal(0, grid.CurrentPageIndex);
+        }
+
+        [Fact]
+        public void searches_find_a_name_with_a_quote()
+        {
+            WebHost.SignedIn();
+            Setup setup = new Setup();
+            string name = Db.Unique("O'Hara");
+            setup.UpdatedgridCountry("0", name, "", "1");
+            setup.UpdateVATRules("0", name, "1", "Q", "1");
+            setup.UpdateCurrencyDetails("0", "", name, "Q", "1");
+            setup.UpdateExpenseDetails("0", name, "Q", "1", 3, 4, "69-1");
+            foreach (Action<DataGrid> search in new Action<DataGrid>[] {
+                g => setup.SearchCountry(g, name, "", new HtmlTableRow(), new Label(), ""),
+                g => setup.SearchVATRules(g, name, "", new HtmlTableRow(), new Label(), ""),
+                g => setup.SearchCurrency(g, name, "", new HtmlTableRow(), new Label()),
+                g => setup.getVATRules(g, "", name, new HtmlTableRow(), new Label(), ""),
+                g => setup.getExpenseDetails(g, "", name, new Label(), "") })
+            {
+                DataGrid grid = new DataGrid();
+                search(grid);
+                Assert.Equal(1, grid.Items.Count);
+            }
         }
 
         [Fact]

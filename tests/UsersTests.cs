@@ -98,7 +98,7 @@ namespace BUSINESSLAYER.Tests
             int user = NewUser(Db.Unique("rt"), "pw");
             Setup setup = new Setup();
 
-            ArrayList all = setup.get_Update_Rights(2);
+            ArrayList all = Db.Closes(() => setup.get_Update_Rights(2));
             Assert.Contains(action + "_" + right + "_Edit deductions_Setup" + action + "_1", all.Cast<string>());
 
             setup.get_Update_Rights(user.ToString(), right, action.ToString(), "Setup" + action, "1", 1, "1,2", "5000");
@@ -106,8 +106,8 @@ namespace BUSINESSLAYER.Tests
             setup.Load_repeater_Rights_Desc(repeater, user.ToString(), "Setup" + action, 1);
             Assert.Equal(1, repeater.Items.Count);
             Assert.Equal(1, Convert.ToInt32(((DataRowView)repeater.Items[0].DataItem)["ASSIGNED"]));
-            Assert.True(setup.check_Auth_Rights(user, action));
-            Assert.False(setup.check_Auth_Rights(user, action + 1));
+            Assert.True(Db.Closes(() => setup.check_Auth_Rights(user, action)));
+            Assert.False(Db.Closes(() => setup.check_Auth_Rights(user, action + 1)));
             using (SqlDataReader value = setup.paymentLineValue(user.ToString()))
             {
                 Assert.True(value.Read());
@@ -133,8 +133,8 @@ namespace BUSINESSLAYER.Tests
             WebHost.SignedIn();
             string login = Db.Unique("fp");
             NewUser(login, "forgotten");
-            Assert.Equal(1, new Setup().Forgot_Password(login));
-            Assert.Equal(0, new Setup().Forgot_Password(Db.Unique("nobody")));
+            Assert.Equal(1, Db.Closes(() => new Setup().Forgot_Password(login)));
+            Assert.Equal(0, Db.Closes(() => new Setup().Forgot_Password(Db.Unique("nobody"))));
 
             var mail = Mail.WaitFor(m => Mail.To(m, login + "@mailhost.example"));
             Assert.Equal("Reset Password", mail["subject"]);
@@ -149,9 +149,9 @@ namespace BUSINESSLAYER.Tests
         {
             string login = Db.Unique("ck");
             Label label = new Label();
-            Assert.True(new Setup().check_Login(login, label));
+            Assert.True(Db.Closes(() => new Setup().check_Login(login, label)));
             NewUser(login, "pw");
-            Assert.False(new Setup().check_Login(" " + login + " ", label));
+            Assert.False(Db.Closes(() => new Setup().check_Login(" " + login + " ", label)));
             Assert.Equal("Login Id already Exist", label.Text);
         }
 
