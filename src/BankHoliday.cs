@@ -35,8 +35,10 @@ namespace BUSINESSLAYER
             if (obj.Read())
             {
                 iAffectedId = Convert.ToInt32(obj.GetValue(0));
+                obj.Close();
                 return iAffectedId;
             }
+            obj.Close();
             return -1;
         }
 
@@ -55,8 +57,10 @@ namespace BUSINESSLAYER
             if (obj.Read())
             {
                 iAffectedId = Convert.ToInt32(obj.GetValue(0));
+                obj.Close();
                 return iAffectedId;
             }
+            obj.Close();
             return -1;
         }
 

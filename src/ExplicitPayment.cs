@@ -64,6 +64,7 @@ namespace BUSINESSLAYER
             {
                 int.TryParse(DR["SUCCESS"].ToString(), out intRision);
             }
+            DR.Close();
 
             return intRision;
         }
@@ -95,6 +96,7 @@ namespace BUSINESSLAYER
             {
                 int.TryParse(DR["SUCCESS"].ToString(), out intRision);
             }
+            DR.Close();
 
             return intRision;
         }
@@ -201,6 +203,7 @@ namespace BUSINESSLAYER
             {
                 int.TryParse(DR["SUCCESS"].ToString(), out intRision);
             }
+            DR.Close();
 
             return intRision;
         }
@@ -228,6 +231,7 @@ namespace BUSINESSLAYER
             {
                 int.TryParse(DR["SUCCESS"].ToString(), out intRision);
             }
+            DR.Close();
 
             return intRision;
         }
@@ -285,6 +289,7 @@ namespace BUSINESSLAYER
             {
                 intRision = DR["SUCCESS"].ToString();
             }
+            DR.Close();
 
             return intRision;
         }

@@ -1272,6 +1272,7 @@ public class Invoicing
                 result = "1";
             }
         }
+        sqlDr.Close();
         return result;
     }
 

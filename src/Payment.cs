@@ -26,6 +26,7 @@ namespace BUSINESSLAYER
 			{
 				intFileId = Convert.ToInt32(objSQLDataReader.GetValue(0));
 			}
+			objSQLDataReader.Close();
 			return intFileId;
 		}
 
@@ -192,6 +193,7 @@ namespace BUSINESSLAYER
 			{
 				intMissedId = objSQLDataReader.GetInt32(0);
 			}
+			objSQLDataReader.Close();
 			return intMissedId;
 		}
 
@@ -504,6 +506,7 @@ namespace BUSINESSLAYER
  			// All new rows are inserted in one Update call, and the number inserted is returned.
  			returnFlag = objada.Update(ds, "TBL_STATEMENT_DETAIL"); 
  			objada.AcceptChangesDuringUpdate = true;
+			conn.Close();
 			return returnFlag;
 		}
 
@@ -923,6 +926,7 @@ namespace BUSINESSLAYER
 			{
 				returnFlag = objSQLDataReader1["SUCCESS"].ToString();
 			}
+			objSQLDataReader1.Close();
 			return returnFlag;
 		}
 		//***
@@ -1100,6 +1104,7 @@ namespace BUSINESSLAYER
 				// row.
 				int.TryParse(objSQLDataReader["SUCCESS"].ToString(),out returnFlag);
 			}
+			objSQLDataReader.Close();
 			return returnFlag;
 		}
 		//***
@@ -1113,6 +1118,7 @@ namespace BUSINESSLAYER
 				// A missing or non-numeric SUCCESS value gives 0.
 				int.TryParse(objSQLDataReader["SUCCESS"].ToString(),out returnFlag);
 			}
+			objSQLDataReader.Close();
 			return returnFlag;
 		}
 		//***
@@ -1126,6 +1132,7 @@ namespace BUSINESSLAYER
 				// A missing or non-numeric SUCCESS value gives 0.
 				int.TryParse(objSQLDataReader["SUCCESS"].ToString(),out returnFlag);
 			}
+			objSQLDataReader.Close();
 			return returnFlag;
 		}
 
@@ -1138,16 +1145,16 @@ namespace BUSINESSLAYER
 			// 4. A string without two slashes or with non-numeric parts throws.
 			objdateTimeToCheck = new DateTime(Convert.ToInt32(dateTimeToCheck.Split('/')[2]),Convert.ToInt32(dateTimeToCheck.Split('/')[1]),Convert.ToInt32(dateTimeToCheck.Split('/')[0]));
 
-			// The result is 1 for an OPEN year and -1 for every other status.
+			// The result is 1 for a date from the start to the end of an OPEN year and -1 otherwise.
 			if(strFinancial_Year_Status == "OPEN")
 			{
-				if(objdateTimeToCheck.CompareTo(Financial_Year_Start_DateTime) > -1 && objdateTimeToCheck.CompareTo(Finacial_Year_End_DateTime) < 0)
+				if(objdateTimeToCheck.CompareTo(Financial_Year_Start_DateTime) > -1 && objdateTimeToCheck.CompareTo(Finacial_Year_End_DateTime) <= 0)
 				{
 					return 1;
 				}
 				else
 				{
-					return 1;
+					return -1;
 				}
 			}
 			else if(strFinancial_Year_Status == "CLOSED")
@@ -1188,6 +1195,7 @@ namespace BUSINESSLAYER
 				// A missing or non-numeric SUCCESS value gives 0.
 				int.TryParse(objSQLDataReader["SUCCESS"].ToString(),out returnFlag);
 			}
+			objSQLDataReader.Close();
 			return returnFlag;
 		}
 		//**********************

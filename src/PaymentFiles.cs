@@ -703,9 +703,7 @@ public class PaymentFiles : System.Web.UI.Page
             // replaced and a fresh header is started.
             if (i > 0 && (i + 1) % 999 == 0)
             {
-                // The trailer count is dr1.Length, the size of the whole run, not the number of
-                // lines in this batch.
-                strBuild.Append("9" + String.Format("{0:00000}", dr1.Length) + String.Format("{0:000000000000.00}", filesTotalAmount));
+                strBuild.Append("9" + String.Format("{0:00000}", 999) + String.Format("{0:000000000000.00}", filesTotalAmount));
                 result = InsertFileDetails("2", "2", "BLK", "dmp", strTemp.ToString(), filesTotalAmount.ToString(), PayingBankID, "1", "1");
             
                 string[] strArray = result.Split('§');
@@ -752,7 +750,7 @@ public class PaymentFiles : System.Web.UI.Page
         }
         if (dr1.Length % 999 != 0 && strBuild.Length >0 && strTemp.Length>0)
         {
-            strBuild.Append("9" + String.Format("{0:00000}", dr1.Length) + String.Format("{0:000000000000.00}", filesTotalAmount));
+            strBuild.Append("9" + String.Format("{0:00000}", dr1.Length % 999) + String.Format("{0:000000000000.00}", filesTotalAmount));
             result = InsertFileDetails("2", "2", "BLK", "dmp", strTemp.ToString(), filesTotalAmount.ToString(), PayingBankID, "1", "1");
 
             string[] strArray = result.Split('§');
@@ -1079,9 +1077,7 @@ public class PaymentFiles : System.Web.UI.Page
             strIP.Append(newline);
             if (i > 0 && (i + 1) % 99 == 0)
             {
-             // Formatting a string with "{0:00000}" does not pad it, so the trailer count is the
-             // raw length of the whole run.
-             strIP.Append ("9" + String.Format("{0:00000}", dr1.Length.ToString()) + String.Format("{0:000000000000.00}", totalAmount));
+             strIP.Append ("9" + String.Format("{0:00000}", 99) + String.Format("{0:000000000000.00}", totalAmount));
                 //normal File
             result = InsertFileDetails("2", "INTERNATIONAL", "IP", "IP", strTemp.ToString(), totalAmount.ToString(), "0", "1", "1");
             string[] strArray = result.Split('§');
@@ -1111,7 +1107,7 @@ public class PaymentFiles : System.Web.UI.Page
         ////For the rows less than or greater than 100 
         if (dr1.Length % 99 != 0)
         {
-          strIP.Append ("9" + String.Format("{0:00000}", dr1.Length.ToString()) + String.Format("{0:000000000000.00}", totalAmount));
+          strIP.Append ("9" + String.Format("{0:00000}", dr1.Length % 99) + String.Format("{0:000000000000.00}", totalAmount));
 
             //normal File
             result = InsertFileDetails("2", "INTERNATIONAL", "IP", "IP", strTemp.ToString(), totalAmount.ToString(), "0","1","1");
@@ -1351,6 +1347,7 @@ public class PaymentFiles : System.Web.UI.Page
         {
             returnStatus = dr["SUCCESS"].ToString() + "§" + dr["UNSUCCESS"].ToString();
         }
+        dr.Close();
 
         return returnStatus;
 
@@ -1543,6 +1540,7 @@ public class PaymentFiles : System.Web.UI.Page
         {
             returnStatus = int.Parse(dr["SUCCESS"].ToString());
         }
+        dr.Close();
         return returnStatus;
     }
     #endregion

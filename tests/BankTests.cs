@@ -114,11 +114,11 @@ namespace BUSINESSLAYER.Tests
         public void bank_holidays_are_saved_once_listed_by_month_in_date_order_and_deleted_by_id_or_date()
         {
             BankHoliday holidays = new BankHoliday();
-            int christmas = holidays.save_Holidays("25/12/2031");
+            int christmas = Db.Closes(() => holidays.save_Holidays("25/12/2031"));
             int boxing = holidays.save_Holidays("26/12/2031");
             int newYear = holidays.save_Holidays("01/01/2032");
             Assert.True(christmas > 0 && boxing > 0 && newYear > 0);
-            Assert.Equal(0, holidays.save_Holidays("25/12/2031"));
+            Assert.Equal(0, Db.Closes(() => holidays.save_Holidays("25/12/2031")));
             Assert.Equal(0, holidays.save_Holidays("31/02/2031"));
 
             DataTable december = holidays.list_saved_holidays(2031, 12).Tables[0];
@@ -127,8 +127,8 @@ namespace BUSINESSLAYER.Tests
             string[] all = Column(holidays.list_holidays().Tables[0], "HOLIDAY_DATE");
             Assert.True(Array.IndexOf(all, "26/12/2031") < Array.IndexOf(all, "01/01/2032"));
 
-            Assert.Equal(1, holidays.delete_Holidays(christmas.ToString(), "25/12/2031"));
-            Assert.Equal(0, holidays.delete_Holidays(christmas.ToString(), "25/12/2031"));
+            Assert.Equal(1, Db.Closes(() => holidays.delete_Holidays(christmas.ToString(), "25/12/2031")));
+            Assert.Equal(0, Db.Closes(() => holidays.delete_Holidays(christmas.ToString(), "25/12/2031")));
             Assert.Equal(1, holidays.delete_Holidays("", "26/12/2031"));
             Assert.Empty(holidays.list_saved_holidays(2031, 12).Tables[0].Rows);
         }

@@ -39,14 +39,14 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(new[] { receipt + "=100.00" }, open().AsEnumerable().Select(r => r["RECEIPT_ID"] + "=" + r["BALANCE"]));
 
             Assert.Equal(0, explicitPay.RefundAmount(receipt, w.Contractor.ToString(), "101", "101", "1", "2"));
-            Assert.True(explicitPay.RefundAmount(receipt, w.Contractor.ToString(), "30", "28", "1", "2") > 0);
+            Assert.True(Db.Closes(() => explicitPay.RefundAmount(receipt, w.Contractor.ToString(), "30", "28", "1", "2")) > 0);
             Assert.Equal(new[] { "70.00" }, Column(open(), "BALANCE"));
 
             Assert.Equal(0, explicitPay.ContractorRefund(w.Contractor.ToString(), ledger[0], ledger[0], "15", "15", "2", "Commission", w.Co, "3"));
-            Assert.True(explicitPay.ContractorRefund(w.Contractor.ToString(), ledger[0], ledger[1], "15", "", "2", "Commission", w.Co, "3") > 0);
-            Assert.True(explicitPay.SubContractorRefund(w.Su, "Ann", "CHAPS back", "12", w.Co, ledger[0], ledger[1], "1", "4") > 0);
+            Assert.True(Db.Closes(() => explicitPay.ContractorRefund(w.Contractor.ToString(), ledger[0], ledger[1], "15", "", "2", "Commission", w.Co, "3")) > 0);
+            Assert.True(Db.Closes(() => explicitPay.SubContractorRefund(w.Su, "Ann", "CHAPS back", "12", w.Co, ledger[0], ledger[1], "1", "4")) > 0);
             int supplier = ContractorsTests.NewSupplier(Db.Unique("Desks"));
-            Assert.True(explicitPay.SupplierRefund(supplier.ToString(), "9", ledger[0], ledger[1], "1", "Overpaid", w.Co, "5", "1") > 0);
+            Assert.True(Db.Closes(() => explicitPay.SupplierRefund(supplier.ToString(), "9", ledger[0], ledger[1], "1", "Overpaid", w.Co, "5", "1")) > 0);
 
             Func<string, string[]> refunds = category => explicitPay.GetRefundList(category, "", "", "", "", "", w.Co, "6").AsEnumerable()
                 .Select(r => r["PAYEE_NAME"] + "=" + r["PAYMENT_AMOUNT"] + "=" + r["ACTUAL_PAID"]).ToArray();
@@ -85,7 +85,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Empty(explicitPay.Get_Partly_Matched_Invoices(w.Contractor.ToString(), "", "", "", "", "", w.Co, "", "01/04/2024", "", "1").Rows);
 
             Assert.Equal("0", explicitPay.ExplicitlyAdjustInvoice(invoice.ToString(), "29.99", ledger[0], ledger[1], "2", w.Co, ""));
-            Assert.Equal("1", explicitPay.ExplicitlyAdjustInvoice(invoice.ToString(), "30.00", ledger[0], ledger[1], "2", w.Co, ""));
+            Assert.Equal("1", Db.Closes(() => explicitPay.ExplicitlyAdjustInvoice(invoice.ToString(), "30.00", ledger[0], ledger[1], "2", w.Co, "")));
             Assert.Empty(partly().Rows);
             Assert.Equal(2, pay.Select_Receipt_Detail("", "", "", w.Co, "2", "", "1", "", "").Tables[1].AsEnumerable()
                 .Single(r => (int)r["INVOICE_ID"] == invoice)["RECEIPT_STATUS"]);

@@ -324,7 +324,7 @@ namespace BUSINESSLAYER.Tests
         {
             int contractor = NewContractor();
             string number = Db.Unique("MAIL");
-            Assert.Equal("1", inv.MailToContractor(contractor.ToString(), number, 1));
+            Assert.Equal("1", Db.Closes(() => inv.MailToContractor(contractor.ToString(), number, 1)));
             Dictionary<string, object> mail = Mail.WaitFor(m => ((string)m["html"]).Contains(number + " "));
             Assert.Equal("accounts@mailhost.example", mail["from"]);
             Assert.Equal(new[] { "bob@agency.example" }, ((ArrayList)mail["to"]).Cast<string>());
@@ -337,7 +337,7 @@ namespace BUSINESSLAYER.Tests
                 new System.Text.StringBuilder("0100~~not-an-address"), new System.Text.StringBuilder(), new System.Text.StringBuilder("~~desk@"),
                 false, false, false, false, "", "");
             Assert.Equal("0", inv.MailToContractor(bad.ToString(), number, 1));
-            Assert.Equal("0", inv.MailToContractor((bad + 100000).ToString(), number, 1));
+            Assert.Equal("0", Db.Closes(() => inv.MailToContractor((bad + 100000).ToString(), number, 1)));
 
             DropDownList list = new DropDownList();
             inv.Populate_ContractorEmail(list, contractor, new HtmlTableRow());

@@ -30,15 +30,15 @@ namespace BUSINESSLAYER.Tests
         }
 
         /// <summary>
-        /// A payment line to the sub-contractor's account, paid from payer: the payment lines
-        /// (Payment.Create_Payment_Line) are not built yet.
+        /// A payment line (or count of them) to the sub-contractor's account, paid from payer: the
+        /// payment lines (Payment.Create_Payment_Line) are not built yet.
         /// </summary>
-        private int Line(int type, int payer, int account, decimal amount)
+        private int Line(int type, int payer, int account, decimal amount, int count = 1)
         {
-            Db.Exec("INSERT INTO PAYMENT_LINE (COMPANY_ID, MASTER_ID, PAYMENT_TYPES_ID, BANK_ID, TO_BANK_NAME, TO_ACC_NUMBER, TO_ACC_NAME, SORT_CODE, "
+            Db.Exec("DECLARE @i INT SET @i = 0 WHILE @i < " + count + " BEGIN INSERT INTO PAYMENT_LINE (COMPANY_ID, MASTER_ID, PAYMENT_TYPES_ID, BANK_ID, TO_BANK_NAME, TO_ACC_NUMBER, TO_ACC_NAME, SORT_CODE, "
                 + "SWIFT_CODE, NET_AMOUNT_TO_PAY, PAYING_BANK_ID, VALUE_DATE, INV_NO) SELECT " + company + ", MASTER_ID, " + type + ", BANK_ID, BANK_NAME, "
                 + "ACC_NUMBER, ACC_NAME, SORT_CODE, SWIFT_CODE, " + amount.ToString(CultureInfo.InvariantCulture) + ", " + payer
-                + ", '15/01/2030', 'A1#B2#' FROM MST_BANK WHERE BANK_ID = " + account);
+                + ", '15/01/2030', 'A1#B2#' FROM MST_BANK WHERE BANK_ID = " + account + " SET @i = @i + 1 END");
             return Convert.ToInt32(Db.Scalar("SELECT MAX(PAYMENT_LINE_ID) FROM PAYMENT_LINE"));
         }
 
@@ -135,6 +135,16 @@ namespace BUSINESSLAYER.Tests
         }
 
         [Fact]
+        public void an_rbsi_bulk_bacs_run_of_over_999_lines_is_cut_into_files_whose_trailers_count_their_own_lines()
+        {
+            int payer = Payer("2");
+            Line(1, payer, Account("1234567"), 1m, 1000);
+            string[] made = files.CreatePaymentFiles("2", "2", payer.ToString()).Split(',');
+            Assert.Equal(new[] { "900999000000000999.00", "900001000000000001.00" },
+                made.Select(m => Written(Registered(m, "BLK")["FILE_NAME"] + ".dmp").Split('\n').Last()));
+        }
+
+        [Fact]
         public void an_rbsi_chaps_file_writes_the_paying_account_twice_and_the_invoices_a_line_pays()
         {
             int payer = Payer("2"), account = Account("1234567", "R9");
@@ -161,7 +171,7 @@ namespace BUSINESSLAYER.Tests
             Assert.StartsWith("1" + made + "20300115", records[0]);
             Assert.Contains("USD000000000012.34GBP000000000012.34", records[1]);
             Assert.Contains("USD000000000000.66GBP000000000000.66", records[2]);
-            Assert.Equal("92000000000013.00", records[3]);
+            Assert.Equal("900002000000000013.00", records[3]);
             DataRow file = files.download_Files().Select("FILE_NAME = '" + made + "'").Single();
             Assert.Equal(DateTime.Now.ToString("yyyy") + "\\" + made + ".IP", file["FILE_PATH"]);
             Assert.Equal(new object[] { first, second }, files.GetFileDetails(file["FILE_ID"].ToString(), "2").Tables[1].AsEnumerable().Select(r => r["PAYMENT_LINE_ID"]));
@@ -198,7 +208,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(new object[] { "New", 2, "15/01/2030" }, new[] { listed["STATUS"], listed["LINES"], listed["VALUE_DATE"] });
             Assert.Contains(DateTime.Now.ToString("yyyy") + "\\" + made[1] + ".bac", files.download_Files().AsEnumerable().Select(r => r["FILE_PATH"].ToString()));
 
-            Assert.Equal("1§1", files.SaveSDPReferece(id, first + "~REF-1,999999~X", "6"));
+            Assert.Equal("1§1", Db.Closes(() => files.SaveSDPReferece(id, first + "~REF-1,999999~X", "6")));
             Assert.Equal(1, files.UpdatePaymentDetailsFor3DP(id, "BBN-7", "3", "3", company.ToString(), ""));
             Assert.Equal("0", files.UpdatePaymentFileStatus(id, "7", "4"));
             DataRow accepted = files.getPaymentFiles("", "", "", "3", id, "", "1").Rows.Cast<DataRow>().Single();
@@ -207,7 +217,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(2, files.payment_Export(company.ToString()).Tables[0].Select("FILE_ID = " + id).Length);
 
             Assert.Equal(0, files.ChangeValueDate(id, "0", "31/02/2030", "5"));
-            Assert.Equal(2, files.ChangeValueDate(id, "0", "20/01/2030", "5"));
+            Assert.Equal(2, Db.Closes(() => files.ChangeValueDate(id, "0", "20/01/2030", "5")));
             Assert.Equal("Deleted", files.GetFileDetails(id, "2").Tables[0].Rows[0]["STATUS"]);
             Assert.Equal(new[] { "20300120", "20300120" }, files.getPaymentLines("1", "1", payer.ToString(), "0").AsEnumerable().Select(r => r["SDP_Value_Date"].ToString()));
             string again = files.CreatePaymentFiles("1", "1", payer.ToString()).Split('#')[0];

@@ -243,7 +243,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(0, pay.InsertSupplierPayment_Line(header, "HSBC", "Desks Ltd", "9911", "40-00-00", "", 1, 101, 0, 101, 1, "", w.Co, supplier, "0"));
             Assert.True(pay.InsertSupplierPayment_Line(header, "HSBC", "Desks Ltd", "9911", "40-00-00", "", 1, 100, 1.5, 98.5, 1, "", w.Co, supplier, "0") > 0);
             Assert.Equal("0", pay.Insert_PaymentLineHeader(header, "90", payment, 1));
-            Assert.Equal("1", pay.Insert_PaymentLineHeader(header, "100", payment, 1));
+            Assert.Equal("1", Db.Closes(() => pay.Insert_PaymentLineHeader(header, "100", payment, 1)));
             Assert.Equal(2, pay.getPayment_Status(int.Parse(payment), 1));
             Assert.Empty(pay.selectSupplier_Payment(supplier, w.Company).Tables[0].Rows);
             Assert.Equal(new[] { w.AccountNo }, Column(pay.selectBank(w.Account + ",0"), "ACC_NUMBER"));
@@ -388,7 +388,8 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal("0", pay.check_Login(login, DataValidation.EncryptedText("pw"), user));
 
             DateTime start = new DateTime(2024, 4, 1), end = new DateTime(2025, 3, 31);
-            Assert.Equal(new[] { 1, 1, -1 }, new[] { pay.CheckFinancialYear("05/04/2024", start, end, "OPEN"), pay.CheckFinancialYear("05/04/2026", start, end, "OPEN"),
+            Assert.Equal(new[] { 1, 1, -1, -1 }, new[] { pay.CheckFinancialYear("05/04/2024", start, end, "OPEN"), pay.CheckFinancialYear("31/03/2025", start, end, "OPEN"),
+                pay.CheckFinancialYear("05/04/2026", start, end, "OPEN"),
                 pay.CheckFinancialYear("05/04/2024", start, end, "CLOSED") });
 
             WebHost.SignedIn();

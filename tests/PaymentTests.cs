@@ -78,7 +78,7 @@ namespace BUSINESSLAYER.Tests
         public void an_uploaded_file_is_registered_listed_and_deleted_with_its_lines_unless_one_is_matched()
         {
             string type = Db.Unique("T");
-            int file = pay.SaveFile("jan.csv", "05/01/2024", "1", type, "1");
+            int file = Db.Closes(() => pay.SaveFile("jan.csv", "05/01/2024", "1", type, "1"));
             Assert.True(file > 0);
             Assert.Equal(0, pay.SaveFile("  ", "05/01/2024", "1", type, "1"));
             string[] bank = NewBank();
@@ -90,7 +90,7 @@ namespace BUSINESSLAYER.Tests
             int fee = (int)pay.load_Account_Grid(bank[1], "1", "", "", "", "", "", "", "", "").Tables[0].Rows[0]["AMT_ID_PK"];
             Assert.Equal(1, pay.Map_Bank_Charges("6", fee.ToString(), "0", NewLedger("Charges"), "3", bank[0], ""));
             Assert.Equal(0, pay.DeleteUploadedFile(file.ToString()));
-            Assert.Equal(1, pay.CancelMatch(fee.ToString(), "3", "6", bank[0], ""));
+            Assert.Equal(1, Db.Closes(() => pay.CancelMatch(fee.ToString(), "3", "6", bank[0], "")));
             Assert.Equal(1, pay.DeleteUploadedFile(file.ToString()));
             Assert.Empty(pay.Upload_File("1", type).Tables[0].Rows);
             Assert.Equal(0, pay.load_Account_Grid(bank[1], "1", "", "", "", "", "", "", "", "").Tables[1].Rows[0]["TOTAL_RECORDS"]);
@@ -127,7 +127,7 @@ namespace BUSINESSLAYER.Tests
                 "", "DD", "Booked", "WAT", 3);
             rows.Rows.Add("Own", "OWN", "GBP", account, "10-00-00", "GBP", "Current", "07/01/2024", "07/01/2024", "R11", "Refund", "0.00", "8.00", "103", "",
                 "", "CR", "Booked", "REF", 1);
-            Assert.Equal(2, pay.temp_save(rows));
+            Assert.Equal(2, Db.Closes(() => pay.temp_save(rows)));
             Assert.Equal(new[] { "3", "3", "1" }, new[] { "R9", "R10", "R11" }.Select(r => Db.Scalar("SELECT TYPE_MATCH FROM TBL_STATEMENT_DETAIL WHERE Bank_Ref_Num = '"
                 + r + "' AND Account_Number = '" + account + "'").ToString()));
             Assert.Contains("AMT_AMT_VALUE", pay.Get_StatementDataTable_Structure("1").Columns.Cast<DataColumn>().Select(c => c.ColumnName));
@@ -209,7 +209,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(new[] { "F2" }, Column(pay.GetStatementsDetails("", "0", bank[1], "01/01/2024", "", "3.50", "5", "1").Tables[0], "BANK_REF_NUM"));
             Assert.Equal(0, pay.UpdateStatementsDetails(both, "6.00", ledger, "4", bank[0], ""));
             Assert.Equal(0, pay.UpdateStatementsDetails(both, "7.00", "999999", "4", bank[0], ""));
-            Assert.Equal(2, pay.UpdateStatementsDetails(both, "7.00", ledger, "4", bank[0], ""));
+            Assert.Equal(2, Db.Closes(() => pay.UpdateStatementsDetails(both, "7.00", ledger, "4", bank[0], "")));
             Assert.Equal(new object[] { 3, int.Parse(ledger), 0m }, new[] { Line(fee)["TYPE_MATCH"], Line(fee)["MATCH_ID"], Line(fee)["AMT_BALANCE"] });
             Assert.Equal(0, pay.UpdateStatementsDetails(fee.ToString(), "3.00", ledger, "4", bank[0], ""));
             Assert.Equal(0, pay.CancelMatch(fee.ToString(), "3", "6", NewBank()[0], ""));
@@ -270,7 +270,7 @@ namespace BUSINESSLAYER.Tests
 
             int spare = Save(bank, new[] { "S1", "5.00", "0.00", "Acme", "1", contractor.ToString() });
             pay.Update_Receipt_Status(spare + "#", "1");
-            Assert.Equal(1, pay.Delete_Recipt(spare.ToString(), "3"));
+            Assert.Equal(1, Db.Closes(() => pay.Delete_Recipt(spare.ToString(), "3")));
             Assert.Equal(new object[] { DBNull.Value, 5m }, new[] { Line(spare)["RECEIPT_ID"], Line(spare)["AMT_BALANCE"] });
         }
 
@@ -290,11 +290,11 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal(new object[] { 30m, 0m, 120m }, new[] { pair["RECEIPT_BALANCE"], pair["INVOICE_BALANCE"], pair["ALLOCATED"] });
             string allocation = pair["RECEIPT_ALLOCATION_DETAIL_ID"].ToString();
             Assert.Equal(0, pay.UpdateInvoiceMatch(allocation, "121", "1", "5", bank[0], ""));
-            Assert.Equal(1, pay.UpdateInvoiceMatch(allocation, "100", "1", "5", bank[0], ""));
+            Assert.Equal(1, Db.Closes(() => pay.UpdateInvoiceMatch(allocation, "100", "1", "5", bank[0], "")));
             Assert.Equal(new object[] { 100m, 1 }, new[] { Invoice(bank[0], receipt, invoice)["MATCHED_AMOUNT"], Invoice(bank[0], receipt, invoice)["RECEIPT_STATUS"] });
 
             Assert.Equal(0, pay.TransferToLedger(receipt, "49.99", ledger, "1", bank[0], ""));
-            Assert.Equal(1, pay.TransferToLedger(receipt, "50.00", ledger, "1", bank[0], ""));
+            Assert.Equal(1, Db.Closes(() => pay.TransferToLedger(receipt, "50.00", ledger, "1", bank[0], "")));
             DataTable allocations = pay.GetStatementsDetails(line.ToString(), "2").Tables[1];
             Assert.Equal(new[] { invoice + "=100.00", "=50.00" }, allocations.AsEnumerable().Select(r => r["INVOICE_ID"] + "=" + r["AMOUNT"]));
             Assert.Equal(1, pay.CancelMatch(allocation, "1", "6", bank[0], ""));
