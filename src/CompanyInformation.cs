@@ -171,6 +171,7 @@ public class CompanyInformation
 
         if (drBanks.Read())
             result = drBanks.GetInt32(0);
+        drBanks.Close();
 
         return result;
     }
@@ -212,6 +213,7 @@ public class CompanyInformation
 
         if (dr.Read())
             result = dr.GetInt32(0);
+        dr.Close();
         if (result > 0)
             return 1;
         else
@@ -252,6 +254,7 @@ public class CompanyInformation
 
         if (drBanks.Read())
             result = drBanks.GetInt32(0);        
+        drBanks.Close();
 
         return result;
     }
@@ -339,6 +342,7 @@ public class CompanyInformation
 
         if (drBanks.Read())
             result = drBanks.GetInt32(0);
+        drBanks.Close();
 
         return result;
     }

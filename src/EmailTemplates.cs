@@ -185,7 +185,8 @@ namespace BUSINESSLAYER
         }
 
         /// <summary>
-        /// Errors are swallowed. The caller gets no sign of whether the document row was written.
+        /// A database error reaches the caller, so a document row that was not written is not
+        /// taken as written.
         /// </summary>
         public void InsertTemplateDocumentDetails(string strDocumentID, string strDocumentName, string strDocumentDescription, string strDocumentPath)
         {
@@ -201,6 +202,7 @@ namespace BUSINESSLAYER
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -349,7 +351,8 @@ namespace BUSINESSLAYER
         }
 
         /// <summary>
-        /// Errors are swallowed, so a failed insert of a master document is not reported.
+        /// A database error reaches the caller, so a failed insert of a master document is
+        /// reported.
         /// </summary>
         public void UploadMasterDoc(string strDocumentName, string strDocumentDescription, string strDocumentPath, string strFilesName)
         {
@@ -365,6 +368,7 @@ namespace BUSINESSLAYER
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

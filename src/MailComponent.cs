@@ -76,7 +76,7 @@ namespace BUSINESSLAYER
 
         /// <summary>
         /// Always returns "sent", even when sending fails; callers must check MailSuccess, which
-        /// stays false on any failure.
+        /// stays false on any failure, with the reason in MailError.
         /// </summary>
         public string Send_Mail()
         {
@@ -95,7 +95,8 @@ namespace BUSINESSLAYER
                 myMessage.From = _frm;
 
                 // A null recipient only sets MailError and does not stop the send, so the send
-                // then fails and is silently caught.
+                // then fails with this reason kept; a failure with no reason set here records the
+                // exception's message.
                 if (_to != null)
                 {
                     myMessage.To = _to;
@@ -129,8 +130,7 @@ namespace BUSINESSLAYER
                     MailError = "Email Body is blank.";
                 }
 
-                // A null MailAttachment passes this check and makes the constructor throw, which
-                // is swallowed.
+                // A null MailAttachment passes this check and makes the constructor throw.
                 if (MailAttachment != "")
                 {
                      myMessage.Attachments.Add(new System.Web.Mail.MailAttachment(MailAttachment));
@@ -142,11 +142,13 @@ namespace BUSINESSLAYER
                 
                 MailSuccess = true;
             }
-            catch (System.Web.HttpException)
+            catch (System.Web.HttpException ex)
             {
+                if (MailError == "") MailError = ex.Message;
             }
-            catch
+            catch (Exception ex)
             {
+                if (MailError == "") MailError = ex.Message;
             }
             return "sent";
         }

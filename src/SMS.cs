@@ -374,6 +374,7 @@ namespace BUSINESSLAYER
                     name = objSqlDataReader["FName"].ToString();
 
                 }
+                objSqlDataReader.Close();
 
                 return no + "#" + name;
             }
@@ -383,6 +384,7 @@ namespace BUSINESSLAYER
             {
                 // "None" is the marker for no rows, so callers must check for it before splitting
                 // on "#".
+                objSqlDataReader.Close();
                 return "None";
             }
 

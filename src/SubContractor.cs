@@ -34,9 +34,8 @@ namespace BUSINESSLAYER
             {
                 
                 // Call_Type 1 selects the compliance save in icml_spSubContractor_Compliance.
-                // Types 2, 4, 5 and 6 are used by the other compliance methods in this class. Any
-                // exception from the procedure is swallowed, so a failed save looks the same to
-                // the caller as a successful one.
+                // Types 2, 4, 5 and 6 are used by the other compliance methods in this class. An
+                // exception from the procedure reaches the caller.
                 objDBAccess.RunSP("icml_spSubContractor_Compliance", new SqlParameter("@Call_Type", 1),
                                               new SqlParameter("@IS_NI_Register", isNI),
                                               new SqlParameter("@NI_Number", strNINum),
@@ -53,6 +52,7 @@ namespace BUSINESSLAYER
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -66,8 +66,8 @@ namespace BUSINESSLAYER
             {
                 
                 // Call_Type 2 stores one document row. Dates are passed as strings, so their
-                // format must match what the procedure converts. Exceptions are swallowed the same
-                // way as in SaveData.
+                // format must match what the procedure converts. Exceptions reach the caller, as
+                // in SaveData.
                 objDBAccess.RunSP("icml_spSubContractor_Compliance", new SqlParameter("@Call_Type", 2),
                                                new SqlParameter("@Document_Type", intDType),
                                                new SqlParameter("@Sending_Mode", intSendMode),
@@ -83,6 +83,7 @@ namespace BUSINESSLAYER
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -509,6 +510,7 @@ namespace BUSINESSLAYER
                 strContractDet = strContractDet + dReader["CONTRACTOR_NAME"].ToString() + "~";
                 strContractDet = strContractDet + dReader["COUNTRY_NAME"].ToString() + "~";
             }
+            dReader.Close();
             return strContractDet;
         }
 
@@ -544,12 +546,12 @@ namespace BUSINESSLAYER
                 new SqlParameter("@NOTES", objValidation.mySPTrim(NOTES)),
                 new SqlParameter("@CALLTYPE", "1")
                 );
-            // Returns 0 when the reader yields no row. The reader is kept in the shared dReader
-            // field and is not closed here, so a later call on the same instance replaces it.
+            // Returns 0 when the reader yields no row.
             if (dReader.Read())
             {
                 SUCCESS = int.Parse(dReader["SUCCESS"].ToString());
             }
+            dReader.Close();
             return SUCCESS;
         }
 
@@ -568,6 +570,7 @@ namespace BUSINESSLAYER
             {
                 SUCCESS = int.Parse(dReader["SUCCESS"].ToString());
             }
+            dReader.Close();
             return SUCCESS;
         }
 
@@ -709,6 +712,7 @@ namespace BUSINESSLAYER
             {
                 SUCCESS = Convert.ToInt32(_reader["SUCCESS"]);
             }
+            _reader.Close();
             return SUCCESS;
         }
         #endregion

@@ -116,8 +116,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public void UpdateSupplierStatus(DataGrid objGenericGridView, string ID)
         {
-            // Sets the supplier's status through CallType 4. Any database error is swallowed, so
-            // callers get no sign that the update failed.
+            // Sets the supplier's status through CallType 4. A database error reaches the caller.
             try
             {            
                 SqlParameter[] param = new SqlParameter[2];
@@ -127,7 +126,7 @@ namespace BUSINESSLAYER
             }
             catch 
             {
-
+                throw;
             }
         }
         /// <summary>
@@ -169,6 +168,7 @@ namespace BUSINESSLAYER
                 // stays 0.
                 returnVal = Convert.ToInt32(SDR["SUCCESS"].ToString());
             }
+            SDR.Close();
             return returnVal;
         }
         /// <summary>

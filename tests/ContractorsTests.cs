@@ -243,7 +243,7 @@ namespace BUSINESSLAYER.Tests
             NewSupplier(stem + "B");
             Supplier supplier = new Supplier();
             supplier.UpdateSupplierStatus(null, first.ToString());
-            supplier.UpdateSupplierStatus(null, "x");
+            Assert.Throws<SqlException>(() => supplier.UpdateSupplierStatus(null, "x"));
             DataGrid grid = new DataGrid();
             HtmlTableRow row = new HtmlTableRow();
             Label label = new Label();
@@ -356,10 +356,10 @@ namespace BUSINESSLAYER.Tests
         {
             CompanyInformation company = new CompanyInformation();
             string name = Db.Unique("Acme");
-            int id = NewCompany(name, "1", "07/07/2021");
+            int id = Db.Closes(() => NewCompany(name, "1", "07/07/2021"));
             Assert.Equal(0, NewCompany(name));
-            Assert.Equal(id, company.UpdateCompanyInformation(id.ToString(), name + " Ltd", "07/07/2021", "0123", "GB1", "T1", "1 Quay", "", "Hull", "",
-                "HU1", "0100", "", "co@company.example", "logo.png", "1", "1", "", "01/01/2025", "31/12/2025", "06/04/2025", "05/04/2026", 0));
+            Assert.Equal(id, Db.Closes(() => company.UpdateCompanyInformation(id.ToString(), name + " Ltd", "07/07/2021", "0123", "GB1", "T1", "1 Quay", "", "Hull", "",
+                "HU1", "0100", "", "co@company.example", "logo.png", "1", "1", "", "01/01/2025", "31/12/2025", "06/04/2025", "05/04/2026", 0)));
             DataRow row = company.viewCompanyInformation(id.ToString()).Tables[0].Rows[0];
             Assert.Equal(name + " Ltd", row["NAME"]);
             Assert.Equal("01/04/2024", row["FY_START_DATE"]);
@@ -381,7 +381,7 @@ namespace BUSINESSLAYER.Tests
 
             Assert.Equal(0, company.count_Trancsaction_for_Fyear(id.ToString()));
             new Supplier().save_Supplier_Invoice_Detail(0, NewSupplier(Db.Unique("Desks")), id, "D-1", "01/05/2024", 0, "", 10, 0, 10, "", 1, "", "", "", "", "", "");
-            Assert.Equal(1, company.count_Trancsaction_for_Fyear(id.ToString()));
+            Assert.Equal(1, Db.Closes(() => company.count_Trancsaction_for_Fyear(id.ToString())));
         }
 
         [Fact]
@@ -409,8 +409,8 @@ namespace BUSINESSLAYER.Tests
             int bank = NewBank(companyId, Db.Unique("Inv"), "2001");
             string name = Db.Unique("Invoicing");
             CompanyInformation company = new CompanyInformation();
-            int id = company.AddInvoicingCompanyInformation(companyId, name, "02/02/2022", "99", "1 Dock", "", "Hull", "", "HU3", "0100", "",
-                "inv@company.example", "1", bank + ",", "", "GB9", "T9", "", "0", 0, "4", "40", "40-1", "5", "50", "50-1");
+            int id = Db.Closes(() => company.AddInvoicingCompanyInformation(companyId, name, "02/02/2022", "99", "1 Dock", "", "Hull", "", "HU3", "0100", "",
+                "inv@company.example", "1", bank + ",", "", "GB9", "T9", "", "0", 0, "4", "40", "40-1", "5", "50", "50-1"));
             Assert.Equal(0, company.AddInvoicingCompanyInformation(companyId, name, "", "", "", "", "", "", "", "", "", "", "1", "", "", "", "", "",
                 "0", 0, "", "", "", "", "", ""));
             Assert.Equal(bank, Db.Scalar("SELECT BANK_ID FROM MST_INVOICING_COMPANY_BANK WHERE INVOICING_COMPANY_ID = " + id));

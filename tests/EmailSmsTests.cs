@@ -176,6 +176,12 @@ namespace BUSINESSLAYER.Tests
             Assert.True(mail.MailSuccess);
             Assert.Equal("Email Subject is blank.", mail.MailError);
             Assert.Equal("", Mail.WaitFor(m => Mail.To(m, to))["subject"]);
+
+            mail = NewMail(to);
+            mail.MailAttachment = Path.Combine(Path.GetTempPath(), Db.Unique("gone") + ".txt");
+            mail.Send_Mail();
+            Assert.False(mail.MailSuccess);
+            Assert.NotEqual("", mail.MailError);
         }
 
         /// <summary>A sub-contractor who takes SMS (mobile 07-first, home 0113), as NewSub saves one.</summary>
@@ -312,7 +318,7 @@ namespace BUSINESSLAYER.Tests
             DropDownList phones = new DropDownList();
             sms.Populate_Phone(phones, sub, "07 00", 0);
             Assert.Equal(new[] { "07-" + first + "=07 00", "0113=0113" }, phones.Items.Cast<ListItem>().Select(i => i.Value + "=" + i.Text).ToArray());
-            Assert.Equal("07-" + first + "$0113$#" + first, sms.GetPhoneNumber(sub, "2", 0));
+            Assert.Equal("07-" + first + "$0113$#" + first, Db.Closes(() => sms.GetPhoneNumber(sub, "2", 0)));
 
             string quiet = Db.Unique("Quiet");
             int none = new SubContractor().SaveSubContractorPersonal("-1", "Mr", quiet, "Lee", "", "", "M", "", "Single", "02/03/1980",
@@ -320,7 +326,7 @@ namespace BUSINESSLAYER.Tests
             phones = new DropDownList();
             sms.Populate_Phone(phones, none, "07 00", 0);
             Assert.Empty(phones.Items);
-            Assert.Equal("None", sms.GetPhoneNumber(none, "2", 0));
+            Assert.Equal("None", Db.Closes(() => sms.GetPhoneNumber(none, "2", 0)));
 
             string agency = Db.Unique("Agency");
             Assert.Equal("0700$0100$#" + agency, sms.GetPhoneNumber(ContractorsTests.NewContractor(agency), "1", 0));

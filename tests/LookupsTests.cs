@@ -212,7 +212,7 @@ namespace BUSINESSLAYER.Tests
         public void suppliers_are_listed_by_both_supplier_lists()
         {
             string name = Db.Unique("Desks");
-            int id = new Supplier().InsertUpdateSupplier("", name, "1 Mill Lane", "", "", "Hull", "HU2", "", "0200", "", "", "", "", "", "", "1", "", "0");
+            int id = Db.Closes(() => new Supplier().InsertUpdateSupplier("", name, "1 Mill Lane", "", "", "Hull", "HU2", "", "0200", "", "", "", "", "", "", "1", "", "0"));
             Assert.Contains(id + "=" + name, Ddl(lists.Populate_Supplier));
             Assert.Contains(id + "=" + name, Ddl(l => lists.Populate_Supplier(l, 99)));
         }

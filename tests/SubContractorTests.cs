@@ -98,7 +98,7 @@ namespace BUSINESSLAYER.Tests
             string doc = Db.Unique("Contract");
             new Setup().Add_Starter(doc, "Terms", "Body", "1", "0");
             int pack = Find(sub.select_starter_pack(1, 3, id).Tables[0], "DOCUMENT_NAME", doc, "STARTER_PACK_ID");
-            sub.Save_Sub_Doc(id, pack, 2, "31/31/2024", "", "Terms", "terms.pdf", "1-terms.pdf", "/docs");
+            Assert.Throws<SqlException>(() => sub.Save_Sub_Doc(id, pack, 2, "31/31/2024", "", "Terms", "terms.pdf", "1-terms.pdf", "/docs"));
             Assert.Empty(sub.GetCompliance_Document(id).Tables[0].Rows);
             sub.Save_Sub_Doc(id, pack, 2, "01/02/2024", "", "Terms", "terms.pdf", "1-terms.pdf", "/docs");
             sub.Update_Flag_IsFileReceived(id, pack);
@@ -238,16 +238,16 @@ namespace BUSINESSLAYER.Tests
             int contract = NewContract(id, contractor, "01/01/2024", soon, country.ToString());
             Assert.Equal(0, NewContract(id, contractor, "01/01/2024", "31/12/2023"));
 
-            string[] fields = sub.GetContractDetails(contract.ToString()).Split('~');
+            string[] fields = Db.Closes(() => sub.GetContractDetails(contract.ToString())).Split('~');
             Assert.Equal(new[] { contract.ToString(), id.ToString(), contractor.ToString(), country.ToString(), "01/01/2024", soon, "Bank", "400.00",
                 "inv@agency.example", "pay@agency.example", "1", "Weekly", "0", first + " Lee", agency, land, "" }, fields);
-            Assert.Equal(contract, sub.UpdateContractDetails(contract.ToString(), id.ToString(), contractor.ToString(), "", "01/02/2024", soon,
-                "Shop", "410", "", "", "0", ""));
+            Assert.Equal(contract, Db.Closes(() => sub.UpdateContractDetails(contract.ToString(), id.ToString(), contractor.ToString(), "", "01/02/2024", soon,
+                "Shop", "410", "", "", "0", "")));
             Assert.Equal("Shop", sub.GetContractDetails(contract.ToString()).Split('~')[6]);
             Assert.Equal("", sub.GetContractDetails("-1"));
 
             Assert.Equal(new[] { contract.ToString() }, Column(sub.getSearchContracts(first, "01/01/2024", "", "", "2"), "CONTRACT_ID"));
-            Assert.Equal(1, sub.ValidateContact(contract.ToString()));
+            Assert.Equal(1, Db.Closes(() => sub.ValidateContact(contract.ToString())));
             Assert.Equal(0, sub.ValidateContact("-1"));
             Assert.Empty(sub.getSearchContracts(first, "", "", "", "2").Rows);
             Assert.Equal("1", Column(sub.getSearchContracts(first, "", soon, "END_DATE DESC", "1"), "IS_VALIDATED").Single());
@@ -276,7 +276,7 @@ namespace BUSINESSLAYER.Tests
             Assert.Equal("B1", sub.Bind_ActiveSubContractorList_Search(3, agency).Tables[0].Rows[0]["SUB_CONTRACTOR_CODE"]);
             Assert.Equal(stem + "C Lee", sub.Get_Sub_Contractor_name(c.ToString()).Tables[0].Rows[0]["SUB_CONTRACTOR_NAME"]);
 
-            Assert.Equal(1, sub.Delete_Any_Suby(c.ToString(), "5"));
+            Assert.Equal(1, Db.Closes(() => sub.Delete_Any_Suby(c.ToString(), "5")));
             Assert.Equal(0, sub.Delete_Any_Suby("-1", "5"));
             Assert.Equal(new[] { c.ToString() }, Column(sub.Get_Search_ActiveSubContractorList(2, stem, "", "", "", "", "", "", "", "", "", 1, 10, "1").Tables[0], "SUB_CONTRACTOR_ID"));
             string[] after = sub.GetSubCOntractorList().Split('~');
