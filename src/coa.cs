@@ -167,14 +167,13 @@ namespace BUSINESSLAYER
         public void populate_Ledger_JV(DropDownList genericDropDown, int i_Acc_Type_id, string CompanyId, string FyearId)
         {
             
-            DataTable dtAccountingTypes = new DataTable();
+            DataTable dtLedgers = new DataTable();
             string sqlString = "0";
-            int i_type_value = i_Acc_Type_id;
 
             // The accounting type id picks a fixed list of ac_acc_type_fk values. Any id other
             // than 1 or 2 leaves sqlString as "0", so the filter becomes IN (0). These lists are
             // built only from constants in this method, so they are concatenated without escaping.
-            switch (i_type_value)
+            switch (i_Acc_Type_id)
             {
                 case 1:
                     sqlString = "1,5,6,7,8,9,10,11,12";
@@ -188,18 +187,18 @@ namespace BUSINESSLAYER
             // Rows are limited to one company and one financial year, and to ledgers only.
             // coa_id_pk values 161 and 162 are always left out of the list.
             string sql = " SELECT coa_id_pk, ISNULL(COA_MAPPING_NO, '') + ' ' + coa_name as coa_name ,  coa_cmp_id_pk from ac_coa  left join ac_cmp_coa on (coa_cmp_coa_fk = coa_id_pk) where COA_IS_GROUP = 0 and COA_CMP_CMP_FK = " + SqlLiteral(CompanyId) + " and COA_CMP_CMP_FYEAR_FK = " + SqlLiteral(FyearId) + " and ac_acc_type_fk in (" + sqlString + ") and coa_id_pk not in (161,162)  order by coa_name ";
-              dtAccountingTypes = objAccess.RunSQLReturnDataTable(sql);
+              dtLedgers = objAccess.RunSQLReturnDataTable(sql);
             
             genericDropDown.DataTextField = "coa_name";
             // The value bound is coa_cmp_id_pk, the company-ledger link id, not coa_id_pk. Journal
             // code that reads the selected value gets that link id.
             genericDropDown.DataValueField = "coa_cmp_id_pk";
-            genericDropDown.DataSource = dtAccountingTypes;
+            genericDropDown.DataSource = dtLedgers;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- select Ledger --", "0"));
 
-            dtAccountingTypes.Dispose();
-            dtAccountingTypes = null;
+            dtLedgers.Dispose();
+            dtLedgers = null;
         }
 
         
@@ -294,10 +293,10 @@ namespace BUSINESSLAYER
         /// depth level within a company and financial year
         /// </summary>
         /// <returns>SqlDataReader with the nodes of the level</returns>
-        public SqlDataReader TreeView(int cloop,string COA_Cmp_Cmp_Fk, string COA_Cmp_Cmp_FYear_Fk)
+        public SqlDataReader TreeView(int depthLevel,string COA_Cmp_Cmp_Fk, string COA_Cmp_Cmp_FYear_Fk)
         {
             SqlDataReader objDR = null;
-            objDR = objAccess.RunSPReturnDR("AC_PS_COA", new SqlParameter[] { new SqlParameter("@CALL_TYPE", 2), new SqlParameter("@DEPTH_LEVEL ", cloop), new SqlParameter("@COA_Cmp_Cmp_Fk", COA_Cmp_Cmp_Fk), new SqlParameter("@COA_Cmp_Cmp_FYear_Fk", COA_Cmp_Cmp_FYear_Fk) });
+            objDR = objAccess.RunSPReturnDR("AC_PS_COA", new SqlParameter[] { new SqlParameter("@CALL_TYPE", 2), new SqlParameter("@DEPTH_LEVEL ", depthLevel), new SqlParameter("@COA_Cmp_Cmp_Fk", COA_Cmp_Cmp_Fk), new SqlParameter("@COA_Cmp_Cmp_FYear_Fk", COA_Cmp_Cmp_FYear_Fk) });
             return objDR;
         }
 
@@ -587,7 +586,7 @@ namespace BUSINESSLAYER
         {
             DataSet objDS = null;
 
-            // Call type 18: 23 is countLedgerInTranDetails' count, which gave this search a count instead of its ledgers.
+            // Call type 18 searches the ledgers; 23 is countLedgerInTranDetails' count.
             objDS = objAccess.RunSPReturnDataSet("AC_PS_COA", new SqlParameter[] { new SqlParameter("@CALL_TYPE", 18), 
                                                             new SqlParameter("@COA_NAME", Coa_Name), new SqlParameter("@DR_CR", rbtn), new SqlParameter("@MAPPING_NO",MappingNo),new SqlParameter("@COMPANYID", cmp_id),new SqlParameter("@COA_CMP_CMP_FYEAR_FK", fyear_id)});
             return objDS;
@@ -602,8 +601,8 @@ namespace BUSINESSLAYER
         public SqlDataReader getHierarchy(string id)
         {
             string sqlstr = "Select * from udf_Hierarchy_str(" + SqlLiteral(id) + ")";
-            SqlDataReader strDR = objAccess.RunSQLReturnDR(sqlstr);
-            return strDR;
+            SqlDataReader objDR = objAccess.RunSQLReturnDR(sqlstr);
+            return objDR;
         }
 
         /// <summary>
@@ -612,8 +611,8 @@ namespace BUSINESSLAYER
         public SqlDataReader getHirMappingNo(string id)
         {
             string sqlstr = "Select * from udf_Hier_Mapping_No(" + SqlLiteral(id) + ")";
-            SqlDataReader strDR = objAccess.RunSQLReturnDR(sqlstr);
-            return strDR;
+            SqlDataReader objDR = objAccess.RunSQLReturnDR(sqlstr);
+            return objDR;
         }
 
 
@@ -624,7 +623,7 @@ namespace BUSINESSLAYER
         public int addTransHeader(string companyId, string fyear, string type_desc_id, string amt, string narration, string date, string str_Dr,
             string str_Dr_amt, string str_Cr, string str_Cr_amt, string HeaderID)
         {
-          int count= objAccess.RunSPReturnValue("AC_PS_TRANS", "@result",new SqlParameter[] {new SqlParameter("@CALL_TYPE", 1),
+          int headerId= objAccess.RunSPReturnValue("AC_PS_TRANS", "@result",new SqlParameter[] {new SqlParameter("@CALL_TYPE", 1),
                                                                                 new SqlParameter("@THDR_CMP_FK", companyId),
                                                                                 new SqlParameter("@THDR_FYEAR_FK",fyear ),
                                                                                 new SqlParameter("@TTYPE_DESC_FK", type_desc_id),
@@ -636,15 +635,15 @@ namespace BUSINESSLAYER
                                                                                 new SqlParameter("@STR_CR",str_Cr),
                                                                                 new SqlParameter("@STR_CR_AMT",str_Cr_amt),
                                                                                 new SqlParameter("@THDR_ID_PK",HeaderID)});
-          return count;
+          return headerId;
       }
 
         public int updateJV(string HeaderID, string companyId, string fyear, string type_desc_id, string amt, string narration, string date, string str_Dr,
             string str_Dr_amt, string str_Cr, string str_Cr_amt)
         {
 
-            int count = -1;
-            count = objAccess.RunSPReturnValue("AC_PS_TRANS", "@result", new SqlParameter[] {new SqlParameter("@CALL_TYPE", 5),
+            int result = -1;
+            result = objAccess.RunSPReturnValue("AC_PS_TRANS", "@result", new SqlParameter[] {new SqlParameter("@CALL_TYPE", 5),
                                                                                                             new SqlParameter("@THDR_ID_PK",HeaderID),
                                                                                                             new SqlParameter("@THDR_CMP_FK", companyId),
                                                                                                             new SqlParameter("@THDR_FYEAR_FK",fyear ),
@@ -656,7 +655,7 @@ namespace BUSINESSLAYER
                                                                                                             new SqlParameter("@STR_CR",str_Cr),
                                                                                                             new SqlParameter("@STR_CR_AMT",str_Cr_amt),
                                                                                                             new SqlParameter("@THDR_DATE", date)});
-            return count;
+            return result;
         }
 
 
@@ -912,7 +911,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public int updateActivityMaster(string str_Activity_ID , string str_Parent_Group , string str_Account_Type , string str_Category )
         {
-            int resut = 0;
+            int result = 0;
             SqlDataReader objDR =null;
 
 
@@ -924,13 +923,13 @@ namespace BUSINESSLAYER
 
             if (objDR.Read())
             {
-                resut = Convert.ToInt32(objDR["SUCCESS"].ToString());
+                result = Convert.ToInt32(objDR["SUCCESS"].ToString());
             }
 
             if (!objDR.IsClosed)
                 objDR.Close();
 
-            return resut;
+            return result;
         }
 
         public int addActivityMaster(string str_Activity_Id, string str_Action, string str_Parent_Group, string str_Account_type, string str_Category)
@@ -1107,7 +1106,7 @@ namespace BUSINESSLAYER
             // Dates use style 103, dd/mm/yyyy, and NULL dates become "". A NULL closed flag counts
             // as OPEN. img is 1 only for the highest CMP_FYEAR_ID_PK of the company and 0 for the
             // rest.
-            String strSQLForgetingTheCount = "SELECT CMP_FYEAR_ID_PK\tas F_Year_ID\t,CMP_FYEAR_CMP_FK  " +
+            String strSQL = "SELECT CMP_FYEAR_ID_PK\tas F_Year_ID\t,CMP_FYEAR_CMP_FK  " +
                                              " , ISNULL(CONVERT(CHAR(10),CMP_FYEAR_DATE_START ,103),'')  as Start_Date " +
                                              " , ISNULL(CONVERT(CHAR(10),CMP_FYEAR_DATE_END,103),'')\t as End_Date " +
                                              " , CASE ISNULL(CMP_FYEAR_IS_BOOKS_CLOSED,0) WHEN 0 THEN 'OPEN' ELSE 'CLOSED' END as status\t " +
@@ -1115,9 +1114,9 @@ namespace BUSINESSLAYER
                                              "where cmp_fyear_cmp_fk = " + SqlLiteral(companyID) + " ) then 1 else 0 end as img FROM \t\tAC_CMP_FINANCIAL_YEAR " +
                                              "\tWHERE  cmp_fyear_cmp_fk = " + SqlLiteral(companyID);
             
-            DataTable dtCount = objAccess.RunSQLReturnDataTable(strSQLForgetingTheCount);
+            DataTable dtFinancialYears = objAccess.RunSQLReturnDataTable(strSQL);
             
-            return dtCount;
+            return dtFinancialYears;
         }
 
         public void AddNewFinancialYear( String CompanyID )
