@@ -86,22 +86,22 @@ namespace BUSINESSLAYER
         public string get_Com_LedgerID(string ledgerID, string cmp_Id, string fId)
         {
             SqlDataReader DR;
-            string jobID = "";
+            string companyLedgerId = "";
             long ledgerNo, cmpNo, yearNo;
             // All three ids must parse as long before they are concatenated into SQL. Any
             // non-numeric input returns an empty string and never reaches the query.
             if (!long.TryParse(ledgerID, out ledgerNo) || !long.TryParse(cmp_Id, out cmpNo) || !long.TryParse(fId, out yearNo))
             {
-                return jobID;
+                return companyLedgerId;
             }
             DR = objAccess.RunSQLReturnDR("SELECT coa_cmp_id_pk FROM ac_cmp_coa where coa_cmp_coa_fk = " + ledgerNo + " AND coa_cmp_cmp_fk = " + cmpNo + " AND coa_cmp_cmp_fyear_fk = " + yearNo + "");
             // Only the first matching row is read. No match also gives an empty string.
             if (DR.Read())
             {
-                jobID = DR["coa_cmp_id_pk"].ToString();
+                companyLedgerId = DR["coa_cmp_id_pk"].ToString();
             }
             DR.Close();
-            return jobID;
+            return companyLedgerId;
         }
 
         public string get_Heraricy(string id)

@@ -70,7 +70,7 @@ namespace BUSINESSLAYER
             objSqlParam[6] = new System.Data.SqlClient.SqlParameter("@eDate", strEnd_Date);
             // The procedure's integer result is returned as the status; how it is interpreted is
             // left to the caller.
-            intStatus = Convert.ToInt32(objDBAccess.RunSPReturnInteger("[reports]", objSqlParam));
+            intStatus = objDBAccess.RunSPReturnInteger("[reports]", objSqlParam);
             return intStatus;
         }
 
@@ -88,7 +88,7 @@ namespace BUSINESSLAYER
             objSqlParam[4] = new System.Data.SqlClient.SqlParameter("@callType", strCallType);
            
             // Unlike saveBatch, no start or end date is sent here.
-            intStatus = Convert.ToInt32(objDBAccess.RunSPReturnInteger("[reports]", objSqlParam));
+            intStatus = objDBAccess.RunSPReturnInteger("[reports]", objSqlParam);
             return intStatus;
         }
 
@@ -102,7 +102,7 @@ namespace BUSINESSLAYER
             // Call type "14" is fixed here, so callers cannot choose another action through this
             // method.
             objSqlParam[1] = new System.Data.SqlClient.SqlParameter("@callType", "14");
-            intStatus = Convert.ToInt32(objDBAccess.RunSPReturnInteger("[reports]", objSqlParam));
+            intStatus = objDBAccess.RunSPReturnInteger("[reports]", objSqlParam);
             return intStatus;
         }
 

@@ -332,8 +332,7 @@ namespace BUSINESSLAYER
             DataTable dt = null;
             string deductionId = "";
             string name = "";
-            string deductions_Name = strDeduction;
-            string[] deduction = deductions_Name.Split(','); //breaking deduction types
+            string[] deduction = strDeduction.Split(','); //breaking deduction types
             // A non-numeric or empty id becomes "0", and the query treats 0 as all subcontractors.
             string subContId = SqlInt(strSubContID);
             // Dates are compared as dd/mm/yyyy (CONVERT style 103). An empty date drops that
@@ -521,9 +520,9 @@ namespace BUSINESSLAYER
 
         public DataTable spplier_Invoice_Detail(int suppID, int invID)
         {
-            DataTable ds = null;
-            ds = objDBAccess.RunSPReturnDataTable("[reports]", new System.Data.SqlClient.SqlParameter("@callType", 27), new System.Data.SqlClient.SqlParameter("@supplierID", suppID), new System.Data.SqlClient.SqlParameter("@invID", invID));
-            return ds;
+            DataTable dt = null;
+            dt = objDBAccess.RunSPReturnDataTable("[reports]", new System.Data.SqlClient.SqlParameter("@callType", 27), new System.Data.SqlClient.SqlParameter("@supplierID", suppID), new System.Data.SqlClient.SqlParameter("@invID", invID));
+            return dt;
         }
 
        
