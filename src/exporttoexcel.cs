@@ -22,7 +22,7 @@ namespace BUSINESSLAYER
             foreach (string Column in ColumnParameters)
             {
                 strbuild.Append("<td>");
-                strbuild.Append("<b>" + Column.ToString() + "</b>");
+                strbuild.Append("<b>" + Column + "</b>");
                 strbuild.Append("</td>");
             }
             strbuild.Append("</tr>");
@@ -74,12 +74,8 @@ namespace BUSINESSLAYER
             HttpContext.Current.Response.Charset = "";
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.NoCache);
             HttpContext.Current.Response.ContentType = "application/vnd.xls";
-            StringBuilder sb1 = new StringBuilder();
-            sb1.Append(strbuild);
-            sb1.Append("</table></body> </html>");
-            StringWriter stringWrite = new StringWriter(sb1);
-            HtmlTextWriter htmlWrite = new HtmlTextWriter(stringWrite);
-            HttpContext.Current.Response.Write(stringWrite.ToString());
+            strbuild.Append("</table></body> </html>");
+            HttpContext.Current.Response.Write(strbuild.ToString());
             strbuild = null;
         }
     }
