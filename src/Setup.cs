@@ -59,13 +59,13 @@ namespace BUSINESSLAYER
 		public void getPaymentDetails(DataGrid objGenericGridView,string OrderBy,string searchCondition,Label objlblMessage,string strStatus)
 		{
 			
-			DataTable dtProfile= null;
-			dtProfile =getPaymentDetails(searchCondition,strStatus);
-			if(dtProfile!=null &&  dtProfile.Rows.Count>0)
+			DataTable dtPaymentTypes= null;
+			dtPaymentTypes =getPaymentDetails(searchCondition,strStatus);
+			if(dtPaymentTypes!=null &&  dtPaymentTypes.Rows.Count>0)
 			{
 				objGenericGridView.Visible = true;
 
-				DataView dView = dtProfile.DefaultView;
+				DataView dView = dtPaymentTypes.DefaultView;
 
 				if(OrderBy != "")
 					dView.Sort = OrderBy;
@@ -85,8 +85,8 @@ namespace BUSINESSLAYER
 
 				RemoveCommonDataView();
 			}
-			dtProfile.Dispose();
-			dtProfile = null;
+			dtPaymentTypes.Dispose();
+			dtPaymentTypes = null;
 		}
 		#endregion
 
@@ -101,11 +101,11 @@ namespace BUSINESSLAYER
 		public void getContractRulesUnit(DataGrid objGenericGridView,string OrderBy,string searchCondition,Label objlblMessage,string strStatus)
 		{
 			
-			DataTable dsCountry= null;
-			dsCountry = getContracRulesUnit(searchCondition,strStatus);
-			if(dsCountry!=null && dsCountry.Rows.Count>0)
+			DataTable dtRulesUnit= null;
+			dtRulesUnit = getContracRulesUnit(searchCondition,strStatus);
+			if(dtRulesUnit!=null && dtRulesUnit.Rows.Count>0)
 			{
-				DataView dView = dsCountry.DefaultView;
+				DataView dView = dtRulesUnit.DefaultView;
 				SetDataViewToSession(dView);
 
 				if(OrderBy !="")
@@ -125,8 +125,8 @@ namespace BUSINESSLAYER
 				objlblMessage.Text="<font color='red'>No record found.</font>";
 				RemoveCommonDataView();
 			}
-			dsCountry.Dispose();
-			dsCountry = null;
+			dtRulesUnit.Dispose();
+			dtRulesUnit = null;
 		}
 		public int UpdateContractRulesUnitDetails(string ID,string strRules,string strUserId)
 		{
@@ -160,11 +160,11 @@ namespace BUSINESSLAYER
 		public void getOccupation(DataGrid objGenericGridView,string OrderBy,string searchCondition,Label objlblMessage,string strStatus)
 		{
 			
-			DataTable dsCountry= null;
-			dsCountry = getOccupation(searchCondition,strStatus);
-			if(dsCountry!=null && dsCountry.Rows.Count>0)
+			DataTable dtOccupation= null;
+			dtOccupation = getOccupation(searchCondition,strStatus);
+			if(dtOccupation!=null && dtOccupation.Rows.Count>0)
 			{
-				DataView dView = dsCountry.DefaultView;			
+				DataView dView = dtOccupation.DefaultView;			
 				if(OrderBy !="")
 					dView.Sort=OrderBy;
 				SetDataViewToSession(dView);
@@ -628,12 +628,12 @@ namespace BUSINESSLAYER
 		#region Country_Page_Methods
 		public DataSet getCountry()
 		{
-			DataSet dsContractorRules=null;
+			DataSet dsCountry=null;
 
-			dsContractorRules=objDBAccess.RunSPReturnDataSet("teltatix_spGetCountry",
+			dsCountry=objDBAccess.RunSPReturnDataSet("teltatix_spGetCountry",
 				new SqlParameter("@CallType","1"));
 			
-			return dsContractorRules;
+			return dsCountry;
 		}		
 		public void getCountry(DataGrid objGenericGridView,HtmlTableRow objRow,Label objlblMessage)
 		{
@@ -1067,15 +1067,15 @@ namespace BUSINESSLAYER
 		}
 		public void SearchVATRules(DataGrid objGenericGridView,string SearchValue,string OrderBy,HtmlTableRow objRow,Label objlblMessage,string strStatus)
 		{
-			DataSet dsCountry=objDBAccess.RunSPReturnDataSet("teltatix_spVATRules"
+			DataSet dsVATRules=objDBAccess.RunSPReturnDataSet("teltatix_spVATRules"
 				,new SqlParameter("@CallType","1"));
-			if(dsCountry.Tables.Count >0)
+			if(dsVATRules.Tables.Count >0)
 			{
-				if(dsCountry.Tables[0].Rows.Count >0)
+				if(dsVATRules.Tables[0].Rows.Count >0)
 				{
 					objGenericGridView.Visible=true;
 					
-					DataView dView=dsCountry.Tables[0].DefaultView;
+					DataView dView=dsVATRules.Tables[0].DefaultView;
 
 					if(OrderBy != "")
 						dView.Sort=OrderBy;
@@ -1218,16 +1218,16 @@ namespace BUSINESSLAYER
 		public void getNaration_line(DataGrid objGenericGridView, string OrderBy, string strNarrationline, Label lbl)
 		{
 
-			DataSet dsVATRules = objDBAccess.RunSPReturnDataSet("teltatix_spNaration_Line"
+			DataSet dsNarration = objDBAccess.RunSPReturnDataSet("teltatix_spNaration_Line"
 				, new SqlParameter("@CallType", 1), new SqlParameter("@Narrationline_id", strNarrationline));
 
-			if (dsVATRules.Tables.Count > 0 && dsVATRules.Tables[0].Rows.Count > 0)
+			if (dsNarration.Tables.Count > 0 && dsNarration.Tables[0].Rows.Count > 0)
 			{
-				if (dsVATRules.Tables[0].Rows.Count > 0)
+				if (dsNarration.Tables[0].Rows.Count > 0)
 				{
 					objGenericGridView.Visible = true;
 
-					DataView dView = dsVATRules.Tables[0].DefaultView;
+					DataView dView = dsNarration.Tables[0].DefaultView;
 
 					if (OrderBy != "")
 						dView.Sort = OrderBy;
@@ -1289,12 +1289,12 @@ namespace BUSINESSLAYER
 		public DataSet ViewNaration_line(string strNarrationId)
 		{
 
-			DataSet dsStarterPack = objDBAccess.RunSPReturnDataSet("teltatix_spNaration_Line"
+			DataSet dsNarration = objDBAccess.RunSPReturnDataSet("teltatix_spNaration_Line"
 				, new SqlParameter("@CallType", 4), new SqlParameter("@Narration_Id", strNarrationId));
 
 
 
-			return dsStarterPack;
+			return dsNarration;
 		}
 
 		#endregion
@@ -1303,16 +1303,16 @@ namespace BUSINESSLAYER
 		public void getStarter_Pack(DataGrid objGenericGridView, string OrderBy, string strStarterPack, Label lbl)
 		{
 
-			DataSet dsVATRules = objDBAccess.RunSPReturnDataSet("teltatix_spStarter_Pack"
+			DataSet dsStarterPack = objDBAccess.RunSPReturnDataSet("teltatix_spStarter_Pack"
 				, new SqlParameter("@CallType", 1), new SqlParameter("@StarterPack_id", strStarterPack));
 
-			if (dsVATRules.Tables.Count > 0 && dsVATRules.Tables[0].Rows.Count > 0)
+			if (dsStarterPack.Tables.Count > 0 && dsStarterPack.Tables[0].Rows.Count > 0)
 			{
-				if (dsVATRules.Tables[0].Rows.Count > 0)
+				if (dsStarterPack.Tables[0].Rows.Count > 0)
 				{
 					objGenericGridView.Visible = true;
 
-					DataView dView = dsVATRules.Tables[0].DefaultView;
+					DataView dView = dsStarterPack.Tables[0].DefaultView;
 
 					if (OrderBy != "")
 						dView.Sort = OrderBy;
@@ -1344,12 +1344,12 @@ namespace BUSINESSLAYER
 		}
 		public DataSet getToken()
 		{
-			DataSet dsCountry = null;
+			DataSet dsToken = null;
 
-			dsCountry = objDBAccess.RunSPReturnDataSet("teltatix_spStarter_Pack",
+			dsToken = objDBAccess.RunSPReturnDataSet("teltatix_spStarter_Pack",
 				new SqlParameter("@CallType", 2));
 
-			return dsCountry;
+			return dsToken;
 		}
 		public string Add_Starter(string strDocName, string strDescription, string strBody, string strType, string strStarterId)
 		{
@@ -1398,12 +1398,12 @@ namespace BUSINESSLAYER
 		public DataTable Get_PageAddress(string ID)
 		{
 
-			DataTable dsAddress = objDBAccess.RunSPReturnDataTable("[teltatix_spStarter_Pack]"
+			DataTable dtAddress = objDBAccess.RunSPReturnDataTable("[teltatix_spStarter_Pack]"
 				, new SqlParameter("@CallType", 8), new SqlParameter("@StarterPack_id", ID));
 
 
 
-			return dsAddress;
+			return dtAddress;
 		}
 
 		#endregion
@@ -1644,17 +1644,16 @@ namespace BUSINESSLAYER
 		public System.Collections.ArrayList get_Update_Rights(int callType)
 		{
 			SqlDataReader dReader;
-			System.Collections.ArrayList arr_ = new System.Collections.ArrayList();
+			System.Collections.ArrayList arrRights = new System.Collections.ArrayList();
 
 			dReader = objDBAccess.RunSPReturnDR("teltatix_spUserRightsDescSelect", new SqlParameter("@CALL_TYPE", callType));
 			while (dReader.Read())
 			{
-				arr_.Add(myDBNull(dReader["USER_ACTION_ID"]) + "_" + myDBNull(dReader["RIGHT_ID_PK"]) + "_" + myDBNull(dReader["ACTION_DESC"]) + "_" + myDBNull(dReader["RIGHT_CATEGORY"]) + "_" + myDBNull(dReader["CATEGORY_ORDER_BY_NO"]));
-				arr_.ToString();
+				arrRights.Add(myDBNull(dReader["USER_ACTION_ID"]) + "_" + myDBNull(dReader["RIGHT_ID_PK"]) + "_" + myDBNull(dReader["ACTION_DESC"]) + "_" + myDBNull(dReader["RIGHT_CATEGORY"]) + "_" + myDBNull(dReader["CATEGORY_ORDER_BY_NO"]));
 			}
 			dReader.Close();
 			dReader=null;
-			return arr_;
+			return arrRights;
 
 			
 		}
@@ -1674,7 +1673,7 @@ namespace BUSINESSLAYER
 
 		public void Reset_Password(string user_id)
 		{
-			string tempPassword = user_id;
+			string tempPassword = "";
 			long userIdValue;
 			if (!long.TryParse(user_id, out userIdValue))
 				return;
@@ -1689,9 +1688,7 @@ namespace BUSINESSLAYER
 						randomDigits.Append((char)('0' + randomByte[0] % 10));
 				}
 			}
-			tempPassword = randomDigits.ToString();
-			string plainPassword = tempPassword;
-			tempPassword = "";
+			string plainPassword = randomDigits.ToString();
 			for (int i = 0; i < plainPassword.Length; i++)
 			{
 				switch (Convert.ToChar(plainPassword.Substring(i, 1)))
@@ -1744,7 +1741,6 @@ namespace BUSINESSLAYER
 			mystrb.Append("<tr><td><b>Regards, <br>TELTATIX Administrator</b></td></tr>");
 			mystrb.Append("<tr><td>&nbsp;</td></tr></table></head></html>");
 			mail.MailBody = mystrb.ToString();
-			strQuery = "";
 			strQuery = "SELECT USER_INFO_EMAIL_ADDRESS FROM USER_INFO WHERE USER_INFO_ID = " + userIdValue.ToString();
 			SqlDataReader DReader = objDBAccess.RunSQLReturnDR(strQuery);
 			if (DReader.Read())
@@ -1903,25 +1899,25 @@ namespace BUSINESSLAYER
 
 		public DataTable getPaymentType_Data_Edit(int id)
 		{
-			DataTable dtProfile = null;
-			dtProfile = objDBAccess.RunSPReturnDataTable("teltatix_spPaymentTypes",
+			DataTable dtPaymentTypes = null;
+			dtPaymentTypes = objDBAccess.RunSPReturnDataTable("teltatix_spPaymentTypes",
 				new SqlParameter("@CallType", "1"),
 				new SqlParameter("@EditId", id));
 
-			return dtProfile;
+			return dtPaymentTypes;
 		}
 		public void getPaymentTypes_Details(DataGrid objGenericGridView, string OrderBy, string searchCondition, Label objlblMessage, string strStatus, string callType)
 		{
-			DataTable dtProfile = null;
-			dtProfile = objDBAccess.RunSPReturnDataTable("teltatix_spPaymentTypes",
+			DataTable dtPaymentTypes = null;
+			dtPaymentTypes = objDBAccess.RunSPReturnDataTable("teltatix_spPaymentTypes",
 				new SqlParameter("@CallType", callType),
 				new SqlParameter("@SearchValue", objDataValidation.FilterInput(searchCondition)),
 				new SqlParameter("@Status", strStatus));
-			if (dtProfile != null && dtProfile.Rows.Count > 0)
+			if (dtPaymentTypes != null && dtPaymentTypes.Rows.Count > 0)
 			{
 				objGenericGridView.Visible = true;
 
-				DataView dView = dtProfile.DefaultView;
+				DataView dView = dtPaymentTypes.DefaultView;
 
 				if (OrderBy != "")
 					dView.Sort = OrderBy;
@@ -1941,8 +1937,8 @@ namespace BUSINESSLAYER
 
 				RemoveCommonDataView();
 			}
-			dtProfile.Dispose();
-			dtProfile = null;
+			dtPaymentTypes.Dispose();
+			dtPaymentTypes = null;
 		}
 		public void UpdatePaymentType_Status(string EditID, string UserID)
 		{
