@@ -59,8 +59,6 @@ namespace BUSINESSLAYER
 
             string retVal = "";
 
-            DBAccess objDBAccess = new DBAccess();
-
             dr = objDBAccess.RunSPReturnDR("icml_spGetUserLoginInfo", new SqlParameter[] { new SqlParameter("@loginName", loginName), new SqlParameter("@loginPassword", loginPassword) });
 
             // Only the first returned row is read. With no row the result stays "", which
@@ -119,31 +117,31 @@ namespace BUSINESSLAYER
                 if (ds.Tables[0].Rows.Count > 0)
                 {
                     objGenericGridView.Visible = true;
-                    DataView dvUOMs = ds.Tables[0].DefaultView;
+                    DataView dvCategories = ds.Tables[0].DefaultView;
                     if (OrderBy != "")
                     {
                         // OrderBy must use DataView sort syntax, for example "CATEGORY DESC"; ""
                         // keeps the stored procedure's order.
-                        dvUOMs.Sort = OrderBy;
+                        dvCategories.Sort = OrderBy;
                     }
                     if (searchCondition != "")
                     {
                         // Quotes are doubled so the search text stays inside the RowFilter string
                         // literal.
-                        dvUOMs.RowFilter = "CATEGORY LIKE '%" + ObjDataValidation.FilterInput(searchCondition.Replace("'", "''")) + "%'";
+                        dvCategories.RowFilter = "CATEGORY LIKE '%" + ObjDataValidation.FilterInput(searchCondition.Replace("'", "''")) + "%'";
                     }
 
-                    if (dvUOMs.Count > 0)
+                    if (dvCategories.Count > 0)
                     {
                         // Filtering can leave fewer rows than the current page starts at. Example:
                         // 12 rows, PageSize 10, CurrentPageIndex 2 gives 12 <= 20, so paging
                         // restarts at the first page before binding.
-                        if (dvUOMs.Count <= objGenericGridView.CurrentPageIndex * objGenericGridView.PageSize)
+                        if (dvCategories.Count <= objGenericGridView.CurrentPageIndex * objGenericGridView.PageSize)
                         {
                             objGenericGridView.CurrentPageIndex = 0;
                         }
 
-                        objGenericGridView.DataSource = dvUOMs;
+                        objGenericGridView.DataSource = dvCategories;
                         objGenericGridView.DataBind();
                         objRow.Visible = false;
 
