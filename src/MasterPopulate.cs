@@ -113,13 +113,13 @@ namespace BUSINESSLAYER
         /// <param name="genericDropDown"></param>
         public void Populate_Bank_Id(DropDownList genericDropDown, int master_Id)
         {
-            DataTable dtCategory = new DataTable();
+            DataTable dtBank = new DataTable();
             // master_Id is an int, so the inlined text is always a plain number.
-            dtCategory = objDBAccess.RunSQLReturnDataTable("SELECT  BANK_ID, BANK_NAME + '-' + ACC_NUMBER AS BANK_VAL \t"
+            dtBank = objDBAccess.RunSQLReturnDataTable("SELECT  BANK_ID, BANK_NAME + '-' + ACC_NUMBER AS BANK_VAL \t"
                                                                + "from MST_BANK WHERE MASTER_ID =" + master_Id + " AND ISACTIVE = 1 ORDER BY BANK_VAL ASC");
             genericDropDown.DataValueField = "BANK_ID";
             genericDropDown.DataTextField = "BANK_VAL";
-            genericDropDown.DataSource = dtCategory;
+            genericDropDown.DataSource = dtBank;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- Select Bank --", "0"));
         }
@@ -130,14 +130,14 @@ namespace BUSINESSLAYER
         /// </summary>
         public DataTable Populate_Bank_Id(  int master_Id)
         {
-            DataTable dtCategory = new DataTable();
-            string strsqql;
-            strsqql = "SELECT  BANK_ID,";
-            strsqql = strsqql + " case when isnull(BANK_NAME,'') = '' then ACC_NUMBER ";
-            strsqql = strsqql + " else BANK_NAME + '-' + ACC_NUMBER end AS BANK_VAL ";
-            strsqql = strsqql + "\tfrom MST_BANK WHERE MASTER_ID =" + master_Id + "  ORDER BY BANK_VAL ASC";
-            dtCategory = objDBAccess.RunSQLReturnDataTable(strsqql);
-            return dtCategory;
+            DataTable dtBank = new DataTable();
+            string strSql;
+            strSql = "SELECT  BANK_ID,";
+            strSql = strSql + " case when isnull(BANK_NAME,'') = '' then ACC_NUMBER ";
+            strSql = strSql + " else BANK_NAME + '-' + ACC_NUMBER end AS BANK_VAL ";
+            strSql = strSql + "\tfrom MST_BANK WHERE MASTER_ID =" + master_Id + "  ORDER BY BANK_VAL ASC";
+            dtBank = objDBAccess.RunSQLReturnDataTable(strSql);
+            return dtBank;
         }
         /// <summary>
         /// Populate Contractor
@@ -145,13 +145,13 @@ namespace BUSINESSLAYER
         /// <param name="genericDropDown"></param>
         public void Populate_Contractor(DropDownList genericDropDown)
         {
-            DataTable dtCategory = new DataTable();
+            DataTable dtContractor = new DataTable();
             // The text is the contractor name followed by its registration number. A missing
             // number adds only the trailing space.
-            dtCategory = objDBAccess.RunSQLReturnDataTable("select contractor_Id , (name + ' '+  isnull (REGISTRATION_NUMBER,'')) AS name from contractor WHERE STATUS=1 order by name ASC");
+            dtContractor = objDBAccess.RunSQLReturnDataTable("select contractor_Id , (name + ' '+  isnull (REGISTRATION_NUMBER,'')) AS name from contractor WHERE STATUS=1 order by name ASC");
             genericDropDown.DataValueField = "contractor_Id";
             genericDropDown.DataTextField = "name";
-            genericDropDown.DataSource = dtCategory;
+            genericDropDown.DataSource = dtContractor;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- Select Agency Name --", "0"));
         }
@@ -163,13 +163,13 @@ namespace BUSINESSLAYER
         /// <param name="genericDropDown"></param>
         public void Populate_Template_Contractor(DropDownList genericDropDown)
         {
-            DataTable dtCategory = new DataTable();
+            DataTable dtContractor = new DataTable();
             // Contractors that already have an import template are left out, so each contractor
             // can get at most one template.
-            dtCategory = objDBAccess.RunSQLReturnDataTable("SELECT CONTRACTOR_ID ,NAME FROM CONTRACTOR WHERE CONTRACTOR_ID NOT IN (SELECT  CONTRACTOR_ID FROM CONTRACTOR_IMPORT_TEMPLATE) and status = 1 ORDER BY NAME ASC");
+            dtContractor = objDBAccess.RunSQLReturnDataTable("SELECT CONTRACTOR_ID ,NAME FROM CONTRACTOR WHERE CONTRACTOR_ID NOT IN (SELECT  CONTRACTOR_ID FROM CONTRACTOR_IMPORT_TEMPLATE) and status = 1 ORDER BY NAME ASC");
             genericDropDown.DataValueField = "contractor_Id";
             genericDropDown.DataTextField = "name";
-            genericDropDown.DataSource = dtCategory;
+            genericDropDown.DataSource = dtContractor;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- Select Contractor Name --", "0"));
         }
@@ -180,11 +180,11 @@ namespace BUSINESSLAYER
         /// <param name="genericDropDown"></param>
         public void populate_Contract_Rule(DropDownList genericDropDown)
         {
-            DataTable dtCategory = new DataTable();
-            dtCategory = objDBAccess.RunSQLReturnDataTable("SELECT contract_Rules_id , name  FROM mst_contract_rules WHERE STATUS=1 ORDER BY name ASC");
+            DataTable dtContractRule = new DataTable();
+            dtContractRule = objDBAccess.RunSQLReturnDataTable("SELECT contract_Rules_id , name  FROM mst_contract_rules WHERE STATUS=1 ORDER BY name ASC");
             genericDropDown.DataValueField = "contract_Rules_id";
             genericDropDown.DataTextField = "name";
-            genericDropDown.DataSource = dtCategory;
+            genericDropDown.DataSource = dtContractRule;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- Select Contract Rule --", "0"));
         }
@@ -390,11 +390,11 @@ namespace BUSINESSLAYER
         }
         public void Populate_Bank(DropDownList genericDropDown, int master_Id)
         {
-            DataTable dtCategory = new DataTable();
-            dtCategory = objDBAccess.RunSQLReturnDataTable("SELECT  BANK_ID, BANK_NAME from MST_BANK WHERE MASTER_ID =" + master_Id + " AND ISACTIVE = 1 ORDER BY BANK_NAME ASC ");
+            DataTable dtBank = new DataTable();
+            dtBank = objDBAccess.RunSQLReturnDataTable("SELECT  BANK_ID, BANK_NAME from MST_BANK WHERE MASTER_ID =" + master_Id + " AND ISACTIVE = 1 ORDER BY BANK_NAME ASC ");
             genericDropDown.DataValueField = "BANK_ID";
             genericDropDown.DataTextField = "BANK_NAME";
-            genericDropDown.DataSource = dtCategory;
+            genericDropDown.DataSource = dtBank;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- Select Bank --", "0"));
         }
@@ -425,13 +425,13 @@ namespace BUSINESSLAYER
 
         public void Populate_Users(DropDownList genericDropDown)
         {
-            DataTable dtSubContractor = new DataTable();
+            DataTable dtUsers = new DataTable();
             // The outer LTRIM removes the leading space when the last name is empty. The text is
             // shown as "last middle first".
-            dtSubContractor = objDBAccess.RunSQLReturnDataTable("SELECT USER_INFO_ID,  LTRIM(LTRIM(RTRIM(ISNULL(USER_INFO.USER_INFO_LAST_NAME,''))) + ' ' +   LTRIM(RTRIM(ISNULL(USER_INFO.USER_INFO_MIDDLE_NAME,''))) + ' ' +  LTRIM(RTRIM(ISNULL(USER_INFO.USER_INFO_FIRST_NAME,'')))) AS NAME FROM USER_INFO WHERE USER_INFO.CATEGORY_FK = 1 AND STATUS=1 ORDER BY NAME");
+            dtUsers = objDBAccess.RunSQLReturnDataTable("SELECT USER_INFO_ID,  LTRIM(LTRIM(RTRIM(ISNULL(USER_INFO.USER_INFO_LAST_NAME,''))) + ' ' +   LTRIM(RTRIM(ISNULL(USER_INFO.USER_INFO_MIDDLE_NAME,''))) + ' ' +  LTRIM(RTRIM(ISNULL(USER_INFO.USER_INFO_FIRST_NAME,'')))) AS NAME FROM USER_INFO WHERE USER_INFO.CATEGORY_FK = 1 AND STATUS=1 ORDER BY NAME");
             genericDropDown.DataValueField = "USER_INFO_ID";
             genericDropDown.DataTextField = "NAME";
-            genericDropDown.DataSource = dtSubContractor;
+            genericDropDown.DataSource = dtUsers;
             genericDropDown.DataBind();
             genericDropDown.Items.Insert(0, new ListItem("-- Select User --", "0"));
         }
