@@ -36,7 +36,7 @@ namespace BUSINESSLAYER
             Worksheet worksheet = (Worksheet)currentSheet;
             string name = worksheet.Name;
             DataSet dsReadData = new DataSet();
-            int sqlCount = 0;
+            int mandatoryColumns = 0;
             string Connection_String = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + filename + ";Extended Properties=Excel 8.0; ";
             OleDbDataAdapter objAdapter = new OleDbDataAdapter("SELECT * FROM [" + name + "$]", Connection_String);
             objAdapter.TableMappings.Add("Table", "ExcelTest");
@@ -49,11 +49,11 @@ namespace BUSINESSLAYER
             {
                 while (DR.Read())
                 {
-                    sqlCount = Convert.ToInt32(DR[0]);
+                    mandatoryColumns = Convert.ToInt32(DR[0]);
                 }
             }
             DR.Close();
-            if (dsReadData.Tables[0].Columns.Count < sqlCount)
+            if (dsReadData.Tables[0].Columns.Count < mandatoryColumns)
             {
                 lblMessage.Text = "Uploaded file Column(s) is less than mandatory column(s) for this File type.Please upload correct file.";
                 lblMessage.Visible = true;
@@ -81,8 +81,8 @@ namespace BUSINESSLAYER
             string cont_Id = objContractor_Info_Session.ContractorId;
             // Single quotes are doubled because the contractor id from session is placed directly
             // inside a quoted SQL literal.
-            DataSet strColumnNames = objDataAccess.RunSQLReturnDS("SELECT MAPPING_COLUMN_NAME,CONTRACTOR_ID FROM MST_IMPORT_STANDARD_TEMPLATE WHERE CONTRACTOR_ID = '" + (cont_Id ?? "").Replace("'", "''") + "'");
-            return strColumnNames;
+            DataSet dsColumnNames = objDataAccess.RunSQLReturnDS("SELECT MAPPING_COLUMN_NAME,CONTRACTOR_ID FROM MST_IMPORT_STANDARD_TEMPLATE WHERE CONTRACTOR_ID = '" + (cont_Id ?? "").Replace("'", "''") + "'");
+            return dsColumnNames;
         }
 
         /// <summary>
@@ -97,9 +97,8 @@ namespace BUSINESSLAYER
             sOutputFileName = sFileName;
             if (File.Exists(sOutputFileName))
             {
-                int index = -1;
                 string sFileAttributes = File.GetAttributes(sFileName).ToString();
-                if ((index = sFileAttributes.IndexOf("ReadOnly")) != -1)
+                if (sFileAttributes.IndexOf("ReadOnly") != -1)
                 {
                     excel.Quit();
                     return "R";
@@ -162,21 +161,21 @@ namespace BUSINESSLAYER
             if (DR.Read())
             {
                 strMCols = DR[0].ToString();
-                int borders = 0;
-                int psCount = 0;
-                while (psCount < strMCols.Split(new char[] { '$' }).Length)
+                int matchedColumns = 0;
+                int savedColumn = 0;
+                while (savedColumn < strMCols.Split(new char[] { '$' }).Length)
                 {
-                    for (int xAllCount = 0; xAllCount < ds.Tables[0].Columns.Count; xAllCount++)
+                    for (int sheetColumn = 0; sheetColumn < ds.Tables[0].Columns.Count; sheetColumn++)
                     {
-                        if (ds.Tables[0].Columns[xAllCount].ColumnName.ToString().Trim().ToUpper() == strMCols.Split(new char[] { '$' })[psCount].Trim().ToUpper())
+                        if (ds.Tables[0].Columns[sheetColumn].ColumnName.Trim().ToUpper() == strMCols.Split(new char[] { '$' })[savedColumn].Trim().ToUpper())
                         {
-                            borders++;
+                            matchedColumns++;
                             break;
                         }
                     }
-                    psCount++;
+                    savedColumn++;
                 }
-                if (borders < 3)
+                if (matchedColumns < 3)
                 {
                     impCols = strXCols + "$" + strDCols;
                 }
@@ -229,19 +228,16 @@ namespace BUSINESSLAYER
 
         public DataSet Get_Contractor_List(string strSearch)
         {
-            DataSet ds = new DataSet();
             return objDataAccess.RunSPReturnDataSet("teltatix_spContractorList", new SqlParameter[] { new SqlParameter { ParameterName = "@CallType", Value = 2 }, new SqlParameter { ParameterName = "@strSearch", Value = strSearch } });
         }
 
         public DataSet Get_UploadedFile(string strcontractor_id)
         {
-            DataSet ds = new DataSet();
             return objDataAccess.RunSPReturnDataSet("teltatix_spContractorList", new SqlParameter[] { new SqlParameter { ParameterName = "@CallType", Value = 3 }, new SqlParameter { ParameterName = "@contractor_id", Value = strcontractor_id } });
         }
 
         public DataSet Save_UploadedFile(string strFileNeme, string strDiscription, string strFileName_withID, string strFilepath, string strIsMas_Doc, string strcontractor_id)
         {
-            DataSet ds = new DataSet();
             return objDataAccess.RunSPReturnDataSet("teltatix_spSaveUploaded_Document", new SqlParameter[] { new SqlParameter { ParameterName = "@FileName", Value = strFileNeme }, new SqlParameter { ParameterName = "@Discription", Value = strDiscription }, new SqlParameter { ParameterName = "@FileName_withID", Value = strFileName_withID }, new SqlParameter { ParameterName = "@Filepath", Value = strFilepath }, new SqlParameter { ParameterName = "@IsMas_Doc", Value = strIsMas_Doc }, new SqlParameter { ParameterName = "@contractor_id", Value = strcontractor_id }, new SqlParameter { ParameterName = "@CallType", Value = 1 } });
         }
 
