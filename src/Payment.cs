@@ -61,10 +61,10 @@ namespace BUSINESSLAYER
 
 		public int DeleteUploadedFile(string strFileId)
 		{
-			int intHeaderId = 0;
+			int intResult = 0;
 			// Deletion goes through the select procedure, using call type "3".
-			intHeaderId = objDBAccess.RunSPReturnInteger("spUploadedFilesSelect" , new SqlParameter("@File_Id",strFileId), new SqlParameter("@CallType","3")  );
-			return intHeaderId;			
+			intResult = objDBAccess.RunSPReturnInteger("spUploadedFilesSelect" , new SqlParameter("@File_Id",strFileId), new SqlParameter("@CallType","3")  );
+			return intResult;			
 		}
 
 		public void Insert_Payment_Header(string strDateFrom, string strDateTo , string strMinAmt , string strMaxAmt , string strCurrency , string strPayId , string strMatchPayType , string strMacthPayStatus, string strMatchPayBatch)
@@ -137,14 +137,14 @@ namespace BUSINESSLAYER
 			// untouched.
 			if(strCallType == "1")
 			{
-				string[]arrMyNews	= strIds.Split('#');
+				string[]arrReceiptIds	= strIds.Split('#');
 				int i;
 				
 				// The id string is expected to end with a '#', for example "12#15#". Splitting it
 				// leaves an empty last element, so the loop stops one short of the array length.
-				for(i = 0; i < arrMyNews.Length-1; i++)
+				for(i = 0; i < arrReceiptIds.Length-1; i++)
 				{
-					objDBAccess.RunSPReturnInteger("spReceiptsForInvoice" , new SqlParameter("@AMT_ID_PK",arrMyNews[i].ToString()), new SqlParameter("@CallType",strCallType) );
+					objDBAccess.RunSPReturnInteger("spReceiptsForInvoice" , new SqlParameter("@AMT_ID_PK",arrReceiptIds[i]), new SqlParameter("@CallType",strCallType) );
 				}
 			}
 		}
@@ -433,7 +433,7 @@ namespace BUSINESSLAYER
 			SqlConnection conn = new SqlConnection(ConfigurationSettings.AppSettings["Connection_String"]);
  			conn.Open();
 
- 			SqlDataAdapter objada = new SqlDataAdapter();
+ 			SqlDataAdapter objada;
  			
 			int returnFlag = 0;
 
@@ -520,7 +520,7 @@ namespace BUSINESSLAYER
 			int r_count = dtable.Rows.Count;
 			for(int k = 0 ; k < r_count ; k++ )
 			{
-				string  string_Account_Number = dtable.Rows[k]["Account_Number"].ToString();
+				string  strAccountNumber = dtable.Rows[k]["Account_Number"].ToString();
 				string strType = "0";
 				// A row whose debit amount is above zero is sent as type "1", otherwise as "0".
 				// For example, "12.50" gives "1" and "0.00" gives "0". An empty or non-numeric
@@ -530,7 +530,7 @@ namespace BUSINESSLAYER
 				
 				// Each row is sent with call type 1, and each call overwrites result. The value
 				// returned is therefore only the last row's result, and 0 for an empty table.
-				result = objDBAccess.RunSPReturnInteger("spStatementDetailsInsert", new SqlParameter("@MasterId",strCmpId) , new SqlParameter("@File_Id",strFileId) , new SqlParameter("@Account_Name",dtable.Rows[k]["Account_Name"].ToString().Trim()) , new SqlParameter("@Acc_Short_Name",dtable.Rows[k]["Account_Short_Name"].ToString().Trim()) ,new SqlParameter("@Acc_Num",dtable.Rows[k]["Account_Number"].ToString().Trim()) , new SqlParameter("@Posting_Date",dtable.Rows[k]["Posting_Date"].ToString().Trim()) ,new SqlParameter("@Value_Date",dtable.Rows[k]["Value_Date"].ToString().Trim()) , new SqlParameter("@Bank_Ref_Num",dtable.Rows[k]["Bank_Ref_Num"].ToString().Trim()) , new SqlParameter("@Cr_Amt",dtable.Rows[k]["Cr_Amt"].ToString().Trim()) , new SqlParameter("@Dr_Amt",dtable.Rows[k]["Dr_Amt"].ToString().Trim()) , new SqlParameter("@Description",dtable.Rows[k]["Description"].ToString().Trim()) , new SqlParameter("@Sort_Code",dtable.Rows[k]["Sort_Code"].ToString().Trim()) , new SqlParameter("@Account_Type",dtable.Rows[k]["Account_Type"].ToString().Trim()) , new SqlParameter("@Balance",dtable.Rows[k]["Balance"].ToString().Trim()) , new SqlParameter("@IBAN",dtable.Rows[k]["IBAN"].ToString().Trim()) , new SqlParameter("@BIC",dtable.Rows[k]["BIC"].ToString().Trim()) , new SqlParameter("@Tran_Curr",dtable.Rows[k]["Balance_Currency"].ToString().Trim()) , new SqlParameter("@status",dtable.Rows[k]["Status"].ToString().Trim()) , new SqlParameter("@User" , strUserId) , new SqlParameter("@Type" , strType) , new SqlParameter("@TRAN_TYPE" , dtable.Rows[k]["TLA_Code"].ToString()) , new SqlParameter("@BANK_TYPE" ,bank_Type) , new SqlParameter("@TYPE_MATCH" ,dtable.Rows[k]["matchType"].ToString().Trim()) , new SqlParameter("@MATCH_ID" ,dtable.Rows[k]["matchId"].ToString().Trim()) , new SqlParameter("@Account_Number" ,string_Account_Number.Trim()) ,new SqlParameter("@CALL_TYPE" ,1), new SqlParameter("@FinYearId",strFinYearId));
+				result = objDBAccess.RunSPReturnInteger("spStatementDetailsInsert", new SqlParameter("@MasterId",strCmpId) , new SqlParameter("@File_Id",strFileId) , new SqlParameter("@Account_Name",dtable.Rows[k]["Account_Name"].ToString().Trim()) , new SqlParameter("@Acc_Short_Name",dtable.Rows[k]["Account_Short_Name"].ToString().Trim()) ,new SqlParameter("@Acc_Num",dtable.Rows[k]["Account_Number"].ToString().Trim()) , new SqlParameter("@Posting_Date",dtable.Rows[k]["Posting_Date"].ToString().Trim()) ,new SqlParameter("@Value_Date",dtable.Rows[k]["Value_Date"].ToString().Trim()) , new SqlParameter("@Bank_Ref_Num",dtable.Rows[k]["Bank_Ref_Num"].ToString().Trim()) , new SqlParameter("@Cr_Amt",dtable.Rows[k]["Cr_Amt"].ToString().Trim()) , new SqlParameter("@Dr_Amt",dtable.Rows[k]["Dr_Amt"].ToString().Trim()) , new SqlParameter("@Description",dtable.Rows[k]["Description"].ToString().Trim()) , new SqlParameter("@Sort_Code",dtable.Rows[k]["Sort_Code"].ToString().Trim()) , new SqlParameter("@Account_Type",dtable.Rows[k]["Account_Type"].ToString().Trim()) , new SqlParameter("@Balance",dtable.Rows[k]["Balance"].ToString().Trim()) , new SqlParameter("@IBAN",dtable.Rows[k]["IBAN"].ToString().Trim()) , new SqlParameter("@BIC",dtable.Rows[k]["BIC"].ToString().Trim()) , new SqlParameter("@Tran_Curr",dtable.Rows[k]["Balance_Currency"].ToString().Trim()) , new SqlParameter("@status",dtable.Rows[k]["Status"].ToString().Trim()) , new SqlParameter("@User" , strUserId) , new SqlParameter("@Type" , strType) , new SqlParameter("@TRAN_TYPE" , dtable.Rows[k]["TLA_Code"].ToString()) , new SqlParameter("@BANK_TYPE" ,bank_Type) , new SqlParameter("@TYPE_MATCH" ,dtable.Rows[k]["matchType"].ToString().Trim()) , new SqlParameter("@MATCH_ID" ,dtable.Rows[k]["matchId"].ToString().Trim()) , new SqlParameter("@Account_Number" ,strAccountNumber.Trim()) ,new SqlParameter("@CALL_TYPE" ,1), new SqlParameter("@FinYearId",strFinYearId));
 			}
 			return result;
 		}
@@ -761,9 +761,9 @@ namespace BUSINESSLAYER
 		//***
 		public DataSet selectRevereseCommission(string from_date, string to_date)
 		{
-			DataSet dsREvCommm;
-			dsREvCommm = objDBAccess.RunSPReturnDataSet("teltatix_spContractor_Reverse_Commission_Payment", new SqlParameter("@Call_Type",2),new SqlParameter("@FROM_Date",from_date),new SqlParameter("@To_Date",to_date));
-			return dsREvCommm;
+			DataSet dsRevCommission;
+			dsRevCommission = objDBAccess.RunSPReturnDataSet("teltatix_spContractor_Reverse_Commission_Payment", new SqlParameter("@Call_Type",2),new SqlParameter("@FROM_Date",from_date),new SqlParameter("@To_Date",to_date));
+			return dsRevCommission;
 		}
 		//***
 		public DataTable selectCommissionDetails(int contID)
@@ -913,20 +913,20 @@ namespace BUSINESSLAYER
 		//***
 		public string Insert_PaymentLineHeader(int heaerId, string amountList, string idList,int typeId)
 		{
-			SqlDataReader objSQLDataReader1;
+			SqlDataReader objSQLDataReader;
 			string returnFlag = string.Empty;
 
-			objSQLDataReader1 = objDBAccess.RunSPReturnDR("teltatix_spSupplierInvoice", new SqlParameter("@Call_Type",14),
+			objSQLDataReader = objDBAccess.RunSPReturnDR("teltatix_spSupplierInvoice", new SqlParameter("@Call_Type",14),
 				new SqlParameter("@HeaderId",heaerId),
 				new SqlParameter("@Amount_List",amountList),
 				new SqlParameter("@Supp_Payment_Id_List",idList),
 				new SqlParameter("@Type",typeId));
 			// Returns an empty string when the procedure yields no row.
-			if(objSQLDataReader1.Read())
+			if(objSQLDataReader.Read())
 			{
-				returnFlag = objSQLDataReader1["SUCCESS"].ToString();
+				returnFlag = objSQLDataReader["SUCCESS"].ToString();
 			}
-			objSQLDataReader1.Close();
+			objSQLDataReader.Close();
 			return returnFlag;
 		}
 		//***
@@ -1059,10 +1059,10 @@ namespace BUSINESSLAYER
 
 		public int getContractorID_UserInfo(int userInfoId)
 		{
-			int returnFlag;
-			returnFlag = objDBAccess.RunSPReturnInteger("teltatix_spContractor_Reverse_Commission_Payment", new SqlParameter("@Call_Type",10),
+			int intContractorId;
+			intContractorId = objDBAccess.RunSPReturnInteger("teltatix_spContractor_Reverse_Commission_Payment", new SqlParameter("@Call_Type",10),
 				new SqlParameter("@UserInfoId",userInfoId));
-			return returnFlag;
+			return intContractorId;
 		}
 
 		public int update_Flag_UnAuth_Advance(string idList ,string viewType)

@@ -33,7 +33,7 @@ public class Payment_Info_Session
     public DataTable Parse_dTable
     {
         get { return _Parse_dTable; }
-        set { _Parse_dTable = new DataTable("Transaction"); _Parse_dTable = value; }
+        set { _Parse_dTable = value; }
     }
 
     private string _File_Id = string.Empty;
@@ -204,7 +204,7 @@ public class Payment_Info_Session
     public DataTable Invoice_Table
     {
         get { return _Invoice_Table; }
-        set { _Invoice_Table = new DataTable("Invoice"); _Invoice_Table = value; }
+        set { _Invoice_Table = value; }
     }
 
     private bool _ischecked;
@@ -273,7 +273,7 @@ public class Payment_Info_Session
     }
 
     /// <summary>
-    /// "0" means view only and "1" means edit, as the existing comment says. Any other value is
+    /// "0" means view only and "1" means edit. Any other value is
     /// passed through unchanged.
     /// </summary>
     private string _Selected_Statement_Edit = "0"; //0:No edit 1:Edit
