@@ -23,14 +23,10 @@ namespace BUSINESSLAYER
 public class PaymentFiles : System.Web.UI.Page
 {
      DataAccess.DBAccess objDBAccess;
-     DataValidation objDataValidation;
-    private System.Text.StringBuilder strbError;
     private DataRow[] dr1;
     public PaymentFiles()
     {
         objDBAccess = new DataAccess.DBAccess();
-        objDataValidation = new DataValidation();
-        strbError = new System.Text.StringBuilder();
     }
 
     /// <summary>
@@ -131,12 +127,9 @@ public class PaymentFiles : System.Web.UI.Page
     public string Create_BARC_BACS_File(DataTable dt, string PaymentType, string PayingBankID)
     {
         System.Text.StringBuilder strTemp = new System.Text.StringBuilder();
-        string[] strValues;
         string result = string.Empty;
         string filesAndFileIDsSeperatedBycomma = string.Empty;
         double dblAmount = 0d;
-        this.dr1 = new System.Data.DataRow[dt.Select("PAYMENT_TYPES_ID = " +
-            PaymentType).Length];
         // The filter is built by concatenating PaymentType into the expression, so it must be a
         // numeric code.
         this.dr1 = dt.Select("PAYMENT_TYPES_ID =  " + PaymentType);
@@ -233,7 +226,7 @@ public class PaymentFiles : System.Web.UI.Page
                         row.ToUpper(), strArray[1] + ".bac");
                     row = "";
                     dblAmount = 0;
-                    strTemp.Remove(0, strTemp.ToString().Length);
+                    strTemp.Remove(0, strTemp.Length);
 
                     if (filesAndFileIDsSeperatedBycomma.Length>0)
                     {
@@ -276,15 +269,12 @@ public class PaymentFiles : System.Web.UI.Page
     public string Create_BARC_SIF_File(DataTable dt, string PaymentType,string PayingBankID)
     {
         System.Text.StringBuilder strTemp = new System.Text.StringBuilder();
-        string[] strValues;
         string result = string.Empty;
         string filesAndFileIDsSeperatedBycomma = string.Empty;
          string strnewline = "\r\n";
         double dblAmount = 0d;
         int tmpIndex = 0;
         string csTempValue = "";
-        this.dr1 = new System.Data.DataRow[dt.Select("PAYMENT_TYPES_ID = " +
-            PaymentType).Length];
         this.dr1 = dt.Select("PAYMENT_TYPES_ID = " + PaymentType);
 
         //GROUP 1 SIF FORMAT For BBM start
@@ -401,8 +391,8 @@ public class PaymentFiles : System.Web.UI.Page
                 {
                     Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"], row.ToString().ToUpper(),
                         strArray[1] + ".SIF");
-                    row.Remove(0, row.ToString().Length);
-                    strTemp.Remove(0, strTemp.ToString().Length);
+                    row.Remove(0, row.Length);
+                    strTemp.Remove(0, strTemp.Length);
                     dblAmount = 0;
                     if (filesAndFileIDsSeperatedBycomma.Length > 0)
                     {
@@ -447,7 +437,6 @@ public class PaymentFiles : System.Web.UI.Page
     public string Create_BARC_CHAPS_File(DataTable dt, string PaymentType,string PayingBankID)
     {
         System.Text.StringBuilder strTemp = new System.Text.StringBuilder();
-        string[] strValues;
         double dblAmount = 0d;
         int tmpIndex = 0;
         string csTempValue = "";
@@ -456,8 +445,6 @@ public class PaymentFiles : System.Web.UI.Page
         string filesAndFileIDsSeperatedBycomma = string.Empty;
 
         string strnewline = "\r\n";
-        this.dr1 = new System.Data.DataRow[dt.Select("PAYMENT_TYPES_ID = " +
-            PaymentType).Length];
         this.dr1 = dt.Select("PAYMENT_TYPES_ID = " + PaymentType);
 
         //GROUP 1 SIF FORMAT For BBM start
@@ -565,8 +552,8 @@ public class PaymentFiles : System.Web.UI.Page
                 if (result.Length > 0 && int.Parse(strArray[0]) > 0)
                 {
                     Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"], row.ToString().ToUpper(), strArray[1] + ".SIF");
-                    row.Remove(0, row.ToString().Length);
-                    strTemp.Remove(0, strTemp.ToString().Length);
+                    row.Remove(0, row.Length);
+                    strTemp.Remove(0, strTemp.Length);
                     dblAmount = 0;
                     if (filesAndFileIDsSeperatedBycomma.Length > 0)
                     {
@@ -625,21 +612,12 @@ public class PaymentFiles : System.Web.UI.Page
         System.Text.StringBuilder strTemp = new System.Text.StringBuilder();
         string result = string.Empty;
         string filesAndFileIDsSeperatedBycomma = string.Empty;
-        string[] strValues;
          System.Text.StringBuilder strBuild = new System.Text.StringBuilder();
         int i = 0;
         string newline = "\n";
         string space = " ";
-        string accountName = string.Empty;
-        string Temp = string.Empty;
-        string paddedSortCode = string.Empty;
-        string valueDate = string.Empty;
         double filesTotalAmount = 0;
-        string paddedPaymentCount = string.Empty;
         string csBulkReferece = string.Empty;
-        string errorStatus = string.Empty, toAccountType = string.Empty, fromAccountName = string.Empty;
-        this.dr1 = new System.Data.DataRow[dt.Select("PAYMENT_TYPES_ID = " +
-            PaymentType).Length];
         this.dr1 = dt.Select("PAYMENT_TYPES_ID = " + PaymentType);
         string creationDate ;
         creationDate = DateTime.Now.ToString("yyyyMMdd");
@@ -729,8 +707,8 @@ public class PaymentFiles : System.Web.UI.Page
                     strBuild.Replace("§",csBulkReferece);
                     Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"],
                        strBuild.ToString().ToUpper(), strArray[1] + ".dmp");
-                    strBuild.Remove(0, strBuild.ToString().Length);
-                    strTemp.Remove(0, strTemp.ToString().Length);
+                    strBuild.Remove(0, strBuild.Length);
+                    strTemp.Remove(0, strTemp.Length);
                     // A new header with a fresh placeholder starts the next batch, so every batch
                     // has its own reference.
                     strBuild.Append("1§" + creationDate + DateTime.Now.ToString("HHmmss") + newline);
@@ -797,24 +775,20 @@ public class PaymentFiles : System.Web.UI.Page
     public string Create_CHAPS_File_ForRBSI(DataTable dt, string PaymentType, string PayingBankID)
     {
         System.Text.StringBuilder strTemp = new System.Text.StringBuilder();
-        string[] strValues;
         string result = string.Empty;
         string filesAndFileIDsSeperatedBycomma = string.Empty;
         string currencyCode = "GBP";
         System.Text.StringBuilder strBuild = new System.Text.StringBuilder();
-        string paddedAccountID = string.Empty;
         int i = 0;
         int noOfPayment;
         int n = 0;
         string newline = "\n";
         string space = " ";
-        string filesTotalAmount = string.Empty;
+        string csFileReference = string.Empty;
         double totalAmount = 0d;
         string creationDate= DateTime.Now.ToString("yyyyMMdd");
         string csTempValue = "";
         //GROUP 1 SIF FORMAT For RBSI start
-        this.dr1 = new System.Data.DataRow[dt.Select("PAYMENT_TYPES_ID = " +
-            PaymentType).Length];
         this.dr1 = dt.Select("PAYMENT_TYPES_ID = " + PaymentType);
 
         if (dt.Rows.Count > 0)
@@ -889,24 +863,24 @@ public class PaymentFiles : System.Web.UI.Page
                 string[] strArray = result.Split('§');
                 if (result.Length > 0 && int.Parse(strArray[0]) > 0)
                 {
-                    // Despite its name, filesTotalAmount holds the 12-character reference built
-                    // from the new file name, which replaces the header placeholder.
-                    filesTotalAmount = strArray[1];
-                    if (filesTotalAmount.Length < 12)
+                    // The 12-character reference is built from the new file name and replaces the
+                    // header placeholder.
+                    csFileReference = strArray[1];
+                    if (csFileReference.Length < 12)
                     {
-                        while (filesTotalAmount.Length < 12)
+                        while (csFileReference.Length < 12)
                         {
-                            filesTotalAmount = filesTotalAmount + space;
+                            csFileReference = csFileReference + space;
                         }
                     }
-                    else if (filesTotalAmount.Length > 12)
+                    else if (csFileReference.Length > 12)
                     {
-                        filesTotalAmount = filesTotalAmount.Substring(0, 12);
+                        csFileReference = csFileReference.Substring(0, 12);
                     }
-                    strBuild.Replace("§", filesTotalAmount);
+                    strBuild.Replace("§", csFileReference);
                     Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"], strBuild.ToString().ToUpper(), strArray[1] + ".eqb");
-                    strBuild.Remove(0, strBuild.ToString().Length);
-                    strTemp.Remove(0, strTemp.ToString().Length);
+                    strBuild.Remove(0, strBuild.Length);
+                    strTemp.Remove(0, strTemp.Length);
                     strBuild.Append("1§" + creationDate + DateTime.Now.ToString("HHmmss") + newline);
                     totalAmount = 0;
                     if (filesAndFileIDsSeperatedBycomma.Length > 0)
@@ -923,26 +897,25 @@ public class PaymentFiles : System.Web.UI.Page
         }
         if (dr1.Length % 100 != 0 && strBuild.Length >0 && strTemp.Length >0)
         {
-            noOfPayment = 0;
             noOfPayment = dr1.Length % 100;
             strBuild.Append("9" + String.Format("{0:00000}", noOfPayment) + String.Format("{0:000000000000.00}", totalAmount));
             result = InsertFileDetails("2", "4", "SDP", "eqb", strTemp.ToString(), totalAmount.ToString(), PayingBankID, "1", "1");
             string[] strArray = result.Split('§');
             if (result.Length > 0 && int.Parse(strArray[0]) > 0)
             {
-                filesTotalAmount = strArray[1];
-                if (filesTotalAmount.Length < 12)
+                csFileReference = strArray[1];
+                if (csFileReference.Length < 12)
                 {
-                    while (filesTotalAmount.Length < 12)
+                    while (csFileReference.Length < 12)
                     {
-                        filesTotalAmount = filesTotalAmount + space;
+                        csFileReference = csFileReference + space;
                     }
                 }
-                else if (filesTotalAmount.Length > 12)
+                else if (csFileReference.Length > 12)
                 {
-                    filesTotalAmount = filesTotalAmount.Substring(0, 12);
+                    csFileReference = csFileReference.Substring(0, 12);
                 }
-                strBuild.Replace("§", filesTotalAmount);
+                strBuild.Replace("§", csFileReference);
                 Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"], strBuild.ToString().ToUpper(), strArray[1] + ".eqb");
                 if (filesAndFileIDsSeperatedBycomma.Length > 0)
                 {
@@ -967,21 +940,17 @@ public class PaymentFiles : System.Web.UI.Page
      public string Create_International_File_ForRBSI(DataTable dt)
     {
         System.Text.StringBuilder strTemp = new System.Text.StringBuilder();
-        string[] strValues;
         string result = string.Empty;
         string filesAndFileIDsSeperatedBycomma = string.Empty;
         string currencyCode = "USD";
         string BeneCurrencyCode = "GBP";
         System.Text.StringBuilder strIP = new System.Text.StringBuilder();
         int i = 0;
-        int n = 0, noOfPayment;
+        int n = 0;
         string newline = "\n";
         string space = " ";
-        string Temp = string.Empty;
-        string instructionDate = string.Empty;
         double totalAmount = 0d;
         // All rows with a non-zero payment type are selected here.
-        this.dr1 = new System.Data.DataRow[dt.Select("PAYMENT_TYPES_ID <> 0").Length];
 
         this.dr1 = dt.Select("PAYMENT_TYPES_ID <> 0");
         string creationDate;
@@ -1011,7 +980,7 @@ public class PaymentFiles : System.Web.UI.Page
             strIP.Append(dr1[i]["FROM_ACC_NUMBER"].ToString());
             if (dr1[i]["FROM_ACC_NUMBER"].ToString().Length > 13)
             {
-                strIP.Remove(strIP.ToString().Length - (dr1[i]["FROM_ACC_NUMBER"].ToString().Length - 13), (dr1[i]["FROM_ACC_NUMBER"].ToString().Length - 13));
+                strIP.Remove(strIP.Length - (dr1[i]["FROM_ACC_NUMBER"].ToString().Length - 13), (dr1[i]["FROM_ACC_NUMBER"].ToString().Length - 13));
             }
            
             strIP.Append("T");
@@ -1047,7 +1016,7 @@ public class PaymentFiles : System.Web.UI.Page
             }
             else if (dr1[i]["SORT_CODE"].ToString().Replace("-", "").Length > 6)
             { 
-                strIP.Remove(strIP.ToString().Length - (dr1[i]["SORT_CODE"].ToString().Replace("-", "").Length-6),(dr1[i]["SORT_CODE"].ToString().Replace("-", "").Length-6));
+                strIP.Remove(strIP.Length - (dr1[i]["SORT_CODE"].ToString().Replace("-", "").Length-6),(dr1[i]["SORT_CODE"].ToString().Replace("-", "").Length-6));
             }
 
             for (n = 0; n < 8 - dr1[i]["TO_ACC_NUMBER"].ToString().Length; n++)
@@ -1057,7 +1026,7 @@ public class PaymentFiles : System.Web.UI.Page
             strIP.Append(dr1[i]["TO_ACC_NUMBER"].ToString());
             if (dr1[i]["TO_ACC_NUMBER"].ToString().Length > 8)
             {
-                strIP.Remove(strIP.ToString().Length - (dr1[i]["TO_ACC_NUMBER"].ToString().Length - 8), (dr1[i]["TO_ACC_NUMBER"].ToString().Length - 8));
+                strIP.Remove(strIP.Length - (dr1[i]["TO_ACC_NUMBER"].ToString().Length - 8), (dr1[i]["TO_ACC_NUMBER"].ToString().Length - 8));
             }
             
             //Logic for filling AccountName
@@ -1088,9 +1057,9 @@ public class PaymentFiles : System.Web.UI.Page
                     // itself is cleared and restarted right after.
                     Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"],
                        Convert.ToString(strIP).Replace("§",strArray[1]).ToUpper(), strArray[1] + ".IP");
-                    strIP.Remove(0, strIP.ToString().Length);
+                    strIP.Remove(0, strIP.Length);
                     totalAmount = 0;
-                    strTemp.Remove(0, strTemp.ToString().Length);
+                    strTemp.Remove(0, strTemp.Length);
                     strIP.Append("1§" + creationDate + DateTime.Now.ToString("HHmmss") + newline);
 
                     if (filesAndFileIDsSeperatedBycomma.Length > 0)
@@ -1140,40 +1109,38 @@ public class PaymentFiles : System.Web.UI.Page
     /// <returns>string</returns>
     public string Create_Text_File_ForCheckPayment(DataTable dt)
     {
-        System.Text.StringBuilder t1 = new System.Text.StringBuilder();
-        System.Text.StringBuilder t2 = new System.Text.StringBuilder();
-        string result = string.Empty;
+        System.Text.StringBuilder sbFileContent = new System.Text.StringBuilder();
+        System.Text.StringBuilder sbPaymentLineIds = new System.Text.StringBuilder();
         string filesAndFileIDsSeperatedBycomma = string.Empty;
 
 
         // The id list starts with "0" so that every real id can be added with a leading comma.
-        t2.Append("0");//to append initial "0"
-        string[] strValues;
+        sbPaymentLineIds.Append("0");//to append initial "0"
         double amount = 0d;
-        string data = "";
+        string result = "";
         int i;
         //For Every Row In Datatable
         for (i = 0; i < dt.Rows.Count; i++)
         {
-            t2.Append("," + dt.Rows[i]["PAYMENT_LINE_ID"].ToString());
+            sbPaymentLineIds.Append("," + dt.Rows[i]["PAYMENT_LINE_ID"].ToString());
             amount += Convert.ToDouble(dt.Rows[i]["NET_AMOUNT_TO_PAY"]);
             // Reads the values from DataTable and writes to text file
-            t1.Append(dt.Rows[i]["sub_name"].ToString() + "\t");
-            t1.Append(dt.Rows[i]["ADD_1"].ToString() + ",");
-            t1.Append(dt.Rows[i]["ADD_2"].ToString() + ",");
-            t1.Append(dt.Rows[i]["ADD_3"].ToString() + "\t");
+            sbFileContent.Append(dt.Rows[i]["sub_name"].ToString() + "\t");
+            sbFileContent.Append(dt.Rows[i]["ADD_1"].ToString() + ",");
+            sbFileContent.Append(dt.Rows[i]["ADD_2"].ToString() + ",");
+            sbFileContent.Append(dt.Rows[i]["ADD_3"].ToString() + "\t");
             // Each cheque line has the tab-separated fields name, comma-joined address and amount,
             // and ends with "\n".
-            t1.Append(dt.Rows[i]["NET_AMOUNT_TO_PAY"].ToString() + "\n");
+            sbFileContent.Append(dt.Rows[i]["NET_AMOUNT_TO_PAY"].ToString() + "\n");
         }
         // All cheque lines go into one file with no batch limit, and the file is registered even
         // when there are no rows.
-        data = InsertFileDetails("3", "5", "CHK", "txt", t2.ToString(), amount.ToString(), null, "8", "1");
-        string[] strArray = data.Split('§');
-        if (data.Length>0 && int.Parse(strArray[0])>0)
+        result = InsertFileDetails("3", "5", "CHK", "txt", sbPaymentLineIds.ToString(), amount.ToString(), null, "8", "1");
+        string[] strArray = result.Split('§');
+        if (result.Length>0 && int.Parse(strArray[0])>0)
         {
         Create_Text_File(System.Configuration.ConfigurationSettings.AppSettings["PAYMENT_FILES_PATH"],
-           Convert.ToString(t1), strArray[1] + ".txt");
+           Convert.ToString(sbFileContent), strArray[1] + ".txt");
 
             if (filesAndFileIDsSeperatedBycomma.Length > 0)
             {
@@ -1224,7 +1191,6 @@ public class PaymentFiles : System.Web.UI.Page
         // Surrounding spaces are trimmed and the value is limited to times characters, but it is
         // never padded, so the field width varies.
         givenString = givenString.Trim();
-        int length = givenString.Length;
         if (givenString.Length > times)
         {
             givenString = givenString.Substring(0, times);
@@ -1363,8 +1329,8 @@ public class PaymentFiles : System.Web.UI.Page
     private string InsertFileDetails(string BankType, string FileType,string FileNamePrefix,string FileNameExtension,string PaymentIDs,string Amount,string PayingBankId,string KeepFileStatus, string CallType)
     {
         string returnStatus = string.Empty;
-        DataTable dr;
-        dr = objDBAccess.RunSPReturnDataTable("icml_spPaymentFiles",
+        DataTable dtFile;
+        dtFile = objDBAccess.RunSPReturnDataTable("icml_spPaymentFiles",
             new SqlParameter("@FileType", FileType),
             new SqlParameter("@FileNamePrefix", FileNamePrefix),
             new SqlParameter("@EXTENSION", FileNameExtension),
@@ -1375,12 +1341,12 @@ public class PaymentFiles : System.Web.UI.Page
         new SqlParameter("@FILE_STATUS", KeepFileStatus),
         new SqlParameter("@CALLTYPE", CallType));
 
-        if (dr != null && dr.Rows.Count > 0)
+        if (dtFile != null && dtFile.Rows.Count > 0)
         {
             // The result is packed as "SUCCESS§FILE_NAME"; every caller splits on '§' and treats
             // element 0 as the new file id and element 1 as the generated file name, so the
             // separator must not appear in either value.
-            returnStatus = dr.Rows[0]["SUCCESS"].ToString() + "§" + dr.Rows[0]["FILE_NAME"].ToString();
+            returnStatus = dtFile.Rows[0]["SUCCESS"].ToString() + "§" + dtFile.Rows[0]["FILE_NAME"].ToString();
         }
 
         return returnStatus;
