@@ -71,11 +71,11 @@ namespace BUSINESSLAYER {
 
             // The bracketed and unbracketed procedure names used across this class refer to the
             // same procedure.
-            DataTable objApp = this.objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", Params);
-            if (objApp.Rows.Count > 0) {
+            DataTable dtResult = this.objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", Params);
+            if (dtResult.Rows.Count > 0) {
                 // short.Parse throws if SUCCESS is null, empty, non-numeric or outside the Int16
                 // range, for example 40000, even though the method returns int.
-                Returnvalue = short.Parse(objApp.Rows[0]["SUCCESS"].ToString());
+                Returnvalue = short.Parse(dtResult.Rows[0]["SUCCESS"].ToString());
             }
 
             return Returnvalue;
@@ -110,11 +110,11 @@ namespace BUSINESSLAYER {
 									  new SqlParameter("@USER_ID", USER_ID),
                                       new SqlParameter("@CallType", CallType) };
 
-            DataTable objApp = this.objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", Params);
-            if (objApp.Rows.Count > 0) {
+            DataTable dtResult = this.objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", Params);
+            if (dtResult.Rows.Count > 0) {
                 // Same rule as the other saves: 0 when no row comes back, and a parse failure
                 // throws.
-                Returnvalue = short.Parse(objApp.Rows[0]["SUCCESS"].ToString());
+                Returnvalue = short.Parse(dtResult.Rows[0]["SUCCESS"].ToString());
             }
 
             return Returnvalue;
@@ -151,7 +151,6 @@ namespace BUSINESSLAYER {
         /// </summary>
         public DataTable GetBankList() {
             DataTable dtGetBankList = new DataTable();
-            // The DataTable created above is discarded and replaced by this result.
             dtGetBankList = this.objDBAccess.RunSQLReturnDataTable("SELECT BANK_ID,ISNULL(ACC_NAME,'')as NAME,ACC_TYPE,(CONVERT(varchar,BANK_ID) + ',' + CONVERT(varchar,ACC_TYPE)) as BANK_VALUE FROM MST_INTERNAL_BANK WHERE ISACTIVE = 1");
             return dtGetBankList;
         }
@@ -225,10 +224,10 @@ namespace BUSINESSLAYER {
                                       new SqlParameter("@FAX", strFax),
                                       new SqlParameter("@EMAIL", strEmail) };
 
-            DataTable objApp = this.objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", Params);
-            if (objApp.Rows.Count > 0) {
+            DataTable dtResult = this.objDBAccess.RunSPReturnDataTable("[teltatix_spBankDetails]", Params);
+            if (dtResult.Rows.Count > 0) {
                 // 0 when no row comes back; throws if SUCCESS is not a valid short.
-                Returnvalue = short.Parse(objApp.Rows[0]["SUCCESS"].ToString());
+                Returnvalue = short.Parse(dtResult.Rows[0]["SUCCESS"].ToString());
             }
 
             return Returnvalue;

@@ -13,11 +13,9 @@ namespace BUSINESSLAYER
     public class BankHoliday
     {
         DBAccess objAccess;
-        DataValidation objDataValidation;
         public BankHoliday()
         {
             objAccess = new DBAccess();
-            objDataValidation = new DataValidation(); 
 
         }
 
@@ -27,18 +25,18 @@ namespace BUSINESSLAYER
         /// </summary>
         public int save_Holidays(string str_date)
         {
-            SqlDataReader obj;
+            SqlDataReader objDR;
             int iAffectedId;
-            obj = objAccess.RunSPReturnDR("teltatix_spHolidays",
+            objDR = objAccess.RunSPReturnDR("teltatix_spHolidays",
                     new SqlParameter("@CALL_TYPE", 1),
                     new SqlParameter("@HolidayDate", str_date));
-            if (obj.Read())
+            if (objDR.Read())
             {
-                iAffectedId = Convert.ToInt32(obj.GetValue(0));
-                obj.Close();
+                iAffectedId = Convert.ToInt32(objDR.GetValue(0));
+                objDR.Close();
                 return iAffectedId;
             }
-            obj.Close();
+            objDR.Close();
             return -1;
         }
 
@@ -48,19 +46,19 @@ namespace BUSINESSLAYER
         /// </summary>
         public int delete_Holidays(string str_holidayid, string str_holidaydate)
         {
-            SqlDataReader obj;
+            SqlDataReader objDR;
             int iAffectedId;
-            obj = objAccess.RunSPReturnDR("teltatix_spHolidays",
+            objDR = objAccess.RunSPReturnDR("teltatix_spHolidays",
                    new SqlParameter("@CALL_TYPE", 2),
                    new SqlParameter("@strHolidayId", str_holidayid),
                    new SqlParameter("@strHolidayDate", str_holidaydate));
-            if (obj.Read())
+            if (objDR.Read())
             {
-                iAffectedId = Convert.ToInt32(obj.GetValue(0));
-                obj.Close();
+                iAffectedId = Convert.ToInt32(objDR.GetValue(0));
+                objDR.Close();
                 return iAffectedId;
             }
-            obj.Close();
+            objDR.Close();
             return -1;
         }
 

@@ -46,7 +46,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public int RefundAmount(string RECEIPT_ID, string CONTRACTOR_ID, string PAYMENT_AMOUNT, string ACTUAL_PAID, string PAYMENT_TYPE, string CALLTYPE)
         {
-            int intRision = 0;
+            int intResult = 0;
             string sptext = "teltatix_spExplicitPayment";
 
             SqlParameter[] OptParms = new SqlParameter[6];
@@ -62,11 +62,11 @@ namespace BUSINESSLAYER
 
             if (DR.Read())
             {
-                int.TryParse(DR["SUCCESS"].ToString(), out intRision);
+                int.TryParse(DR["SUCCESS"].ToString(), out intResult);
             }
             DR.Close();
 
-            return intRision;
+            return intResult;
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public int ContractorRefund(string CONTRACTOR_ID, string GROUP_ID, string LEDGER_ID, string PAYMENT_AMOUNT, string ACTUAL_PAID, string PAYMENT_TYPE, string Narration, string CompanyID, string CALLTYPE)
         {
-            int intRision = 0;
+            int intResult = 0;
             string sptext = "teltatix_spExplicitPayment";
 
             SqlParameter[] OptParms = new SqlParameter[9];
@@ -94,11 +94,11 @@ namespace BUSINESSLAYER
 
             if (DR.Read())
             {
-                int.TryParse(DR["SUCCESS"].ToString(), out intRision);
+                int.TryParse(DR["SUCCESS"].ToString(), out intResult);
             }
             DR.Close();
 
-            return intRision;
+            return intResult;
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public int SubContractorRefund(string SUB_CONTRACTOR_ID, string APPROVAL_USER, string NARRATION, string PAYMENT_AMOUNT, string COMPANY_ID, string GROUP_ID, string LEDGER_ID, string PAYMENT_TYPE, string CALLTYPE)
         {
-            int intRision = 0;
+            int intResult = 0;
             string sptext = "teltatix_spExplicitPayment";
 
             SqlParameter[] OptParms = new SqlParameter[9];
@@ -201,16 +201,16 @@ namespace BUSINESSLAYER
 
             if (DR.Read())
             {
-                int.TryParse(DR["SUCCESS"].ToString(), out intRision);
+                int.TryParse(DR["SUCCESS"].ToString(), out intResult);
             }
             DR.Close();
 
-            return intRision;
+            return intResult;
         }
 
         public int SupplierRefund(string SUPPLIER_ID, string PAYMENT_AMOUNT, string GROUP_ID, string LEDGER_ID, string PAYMENT_TYPE, string Narration, string CompanyID, string CALLTYPE, string UserID)
         {
-            int intRision = 0;
+            int intResult = 0;
             string sptext = "teltatix_spExplicitPayment";
 
             SqlParameter[] OptParms = new SqlParameter[9];
@@ -229,11 +229,11 @@ namespace BUSINESSLAYER
 
             if (DR.Read())
             {
-                int.TryParse(DR["SUCCESS"].ToString(), out intRision);
+                int.TryParse(DR["SUCCESS"].ToString(), out intResult);
             }
             DR.Close();
 
-            return intRision;
+            return intResult;
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public string ExplicitlyAdjustInvoice(string INVOICE_IDS, string AMOUNT, string GROUP_ID, string LEDGER_ID, string CALLTYPE, string strCompanyId, string strFinYearId)
         {
-            string intRision = "";
+            string strResult = "";
             string sptext = "teltatix_spExplicitAdjustment";
 
             SqlParameter[] OptParms = new SqlParameter[7];
@@ -287,11 +287,11 @@ namespace BUSINESSLAYER
 
             if (DR.Read())
             {
-                intRision = DR["SUCCESS"].ToString();
+                strResult = DR["SUCCESS"].ToString();
             }
             DR.Close();
 
-            return intRision;
+            return strResult;
         }
 
         /// <summary>
@@ -331,8 +331,7 @@ namespace BUSINESSLAYER
 
             // Returns whatever integer the data layer's RunSPReturnInteger gives back. This method
             // does not read a SUCCESS column.
-            int iRetacode = objDBAccess.RunSPReturnInteger(sptext, OptParms);
-            return iRetacode;
+            return objDBAccess.RunSPReturnInteger(sptext, OptParms);
         }
     }
 }
