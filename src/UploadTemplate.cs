@@ -20,7 +20,6 @@ namespace BUSINESSLAYER
     {
         private DataAccess.DBAccess objDataAccess = new DataAccess.DBAccess();
         private SqlDataReader DR;
-        private Contractor_Info_Session objContractor_Info_Session;
         private Invoicing_Info_Session objInvoicing_Info_Session;
 
         /// <summary>

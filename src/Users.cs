@@ -12,7 +12,6 @@ namespace BUSINESSLAYER
     {
         DBAccess objDBAccess = new DBAccess();
         DataValidation ObjDataValidation = new DataValidation();
-        SqlDataReader dr ;
         DataTable DT ;
 
         public Users()
