@@ -60,7 +60,7 @@ public class Invoicing
 
         // Call_Type 1 with an InvoiceID saves header and line data in one call. The returned
         // integer is passed straight back to the caller.
-        int cont = objDBAccess.RunSPReturnInteger("teltatix_spCreateSubContractorInvoice", new SqlParameter("@Call_Type", 1), 
+        int result = objDBAccess.RunSPReturnInteger("teltatix_spCreateSubContractorInvoice", new SqlParameter("@Call_Type", 1), 
             new SqlParameter("@InvoiceID", invID), new SqlParameter("@MasterId", contractorID), new SqlParameter("@CompanyId", companyId), new SqlParameter("@InvNum", invNo),
             new SqlParameter("@InvDate", invDate), new SqlParameter("@Invoice_Info", invoiceInfo), new SqlParameter("@NarrationLine", narrLine), new SqlParameter("@Is_NameDis", isnameDis),
             new SqlParameter("@Is_CodeDis", iscodeDis), new SqlParameter("@Notes", notes), new SqlParameter("@vatRate", vatRate), new SqlParameter("@NetAmt", netAmt), new SqlParameter("@vatAmt", vatAmt),
@@ -73,7 +73,7 @@ public class Invoicing
             new SqlParameter("@InvRemoveID", InvRemoveID), new SqlParameter("@expMgtFee", expMgtFee),new SqlParameter("@expVatRate",expVatRate),
             new SqlParameter("@serMgtFee", serMgtFee), new SqlParameter("@expMgtFeeType", expFeeType), new SqlParameter("@serMgtFeeType", serFeeType),
             new SqlParameter("@FinYearId", strFinYearId), new SqlParameter("@InvCompID", invCompId));
-        return cont;
+        return result;
     }
     public int saveInvoice(int contractorID, int companyId, string invNo, string invDate, string invoiceInfo, string narrLine, int isnameDis, int iscodeDis, string notes, double vatRate, double netAmt,
         double vatAmt, double gAmt, double commAmt, double inputVat, double grossPayable, int invType, int userID)
@@ -316,11 +316,11 @@ public class Invoicing
     }
 
     //Cancel Contractor Invoice
-    public int UpdateCancellFlagOfContractor(int invoice_number)
+    public int UpdateCancellFlagOfContractor(int invoiceId)
     {
         int activeCreditNote = 0;
         // The integer returned by Call_Type 3 is passed back unchanged for the caller to test.
-        activeCreditNote = Convert.ToInt32(objDBAccess.RunSPReturnInteger("teltatix_spContractorInvoice", new SqlParameter("@INVOICE_ID", invoice_number), new SqlParameter("@Call_Type", 3)));
+        activeCreditNote = objDBAccess.RunSPReturnInteger("teltatix_spContractorInvoice", new SqlParameter("@INVOICE_ID", invoiceId), new SqlParameter("@Call_Type", 3));
         return activeCreditNote;
     }
     public DataSet SelectInvoice_Detail_For_Credit_Notes(DataGrid objGenricDataGrid, int calltype, Label objlblwarning, int contractorId, int Sub_Contractor_Id, string OrderBy,int Company_Id)
@@ -455,12 +455,12 @@ public class Invoicing
             new SqlParameter("@SUB_CONTRACTOR_ID", SubContId));
         return myDataSet;
     }
-    public int DebitNoteDetail(int Call_Type, int Cr_Note_Id, int subContID, string Description, double Vat_Amount,
+    public int DebitNoteDetail(int Call_Type, int Debit_Note_Id, int subContID, string Description, double Vat_Amount,
         double Credit_Amount, int CND_ID, int inv_Id, int user_Id)
     {
         int IsDebitNoteDone;
 
-        IsDebitNoteDone = objDBAccess.RunSPReturnInteger("teltatix_spDebitNotes", new SqlParameter("@Call_Type", Call_Type), new SqlParameter("@DEBIT_NOTE_ID", Cr_Note_Id),
+        IsDebitNoteDone = objDBAccess.RunSPReturnInteger("teltatix_spDebitNotes", new SqlParameter("@Call_Type", Call_Type), new SqlParameter("@DEBIT_NOTE_ID", Debit_Note_Id),
             new SqlParameter("@Sub_Contractor_Id", subContID), new SqlParameter("@Description", Description),
             new SqlParameter("@Vat_Amount", Vat_Amount), new SqlParameter("@Sub_Contractor_Amount", Credit_Amount), 
             new SqlParameter("@DEBIT_NOTE_DETAIL_ID", CND_ID),new SqlParameter("@INVOICE_ID", inv_Id),
@@ -511,24 +511,24 @@ public class Invoicing
     //Credit_Note_Detail_Enquiry
     public DataSet GetDebit_Note_Details_Listing(int COntractor_Id, int CAll_Type, int SubContId,int Company_Id)
     {
-        DataSet Credit_Note_Detail = new DataSet();
-        Credit_Note_Detail = objDBAccess.RunSPReturnDataSet("teltatix_spDebitNotes", new SqlParameter("@Call_Type", CAll_Type), new SqlParameter("@cONTRACTORiD", COntractor_Id),
+        DataSet Debit_Note_Detail = new DataSet();
+        Debit_Note_Detail = objDBAccess.RunSPReturnDataSet("teltatix_spDebitNotes", new SqlParameter("@Call_Type", CAll_Type), new SqlParameter("@cONTRACTORiD", COntractor_Id),
                                         new SqlParameter("@COMPANY_ID", Company_Id), new SqlParameter("@SUB_CONTRACTOR_ID", SubContId));
-        return Credit_Note_Detail;
+        return Debit_Note_Detail;
     }
 
-    public void UpDateCancel_Flag_Debit_Note(int Credit_Note_ID)
+    public void UpDateCancel_Flag_Debit_Note(int Debit_Note_ID)
     {
-        objDBAccess.RunSP("teltatix_spDebitNotes", new SqlParameter("@Debit_Note_ID", Credit_Note_ID), new SqlParameter("@Call_Type", 6));
+        objDBAccess.RunSP("teltatix_spDebitNotes", new SqlParameter("@Debit_Note_ID", Debit_Note_ID), new SqlParameter("@Call_Type", 6));
     }
 
     //View Debit_Note_Details
     public DataSet SelectDebit_Note_Detail_Preview(int Debit_Note_Id)
     {
-        DataSet Credit_Note_Detail = new DataSet();
-        Credit_Note_Detail = objDBAccess.RunSPReturnDataSet("teltatix_spDebitNotes",
+        DataSet Debit_Note_Detail = new DataSet();
+        Debit_Note_Detail = objDBAccess.RunSPReturnDataSet("teltatix_spDebitNotes",
             new SqlParameter("@Call_Type", 7), new SqlParameter("@Debit_Note_ID", Debit_Note_Id));
-        return Credit_Note_Detail;
+        return Debit_Note_Detail;
     }
 
     #region "Bulk Upload"
@@ -1119,7 +1119,7 @@ public class Invoicing
                 // Each checkbox id ends with the sub-contractor id taken from the hidden field.
                 // When that control is not rendered for the row, FindControl returns null, and the
                 // row counts as unticked through CheckBoxVisible.
-                HtmlInputCheckBox  inputcbx_SubContractorID = (HtmlInputCheckBox)RptrItm_Sub_Contractor.FindControl("inputcbx_SubContractor_ID" + inputHdn_SubContractorID.Value.Split('_')[0].ToString());
+                HtmlInputCheckBox  inputcbx_SubContractorID = (HtmlInputCheckBox)RptrItm_Sub_Contractor.FindControl("inputcbx_SubContractor_ID" + inputHdn_SubContractorID.Value.Split('_')[0]);
                 Boolean CheckBoxVisible = (inputcbx_SubContractorID != null ? true : false);
                 Label lbl_Name = (Label)RptrItm_Sub_Contractor.FindControl("lbl_Name");
                 Label lbl_Code = (Label)RptrItm_Sub_Contractor.FindControl("lbl_Code");
@@ -1509,9 +1509,9 @@ public class Invoicing
             , new SqlParameter("@CALLTYPE", objDataValidation.mySPTrim(CALLTYPE)));
         return myDataSet;
     }
-    public void UpdateCancellFlagOfContractorLOGIN(int invoice_number)
+    public void UpdateCancellFlagOfContractorLOGIN(int invoiceId)
     {
-        objDBAccess.RunSP("teltatix_spContractorInvoice_CONTRACTOR_LOGIN", new SqlParameter("@INVOICE_ID", invoice_number), new SqlParameter("@Call_Type", 3));
+        objDBAccess.RunSP("teltatix_spContractorInvoice_CONTRACTOR_LOGIN", new SqlParameter("@INVOICE_ID", invoiceId), new SqlParameter("@Call_Type", 3));
     }
     
     public DataSet select_invoices_contractorlogin(DataGrid objGenricDataGrid, int calltype, Label objlblwarning, int contractorId, string PriceRangeFrom, string pricerangeTO, string dateFrom,
@@ -1831,7 +1831,7 @@ public class Invoicing
         // Call_Type 1 of the sub-contractor login procedure saves header and lines together. The
         // expense VAT and fee values use this procedure's own parameter names, such as @expVat and
         // @expMgt.
-        int cont = objDBAccess.RunSPReturnInteger("teltatix_spSubContractor_Login"
+        int result = objDBAccess.RunSPReturnInteger("teltatix_spSubContractor_Login"
             , new SqlParameter("@Call_Type", 1)
             , new SqlParameter("@InvoiceID", invID)
             , new SqlParameter("@MasterId", contractorID)
@@ -1869,13 +1869,13 @@ public class Invoicing
             , new SqlParameter("@expMgtType", expMgtType)
             , new SqlParameter("@serMgtType", serMgtType)
             );
-        return cont;
+        return result;
     }
 
     public int saveInvoice_SubContractor_Login(int contractorID, int companyId, string invDate, string invoiceInfo, string narrLine, int isnameDis, int iscodeDis, 
         string notes, double vatRate,double netAmt, double vatAmt, double gAmt, double commAmt, double inputVat, double grossPayable,int invType,int userID)
     {
-        int cont = objDBAccess.RunSPReturnInteger("teltatix_spSubContractor_Login", new SqlParameter("@Call_Type", 1), 
+        int result = objDBAccess.RunSPReturnInteger("teltatix_spSubContractor_Login", new SqlParameter("@Call_Type", 1), 
             new SqlParameter("@MasterId", contractorID), new SqlParameter("@CompanyId", companyId), 
             new SqlParameter("@InvDate", invDate), new SqlParameter("@Invoice_Info", invoiceInfo),
             new SqlParameter("@NarrationLine", narrLine), new SqlParameter("@Is_NameDis", isnameDis),
@@ -1886,7 +1886,7 @@ public class Invoicing
             new SqlParameter("@inputVat", inputVat), new SqlParameter("@grossPayable", grossPayable),
             new SqlParameter("@InvoiceType", invType),
             new SqlParameter("@userID", userID));
-        return cont;
+        return result;
     }
     //save invoice details for suncontarctor
     public void saveInvoiceDetails_SubContractor_Login(int invID, int subContID, string subContCode, float invAmt, double commAmt, double inputVat, double grossPayable)
@@ -1969,13 +1969,13 @@ public class Invoicing
                 // A first entry of "0" means nothing was selected, and no connection is opened. An
                 // empty input string gives one empty entry, which is not "0" and fails in
                 // Convert.ToInt32 below.
-                if (strSelectedIds_Splitted[0].ToString() != "0")
+                if (strSelectedIds_Splitted[0] != "0")
                 {
                     SqlConnection sqlCon = new SqlConnection(System.Configuration.ConfigurationSettings.AppSettings["Connection_String"]);
                     sqlCon.Open();
                     // The fill only gives the adapter a table with the right schema. Only rows
                     // added below are new, so Update sends just those through InsertCommand.
-                    SqlDataAdapter daCustomers = new SqlDataAdapter("SELECT SELECTED_ID, USER_ID_FK, RECORD_TYPE FROM TEMP_SELECTED_ID where 1 <> 0", sqlCon);
+                    SqlDataAdapter daSelectedIds = new SqlDataAdapter("SELECT SELECTED_ID, USER_ID_FK, RECORD_TYPE FROM TEMP_SELECTED_ID where 1 <> 0", sqlCon);
 
                     // The insert is guarded by IF NOT EXISTS, so an id already stored for the same
                     // user and record type is not inserted twice.
@@ -1984,31 +1984,30 @@ public class Invoicing
                         "INSERT INTO TEMP_SELECTED_ID (SELECTED_ID, USER_ID_FK, RECORD_TYPE) " +
                         "VALUES(@SELECTED_ID, @USER_ID_FK, @RECORD_TYPE) " +
                         "END ", sqlCon);
-                    daCustomers.InsertCommand = insertCommand;
+                    daSelectedIds.InsertCommand = insertCommand;
 
                     // The source column names must equal the DataTable columns filled below. Each
                     // parameter reads its value from the row being inserted.
-                    daCustomers.InsertCommand.Parameters.Add("@SELECTED_ID", SqlDbType.Int, 4, "SELECTED_ID");
-                    daCustomers.InsertCommand.Parameters.Add("@USER_ID_FK", SqlDbType.Int, 4, "USER_ID_FK");
-                    daCustomers.InsertCommand.Parameters.Add("@RECORD_TYPE", SqlDbType.Int, 4, "RECORD_TYPE");
+                    daSelectedIds.InsertCommand.Parameters.Add("@SELECTED_ID", SqlDbType.Int, 4, "SELECTED_ID");
+                    daSelectedIds.InsertCommand.Parameters.Add("@USER_ID_FK", SqlDbType.Int, 4, "USER_ID_FK");
+                    daSelectedIds.InsertCommand.Parameters.Add("@RECORD_TYPE", SqlDbType.Int, 4, "RECORD_TYPE");
 
-                    DataSet ans2 = new DataSet();
+                    DataSet dsSelectedIds = new DataSet();
 
-                    daCustomers.Fill(ans2, "TEMP_SELECTED_ID");
+                    daSelectedIds.Fill(dsSelectedIds, "TEMP_SELECTED_ID");
 
-                    int rCntAns2 = strSelectedIds_Splitted.Length;
-                    for (int i = 0; i < rCntAns2; i++)
+                    for (int i = 0; i < strSelectedIds_Splitted.Length; i++)
                     {
-                        DataRow rowAns2 = ans2.Tables["TEMP_SELECTED_ID"].NewRow();
+                        DataRow newRow = dsSelectedIds.Tables["TEMP_SELECTED_ID"].NewRow();
                         // Every id, the user id and the record type must be numeric, or
                         // Convert.ToInt32 throws before anything is written.
-                        rowAns2["SELECTED_ID"] = Convert.ToInt32(strSelectedIds_Splitted[i]);
-                        rowAns2["USER_ID_FK"] = Convert.ToInt32(strUserId);
-                        rowAns2["RECORD_TYPE"] = Convert.ToInt32(strRecordType);
-                        ans2.Tables["TEMP_SELECTED_ID"].Rows.Add(rowAns2);
+                        newRow["SELECTED_ID"] = Convert.ToInt32(strSelectedIds_Splitted[i]);
+                        newRow["USER_ID_FK"] = Convert.ToInt32(strUserId);
+                        newRow["RECORD_TYPE"] = Convert.ToInt32(strRecordType);
+                        dsSelectedIds.Tables["TEMP_SELECTED_ID"].Rows.Add(newRow);
                     }
                     // Returns the number of rows the adapter reports as inserted.
-                    result = daCustomers.Update(ans2, "TEMP_SELECTED_ID");
+                    result = daSelectedIds.Update(dsSelectedIds, "TEMP_SELECTED_ID");
                     sqlCon.Close();
                 }
             }
@@ -2063,7 +2062,6 @@ public class Invoicing
     #region AutomaticInvoice
     public void Populate_ContractorEmail(DropDownList genericDropDown, int cid, HtmlTableRow objrow)
     {
-        DataTable dt = new DataTable();
         DataSet ds = new DataSet();
         ds =  objDBAccess.RunSPReturnDataSet("teltatix_spGetEmailId", new SqlParameter("@CALLTYPE","2")
             , new SqlParameter("@CONTRACTOR_ID",cid));       

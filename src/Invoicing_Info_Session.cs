@@ -295,12 +295,12 @@ namespace BUSINESSLAYER
         /// This holds a reference to the DataSet, not a copy, so changes made through either
         /// reference are seen by both.
         /// </summary>
-        private DataSet _sub_conctractor_dataset;
+        private DataSet _sub_contractor_dataset;
 
         public DataSet SUBCONTRACTOR_DATASET
         {
-            get { return _sub_conctractor_dataset; }
-            set { _sub_conctractor_dataset = value; }
+            get { return _sub_contractor_dataset; }
+            set { _sub_contractor_dataset = value; }
         }
         private string _supplier_Payment_List;
 
