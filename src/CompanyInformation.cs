@@ -141,7 +141,7 @@ public class CompanyInformation
     public int AddCompanyInformation(string strViewid, string strCompanyName, string strINCdate, string strINCnum, string strVATnum, string strTAXnum, string strAdd1, string strAdd2, string City, string Country_id, string PostCode, string Phone, string Fax, string Email, string Logo, string strChecked, string UserId , string Currency_Id, string StrFY_Start_Date, string Str_FY_EndDate, string StrTY_Start_Date,string Str_TY_End_Date)
     {
         int result = 1;
-        SqlDataReader drBanks;
+        SqlDataReader drResult;
 
         SqlParameter[] sqlPrm = new SqlParameter[23];
         sqlPrm[0] = new SqlParameter("@ViewId", strViewid);
@@ -167,11 +167,11 @@ public class CompanyInformation
         sqlPrm[20] = new SqlParameter("@TY_Start_date", StrTY_Start_Date);
         sqlPrm[21] = new SqlParameter("@TY_End_date",Str_TY_End_Date);
         sqlPrm[22] = new SqlParameter("@CallType", "2");
-        drBanks = objDBAccess.RunSPReturnDR("icml_CompanyFormation", sqlPrm);
+        drResult = objDBAccess.RunSPReturnDR("icml_CompanyFormation", sqlPrm);
 
-        if (drBanks.Read())
-            result = drBanks.GetInt32(0);
-        drBanks.Close();
+        if (drResult.Read())
+            result = drResult.GetInt32(0);
+        drResult.Close();
 
         return result;
     }
@@ -223,7 +223,7 @@ public class CompanyInformation
     public int UpdateCompanyInformation(string strViewid, string strCompanyName, string strINCdate, string strINCnum, string strVATnum, string strTAXnum, string strAdd1, string strAdd2, string City, string Country_id, string PostCode, string Phone, string Fax, string Email, string Logo, string strChecked, string UserId , string Currency_id, string StrFY_Start_Date, string Str_FY_EndDate, string StrTY_Start_Date,string Str_TY_End_Date,int flag)
     {
         int result = 1;
-        SqlDataReader drBanks;
+        SqlDataReader drResult;
 
         SqlParameter[] sqlPrm = new SqlParameter[24];
         sqlPrm[0] = new SqlParameter("@ViewId", strViewid);
@@ -250,11 +250,11 @@ public class CompanyInformation
         sqlPrm[21] = new SqlParameter("@TY_End_date",Str_TY_End_Date);
         sqlPrm[22] = new SqlParameter("@CallType", "6");
         sqlPrm[23] = new SqlParameter("@flag", flag);
-        drBanks = objDBAccess.RunSPReturnDR("icml_CompanyFormation", sqlPrm);
+        drResult = objDBAccess.RunSPReturnDR("icml_CompanyFormation", sqlPrm);
 
-        if (drBanks.Read())
-            result = drBanks.GetInt32(0);        
-        drBanks.Close();
+        if (drResult.Read())
+            result = drResult.GetInt32(0);        
+        drResult.Close();
 
         return result;
     }
@@ -307,7 +307,7 @@ public class CompanyInformation
     public int AddInvoicingCompanyInformation(int Company_Id, string strCompanyName, string strINCdate, string strINCnum, string strAdd1, string strAdd2, string City, string Country_id, string PostCode, string Phone, string Fax, string Email,string UserId,string strBanks,string Logo,string strVATnum,string strTAXnum,string Currency_Id, string strISEDIT,int INVCompany_ID, string revenewGID, string revenewLID, string revenewMapNo, string vatGID, string vatLID, string vatMapNo)
     {
         int result = 1;
-        SqlDataReader drBanks;
+        SqlDataReader drResult;
 
         SqlParameter[] sqlPrm = new SqlParameter[27];
         sqlPrm[0] = new SqlParameter("@Company_Id", Company_Id); 
@@ -338,11 +338,11 @@ public class CompanyInformation
         sqlPrm[25] = new SqlParameter("@VATLID", vatLID);
         sqlPrm[26] = new SqlParameter("@VATMAPNO", vatMapNo);
 
-        drBanks = objDBAccess.RunSPReturnDR("icml_Invoicing_CompanyFormation", sqlPrm);
+        drResult = objDBAccess.RunSPReturnDR("icml_Invoicing_CompanyFormation", sqlPrm);
 
-        if (drBanks.Read())
-            result = drBanks.GetInt32(0);
-        drBanks.Close();
+        if (drResult.Read())
+            result = drResult.GetInt32(0);
+        drResult.Close();
 
         return result;
     }

@@ -320,9 +320,9 @@ namespace BUSINESSLAYER
         int contractorId, string PriceRangeFrom, string pricerangeTO, string dateFrom, string DateTo, int invoiceid,
         int RS_Unmatched, int RS_Partly_matched, int RS_Fully_matched, int PS_Unpaid, int PS_Partly_paid, int PS_Fully_paid, string OrderBy)
         {
-            DataSet dsTest = new DataSet();
+            DataSet dsInvoiceDetail = new DataSet();
 
-            dsTest = objDBAccess.RunSPReturnDataSet("teltatix_spContractorInvoice",
+            dsInvoiceDetail = objDBAccess.RunSPReturnDataSet("teltatix_spContractorInvoice",
                 new SqlParameter("@Call_Type", calltype),
                 new SqlParameter("@cONTRACTORiD", contractorId),
                 new SqlParameter("@Invoice_Range_from", PriceRangeFrom),
@@ -338,10 +338,10 @@ namespace BUSINESSLAYER
                 new SqlParameter("@PS_Fully_paid", PS_Fully_paid));
 
 
-            if (dsTest.Tables[0].Rows.Count > 0)
+            if (dsInvoiceDetail.Tables[0].Rows.Count > 0)
             {
 
-                DataView dv = dsTest.Tables[0].DefaultView;
+                DataView dv = dsInvoiceDetail.Tables[0].DefaultView;
                 // Sorting is applied only when OrderBy is not empty. The value must use DataView
                 // sort syntax, for example "INVOICE_DATE DESC".
                 if (OrderBy != "")
@@ -369,7 +369,7 @@ namespace BUSINESSLAYER
                 objGenricDataGrid.Visible = false;
             }
 
-            return dsTest;
+            return dsInvoiceDetail;
 
         }
 
@@ -406,7 +406,7 @@ namespace BUSINESSLAYER
         public void save_Payment_Details(int mater_Id, int irule, Label lblMessage, string strb_Payment, int iOneTime, int countRecords, string strIsCheque)
         {
 
-            int id = objDBAccess.RunSPReturnInteger("teltatix_spContPayment",
+            int iResult = objDBAccess.RunSPReturnInteger("teltatix_spContPayment",
              new SqlParameter("@mater_Id", mater_Id),
              new SqlParameter("@pi_Rule", irule),
              new SqlParameter("@arr_Str_Payment", strb_Payment),
@@ -414,7 +414,7 @@ namespace BUSINESSLAYER
              new SqlParameter("@count_Record", countRecords),
              new SqlParameter("@IsChequePayment", strIsCheque));
 
-            if (id == 1)
+            if (iResult == 1)
             {
                 lblMessage.Text = "Data Saved Successfully";
             }
@@ -425,15 +425,15 @@ namespace BUSINESSLAYER
         #region Partially Reciept
         public DataTable Get_Partially_Reciept(int strContractor_Id)
         {
-            DataTable DtContractors = new DataTable();
+            DataTable dtReceipts = new DataTable();
 
             // Call type 6 of this procedure returns the receipts listed for one contractor.
-            DtContractors = objDBAccess.RunSPReturnDataTable("spReceiptsForInvoice",
+            dtReceipts = objDBAccess.RunSPReturnDataTable("spReceiptsForInvoice",
                      new SqlParameter("@Contractor_Id", strContractor_Id),
                       new SqlParameter("@CallType", 6)
                      );
 
-            return DtContractors;
+            return dtReceipts;
 
         }
         #endregion

@@ -340,8 +340,6 @@ namespace BUSINESSLAYER
         //  *********************************************************************
         public DataTable SubContractor_Notes_View(string strNotesId)
         {
-            // This table is never used, because the procedure's own table is returned.
-            DataTable dtSubContNoteView = new DataTable();
             return objDBAccess.RunSPReturnDataTable("teltatix_spNotes_Insert_View",
                 new SqlParameter("@CallType", 5),
                new SqlParameter("@NOTES_ID", strNotesId)
@@ -628,10 +626,6 @@ namespace BUSINESSLAYER
             ds= objDBAccess.RunSPReturnDataSet("icml_spSubContWorkView",
                 new SqlParameter("@master_Id", id)
                 );
-            // Returns true only for a sub-contractor ID that is non-empty, not "0" and not "-1".
-            // Otherwise it shows an alert telling the user to add personal details first. It is
-            // static and needs no DBAccess, so pages can call it before creating a SubContractor.
-            // A null MasterID throws on Trim.
             return ds;
         }
 
@@ -819,8 +813,8 @@ namespace BUSINESSLAYER
         public void Update_Flag_IsFileReceived(int subContId, int DoctypeId)
         {
            
-                // Call_Type 6 updates a flag for one document type of one sub-contractor. Unlike
-                // the other compliance writes, exceptions here reach the caller.
+                // Call_Type 6 updates a flag for one document type of one sub-contractor.
+                // Exceptions here reach the caller.
                 objDBAccess.RunSP("icml_spSubContractor_Compliance", new SqlParameter("@Call_Type", 6),
                                                new SqlParameter("@Sub_ContractorID", subContId),
                                                new SqlParameter("@Document_Type", DoctypeId)

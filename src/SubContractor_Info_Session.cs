@@ -47,7 +47,7 @@ namespace BUSINESSLAYER
         private string _Thanks_Message = string.Empty;
         private string _Thanks_Url = string.Empty;
         private string _Notes_SubContractor = string.Empty;
-        private string _sreach_name = string.Empty;
+        private string _search_name = string.Empty;
         private string _start_date = string.Empty;
         private string _end_date = string.Empty;
         private string _page_name = string.Empty;
@@ -271,11 +271,11 @@ namespace BUSINESSLAYER
         {
             get
             {
-                return _sreach_name;
+                return _search_name;
             }
             set
             {
-                _sreach_name = value;
+                _search_name = value;
             }
         }
         /// <summary>

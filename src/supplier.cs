@@ -349,7 +349,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public int InsertSupplier_Detail(int supplierInvId, string Desc, double invAmt, int supDetailId, int hsitoryId)
         {
-            int reutnrID = 0;
+            int returnID = 0;
             SqlParameter[] param = new SqlParameter[6];
             param[0] = new SqlParameter("@Call_Type", 13);
             param[1] = new SqlParameter("@SUPPLIER_INVOICE_ID", supplierInvId);
@@ -357,8 +357,8 @@ namespace BUSINESSLAYER
             param[3] = new SqlParameter("@InvAmount", invAmt);
             param[4] = new SqlParameter("@SuppDetailID", supDetailId);
             param[5] = new SqlParameter("@SuppHistID", hsitoryId);
-            reutnrID = objDBAccess.RunSPReturnInteger("teltatix_spSupplierInvoice", param);
-            return reutnrID;
+            returnID = objDBAccess.RunSPReturnInteger("teltatix_spSupplierInvoice", param);
+            return returnID;
         }
       
         /// <summary>
@@ -428,8 +428,7 @@ namespace BUSINESSLAYER
         /// </summary>
         public string getMoneyFormat(string myNumber)
         {
-            string iNum = myNumber;
-            String[] number = iNum.Split('.');
+            String[] number = myNumber.Split('.');
             String integerPart = number[0];
             String decimalPart = number[1];
             string formattedPart = "";
@@ -440,7 +439,7 @@ namespace BUSINESSLAYER
                 int i=0;
                 // Digits are collected from right to left with commas in between. The string is
                 // then reversed in the loop below to restore the order.
-                for (i = Convert.ToInt32(integerPart.Length) - 1; i >= 0; i--)
+                for (i = integerPart.Length - 1; i >= 0; i--)
                 {
                     if (count % 3 == 0 && count > 0 && integerPart.Substring(i, 1) != "-")
                     {
@@ -465,7 +464,7 @@ namespace BUSINESSLAYER
             }
             else
             {
-                sFormattedPart = iNum;
+                sFormattedPart = myNumber;
             }
             return sFormattedPart;
         }
