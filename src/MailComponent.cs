@@ -164,7 +164,7 @@ namespace BUSINESSLAYER
             SendEmailDelegate d = (SendEmailDelegate)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
             try
             {
-                string result = d.EndInvoke(ar);
+                d.EndInvoke(ar);
             }
             catch (Exception)
             {

@@ -24,7 +24,7 @@ namespace BUSINESSLAYER
        **********************************************************************************/
 
 
-        public int compose_Sms(string txtDestination, string drDestination, string message, int status, int master_Type, int master_Id, string user_id, int Call_Type, int MSTSTUS)
+        public int compose_Sms(string txtDestination, string drDestination, string message, int status, int master_Type, int master_Id, string user_id, int Call_Type, int messageStatus)
         {
             int IsSuccess = 0;
             string destination = "";
@@ -41,7 +41,7 @@ namespace BUSINESSLAYER
             }
 
             //To store the compose data
-            IsSuccess = objDBAccess.RunSPReturnInteger("teltatix_spComposeMessage", new SqlParameter("@DESTINATION", destination), new SqlParameter("@MESSAGE", message), new SqlParameter("@STATUS", status), new SqlParameter("@MASTER_TYPE", master_Type), new SqlParameter("@MASTER_ID", master_Id), new SqlParameter("@USER_ID", user_id), new SqlParameter("@CALL_TYPE", Call_Type), new SqlParameter("@MESSAGE_STATUS", MSTSTUS));
+            IsSuccess = objDBAccess.RunSPReturnInteger("teltatix_spComposeMessage", new SqlParameter("@DESTINATION", destination), new SqlParameter("@MESSAGE", message), new SqlParameter("@STATUS", status), new SqlParameter("@MASTER_TYPE", master_Type), new SqlParameter("@MASTER_ID", master_Id), new SqlParameter("@USER_ID", user_id), new SqlParameter("@CALL_TYPE", Call_Type), new SqlParameter("@MESSAGE_STATUS", messageStatus));
             return IsSuccess;
         }
         /********************************************************************************      
@@ -56,7 +56,8 @@ namespace BUSINESSLAYER
             // Only a return value of exactly 1 counts as success and sets the confirmation text.
             // Any other value leaves the label untouched, and the value still goes back to the
             // caller.
-            IsSuccess = objDBAccess.RunSPReturnInteger("teltatix_SMS", new SqlParameter("@uname", Uname), new SqlParameter("@password", password), new SqlParameter("@active", status), new SqlParameter("@CALL_TYPE", Call_Type)); if (IsSuccess == 1)
+            IsSuccess = objDBAccess.RunSPReturnInteger("teltatix_SMS", new SqlParameter("@uname", Uname), new SqlParameter("@password", password), new SqlParameter("@active", status), new SqlParameter("@CALL_TYPE", Call_Type));
+            if (IsSuccess == 1)
             {
                 objmessage.Text = "Record Updated Successfully..";
             }
@@ -123,7 +124,7 @@ namespace BUSINESSLAYER
             DataTable dtblSentBatchList;
             // The batch number is trimmed so stray spaces from the page do not stop it matching. A
             // null BatchNo throws here.
-            dtblSentBatchList = objDBAccess.RunSPReturnDataTable("teltatix_spGetSMSList", new SqlParameter("@BATCH_NO", BatchNo. Trim()), new SqlParameter("@CALLTYPE", CallType));
+            dtblSentBatchList = objDBAccess.RunSPReturnDataTable("teltatix_spGetSMSList", new SqlParameter("@BATCH_NO", BatchNo.Trim()), new SqlParameter("@CALLTYPE", CallType));
             return dtblSentBatchList;
         }
 
@@ -149,14 +150,12 @@ namespace BUSINESSLAYER
                     objCount.Text = myds.Tables[0].Rows.Count.ToString() + "  Message(s) found";
                     dgrdUnsent.Visible = true;
                     flag = 1;
-                    // dv is the table's DefaultView, so the sort set on DefaultView below also
-                    // applies to dv before binding.
                     DataView dv = myds.Tables[0].DefaultView;
                     // A null sort keeps the row order the procedure returned. Otherwise the string
                     // must be a valid DataView sort expression such as "DESTINATION DESC".
                     if (sort != null)
                     {
-                        myds.Tables[0].DefaultView.Sort = sort;
+                        dv.Sort = sort;
                     }
 
                     dgrdUnsent.DataSource = dv;
@@ -356,7 +355,7 @@ namespace BUSINESSLAYER
         public string GetPhoneNumber(int MasterId, string Mtype, int Calltype)
         {
             SqlDataReader objSqlDataReader;
-            string no = "";
+            string phoneNumbers = "";
             string name = "";
 
 
@@ -370,13 +369,13 @@ namespace BUSINESSLAYER
                     // Each number is followed by "$", and the name is joined after "#". With two
                     // rows the result looks like "111$222$#Ann", and the name comes from the last
                     // row read.
-                    no = no + objSqlDataReader["phoneNo"] + "$";
+                    phoneNumbers = phoneNumbers + objSqlDataReader["phoneNo"] + "$";
                     name = objSqlDataReader["FName"].ToString();
 
                 }
                 objSqlDataReader.Close();
 
-                return no + "#" + name;
+                return phoneNumbers + "#" + name;
             }
 
 
@@ -448,14 +447,12 @@ namespace BUSINESSLAYER
                 {
                     if (dset.Tables[j].Rows.Count > 0)
                     {
-                        // i holds the row count and m is the row index. The count is read once,
-                        // before the loop starts.
-                        for (int i = dset.Tables[j].Rows.Count, m = 0; m < i; m++)
+                        for (int rowCount = dset.Tables[j].Rows.Count, rowIndex = 0; rowIndex < rowCount; rowIndex++)
                         {
                             // The sender, messageText and receivedate columns are required in
                             // every table. A missing column throws ArgumentException, and rows
                             // saved before that point stay saved.
-                            objDBAccess.RunSP("[teltatix_SMS]", new SqlParameter("@CALL_TYPE", 9), new SqlParameter("@sender", dset.Tables[j].Rows[m]["sender"].ToString()), new SqlParameter("@Message", dset.Tables[j].Rows[m]["messageText"].ToString()), new SqlParameter("@status", 2), new SqlParameter("@recvDate", dset.Tables[j].Rows[m]["receivedate"].ToString()));
+                            objDBAccess.RunSP("[teltatix_SMS]", new SqlParameter("@CALL_TYPE", 9), new SqlParameter("@sender", dset.Tables[j].Rows[rowIndex]["sender"].ToString()), new SqlParameter("@Message", dset.Tables[j].Rows[rowIndex]["messageText"].ToString()), new SqlParameter("@status", 2), new SqlParameter("@recvDate", dset.Tables[j].Rows[rowIndex]["receivedate"].ToString()));
                         }
                     }
                 }
