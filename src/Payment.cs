@@ -79,19 +79,19 @@ namespace BUSINESSLAYER
 
 		public int Insert_Transaction_Detail(string strMaterId ,string strFileId , string strAccShortName , string strAccNumber , string strPostInDate , string strValueDate , string strTransType , string strBankRefNo , string strDebitAmt , string strCreditAmt , string strDescription , string strTransCurrency , string strNarrative , string strDetails1 , string strDetails2 , string strDetails3 , string strDetails4 , string strDetails5 , string strHeld1 , string strHeld2 , string strPaid1 , string strPaid2,string strUser, string strCallType) 
 		{
-			int intHeaderId = 0;
+			int intResult = 0;
 			// Call type "1" writes the row directly and always reports 1. Call type "2" returns
 			// the procedure's result. Any other call type does nothing and returns 0.
 			if( strCallType == "1")
 			{
 				objDBAccess.RunSQL("INSERT INTO TBL_TRANSACTION_DETAIL(ACCOUNT_SHORT_NAME,ACCOUNT_NUMBER,POSTING_DATE,VALUE_DATE,TRANSACTION_TYPE,BANK_REFERENCE_NUMBER,DEBIT_AMOUNT,CREDIT_AMOUNT,DESCRIPTION,TRANSACTION_CURRENCY,NARRATIVE,DETAILS_S1,DETAILS_S2,DETAILS_S3,DETAILS_S4,DETAILS_S5,HELD_AT_1,HELD_AT_2,PAID_VIA_1,PAID_VIA_2) VALUES ('" + EscapeSql(strAccShortName) +  "','" + EscapeSql(strAccNumber) +  "','" + EscapeSql(strPostInDate) +  "','" + EscapeSql(strValueDate) +  "','" + EscapeSql(strTransType) +  "','" + EscapeSql(strBankRefNo) +  "','" + EscapeSql(strDebitAmt) +  "','" + EscapeSql(strCreditAmt) +  "','" + EscapeSql(strDescription) +  "','" + EscapeSql(strTransCurrency) +  "','" + EscapeSql(strNarrative) +  "','" + EscapeSql(strDetails1) +  "','" + EscapeSql(strDetails2) +  "','" + EscapeSql(strDetails3) +  "','" + EscapeSql(strDetails4) +  "','" + EscapeSql(strDetails5) +  "','" + EscapeSql(strHeld1) +  "','" + EscapeSql(strHeld2) +  "','" + EscapeSql(strPaid1) +  "','" + EscapeSql(strPaid2) +  "')");
-				intHeaderId = 1;
+				intResult = 1;
 			}
 			else if( strCallType == "2")
 			{
-				intHeaderId = objDBAccess.RunSPReturnInteger("spTransDetailsInsert", new SqlParameter("@MasterId",strMaterId) , new SqlParameter("@File_Id",strFileId),new SqlParameter("@Acc_Short_Name" ,strAccShortName ),new SqlParameter("@Acc_Num" ,strAccNumber ),new SqlParameter("@Posting_Date" ,strPostInDate ),new SqlParameter("@Value_Date" ,strValueDate ),new SqlParameter("@Tran_Type" ,strTransType ),new SqlParameter("@Bank_Ref_Num" ,strBankRefNo ),new SqlParameter("@Dr_Amt" ,strDebitAmt ),new SqlParameter("@Cr_Amt" ,strCreditAmt ),new SqlParameter("@Description" ,strDescription ),new SqlParameter("@Tran_Curr" ,strTransCurrency ),new SqlParameter("@Narrative" ,strNarrative ),new SqlParameter("@Details1" ,strDetails1 ),new SqlParameter("@Details2" ,strDetails2 ),new SqlParameter("@Details3" ,strDetails3 ),new SqlParameter("@Details4" ,strDetails4 ),new SqlParameter("@Details5" ,strDetails5 ),new SqlParameter("@Held_At1" ,strHeld1 ),new SqlParameter("@Held_At2" ,strHeld2 ),new SqlParameter("@Paid_Via1" ,strPaid1 ),new SqlParameter("@Paid_Via2" ,strPaid2 ),new SqlParameter("@User" ,strUser ) );
+				intResult = objDBAccess.RunSPReturnInteger("spTransDetailsInsert", new SqlParameter("@MasterId",strMaterId) , new SqlParameter("@File_Id",strFileId),new SqlParameter("@Acc_Short_Name" ,strAccShortName ),new SqlParameter("@Acc_Num" ,strAccNumber ),new SqlParameter("@Posting_Date" ,strPostInDate ),new SqlParameter("@Value_Date" ,strValueDate ),new SqlParameter("@Tran_Type" ,strTransType ),new SqlParameter("@Bank_Ref_Num" ,strBankRefNo ),new SqlParameter("@Dr_Amt" ,strDebitAmt ),new SqlParameter("@Cr_Amt" ,strCreditAmt ),new SqlParameter("@Description" ,strDescription ),new SqlParameter("@Tran_Curr" ,strTransCurrency ),new SqlParameter("@Narrative" ,strNarrative ),new SqlParameter("@Details1" ,strDetails1 ),new SqlParameter("@Details2" ,strDetails2 ),new SqlParameter("@Details3" ,strDetails3 ),new SqlParameter("@Details4" ,strDetails4 ),new SqlParameter("@Details5" ,strDetails5 ),new SqlParameter("@Held_At1" ,strHeld1 ),new SqlParameter("@Held_At2" ,strHeld2 ),new SqlParameter("@Paid_Via1" ,strPaid1 ),new SqlParameter("@Paid_Via2" ,strPaid2 ),new SqlParameter("@User" ,strUser ) );
 			}
-			return intHeaderId;
+			return intResult;
 		}
 
 		//+++++++++++++++++++ it Insert in Account_Deatil table++++++++
